@@ -1,0 +1,26 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+
+namespace AppModel.Company {
+    public partial class ComFolderLive {
+        /// <summary>
+        /// The key is also the foreign key, so this row shares its Id with the folder, one to one.
+        /// </summary>
+        [Key, ForeignKey("ComFolder")]
+        [DatabaseGeneratedAttribute(DatabaseGeneratedOption.None)]
+        public  Int64 Id { get; set;}
+
+
+        // -----
+
+        public ComFolder ComFolder {get; set;}
+
+        /// <summary>
+        /// No ToBeDeleted marker here, unlike most entities in this model.
+        /// </summary>
+        [Timestamp]
+        public byte [] AutoTimeStamp { get; set; }
+        }
+    }

@@ -1,0 +1,11 @@
+namespace Nordetra.Models
+{
+    public enum TaskStatusEnum
+    {
+        /// <summary>
+        /// Values run from 1 to 3 in declaration order, so zero is not a status.
+        /// </summary>
+        Open =1,
+        Completed,
+        Aborted}
+}

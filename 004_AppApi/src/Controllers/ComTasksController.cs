@@ -1,0 +1,53 @@
+using System;
+using System.Data;
+using System.Data.Entity;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.OData;
+using System.Web.OData.Extensions;
+using System.Web.OData.Query;
+using AppUow;
+using AppUow.Company;
+using AppModel.Company;
+using AppUow.Master;
+using AppModel.Master;
+
+namespace AppApi.Controllers
+{
+    [Authorize,]
+    public class ComTasksController : ODataController
+    {
+        private readonly CompanyRepository _repository = new CompanyRepository();
+
+        protected override void Initialize(System.Web.Http.Controllers.HttpControllerContext controllerContext)
+        {
+            base.Initialize(controllerContext);
+            var companyId = Convert.ToInt64(RequestContext.RouteData.Values["companyId"]);
+            string companyDb = null;
+            using (var dbM = new MasterDbContext())
+            {
+                var company = dbM.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted);
+                companyDb = company?.Database;
+                if (companyDb == null)
+                {
+                    var message = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
+                    throw new HttpResponseException(message);
+                }
+            }
+            _repository.SetDatabase(companyDb);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+        }
+
+        public IHttpActionResult Get(ODataQueryOptions<ComTask> options)
+        {
+            IQueryable<ComTask> entities = _repository.ComTasks.OrderByDescending(q => q.StartDateTimeUtc);
+            return Ok(entities);
+        }
+    }
+}

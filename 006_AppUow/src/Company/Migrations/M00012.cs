@@ -1,0 +1,36 @@
+namespace AppUow.Company.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed class M00012 : DbMigration, IMigrationMetadata
+    {
+        public override void Up()
+        {
+        }
+        
+        public override void Down()
+        {
+        }
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201808020435021_M00012"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+
+        private readonly ResourceManager Resources = new ResourceManager(typeof(M00012));
+    }
+}

@@ -1,0 +1,27 @@
+namespace AppUow.Company.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class M00016 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(M00016));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "201808070535162_M00016"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
