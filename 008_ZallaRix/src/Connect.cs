@@ -720,22 +720,20 @@ namespace ZallaRix
 
             if (m_Items != null)
             {
-                // The ItemAdd handler is detached through ComAwareEventInfo before the Items
-                // collection is released. Releasing first would leave the handler attached to a
-                // released wrapper.
+                // The ItemAdd handler is detached before the Items collection is released.
+                // Releasing first would leave the handler attached to a released wrapper.
                 if ((ItemEvent != null))
                 {
-                    System.Runtime.InteropServices.ComAwareEventInfo info = new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Interop.Outlook.ItemsEvents_Event), "ItemAdd");
-                    info.RemoveEventHandler(m_Items, ItemEvent);
+                    m_Items.ItemAdd -= ItemEvent;
                 }
-                Marshal.FinalReleaseComObject(m_Items);
+                // Under Mono an Items collection fetched through COM from the host's own .NET
+                // objects comes back as that .NET object, which holds no COM reference.
+                if (Marshal.IsComObject(m_Items))
+                    Marshal.FinalReleaseComObject(m_Items);
                 m_Items = null;
             }
-            if (ItemEvent != null)
-            {
-                Marshal.FinalReleaseComObject(ItemEvent);
-                ItemEvent = null;
-            }
+            // The handler is a .NET delegate, not a COM object: there is nothing to release.
+            ItemEvent = null;
             if (MySentItemsFolder != null)
             {
                 Marshal.FinalReleaseComObject(MySentItemsFolder);
