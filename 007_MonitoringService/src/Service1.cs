@@ -55,7 +55,7 @@ namespace MonitoringService
 
 					var response = await client.PostAsync("Token", new StringContent(string.Format("forcelogin={4}&grant_type=password&username={0}&password={1}&client_id={2}&client_secret={3}&client_version={5}"
 						+ "&client_application={6}",
-						WebUtility.UrlEncode("System"), WebUtility.UrlEncode("YOUR_PASSWORD"), WebUtility.UrlEncode("YOUR_CLIENT_ID"), WebUtility.UrlEncode("YOUR_CLIENT_SECRET"), true,
+						WebUtility.UrlEncode("System"), WebUtility.UrlEncode(ConfigurationManager.AppSettings["Password"]), WebUtility.UrlEncode(ConfigurationManager.AppSettings["ClientId"]), WebUtility.UrlEncode(ConfigurationManager.AppSettings["ClientSecret"]), true,
 						WebUtility.UrlEncode(version), WebUtility.UrlEncode(assembly.GetName().Name))
 						, Encoding.UTF8, "application/x-www-form-urlencoded"));
 
@@ -244,6 +244,8 @@ namespace MonitoringService
 		public Thread RefreshThread;
 		public Thread ProcessThread;
 		private bool RefreshTokenInProgress = false;
+		// Set by OnStop: the queue loop runs on pool threads after its first await, and ends here.
+		private volatile bool Stopping = false;
 		protected override void OnStart(string[] args)
 		{
 			try
@@ -280,7 +282,7 @@ namespace MonitoringService
 				// get NextArchiveTime as archiveOn
 				NextArchiveTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Convert.ToInt32(archiveTime[0]), Convert.ToInt32(archiveTime[1]), Convert.ToInt32(archiveTime[2]));
 
-				ArchiveThread = new Thread(() => Archive());
+				ArchiveThread = new Thread(() => Archive()) { IsBackground = true };
 				ArchiveThread.Start();
 			}
 			catch (Exception ex)
@@ -306,7 +308,7 @@ namespace MonitoringService
 						changeDispatcherStarted.Set();
 
 						// Run the dispatcher until it is shut down
-						System.Windows.Threading.Dispatcher.Run();
+						System.Windows.Threading.Dispatcher.PushFrame(new DispatcherFrame());
 					};
 					var changeThread = new Thread(() => changeThreadHandler()) { IsBackground = true };
 					changeThread.Start();
@@ -321,8 +323,8 @@ namespace MonitoringService
 					monitoringServiceModel.Watcher.EnableRaisingEvents = true;
 					// BeginInvoke returns at once, so the watcher thread is not held while the
 					// path is queued.
-					monitoringServiceModel.Watcher.Created += (sender, e) => monitoringServiceModel.ChangeDispatcher.BeginInvoke(new System.Action(() => OnCreated(sender, e)));
-					monitoringServiceModel.Watcher.Renamed += (sender, e) => monitoringServiceModel.ChangeDispatcher.BeginInvoke(new System.Action(() => OnRenamed(sender, e)));
+					monitoringServiceModel.Watcher.Created += (sender, e) => monitoringServiceModel.ChangeDispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() => OnCreated(sender, e)));
+					monitoringServiceModel.Watcher.Renamed += (sender, e) => monitoringServiceModel.ChangeDispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() => OnRenamed(sender, e)));
 				}
 			}
 			Log.Info("Finished Collecting Files ");
@@ -331,9 +333,9 @@ namespace MonitoringService
 			// in between can be picked up by either the scan or a watcher.
 			var initializeMonitoringServices = new Thread(() => InitializeMonitoringServices()) { IsBackground = true };
 			initializeMonitoringServices.Start();
-			RefreshThread = new Thread(() => RefreshToken());
+			RefreshThread = new Thread(() => RefreshToken()) { IsBackground = true };
 			RefreshThread.Start();
-			ProcessThread = new Thread(() => ProcessQueue());
+			ProcessThread = new Thread(() => ProcessQueue()) { IsBackground = true };
 			ProcessThread.Start();
 			Log.Info("Process Started");
 		}
@@ -412,8 +414,8 @@ namespace MonitoringService
 				for (int i = 0; i < MonitoringServiceModels.Count; i++)
 				{
 					// The loop variable i is captured by reference in these handlers.
-					MonitoringServiceModels[i].Watcher.Created += (sender, e) => MonitoringServiceModels[i].ChangeDispatcher.BeginInvoke(new Action(() => OnCreated(sender, e)));
-					MonitoringServiceModels[i].Watcher.Renamed += (sender, e) => MonitoringServiceModels[i].ChangeDispatcher.BeginInvoke(new Action(() => OnRenamed(sender, e)));
+					MonitoringServiceModels[i].Watcher.Created += (sender, e) => MonitoringServiceModels[i].ChangeDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => OnCreated(sender, e)));
+					MonitoringServiceModels[i].Watcher.Renamed += (sender, e) => MonitoringServiceModels[i].ChangeDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => OnRenamed(sender, e)));
 					MonitoringServiceModels[i].Watcher.Dispose();
 					MonitoringServiceModels[i].Watcher = null;
 					MonitoringServiceModels[i].ChangeDispatcher.InvokeShutdown();
@@ -444,7 +446,7 @@ namespace MonitoringService
 		{
 			int count = 0;
 			string lastGuid = "";
-			while (true)
+			while (!Stopping)
 			{
 				// Queue work waits while the token refresh holds its lock, so chunks are not
 				// posted with the old token.
@@ -792,12 +794,13 @@ namespace MonitoringService
 		}
 		protected override void OnStop()
 		{
+			Stopping = true;
 			foreach (var monitoringServiceModel in MonitoringServiceModels)
 			{
 				// Each watcher is disposed before its dispatcher is shut down, so no new events
 				// are queued to a dispatcher that is stopping.
 				monitoringServiceModel.Watcher.Dispose();
-				monitoringServiceModel.ChangeDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
+				monitoringServiceModel.ChangeDispatcher.InvokeShutdown();
 			}
 		}
 
