@@ -16,5 +16,8 @@ namespace Nordetra.Models
         Archived = 2,
 
         Deleted = 4,
+
+        // The server gives no object this state; the folder picker refuses it with Deleted.
+        CheckIn = 8,
     }
 }

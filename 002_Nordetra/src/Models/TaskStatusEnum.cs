@@ -7,5 +7,7 @@ namespace Nordetra.Models
         /// </summary>
         Open =1,
         Completed,
-        Aborted}
+        Aborted,
+        // A task not yet saved is open.
+        Assigned = Open}
 }

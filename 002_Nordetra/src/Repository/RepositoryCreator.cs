@@ -119,18 +119,18 @@ namespace Nordetra.Repository {
                     // Create Site
                     ComFolderCategory cat = RepositoryLocal.GetComFolderCategory_ByName(companyId, "Site");
                     entity.ComFolderCategoryId = cat.Id;
-                    entity.FolderKind = (int)NordetraFolderType.Site;
+                    entity.FolderKind = (int)FolderKindsEnum.Site;
                     entity.ComIconId = 13;
                 } else if (parentDepth == 1) {
                     // Create Cabinet
                     ComFolderCategory cat = RepositoryLocal.GetComFolderCategory_ByName(companyId, "Cabinet");
                     entity.ComFolderCategoryId = cat.Id;
-                    entity.FolderKind = (int)NordetraFolderType.Cabinet;
+                    entity.FolderKind = (int)FolderKindsEnum.Cabinet;
                     entity.ComIconId = 14;
                 } else {
                     ComFolderCategory cat = RepositoryLocal.GetComFolderCategory_ByName(companyId,"Unclassified");
                     entity.ComFolderCategoryId = cat.Id;
-                    entity.FolderKind = (int)NordetraFolderType.UnclassifiedFolder;
+                    entity.FolderKind = (int)FolderKindsEnum.Folder;
                     entity.ComIconId = 1;
                 }
             }

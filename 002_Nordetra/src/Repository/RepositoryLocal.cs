@@ -476,7 +476,7 @@ namespace Nordetra.Repository
             // Built-in attributes apply to documents when their kind is Document or unset; a null
             // kind counts as applying to both documents and folders.
             var query = new EntityQuery<ComAttribute>().Where(p => 
-                ((p.ApplicableObjectKind == (int)TypeApplicableObject.Document) || (p.ApplicableObjectKind == null)) &&
+                ((p.ApplicableObjectKind == (int)FileSystemObjectsEnum.Document) || (p.ApplicableObjectKind == null)) &&
                 p.ComExternalApplicationCd == null && 
                 p.IsBuiltIn == true);
             IEnumerable<ComAttribute> searchResults = em.ExecuteQueryLocally<ComAttribute>(query);
@@ -491,7 +491,7 @@ namespace Nordetra.Repository
             // Same rule as for documents, but with the Folder kind; attributes with a null kind
             // are returned by both methods.
             var query = new EntityQuery<ComAttribute>().Where(p =>
-                ((p.ApplicableObjectKind == (int)TypeApplicableObject.Folder) || (p.ApplicableObjectKind == null)) &&
+                ((p.ApplicableObjectKind == (int)FileSystemObjectsEnum.Folder) || (p.ApplicableObjectKind == null)) &&
                 p.ComExternalApplicationCd == null &&
                 p.IsBuiltIn == true
                 );

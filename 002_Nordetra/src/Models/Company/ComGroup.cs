@@ -67,6 +67,9 @@ namespace Nordetra.Models.Company
             get { return GetValue<NavigationSet<ComGroupFolderRole>>(); }
         }
 
+        /// <summary>Client-side only: ticked when the group is assigned to the user being edited.</summary>
+        public Boolean IsGroupAssignedState { get; set; }
+
 
     }
 }

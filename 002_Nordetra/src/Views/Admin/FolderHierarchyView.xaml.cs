@@ -523,7 +523,7 @@ namespace Nordetra.Views.Admin
                 parentNode = parentNode.ParentNode;
                 MyFileSystemItem parentItem = parentNode.Content as MyFileSystemItem;
                 if (parentItem == null) return null;
-                if (parentItem.ObjectState == (int)ObjectStateEnum.Live)
+                if (parentItem.ObjectState == (int)ObjectStatesEnum.Live)
                 {
                     return parentNode;
                 }

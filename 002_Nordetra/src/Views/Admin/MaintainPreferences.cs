@@ -170,7 +170,7 @@ namespace Nordetra.Views.Admin
                     _preferences.LicensesAvailable = Convert.ToString(availableLicenses);
 
                     // Only assistant and system administrators keep a licence key in the model.
-                    if (LoggedInUser.UserKind != UserKindsEnum.AssistantAdminstrator && LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator)
+                    if (LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator && LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator)
                     {
                         _preferences.LicenseKey = null;
                     }
@@ -193,7 +193,7 @@ namespace Nordetra.Views.Admin
                         _preferences.NotificationForTaskReminder = (qComUserSetting.VariableValue == "1" ? true : false);
                     }
 
-                    MstSystemSetting qMstSystemSettingShowPasswordPolicy = RepositoryLocal.GetMstSystemSetting_ById((long)SystemSettingsIdEnum.ShowPasswordPolicy);
+                    MstSystemSetting qMstSystemSettingShowPasswordPolicy = RepositoryLocal.GetMstSystemSetting_ById((long)MstSystemSettingsEnum.ShowPasswordPolicy);
                     if (qMstSystemSettingShowPasswordPolicy != null)
                     {
                         // A missing setting leaves the default of 0. A non-numeric value makes
@@ -201,19 +201,19 @@ namespace Nordetra.Views.Admin
                         _preferences.ShowPasswordPolicy = Convert.ToInt32(qMstSystemSettingShowPasswordPolicy.VariableValue);
                     }
 
-                    MstSystemSetting qMstSystemSettingpasswordLifeInDays = RepositoryLocal.GetMstSystemSetting_ById((long)SystemSettingsIdEnum.PasswordLifeInDays);
+                    MstSystemSetting qMstSystemSettingpasswordLifeInDays = RepositoryLocal.GetMstSystemSetting_ById((long)MstSystemSettingsEnum.PasswordLifeInDays);
                     if (qMstSystemSettingpasswordLifeInDays != null)
                     {
                         _preferences.PasswordLifeInDays = Convert.ToInt32(qMstSystemSettingpasswordLifeInDays.VariableValue);
                     }
 
-                    MstSystemSetting qMstSystemSettingpasswordLength = RepositoryLocal.GetMstSystemSetting_ById((long)SystemSettingsIdEnum.PasswordLength);
+                    MstSystemSetting qMstSystemSettingpasswordLength = RepositoryLocal.GetMstSystemSetting_ById((long)MstSystemSettingsEnum.PasswordLength);
                     if (qMstSystemSettingpasswordLength != null)
                     {
                         _preferences.PasswordLength = Convert.ToInt32(qMstSystemSettingpasswordLength.VariableValue);
                     }
 
-                    MstSystemSetting qMstSystemSettingPolicyShowAuditLogToUsers = RepositoryLocal.GetMstSystemSetting_ById((long)SystemSettingsIdEnum.ShowAuditLogToUsers);
+                    MstSystemSetting qMstSystemSettingPolicyShowAuditLogToUsers = RepositoryLocal.GetMstSystemSetting_ById((long)MstSystemSettingsEnum.ShowAuditLogToUsers);
                     if (qMstSystemSettingPolicyShowAuditLogToUsers != null)
                     {
                         // Both "1" and "true" in any letter case count as enabled.

@@ -186,7 +186,7 @@ namespace Nordetra.Views.Admin
                         return;
                     }
                     //Style vals global to org
-                    var auditlog = RepositoryLocal.GetMstSystemSetting_ById( (int)ModelsEnum.MstSystemSettingsEnum.ShowAuditLogToUsers);
+                    var auditlog = RepositoryLocal.GetMstSystemSetting_ById( (int)MstSystemSettingsEnum.ShowAuditLogToUsers);
                     auditlog.VariableValue = _vm._preferences.ShowAuditLogToUsers.ToString();
 
                     // This uses the same ShowPasswordPolicy test as Init, so the password settings
@@ -209,7 +209,7 @@ namespace Nordetra.Views.Admin
                         //Update the license key
                         if (_vm._preferences.LicenseKey != null && _vm._preferences.LicenseKey != "")
                         {
-                            var licenseKey = RepositoryLocal.GetMstSystemSetting_ById(((int)ModelsEnum.MstSystemSettingsEnum.LicenseKey));
+                            var licenseKey = RepositoryLocal.GetMstSystemSetting_ById(((int)MstSystemSettingsEnum.LicenseKey));
                             licenseKey.VariableValue = _vm._preferences.LicenseKey;
                             // The license key is saved separately from the other settings. If the
                             // save returns no entities, the key is treated as invalid and the
@@ -241,7 +241,7 @@ namespace Nordetra.Views.Admin
 
                 if (_vm.CompanyId != null)
                 {   
-                    var df = RepositoryLocal.GetComSystemSetting_ById( (long) _vm.CompanyId, (int) ModelsEnum.ComSystemSettingsEnum.DateFormat);
+                    var df = RepositoryLocal.GetComSystemSetting_ById( (long) _vm.CompanyId, (int) ComSystemSettingsEnum.DateFormat);
                     df.VariableValue = _vm._preferences.DateFormat;
 
                     var qMstUserLoggedIn = RepositoryLocal.GetComUser_ByUserName((long) _vm.CompanyId, AuthenticationToken.Username);

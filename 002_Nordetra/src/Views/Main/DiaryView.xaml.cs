@@ -370,7 +370,7 @@ namespace Nordetra.Views.Main
                         }
                         var objectkind = (e.GetListSourceFieldValue("ObjectKind").ToString());
                         // Note/Reminder of notes or reminders at MyDesk module
-                        if (objectkind == ((int)ObjectEnum.Folder).ToString() && e.GetListSourceFieldValue("ObjectId").ToString() == "1")
+                        if (objectkind == ((int)FileSystemObjectsEnum.Folder).ToString() && e.GetListSourceFieldValue("ObjectId").ToString() == "1")
                         {
                             e.Value = null;
                             return;
@@ -446,8 +446,8 @@ namespace Nordetra.Views.Main
                             {
                                 // ObjectId is passed as a document id or a folder id depending on
                                 // ObjectKind. Any other kind passes both as null.
-                                long? comDocumentId = notesDetail.ObjectKind == (int)ObjectEnum.Document ? notesDetail.ObjectId : (long?)null;
-                                long? comFolderId = notesDetail.ObjectKind == (int)ObjectEnum.Folder ? notesDetail.ObjectId : (long?)null;
+                                long? comDocumentId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Document ? notesDetail.ObjectId : (long?)null;
+                                long? comFolderId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Folder ? notesDetail.ObjectId : (long?)null;
                                 NoteContentView frm = new NoteContentView(_vm.CompanyId, notesDetail.ComNoteId, comDocumentId, comFolderId, null, false);
                                 frm.Owner = null;
                                 if (frm.ShowDialog() == true)
@@ -458,8 +458,8 @@ namespace Nordetra.Views.Main
                             }
                             else if (notesDetail.NoticeType == (int)NoticeTypeEnum.Reminder)
                             {
-                                long? comDocumentId = notesDetail.ObjectKind == (int)ObjectEnum.Document ? notesDetail.ObjectId : (long?)null;
-                                long? comFolderId = notesDetail.ObjectKind == (int)ObjectEnum.Folder ? notesDetail.ObjectId : (long?)null;
+                                long? comDocumentId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Document ? notesDetail.ObjectId : (long?)null;
+                                long? comFolderId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Folder ? notesDetail.ObjectId : (long?)null;
                                 MaintainReminderView frm = new MaintainReminderView(_vm.CompanyId, notesDetail.ComReminderId, comDocumentId, comFolderId, null, false);
                                 frm.Owner = null;
                                 if (frm.ShowDialog() == true)
@@ -470,8 +470,8 @@ namespace Nordetra.Views.Main
                             }
                             else if (notesDetail.NoticeType == (int)NoticeTypeEnum.Notification)
                             {
-                                long? comDocumentId = notesDetail.ObjectKind == (int)ObjectEnum.Document ? notesDetail.ObjectId : (long?)null;
-                                long? comFolderId = notesDetail.ObjectKind == (int)ObjectEnum.Folder ? notesDetail.ObjectId : (long?)null;
+                                long? comDocumentId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Document ? notesDetail.ObjectId : (long?)null;
+                                long? comFolderId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Folder ? notesDetail.ObjectId : (long?)null;
                                 // Unlike the note and reminder dialogs, the notification dialog
                                 // gets true as its last argument.
                                 MaintainNotificationView frm = new MaintainNotificationView(_vm.CompanyId, notesDetail.ComNotificationId, comDocumentId, comFolderId, null, true);
@@ -484,8 +484,8 @@ namespace Nordetra.Views.Main
                             }
                             else if (notesDetail.NoticeType == (int)NoticeTypeEnum.Task)
                             {
-                                long? comDocumentId = notesDetail.ObjectKind == (int)ObjectEnum.Document ? notesDetail.ObjectId : (long?)null;
-                                long? comFolderId = notesDetail.ObjectKind == (int)ObjectEnum.Folder ? notesDetail.ObjectId : (long?)null;
+                                long? comDocumentId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Document ? notesDetail.ObjectId : (long?)null;
+                                long? comFolderId = notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Folder ? notesDetail.ObjectId : (long?)null;
                                 // A task opens only when it is linked to a document; folder-linked
                                 // tasks do nothing.
                                 if (comDocumentId != null)
@@ -602,7 +602,7 @@ namespace Nordetra.Views.Main
 
                 var pseudoComNotice = ((ReadonlyThreadSafeProxyForObjectFromAnotherThread)row).OriginalRow;
                 PseudoComNotice notesDetail = (PseudoComNotice)pseudoComNotice;
-                if (notesDetail.ObjectKind == (int)ObjectEnum.Folder)
+                if (notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Folder)
                 {
                     await mwin.SetDocumentInformationView(_vm.CompanyId, null);
                     return;
@@ -820,7 +820,7 @@ namespace Nordetra.Views.Main
                 return;
 
             var mainWindow = Window.GetWindow(this) as MainWindow;
-            if (notesDetail.ObjectKind == (int)ObjectEnum.Document)
+            if (notesDetail.ObjectKind == (int)FileSystemObjectsEnum.Document)
             {
                 long comDocumentId = notesDetail.ObjectId;
                 var comDocument = await RepositoryServer.GetComDocument_ById(_vm.CompanyId, comDocumentId);

@@ -692,7 +692,7 @@ namespace Nordetra.Views.Main
                         e.Customizations.Add(barButton);
                         barButton.Glyph = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("DocumentProperties_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                         barButton.ItemClick += DocumentProperties_OnClick;
-                        if (_loggedInUser.UserKind == UserKindsEnum.SuperAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
+                        if (_loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
                         {
                             barButton = new BarButtonItem { Content = "View Audit Log" };
                             e.Customizations.Add(barButton);
@@ -735,7 +735,7 @@ namespace Nordetra.Views.Main
                     e.Customizations.Add(barButton);
                     barButton.Glyph = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("DocumentProperties_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                     barButton.ItemClick += DocumentProperties_OnClick;
-                    if (_loggedInUser.UserKind == UserKindsEnum.SuperAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
+                    if (_loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
                     {
                         barButton = new BarButtonItem();
 
@@ -841,7 +841,7 @@ namespace Nordetra.Views.Main
                                 {
                                     // Check-in is offered to the lock holder and to super, system
                                     // or company administrators.
-                                    if (pv.LockedBy == _vm.LoggedInUser.UserName || _vm.LoggedInUser.UserKind == UserKindsEnum.SuperAdministrator || _vm.LoggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _vm.LoggedInUser.UserKind == UserKindsEnum.CompanyAdministrator)
+                                    if (pv.LockedBy == _vm.LoggedInUser.UserName || _vm.LoggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _vm.LoggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _vm.LoggedInUser.UserKind == UserKindsEnum.CompanyAdministrator)
                                     {
                                         barButton = new BarButtonItem { Content = "CheckIn" };
                                         e.Customizations.Add(barButton);
@@ -912,7 +912,7 @@ namespace Nordetra.Views.Main
                     barButton.Glyph = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("DocumentProperties_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                     barButton.ItemClick += DocumentProperties_OnClick;
 
-                    if (_loggedInUser.UserKind == UserKindsEnum.SuperAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
+                    if (_loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || _loggedInUser.UserKind == UserKindsEnum.SystemAdministrator || string.Equals(mstSystemSetting.VariableValue, "true", StringComparison.OrdinalIgnoreCase))
                     {
                         barButton = new BarButtonItem { Content = "View Audit Log" };
                         e.Customizations.Add(barButton);
@@ -1040,7 +1040,7 @@ namespace Nordetra.Views.Main
                     // Users who are not administrators may release only locks they hold
                     // themselves. Hitting someone else's lock stops the loop for all remaining
                     // rows.
-                    if (_vm.LoggedInUser.UserKind != UserKindsEnum.SuperAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)
+                    if (_vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)
                     {
                         if (comDocument.LockedBy != _vm.LoggedInUser.UserName)
                         {
@@ -1129,7 +1129,7 @@ namespace Nordetra.Views.Main
 
                     // Check-in is allowed for the lock holder and for super, system or company
                     // administrators. Anyone else stops the loop.
-                    if (comDocument.LockedBy != _vm.LoggedInUser.UserName && _vm.LoggedInUser.UserKind != UserKindsEnum.SuperAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)
+                    if (comDocument.LockedBy != _vm.LoggedInUser.UserName && _vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.SystemAdministrator && _vm.LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)
                     {
                         break;
                     }

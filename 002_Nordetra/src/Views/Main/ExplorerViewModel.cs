@@ -246,7 +246,7 @@ namespace Nordetra.Views.Main
                 // folder.
                 ComFolderId = folderId;
 
-                if (folderId == (long)ComStaticFoldersEnum.Recent)
+                if (folderId == (long)ComStaticFoldersEnum.RecentDocuments)
                 {
                     var tmp = await RepositoryServer.GetComRecentDocuments(CompanyId);
                     // The result is materialised before the lock, so the lock only covers adding
@@ -259,7 +259,7 @@ namespace Nordetra.Views.Main
                     }
 
                 }
-                else if (folderId == (long)ComStaticFoldersEnum.Locked)
+                else if (folderId == (long)ComStaticFoldersEnum.LockedDocuments)
                 {
 
                     var tmp = await RepositoryServer.GetComLockedDocuments(CompanyId);

@@ -176,13 +176,13 @@ namespace Nordetra.Views.Main
                     // check task state
                     ComAttribute comAttribute = RepositoryLocal.GetComAttribute_ByName(_vm.CompanyId, "TASK STATUS");
                     var comDocument = await RepositoryServer.GetComDocument_ById(_vm.CompanyId, _vm.ComDocument.Id);
-                    if (comDocument.ObjectState == (int)ComDocumentObjectStatesEnum.Archived)
+                    if (comDocument.ObjectState == (int)ObjectStatesEnum.Archived)
                     {
                         MessageBox.Show("No operation allowed on archived task.", "", MessageBoxButton.OK, MessageBoxImage.Information);
                         return;
                     }
 
-                    if (comDocument.ObjectState == (int)ComDocumentObjectStatesEnum.Deleted)
+                    if (comDocument.ObjectState == (int)ObjectStatesEnum.Deleted)
                     {
                         MessageBox.Show("No operation allowed on deleted task.", "", MessageBoxButton.OK, MessageBoxImage.Information);
                         return;

@@ -438,7 +438,7 @@ namespace Nordetra.Views.TaskDialogs
 							return;
 						}
 						// The MyFavorites pseudo-folder has no icon of its own.
-						if (e.GetListSourceFieldValue("ObjectKind").ToString() == ((int)ComObjectKindEnum.Folder).ToString() && e.GetListSourceFieldValue("ObjectId").ToString() == ((long)FolderSettingEnum.MyFavorites).ToString())
+						if (e.GetListSourceFieldValue("ObjectKind").ToString() == ((int)FileSystemObjectsEnum.Folder).ToString() && e.GetListSourceFieldValue("ObjectId").ToString() == ((long)FolderSettingEnum.MyFavorites).ToString())
 						{
 							return;
 						}
@@ -774,24 +774,24 @@ namespace Nordetra.Views.TaskDialogs
 			if (data.NoticeType == (int)NoticeTypeEnum.Note)
 			{
 				// ObjectKind decides which of the two ids is set; the other is passed as null.
-				var docid = data.ObjectKind == (int)ComObjectKindEnum.Document ? data.ObjectId : (long?)null;
-				var folderid = data.ObjectKind == (int)ComObjectKindEnum.Folder ? data.ObjectId : (long?)null;
+				var docid = data.ObjectKind == (int)FileSystemObjectsEnum.Document ? data.ObjectId : (long?)null;
+				var folderid = data.ObjectKind == (int)FileSystemObjectsEnum.Folder ? data.ObjectId : (long?)null;
 				NoteContentView frm = new NoteContentView(_vm.CompanyId, data.ComNoteId, docid, folderid, null, false);
 				frm.Owner = null;
 				frm.Show();
 			}
 			else if (data.NoticeType == (int)NoticeTypeEnum.Reminder)
 			{
-				var docid = data.ObjectKind == (int)ComObjectKindEnum.Document ? data.ObjectId : (long?)null;
-				var folderid = data.ObjectKind == (int)ComObjectKindEnum.Folder ? data.ObjectId : (long?)null;
+				var docid = data.ObjectKind == (int)FileSystemObjectsEnum.Document ? data.ObjectId : (long?)null;
+				var folderid = data.ObjectKind == (int)FileSystemObjectsEnum.Folder ? data.ObjectId : (long?)null;
 				MaintainReminderView frm = new MaintainReminderView(_vm.CompanyId, data.ComReminderId, docid, folderid, null, false);
 				frm.Owner = null;
 				frm.Show();
 			}
 			else if (data.NoticeType == (int)NoticeTypeEnum.Notification)
 			{
-				var docid = data.ObjectKind == (int)ComObjectKindEnum.Document ? data.ObjectId : (long?)null;
-				var folderid = data.ObjectKind == (int)ComObjectKindEnum.Folder ? data.ObjectId : (long?)null;
+				var docid = data.ObjectKind == (int)FileSystemObjectsEnum.Document ? data.ObjectId : (long?)null;
+				var folderid = data.ObjectKind == (int)FileSystemObjectsEnum.Folder ? data.ObjectId : (long?)null;
 				MaintainNotificationView frm = new MaintainNotificationView(_vm.CompanyId, data.ComNotificationId, docid, folderid, null, true);
 				var r = frm.ShowDialog();
 				if (r == true) //notification saved
@@ -803,8 +803,8 @@ namespace Nordetra.Views.TaskDialogs
 			}
 			else if (data.NoticeType == (int)NoticeTypeEnum.Task)
 			{
-				var docid = data.ObjectKind == (int)ComObjectKindEnum.Document ? data.ObjectId : (long?)null;
-				var folderid = data.ObjectKind == (int)ComObjectKindEnum.Folder ? data.ObjectId : (long?)null;
+				var docid = data.ObjectKind == (int)FileSystemObjectsEnum.Document ? data.ObjectId : (long?)null;
+				var folderid = data.ObjectKind == (int)FileSystemObjectsEnum.Folder ? data.ObjectId : (long?)null;
 				// docid is only non-null for document rows, so this branch expects the task row to
 				// belong to a document.
 				VeltevikTaskWindow frm = new VeltevikTaskWindow(_vm.CompanyId, docid.Value);
@@ -832,7 +832,7 @@ namespace Nordetra.Views.TaskDialogs
 					var c = await RepositoryComFolder.FetchFolder(_vm.CompanyId, dlg.SelectedFolderId.Value, "", "");
 
 					_vm.ComFolderId = c.Id;
-					_vm.ObjectKind = (int)ComObjectKindEnum.Folder;
+					_vm.ObjectKind = (int)FileSystemObjectsEnum.Folder;
 					_vm.ComDocumentId = null;
 					// The MyFavorites folder shows no location path.
 					if (c.Id != (long)FolderSettingEnum.MyFavorites)

@@ -512,7 +512,7 @@ namespace Nordetra.Views.TaskDialogs
                 var logginUserParticipate = comTaskparticipants.FirstOrDefault(q => q.ComUserSid == this.LoggedInUser.Sid);
                 // This is true when the logged-in user is an owning participant, when their kind
                 // is Normal or CompanyAdministrator, or when their kind is BuiltIn.
-                if (!((logginUserParticipate == null || !logginUserParticipate.IsOwner) && (LoggedInUser.UserKind != UserKindsEnum.Normal && LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)) || LoggedInUser.UserKind == UserKindsEnum.BuiltIn)
+                if (!((logginUserParticipate == null || !logginUserParticipate.IsOwner) && (LoggedInUser.UserKind != UserKindsEnum.User && LoggedInUser.UserKind != UserKindsEnum.CompanyAdministrator)) || LoggedInUser.UserKind == UserKindsEnum.BuiltIn)
                 {
                     this.OwnerOfTask = "True";
                 }

@@ -1,0 +1,49 @@
+using System;
+using Breeze.Sharp;
+using System.ComponentModel.DataAnnotations;
+
+namespace Nordetra.Models.Company
+{
+    /// <summary>
+    /// Client entity of the company service's ComUserSetting (same members as the server's).
+    /// </summary>
+    public class ComUserSetting : BaseEntity
+    {
+        [Required]
+        public Int64 Id
+        {
+            get { return GetValue<Int64>(); }
+            set { SetValue(value); }
+        }
+
+        public String ComUserSid
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public ComUser ComUser
+        {
+            get { return GetValue<ComUser>(); }
+            set { SetValue(value); }
+        }
+
+        public String BackgroundImageData
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public String BackgroundImagePath
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public Byte[] AutoTimeStamp
+        {
+            get { return GetValue<Byte[]>(); }
+            set { SetValue(value); }
+        }
+    }
+}

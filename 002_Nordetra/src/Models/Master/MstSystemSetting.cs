@@ -1,0 +1,44 @@
+using System;
+using Breeze.Sharp;
+using System.ComponentModel.DataAnnotations;
+using Nordetra.Models;
+
+namespace Nordetra.Models.Master
+{
+    /// <summary>
+    /// A system-wide setting (ids in MstSystemSettingsEnum).
+    /// </summary>
+    public class MstSystemSetting : BaseEntity
+    {
+        [Required]
+        public Int64 Id
+        {
+            get { return GetValue<Int64>(); }
+            set { SetValue(value); }
+        }
+
+        public String Name
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public String VariableValue
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public Byte[] AutoTimeStamp
+        {
+            get { return GetValue<Byte[]>(); }
+            set { SetValue(value); }
+        }
+
+        public Int32 ToBeDeleted
+        {
+            get { return GetValue<Int32>(); }
+            set { SetValue(value); }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Nordetra.Models
+{
+    /// <summary>
+    /// Status of a task participant.
+    /// </summary>
+    public enum TaskParticipantStatus
+    {
+        New = 1
+    }
+}
