@@ -804,7 +804,9 @@ namespace AppModel
     {
         GenerateNewVersionNumber = 1,
         OverwriteExistingDocument = 2,
-        Task = 3
+        Task = 3,
+        MoveDescendants = 4,
+        ModifyDocumentContentAlert = 5
     }
 
     public enum Actions
@@ -855,6 +857,8 @@ namespace AppModel
         String = 0,
         DateTime  = 1,                
         Boolean = 2,
-        Integer = 3
+        Integer = 3,
+        Double = 4,
+        Decimal = 5
     }
 }

@@ -43,6 +43,12 @@ namespace AppModel.Company
         [NotMapped]
         public int ToBeDeleted { get; set; }
 
+        /// <summary>
+        /// Sent with a task's save: how many days before the due date its reminders fall.
+        /// </summary>
+        [NotMapped]
+        public int RemindeMeBeforeDays { get; set; }
+
         // Added by the company seed (ALTER TABLE), not by a migration.
         [StringLength(255)]
         public string UploadedBy { get; set; }
@@ -814,5 +820,14 @@ namespace AppModel.Company
         [InverseProperty("ParentFolder")]
         public virtual ICollection<ComTemplateFolder> SubFolders { get; set; }
         public virtual ICollection<ComFolder> ComFolders { get; set; }
+    }
+
+    /// <summary>
+    /// A folder id row, the shape of the folder id unions.
+    /// </summary>
+    [NotMapped]
+    public class ComFolderId
+    {
+        public long Id { get; set; }
     }
 }

@@ -89,7 +89,9 @@ namespace AppModel
         TaskKindChanged = 78,
         PurgedDocument = 79,
         PurgedFolder = 80,
-        PurgedTask = 81
+        PurgedTask = 81,
+        TaskDocumentLost = 82,
+        AddRemoveHideFolder = 83
     }
 
     public enum ComExternalApplicationFeaturesEnum
@@ -179,7 +181,10 @@ namespace AppModel
         TimeFormat,
         MasterIdentifier,
         LicenseKey,
-        OptimizeFolderDocument
+        OptimizeFolderDocument,
+        Culture,
+        SecurityToken,
+        UpgradeWindowFileServiceToV2_0
     }
 
     public enum ComUserSettingsEnum
@@ -296,7 +301,22 @@ namespace AppModel
 
         Entity,
         EntityGroupHead,
-        TemplateFolder
+        TemplateFolder,
+
+        Attachment,
+        Email,
+        EntityDefinitions,
+        FilteredFolder,
+        LiveFolder,
+        PassiveFilteredFolder,
+        ProjectFolder,
+        SentItem,
+        SharedFolder,
+        SpecialProject,
+        Unclassified,
+        DocumentClassFolder,
+        DocumentFolder,
+        LinkFolder
     }
 
     public enum FolderOperationsEnum
@@ -375,7 +395,15 @@ namespace AppModel
         ShowPasswordPolicy,
         PasswordLifeInDays,
         PasswordLength,
-        ShowAuditLogToUsers
+        ShowAuditLogToUsers,
+        MasterDatbaseEncryptionKey,
+        TempFilesPath,
+        ExportFilesPath,
+        RecordsToSkipInReportProcedure,
+        RecordsTakenInReportProcedure,
+        ProductionVersionNumberRequired,
+        ProductionVersionValidationFrequency,
+        MaxLoginTriesId
     }
 
     public enum NoticeTypeEnum
@@ -399,7 +427,7 @@ namespace AppModel
 
     public enum ObjectTypesEnum
     {
-        None = 0, User = 1
+        None = 0, User = 1, Folder = 2, Document = 3
     }
 
     public enum ReminderStatusEnum
