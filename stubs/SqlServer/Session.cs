@@ -1,0 +1,991 @@
+// Stands for one SQL Server connection: login, database context, variables, transactions, and the
+// execution of T-SQL batches and RPCs on PostgreSQL with the results sent back as TDS tokens.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Numerics;
+using System.Text;
+using Npgsql;
+using NpgsqlTypes;
+using static SqlServer.Translator;
+
+namespace SqlServer
+{
+    public class SqlError : Exception
+    {
+        public int Number;
+        public SqlError(int number, string message) : base(message) { Number = number; }
+    }
+
+    public class Session
+    {
+        public static string PgConnectionString = "Host=127.0.0.1;Port=5432;Username=dms;Password=dms";
+        static readonly object createLock = new object();
+        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+
+        readonly TdsStream tds;
+        NpgsqlConnection conn;
+        NpgsqlTransaction tx;
+        long txId;
+        string db, loginDb;
+        TdsWriter w;
+        string lastSql;
+        bool inProc;
+        readonly Ctx ctx = new Ctx();
+        readonly Dictionary<string, (object val, NpgsqlDbType type)> vars = new Dictionary<string, (object, NpgsqlDbType)>();
+        /// <summary>Original spelling of every identifier seen, to give result columns SQL Server's case.</summary>
+        static readonly Dictionary<string, string> spellings = new Dictionary<string, string>();
+
+        public Session(NetworkStream s) { tds = new TdsStream(s); }
+
+        public void Run()
+        {
+            try
+            {
+                while (true)
+                {
+                    int type = tds.ReadMessage(out var p, out bool reset);
+                    if (type < 0) break;
+                    if (reset && db != loginDb) { RollbackAll(); Use(loginDb); }
+                    w = new TdsWriter();
+                    switch (type)
+                    {
+                        case 0x12: PreLogin(); tds.WriteMessage(4, w.Ms.ToArray()); continue;
+                        case 0x10: Login(p); break;
+                        case 0x01: Batch(p); break;
+                        case 0x03: Rpc(p); break;
+                        case 0x0E: TxRequest(p); break;
+                        case 0x06: w.Done(0xFD, 0x20, 0); break;
+                        default: w.Error(0, 20, "Unsupported TDS packet type " + type); w.Done(0xFD, 2, 0); break;
+                    }
+                    tds.WriteMessage(4, w.Ms.ToArray());
+                }
+            }
+            catch (IOException) { }
+            finally { conn?.Dispose(); }
+        }
+
+        void PreLogin()
+        {
+            // VERSION, ENCRYPTION (NOT_SUP), INSTOPT, THREADID, MARS (off), terminator.
+            var opts = new (int tok, byte[] data)[] { (0, new byte[] { 11, 0, 0x08, 0x34, 0, 0 }), (1, new byte[] { 2 }), (2, new byte[] { 0 }), (3, new byte[0]), (4, new byte[] { 0 }) };
+            int off = opts.Length * 5 + 1;
+            foreach (var o in opts) { w.U8(o.tok); w.U8(off >> 8); w.U8(off); w.U8(o.data.Length >> 8); w.U8(o.data.Length); off += o.data.Length; }
+            w.U8(0xFF);
+            foreach (var o in opts) w.Bytes(o.data);
+        }
+
+        void Login(byte[] p)
+        {
+            var l = TdsParser.Login7(p);
+            string name = string.IsNullOrEmpty(l["database"]) ? "master" : l["database"];
+            try { Use(name); }
+            catch (Exception e) when (e is SqlError || e is NpgsqlException)
+            {
+                Console.Error.WriteLine(e.Message);
+                w.Error(4060, 11, "Cannot open database \"" + name + "\" requested by the login. The login failed.");
+                w.Error(18456, 14, "Login failed for user '" + l["user"] + "'.");
+                w.Done(0xFD, 2, 0);
+                return;
+            }
+            loginDb = db;
+            w.EnvChange(1, name, "master");
+            w.EnvChangeBytes(7, Collation, new byte[0]);
+            w.EnvChange(2, "us_english", "");
+            int size = Math.Max(512, Math.Min(32767, int.Parse(l["packetsize"])));
+            w.EnvChange(4, size.ToString(), tds.PacketSize.ToString());
+            w.Token(0xAD, x => { x.U8(1); x.Bytes(new byte[] { 0x74, 0, 0, 4 }); x.BVarchar("Microsoft SQL Server"); x.Bytes(new byte[] { 11, 0, 0x08, 0x34 }); });
+            w.Done(0xFD, 0, 0);
+            tds.PacketSize = size;
+        }
+
+        // ---- databases ----
+
+        NpgsqlConnection Open(string database)
+        {
+            var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = database, SearchPath = "dbo,public" }.ConnectionString);
+            c.Open();
+            return c;
+        }
+
+        /// <summary>Switches the session to a database; master is made on first use.</summary>
+        void Use(string name)
+        {
+            string pg = name.ToLowerInvariant();
+            if (pg == db) return;
+            if (!DatabaseExists(pg))
+            {
+                if (pg != "master") throw new SqlError(911, "Database '" + name + "' does not exist. Make sure that the name is entered correctly.");
+                CreateDatabase(pg);
+            }
+            RollbackAll();
+            var c = Open(pg);
+            conn?.Dispose();
+            conn = c;
+            db = pg;
+        }
+
+        static bool DatabaseExists(string pg)
+        {
+            using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = "postgres" }.ConnectionString))
+            {
+                c.Open();
+                using (var cmd = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @n", c))
+                {
+                    cmd.Parameters.AddWithValue("n", pg);
+                    return cmd.ExecuteScalar() != null;
+                }
+            }
+        }
+
+        static void CreateDatabase(string pg)
+        {
+            lock (createLock)
+            {
+                if (DatabaseExists(pg)) throw new SqlError(1801, "Database '" + pg + "' already exists. Choose a different database name.");
+                using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = "postgres" }.ConnectionString))
+                {
+                    c.Open();
+                    new NpgsqlCommand("CREATE DATABASE " + Quote(pg), c).ExecuteNonQuery();
+                }
+                string setup;
+                using (var r = new StreamReader(typeof(Session).Assembly.GetManifestResourceStream("Setup.sql")))
+                    setup = r.ReadToEnd();
+                try
+                {
+                    using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = pg, Pooling = false }.ConnectionString))
+                    {
+                        c.Open();
+                        new NpgsqlCommand(setup, c).ExecuteNonQuery();
+                    }
+                }
+                catch (Exception)
+                {
+                    using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = "postgres" }.ConnectionString))
+                    {
+                        c.Open();
+                        new NpgsqlCommand("DROP DATABASE " + Quote(pg) + " WITH (FORCE)", c).ExecuteNonQuery();
+                    }
+                    throw;
+                }
+            }
+        }
+
+        void DropDatabase(string name)
+        {
+            string pg = name.ToLowerInvariant();
+            if (pg == db) throw new SqlError(3702, "Cannot drop database \"" + name + "\" because it is currently in use.");
+            NpgsqlConnection.ClearAllPools();
+            using (var c = Open("postgres"))
+                new NpgsqlCommand("DROP DATABASE " + Quote(pg) + " WITH (FORCE)", c).ExecuteNonQuery();
+        }
+
+        // ---- transactions ----
+
+        void RollbackAll()
+        {
+            if (tx != null) { try { tx.Rollback(); } catch (Exception) { } tx = null; }
+        }
+
+        void TxRequest(byte[] p)
+        {
+            var r = new TdsParser(p);
+            r.AllHeaders();
+            int kind = r.U16();
+            var id = BitConverter.GetBytes(txId);
+            if (kind == 5)
+            {
+                if (tx == null) tx = conn.BeginTransaction();
+                txId = DateTime.UtcNow.Ticks;
+                w.EnvChangeBytes(8, BitConverter.GetBytes(txId), new byte[0]);
+            }
+            else if (kind == 7 || kind == 8)
+            {
+                try
+                {
+                    if (tx != null) { if (kind == 7) tx.Commit(); else tx.Rollback(); }
+                }
+                catch (PostgresException e) { tx = null; Error(e); w.Done(0xFD, 2, 0); return; }
+                tx = null;
+                w.EnvChangeBytes(kind == 7 ? 10 : 9, new byte[0], id);
+            }
+            else if (kind == 9) { }
+            else { w.Error(8509, 16, "Distributed transactions are not supported."); w.Done(0xFD, 2, 0); return; }
+            w.Done(0xFD, 0, 0);
+        }
+
+        // ---- batches and RPCs ----
+
+        void Batch(byte[] p)
+        {
+            var r = new TdsParser(p);
+            r.AllHeaders();
+            string sql = r.Ucs2((p.Length - r.Pos) / 2);
+            vars.Clear();
+            inProc = false;
+            RunText(sql);
+            w.Done(0xFD, 0, 0);
+        }
+
+        void Rpc(byte[] p)
+        {
+            var r = new TdsParser(p);
+            r.AllHeaders();
+            var pars = new List<TdsValue>();
+            string proc = r.Rpc(pars);
+            vars.Clear();
+            inProc = true;
+            string sql;
+            if (proc == "sp_executesql")
+            {
+                sql = (string)pars[0].Value;
+                foreach (var v in pars.Skip(2)) vars[v.Name.ToLowerInvariant()] = (v.Value, PgType(v));
+            }
+            else
+            {
+                foreach (var v in pars) vars[v.Name.ToLowerInvariant()] = (v.Value, PgType(v));
+                sql = "EXEC " + proc + " " + string.Join(", ", pars.Select(v => v.Name + " = " + v.Name));
+            }
+            bool ok = RunText(sql);
+            if (ok)
+            {
+                int ord = 0;
+                foreach (var v in pars)
+                {
+                    ord++;
+                    if (!v.Output || !vars.TryGetValue(v.Name.ToLowerInvariant(), out var val)) continue;
+                    var col = Column(v.Name, val.val?.GetType() ?? typeof(string), null, new[] { val.val });
+                    w.U8(0xAC); w.U16(ord - 1); w.BVarchar(v.Name); w.U8(1);
+                    WriteTypeInfo(col);
+                    WriteValue(col, val.val);
+                }
+            }
+            w.U8(0x79); w.I32(0);
+            w.Done(0xFE, ok ? 0 : 2, 0);
+        }
+
+        static NpgsqlDbType PgType(TdsValue v)
+        {
+            switch (v.Type)
+            {
+                case 0x26: return v.MaxLength == 8 ? NpgsqlDbType.Bigint : v.MaxLength == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint;
+                case 0x7F: return NpgsqlDbType.Bigint;
+                case 0x38: return NpgsqlDbType.Integer;
+                case 0x30: case 0x34: return NpgsqlDbType.Smallint;
+                case 0x68: case 0x32: return NpgsqlDbType.Boolean;
+                case 0x6D: return v.MaxLength == 4 ? NpgsqlDbType.Real : NpgsqlDbType.Double;
+                case 0x3E: return NpgsqlDbType.Double;
+                case 0x3B: return NpgsqlDbType.Real;
+                case 0x6A: case 0x6C: case 0x6E: return NpgsqlDbType.Numeric;
+                case 0x24: return NpgsqlDbType.Uuid;
+                case 0x6F: case 0x2A: return NpgsqlDbType.Timestamp;
+                case 0x2B: return NpgsqlDbType.TimestampTz;
+                case 0x28: return NpgsqlDbType.Date;
+                case 0x29: return NpgsqlDbType.Time;
+                case 0xA5: case 0xAD: case 0x22: return NpgsqlDbType.Bytea;
+            }
+            return NpgsqlDbType.Text;
+        }
+
+        static NpgsqlDbType PgType(string sqlType)
+        {
+            switch (sqlType)
+            {
+                case "bigint": return NpgsqlDbType.Bigint;
+                case "int": return NpgsqlDbType.Integer;
+                case "smallint": case "tinyint": return NpgsqlDbType.Smallint;
+                case "bit": return NpgsqlDbType.Boolean;
+                case "float": return NpgsqlDbType.Double;
+                case "real": return NpgsqlDbType.Real;
+                case "decimal": case "numeric": case "money": return NpgsqlDbType.Numeric;
+                case "uniqueidentifier": return NpgsqlDbType.Uuid;
+                case "datetime": case "datetime2": case "smalldatetime": return NpgsqlDbType.Timestamp;
+                case "datetimeoffset": return NpgsqlDbType.TimestampTz;
+                case "date": return NpgsqlDbType.Date;
+                case "varbinary": case "binary": case "image": case "rowversion": case "timestamp": return NpgsqlDbType.Bytea;
+            }
+            return NpgsqlDbType.Text;
+        }
+
+        /// <summary>Runs T-SQL text; false when it stopped at an error (which has been written).</summary>
+        bool RunText(string sql)
+        {
+            try
+            {
+                foreach (var part in SplitGo(sql))
+                    foreach (var s in Parse(Tokenize(part))) Exec(s);
+                return true;
+            }
+            catch (SqlError e) { w.Error(e.Number, 16, e.Message); }
+            catch (PostgresException e) { Console.Error.WriteLine("-- " + e.SqlState + " " + e.MessageText + "\n" + lastSql); Error(e); }
+            catch (NpgsqlException e) { w.Error(50000, 16, e.Message); }
+            catch (NotSupportedException e) { w.Error(102, 15, e.Message); }
+            w.Done(inProc ? 0xFF : 0xFD, 3, 0);
+            return false;
+        }
+
+        void Exec(Stmt s)
+        {
+            if (s.Block != null) { foreach (var x in s.Block) Exec(x); return; }
+            if (s.Cond != null)
+            {
+                if (s.Loop) { int guard = 0; while (Cond(s.Cond) && guard++ < 1000000) Exec(s.Then); }
+                else if (Cond(s.Cond)) { if (s.Then != null) Exec(s.Then); }
+                else if (s.Else != null) Exec(s.Else);
+                return;
+            }
+            Simple(s.Toks);
+        }
+
+        bool Cond(List<Tok> c)
+        {
+            var v = Scalar("SELECT CASE WHEN " + Expr(c, 0, c.Count, ctx) + " THEN 1 ELSE 0 END", c);
+            return Convert.ToInt32(v) == 1;
+        }
+
+        object Scalar(string pgSql, List<Tok> toks)
+        {
+            lastSql = pgSql;
+            using (var cmd = Command(pgSql, toks))
+            using (var r = cmd.ExecuteReader())
+                return r.Read() ? r.GetValue(0) : null;
+        }
+
+        NpgsqlCommand Command(string pgSql, List<Tok> toks)
+        {
+            var cmd = new NpgsqlCommand(pgSql, conn) { CommandTimeout = 0 };
+            foreach (var name in toks.Where(k => k.Kind == TK.Var).Select(k => k.Text.ToLowerInvariant()).Distinct())
+            {
+                if (name.StartsWith("@@") || !vars.TryGetValue(name, out var v)) continue;
+                cmd.Parameters.Add(new NpgsqlParameter(name.Substring(1), v.type) { Value = v.val ?? DBNull.Value });
+            }
+            return cmd;
+        }
+
+        void Learn(List<Tok> t)
+        {
+            lock (spellings)
+                foreach (var k in t)
+                    if (k.Kind == TK.Ident || k.Kind == TK.Word)
+                    {
+                        var n = Name(k.Text);
+                        if (!spellings.ContainsKey(n) || char.IsUpper(k.Text[0]) && !char.IsUpper(spellings[n][0])) spellings[n] = k.Text;
+                    }
+        }
+
+        // ---- statements ----
+
+        void Simple(List<Tok> t)
+        {
+            Learn(t);
+            string a = t[0].Text.ToUpperInvariant(), b = t.Count > 1 ? t[1].Text.ToUpperInvariant() : "";
+            int i;
+            switch (a)
+            {
+                case "USE": Use(t[1].Text); w.EnvChange(1, t[1].Text, db); return;
+                case "PRINT": case "GRANT": case "DBCC": case "RAISERROR": return;
+                case "RETURN": return;
+                case "BEGIN": if (tx == null) tx = conn.BeginTransaction(); return;
+                case "COMMIT": tx?.Commit(); tx = null; return;
+                case "ROLLBACK": tx?.Rollback(); tx = null; return;
+                case "SET":
+                    if (t[1].Kind == TK.Var)
+                    {
+                        var name = t[1].Text.ToLowerInvariant();
+                        var cur = vars.TryGetValue(name, out var cv) ? cv : (null, NpgsqlDbType.Text);
+                        string e = Expr(t, 3, t.Count, ctx);
+                        if (t[2].Text.Length == 2) e = name + " " + t[2].Text[0] + " (" + e + ")";
+                        vars[name] = (Scalar("SELECT " + e, t), cur.Item2);
+                    }
+                    else if (b == "IDENTITY_INSERT" && t[t.Count - 1].Is("OFF"))
+                    {
+                        i = 2;
+                        var table = ReadName(t, ref i, out var schema);
+                        Run("", t, internalOnly: true, identityFix: (schema, table));
+                    }
+                    return;
+                case "DECLARE": Declare(t); return;
+                case "EXEC": case "EXECUTE": Execute(t); return;
+                case "CREATE":
+                    if (b == "DATABASE") { CreateDatabase(t[2].Text.ToLowerInvariant()); Done(0); return; }
+                    if (b == "FULLTEXT") { FullText(t); return; }
+                    if (b == "TABLE") { CreateTable(t); return; }
+                    if (b == "INDEX" || b == "UNIQUE" || b == "NONCLUSTERED" || b == "CLUSTERED") { CreateIndex(t); return; }
+                    break;
+                case "DROP":
+                    if (b == "DATABASE") { DropDatabase(t[2].Text); Done(0); return; }
+                    if (b == "FULLTEXT") { FullText(t); return; }
+                    if (b == "INDEX") { DropIndex(t); return; }
+                    break;
+                case "ALTER":
+                    if (b == "TABLE") { AlterTable(t); return; }
+                    if (b == "FULLTEXT" || b == "DATABASE") return;
+                    break;
+                case "INSERT": Insert(t); return;
+                case "DELETE":
+                    if (!b.Equals("FROM")) t.Insert(1, new Tok(TK.Word, "FROM"));
+                    break;
+                case "UPDATE": t = UpdateFrom(t); break;
+                case "SELECT":
+                    i = 1;
+                    if (t[i].Is("DISTINCT")) i++;
+                    if (t.Count > i + 1 && t[i].Kind == TK.Var && t[i + 1].Text == "=") { SelectAssign(t); return; }
+                    break;
+            }
+            Run(Expr(t, 0, t.Count, ctx), t);
+        }
+
+        /// <summary>Runs PostgreSQL text and sends its result (rows, or a count), recording @@ROWCOUNT.</summary>
+        void Run(string pgSql, List<Tok> toks, bool internalOnly = false, (string schema, string table)? identityFix = null, string identityColumn = null)
+        {
+            if (identityFix != null)
+            {
+                var col = IdentityColumn(identityFix.Value.schema, identityFix.Value.table);
+                if (col == null) return;
+                string q = Quote(identityFix.Value.schema) + "." + Quote(identityFix.Value.table);
+                pgSql = "SELECT setval(pg_get_serial_sequence(" + Lit(q) + ", " + Lit(col) + "), GREATEST(1, (SELECT max(" + Quote(col) + ") FROM " + q + ")))";
+            }
+            lastSql = pgSql;
+            string save = null;
+            if (tx != null) { save = "s" + Guid.NewGuid().ToString("N"); tx.Save(save); }
+            try
+            {
+                using (var cmd = Command(pgSql, toks))
+                using (var r = cmd.ExecuteReader())
+                {
+                    if (r.FieldCount == 0) { ctx.RowCount = Math.Max(0, r.RecordsAffected); if (!internalOnly) Done(ctx.RowCount, toks); }
+                    else if (identityColumn != null)
+                    {
+                        long n = 0;
+                        while (r.Read()) { ctx.Identity = r.GetValue(0); n++; }
+                        ctx.RowCount = n;
+                        Done(n, toks);
+                    }
+                    else if (internalOnly) { while (r.Read()) { } }
+                    else SendRows(r, toks);
+                }
+                if (save != null) tx.Release(save);
+            }
+            catch (PostgresException) when (save != null)
+            {
+                try { tx.Rollback(save); } catch (Exception) { }
+                throw;
+            }
+            if (pgSql.StartsWith("CREATE", StringComparison.OrdinalIgnoreCase) || pgSql.StartsWith("ALTER", StringComparison.OrdinalIgnoreCase) || pgSql.StartsWith("DROP", StringComparison.OrdinalIgnoreCase))
+                lock (identities) identities.Clear();
+        }
+
+        void Done(long count, List<Tok> toks = null)
+        {
+            string k = toks == null ? "" : toks[0].Text.ToUpperInvariant();
+            int cur = k == "INSERT" ? 0xC3 : k == "UPDATE" ? 0xC5 : k == "DELETE" ? 0xC4 : k == "SELECT" ? 0xC1 : 0;
+            int status = cur == 0 ? 1 : 0x11;
+            w.U8(inProc ? 0xFF : 0xFD); w.U16(status); w.U16(cur); w.I64(count);
+        }
+
+        static readonly Dictionary<string, string> identities = new Dictionary<string, string>();
+
+        string IdentityColumn(string schema, string table)
+        {
+            string key = db + "|" + Name(schema) + "." + Name(table);
+            lock (identities) if (identities.TryGetValue(key, out var c)) return c;
+            string col;
+            using (var cmd = new NpgsqlCommand("SELECT a.attname FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = @s AND c.relname = @t AND a.attidentity <> ''", conn))
+            {
+                cmd.Parameters.AddWithValue("s", Name(schema));
+                cmd.Parameters.AddWithValue("t", Name(table));
+                col = cmd.ExecuteScalar() as string;
+            }
+            lock (identities) identities[key] = col;
+            return col;
+        }
+
+        void Declare(List<Tok> t)
+        {
+            foreach (var a in Args(t, 1, t.Count))
+            {
+                int i = a.Item1;
+                var name = t[i++].Text.ToLowerInvariant();
+                if (t[i].Is("AS")) i++;
+                if (t[i].Is("TABLE"))
+                {
+                    var cols = Args(t, i + 2, Close(t, i + 1)).Select(c => { int j = c.Item1 + 1; return Quote(t[c.Item1].Text) + " " + Type(t, ref j, out _); });
+                    Run("CREATE TEMP TABLE IF NOT EXISTS " + Quote(name) + " (" + string.Join(", ", cols) + "); TRUNCATE " + Quote(name), t, true);
+                    continue;
+                }
+                Type(t, ref i, out var sqlType);
+                object val = null;
+                if (i < a.Item2 && t[i].Is("=")) val = Scalar("SELECT " + Expr(t, i + 1, a.Item2, ctx), t);
+                vars[name] = (val, PgType(sqlType));
+            }
+        }
+
+        void SelectAssign(List<Tok> t)
+        {
+            int end = t.Count;
+            foreach (var kw in new[] { "FROM", "WHERE", "ORDER", "GROUP" }) { int f = Find(t, kw); if (f > 0 && f < end) end = f; }
+            var targets = new List<string>();
+            var exprs = new List<string>();
+            foreach (var a in Args(t, 1, end))
+            {
+                targets.Add(t[a.Item1].Text.ToLowerInvariant());
+                exprs.Add(Expr(t, a.Item1 + 2, a.Item2, ctx));
+            }
+            using (var cmd = Command("SELECT " + string.Join(", ", exprs) + " " + Expr(t, end, t.Count, ctx), t))
+            using (var r = cmd.ExecuteReader())
+            {
+                long n = 0;
+                while (r.Read())
+                {
+                    n++;
+                    for (int k = 0; k < targets.Count; k++)
+                    {
+                        var type = vars.TryGetValue(targets[k], out var cur) ? cur.type : NpgsqlDbType.Text;
+                        vars[targets[k]] = (r.IsDBNull(k) ? null : r.GetValue(k), type);
+                    }
+                }
+                ctx.RowCount = n;
+            }
+        }
+
+        void Execute(List<Tok> t)
+        {
+            if (t[1].Is("("))
+            {
+                var text = Scalar("SELECT " + Expr(t, 2, Close(t, 1), ctx), t) as string;
+                foreach (var s in Parse(Tokenize(text))) Exec(s);
+                return;
+            }
+            int i = 1;
+            if (t[i].Kind == TK.Var && t[i + 1].Is("=")) i += 2;
+            var proc = ReadName(t, ref i, out var schema).ToLowerInvariant();
+            var args = Args(t, i, t.Count).Select(a => t[a.Item1 + 1].Is("=") ? Tuple.Create(a.Item1 + 2, a.Item2) : a).ToList();
+            if (proc == "sp_rename") { Rename(args.Select(a => (string)Scalar("SELECT CAST(" + Expr(t, a.Item1, a.Item2, ctx) + " AS text)", t)).ToList()); return; }
+            Run("SELECT * FROM " + Quote(schema) + "." + Quote(proc) + "(" + string.Join(", ", args.Select(a => Expr(t, a.Item1, a.Item2, ctx))) + ")", t);
+        }
+
+        static List<string> Parts(string name)
+        {
+            var r = new List<string>();
+            foreach (var k in Tokenize(name)) if (k.Kind == TK.Ident || k.Kind == TK.Word) r.Add(k.Text);
+            return r;
+        }
+
+        void Rename(List<string> a)
+        {
+            var parts = Parts(a[0]);
+            string kind = a.Count > 2 ? a[2].ToUpperInvariant() : "OBJECT", sql;
+            if (kind == "COLUMN")
+            {
+                string schema = parts.Count > 2 ? parts[parts.Count - 3] : "dbo";
+                sql = "ALTER TABLE " + Quote(schema) + "." + Quote(parts[parts.Count - 2]) + " RENAME COLUMN " + Quote(parts[parts.Count - 1]) + " TO " + Quote(a[1]);
+            }
+            else if (kind == "INDEX")
+            {
+                string schema = parts.Count > 2 ? parts[parts.Count - 3] : "dbo", table = parts[parts.Count - 2];
+                sql = "ALTER INDEX " + Quote(schema) + "." + IndexName(table, parts[parts.Count - 1]) + " RENAME TO " + IndexName(table, a[1]) + "; COMMENT ON INDEX " + Quote(schema) + "." + IndexName(table, a[1]) + " IS " + Lit(a[1]);
+            }
+            else
+            {
+                string schema = parts.Count > 1 ? parts[parts.Count - 2] : "dbo", old = parts[parts.Count - 1];
+                var owner = Scalar("SELECT conrelid::regclass::text FROM pg_constraint WHERE conname = " + Lit(Name(old)) + " LIMIT 1", new List<Tok>()) as string;
+                sql = owner != null
+                    ? "ALTER TABLE " + owner + " RENAME CONSTRAINT " + Quote(old) + " TO " + Quote(a[1])
+                    : "ALTER TABLE " + Quote(schema) + "." + Quote(old) + " RENAME TO " + Quote(a[1]);
+            }
+            Run(sql, new List<Tok>(), true);
+        }
+
+        void FullText(List<Tok> t)
+        {
+            // CREATE/DROP FULLTEXT INDEX ON table (column LANGUAGE n, ...) KEY INDEX pk: a GIN index over the columns' words.
+            if (!t[2].Is("INDEX")) return;
+            int i = 4;
+            var table = ReadName(t, ref i, out var schema);
+            var q = Quote(schema) + "." + Quote(table);
+            if (t[0].Is("DROP")) { Run("DROP INDEX IF EXISTS " + Quote(schema) + "." + IndexName(table, "fulltext"), t, true); return; }
+            var cols = Args(t, i + 1, Close(t, i)).Select(a => "coalesce(" + Quote(t[a.Item1].Text) + ", '')");
+            Run("CREATE INDEX " + IndexName(table, "fulltext") + " ON " + q + " USING gin (to_tsvector('simple', " + string.Join(" || ' ' || ", cols) + "))", t, true);
+        }
+
+        string ColumnDef(List<Tok> t, int from, int to, out string rowversion)
+        {
+            rowversion = null;
+            int i = from + 1;
+            var col = t[from].Text;
+            var type = Type(t, ref i, out var sqlType);
+            if (sqlType == "rowversion" || sqlType == "timestamp") rowversion = col;
+            var sb = new StringBuilder(Quote(col) + " " + type);
+            while (i < to)
+            {
+                if (t[i].Is("IDENTITY")) { sb.Append(" GENERATED BY DEFAULT AS IDENTITY"); i++; if (i < to && t[i].Is("(")) i = Close(t, i) + 1; continue; }
+                if (t[i].Is("COLLATE")) { i += 2; continue; }
+                if (t[i].Is("ROWGUIDCOL") || t[i].Is("SPARSE")) { i++; continue; }
+                if (t[i].Is("CONSTRAINT") && i + 2 < to && t[i + 2].Is("DEFAULT")) { i += 2; continue; }
+                if (t[i].Is("DEFAULT"))
+                {
+                    int j = i + 1;
+                    while (j < to && !t[j].Is("NOT") && !t[j].Is("NULL") && !t[j].Is("CONSTRAINT")) j++;
+                    sb.Append(" DEFAULT ").Append(Expr(t, i + 1, j, ctx));
+                    i = j;
+                    continue;
+                }
+                if (t[i].Is("CLUSTERED") || t[i].Is("NONCLUSTERED")) { i++; continue; }
+                sb.Append(' ').Append(Expr(t, i, i + 1, ctx));
+                i++;
+            }
+            return sb.ToString();
+        }
+
+        static bool IsConstraint(Tok k) => k.Is("CONSTRAINT") || k.Is("PRIMARY") || k.Is("UNIQUE") || k.Is("FOREIGN") || k.Is("CHECK") || k.Is("INDEX");
+
+        string Constraint(List<Tok> t, int from, int to)
+            => Expr(new List<Tok>(t.Skip(from).Take(to - from).Where(k => !(k.Is("CLUSTERED") || k.Is("NONCLUSTERED")))), 0, t.Skip(from).Take(to - from).Count(k => !(k.Is("CLUSTERED") || k.Is("NONCLUSTERED"))), ctx);
+
+        void CreateTable(List<Tok> t)
+        {
+            int i = 2;
+            var table = ReadName(t, ref i, out var schema);
+            string q = Quote(schema) + "." + Quote(table);
+            if (table.StartsWith("#")) q = Quote(table);
+            var parts = new List<string>();
+            var rvs = new List<string>();
+            int close = Close(t, i);
+            foreach (var a in Args(t, i + 1, close))
+            {
+                if (IsConstraint(t[a.Item1])) { parts.Add(Constraint(t, a.Item1, a.Item2)); continue; }
+                parts.Add(ColumnDef(t, a.Item1, a.Item2, out var rv));
+                if (rv != null) rvs.Add(rv);
+            }
+            Run("CREATE " + (table.StartsWith("#") ? "TEMP " : "") + "TABLE " + q + " (" + string.Join(", ", parts) + ")", t, true);
+            foreach (var rv in rvs) RowVersion(q, rv, t);
+        }
+
+        void RowVersion(string table, string col, List<Tok> t)
+            => Run("CREATE OR REPLACE TRIGGER " + Quote("rv$" + col) + " BEFORE INSERT OR UPDATE ON " + table + " FOR EACH ROW EXECUTE FUNCTION sys.rowversion(" + Lit(Name(col)) + ")", t, true);
+
+        void AlterTable(List<Tok> t)
+        {
+            int i = 2;
+            var table = ReadName(t, ref i, out var schema);
+            string q = Quote(schema) + "." + Quote(table);
+            if (t[i].Is("WITH")) i += 2;
+            if (t[i].Is("NOCHECK") || t[i].Is("CHECK")) { if (t[i + 1].Is("CONSTRAINT")) return; i++; }
+            var verb = t[i].Text.ToUpperInvariant();
+            var items = Args(t, i + 1, t.Count);
+            var acts = new List<string>();
+            var rvs = new List<string>();
+            var after = new List<string>();
+            foreach (var a in items)
+            {
+                int s = a.Item1;
+                if (verb == "ADD")
+                {
+                    if (t[s].Is("CONSTRAINT") && s + 2 < a.Item2 && t[s + 2].Is("DEFAULT"))
+                    {
+                        int f = a.Item2 - 2;
+                        acts.Add("ALTER COLUMN " + Quote(t[a.Item2 - 1].Text) + " SET DEFAULT " + Expr(t, s + 3, f, ctx));
+                    }
+                    else if (IsConstraint(t[s])) acts.Add("ADD " + Constraint(t, s, a.Item2));
+                    else { acts.Add("ADD COLUMN " + ColumnDef(t, s, a.Item2, out var rv)); if (rv != null) rvs.Add(rv); }
+                }
+                else if (verb == "DROP")
+                {
+                    if (t[s].Is("COLUMN")) s++;
+                    if (t[s].Is("CONSTRAINT")) { acts.Add("DROP CONSTRAINT IF EXISTS " + Quote(t[s + 1].Text)); continue; }
+                    acts.Add("DROP COLUMN " + Quote(t[s].Text));
+                    after.Add("DROP TRIGGER IF EXISTS " + Quote("rv$" + t[s].Text) + " ON " + q);
+                }
+                else if (verb == "ALTER")
+                {
+                    int j = s + 2;
+                    var col = Quote(t[s + 1].Text);
+                    var type = Type(t, ref j, out var sqlType);
+                    if (sqlType == "rowversion" || sqlType == "timestamp") { rvs.Add(t[s + 1].Text); continue; }
+                    acts.Add("ALTER COLUMN " + col + " TYPE " + type + " USING " + col + "::" + type);
+                    bool notNull = j < a.Item2 && t[j].Is("NOT");
+                    acts.Add("ALTER COLUMN " + col + (notNull ? " SET" : " DROP") + " NOT NULL");
+                }
+                else throw new NotSupportedException("ALTER TABLE " + verb);
+            }
+            foreach (var x in after) Run(x, t, true);
+            if (acts.Count > 0) Run("ALTER TABLE " + q + " " + string.Join(", ", acts), t, true);
+            foreach (var rv in rvs) RowVersion(q, rv, t);
+        }
+
+        void CreateIndex(List<Tok> t)
+        {
+            bool unique = Find(t, "UNIQUE") == 1;
+            int i = Find(t, "INDEX") + 1;
+            var ix = t[i].Text;
+            i = Find(t, "ON") + 1;
+            var table = ReadName(t, ref i, out var schema);
+            int close = Close(t, i);
+            var sb = new StringBuilder("CREATE " + (unique ? "UNIQUE " : "") + "INDEX " + IndexName(table, ix) + " ON " + Quote(schema) + "." + Quote(table) + " (" + Expr(t, i + 1, close, ctx) + ")");
+            i = close + 1;
+            while (i < t.Count)
+            {
+                if (t[i].Is("INCLUDE")) { int c = Close(t, i + 1); sb.Append(" INCLUDE (" + Expr(t, i + 2, c, ctx) + ")"); i = c + 1; }
+                else if (t[i].Is("WHERE"))
+                {
+                    int j = i + 1;
+                    while (j < t.Count && !t[j].Is("WITH") && !(t[j].Is("ON") && j + 1 < t.Count && t[j + 1].Kind == TK.Ident && t[j + 1].Text.ToUpperInvariant() == "PRIMARY")) j++;
+                    sb.Append(" WHERE " + Expr(t, i + 1, j, ctx));
+                    i = j;
+                }
+                else if (t[i].Is("WITH")) i = Close(t, i + 1) + 1;
+                else i++;
+            }
+            Run(sb.ToString(), t, true);
+            Run("COMMENT ON INDEX " + Quote(schema) + "." + IndexName(table, ix) + " IS " + Lit(ix), t, true);
+        }
+
+        void DropIndex(List<Tok> t)
+        {
+            int i = 2, on = Find(t, "ON");
+            string ix, table, schema;
+            if (on > 0) { ix = t[2].Text; i = on + 1; table = ReadName(t, ref i, out schema); }
+            else { var p = new List<string>(); while (i < t.Count) { if (IsIdent(t[i])) p.Add(t[i].Text); i++; } ix = p[p.Count - 1]; table = p[p.Count - 2]; schema = p.Count > 2 ? p[p.Count - 3] : "dbo"; }
+            Run("DROP INDEX IF EXISTS " + Quote(schema) + "." + IndexName(table, ix), t, true);
+        }
+
+        void Insert(List<Tok> t)
+        {
+            int i = 1;
+            if (t[i].Is("INTO")) i++; else t.Insert(i++, new Tok(TK.Word, "INTO"));
+            var table = ReadName(t, ref i, out var schema);
+            int output = Find(t, "OUTPUT");
+            if (output > 0)
+            {
+                int end = output + 1;
+                while (end < t.Count && !t[end].Is("VALUES") && !t[end].Is("SELECT") && !t[end].Is("DEFAULT") && !t[end].Is("INTO")) end++;
+                var cleaned = new List<Tok>();
+                for (int k = output + 1; k < end; k++) { if (t[k].Is("INSERTED") && t[k + 1].Is(".")) { k++; continue; } cleaned.Add(t[k]); }
+                var body = t.Take(output).Concat(t.Skip(end)).ToList();
+                Run(Expr(body, 0, body.Count, ctx) + " RETURNING " + Expr(cleaned, 0, cleaned.Count, ctx), t);
+                return;
+            }
+            var id = table.StartsWith("#") ? null : IdentityColumn(schema, table);
+            var sql = Expr(t, 0, t.Count, ctx);
+            if (id == null) Run(sql, t);
+            else Run(sql + " RETURNING " + Quote(id), t, identityColumn: id);
+        }
+
+        /// <summary>UPDATE x SET x.c = y.v FROM x JOIN y ON cond WHERE w becomes UPDATE x SET c = y.v FROM y WHERE cond AND (w).</summary>
+        static List<Tok> UpdateFrom(List<Tok> t)
+        {
+            int from = Find(t, "FROM");
+            int set = Find(t, "SET");
+            if (from < 0 || set < 0) return t;
+            string target = t[1].Text;
+            var r = new List<Tok>();
+            int where = Find(t, "WHERE", from);
+            int fromEnd = where < 0 ? t.Count : where;
+            // The FROM clause's first source is the target itself (by name or alias).
+            int i = from + 1;
+            var firstName = ReadName(t, ref i, out _);
+            string alias = null;
+            if (i < fromEnd && t[i].Is("AS")) i++;
+            if (i < fromEnd && IsIdent(t[i]) && !t[i].Is("JOIN") && !t[i].Is("INNER")) alias = t[i++].Text;
+            bool same = string.Equals(firstName, target, StringComparison.OrdinalIgnoreCase) || string.Equals(alias, target, StringComparison.OrdinalIgnoreCase);
+            if (!same) return t;
+            if (i < fromEnd && t[i].Is("INNER")) i++;
+            if (i >= fromEnd || !t[i].Is("JOIN")) return t;
+            int on = Find(t, "ON", i);
+            r.Add(t[0]);
+            r.AddRange(t.Skip(from + 1).Take((t[i].Is("JOIN") && t[i - 1].Is("INNER") ? i - 1 : i) - from - 1));
+            r.Add(t[set]);
+            for (int k = set + 1; k < from; k++)
+            {
+                if (k + 1 < from && t[k + 1].Is(".") && string.Equals(t[k].Text, alias ?? target, StringComparison.OrdinalIgnoreCase) && (r.Last().Is("SET") || r.Last().Is(","))) { k++; continue; }
+                if (k + 1 < from && t[k + 1].Is(".") && string.Equals(t[k].Text, target, StringComparison.OrdinalIgnoreCase) && (r.Last().Is("SET") || r.Last().Is(","))) { k++; continue; }
+                r.Add(t[k]);
+            }
+            r.Add(new Tok(TK.Word, "FROM"));
+            int onEnd = on + 1, depth = 0;
+            while (onEnd < fromEnd && !(depth == 0 && (t[onEnd].Is("JOIN") || t[onEnd].Is("INNER") || t[onEnd].Is("LEFT")))) { if (t[onEnd].Is("(")) depth++; if (t[onEnd].Is(")")) depth--; onEnd++; }
+            r.AddRange(t.Skip(i + 1).Take(on - i - 1));
+            r.AddRange(t.Skip(onEnd).Take(fromEnd - onEnd));
+            r.Add(new Tok(TK.Word, "WHERE"));
+            r.Add(new Tok(TK.Op, "("));
+            r.AddRange(t.Skip(on + 1).Take(onEnd - on - 1));
+            r.Add(new Tok(TK.Op, ")"));
+            if (where >= 0)
+            {
+                r.Add(new Tok(TK.Word, "AND"));
+                r.Add(new Tok(TK.Op, "("));
+                r.AddRange(t.Skip(where + 1));
+                r.Add(new Tok(TK.Op, ")"));
+            }
+            return r;
+        }
+
+        // ---- results ----
+
+        class Col { public string Name; public byte Type; public int Len; public byte Prec, Scale; public bool Tz; }
+
+        string Spelling(string pgName, List<Tok> toks)
+        {
+            if (pgName == "?column?") return "";
+            foreach (var k in toks) if ((k.Kind == TK.Ident || k.Kind == TK.Word) && Name(k.Text) == pgName) return k.Text;
+            lock (spellings) return spellings.TryGetValue(pgName, out var s) ? s : pgName;
+        }
+
+        Col Column(string name, Type ft, string pgType, IEnumerable<object> values)
+        {
+            var c = new Col { Name = name };
+            if (ft == typeof(short)) { c.Type = 0x26; c.Len = 2; }
+            else if (ft == typeof(int) || ft == typeof(byte)) { c.Type = 0x26; c.Len = 4; }
+            else if (ft == typeof(long) || ft == typeof(uint)) { c.Type = 0x26; c.Len = 8; }
+            else if (ft == typeof(bool)) { c.Type = 0x68; c.Len = 1; }
+            else if (ft == typeof(float)) { c.Type = 0x6D; c.Len = 4; }
+            else if (ft == typeof(double)) { c.Type = 0x6D; c.Len = 8; }
+            else if (ft == typeof(decimal))
+            {
+                c.Type = 0x6A; c.Len = 17; c.Prec = 38;
+                c.Scale = (byte)values.OfType<decimal>().Select(d => (decimal.GetBits(d)[3] >> 16) & 0xFF).DefaultIfEmpty(0).Max();
+            }
+            else if (ft == typeof(Guid)) { c.Type = 0x24; c.Len = 16; }
+            else if (ft == typeof(DateTime) || ft == typeof(DateTimeOffset)) { c.Tz = pgType == "timestamp with time zone" || ft == typeof(DateTimeOffset); c.Type = pgType == "date" ? (byte)0x28 : c.Tz ? (byte)0x2B : (byte)0x2A; c.Scale = 7; }
+            else if (ft == typeof(TimeSpan)) { c.Type = 0x29; c.Scale = 7; }
+            else if (ft == typeof(byte[])) { c.Type = 0xA5; c.Len = 0xFFFF; }
+            else { c.Type = 0xE7; c.Len = 0xFFFF; }
+            return c;
+        }
+
+        void WriteTypeInfo(Col c)
+        {
+            w.U8(c.Type);
+            switch (c.Type)
+            {
+                case 0x26: case 0x68: case 0x6D: case 0x24: w.U8(c.Len); break;
+                case 0x6A: w.U8(c.Len); w.U8(c.Prec); w.U8(c.Scale); break;
+                case 0x2A: case 0x2B: case 0x29: w.U8(c.Scale); break;
+                case 0x28: break;
+                case 0xA5: w.U16(c.Len); break;
+                case 0xE7: w.U16(c.Len); w.Bytes(Collation); break;
+            }
+        }
+
+        void Plp(byte[] b)
+        {
+            if (b == null) { w.I64(-1); return; }
+            w.I64(b.Length);
+            if (b.Length > 0) { w.I32(b.Length); w.Bytes(b); }
+            w.I32(0);
+        }
+
+        void WriteValue(Col c, object v)
+        {
+            if (v is DBNull) v = null;
+            switch (c.Type)
+            {
+                case 0x26:
+                    if (v == null) { w.U8(0); break; }
+                    w.U8(c.Len);
+                    long l = Convert.ToInt64(v);
+                    if (c.Len == 2) w.U16((int)l); else if (c.Len == 4) w.I32((int)l); else w.I64(l);
+                    break;
+                case 0x68: if (v == null) w.U8(0); else { w.U8(1); w.U8((bool)v ? 1 : 0); } break;
+                case 0x6D:
+                    if (v == null) { w.U8(0); break; }
+                    w.U8(c.Len);
+                    w.Bytes(c.Len == 4 ? BitConverter.GetBytes(Convert.ToSingle(v)) : BitConverter.GetBytes(Convert.ToDouble(v)));
+                    break;
+                case 0x6A:
+                    {
+                        if (v == null) { w.U8(0); break; }
+                        var d = (decimal)v;
+                        var m = BigInteger.Abs(new BigInteger(Math.Round(d * (decimal)Math.Pow(10, c.Scale))));
+                        var mb = m.ToByteArray();
+                        var buf = new byte[16];
+                        Array.Copy(mb, buf, Math.Min(16, mb.Length));
+                        w.U8(17); w.U8(d >= 0 ? 1 : 0); w.Bytes(buf);
+                        break;
+                    }
+                case 0x24: if (v == null) w.U8(0); else { w.U8(16); w.Bytes(((Guid)v).ToByteArray()); } break;
+                case 0x28: case 0x29: case 0x2A: case 0x2B:
+                    {
+                        if (v == null) { w.U8(0); break; }
+                        DateTime dt; TimeSpan off = TimeSpan.Zero;
+                        if (v is DateTimeOffset o) { dt = o.UtcDateTime; off = o.Offset; }
+                        else if (v is TimeSpan ts) { dt = new DateTime(1, 1, 1).Add(ts); }
+                        else { dt = (DateTime)v; if (c.Tz) dt = dt.ToUniversalTime(); }
+                        w.U8(c.Type == 0x28 ? 3 : c.Type == 0x29 ? 5 : c.Type == 0x2A ? 8 : 10);
+                        if (c.Type != 0x28) { long time = dt.TimeOfDay.Ticks; for (int k = 0; k < 5; k++) w.U8((int)(time >> (8 * k))); }
+                        if (c.Type != 0x29) { int days = (int)(dt.Date - new DateTime(1, 1, 1)).TotalDays; w.U8(days); w.U8(days >> 8); w.U8(days >> 16); }
+                        if (c.Type == 0x2B) w.U16((int)off.TotalMinutes);
+                        break;
+                    }
+                case 0xA5: Plp((byte[])v); break;
+                default:
+                    Plp(v == null ? null : Encoding.Unicode.GetBytes(v is string s ? s : Convert.ToString(v, CultureInfo.InvariantCulture)));
+                    break;
+            }
+        }
+
+        void SendRows(NpgsqlDataReader r, List<Tok> toks)
+        {
+            int n = r.FieldCount;
+            var rows = new List<object[]>();
+            while (r.Read())
+            {
+                var row = new object[n];
+                for (int k = 0; k < n; k++)
+                    row[k] = r.IsDBNull(k) ? null : r.GetDataTypeName(k) == "timestamp with time zone" ? r.GetFieldValue<DateTimeOffset>(k) : r.GetValue(k);
+                rows.Add(row);
+            }
+            var cols = Enumerable.Range(0, n).Select(k => Column(Spelling(r.GetName(k), toks), r.GetFieldType(k), r.GetDataTypeName(k), rows.Select(x => x[k]))).ToArray();
+            w.U8(0x81); w.U16(n);
+            foreach (var c in cols) { w.I32(0); w.U16(c.Name == "" ? 0x01 : 0x09); WriteTypeInfo(c); w.BVarchar(c.Name); }
+            foreach (var row in rows) { w.U8(0xD1); for (int k = 0; k < n; k++) WriteValue(cols[k], row[k]); }
+            ctx.RowCount = rows.Count;
+            w.U8(inProc ? 0xFF : 0xFD); w.U16(0x11); w.U16(0xC1); w.I64(rows.Count);
+        }
+
+        // ---- errors ----
+
+        void Error(PostgresException e)
+        {
+            string table = e.TableName, obj = "dbo." + Spelling(table ?? "", new List<Tok>());
+            switch (e.SqlState)
+            {
+                case "23505":
+                    {
+                        var key = System.Text.RegularExpressions.Regex.Match(e.Detail ?? "", @"\)=\((.*)\) already").Groups[1].Value;
+                        var cons = e.ConstraintName ?? "";
+                        if (cons.StartsWith("pk_"))
+                            w.Error(2627, 14, "Violation of PRIMARY KEY constraint '" + Spelling(cons, new List<Tok>()) + "'. Cannot insert duplicate key in object '" + obj + "'. The duplicate key value is (" + key + ").");
+                        else
+                            w.Error(2601, 14, "Cannot insert duplicate key row in object '" + obj + "' with unique index '" + Spelling(cons.Contains("$") ? cons.Substring(cons.IndexOf('$') + 1) : cons, new List<Tok>()) + "'. The duplicate key value is (" + key + ").");
+                        return;
+                    }
+                case "23503":
+                    w.Error(547, 16, "The statement conflicted with the FOREIGN KEY constraint \"" + e.ConstraintName + "\". The conflict occurred in database \"" + db + "\", table \"" + obj + "\". " + e.MessageText);
+                    return;
+                case "23502":
+                    w.Error(515, 16, "Cannot insert the value NULL into column '" + e.ColumnName + "', table '" + db + "." + obj + "'; column does not allow nulls. " + e.MessageText);
+                    return;
+                case "42P01": w.Error(208, 16, "Invalid object name " + Between(e.MessageText) + "."); return;
+                case "42703": w.Error(207, 16, "Invalid column name " + Between(e.MessageText) + "."); return;
+                case "42P07": case "42710": w.Error(2714, 16, "There is already an object named " + Between(e.MessageText) + " in the database."); return;
+                case "42883": w.Error(4121, 16, e.MessageText); return;
+                case "22001": w.Error(8152, 16, "String or binary data would be truncated."); return;
+                case "22012": w.Error(8134, 16, "Divide by zero error encountered."); return;
+                case "40P01": w.Error(1205, 13, "Transaction was deadlocked on lock resources with another process and has been chosen as the deadlock victim. Rerun the transaction."); return;
+                case "3D000": w.Error(911, 16, e.MessageText); return;
+                case "42P04": w.Error(1801, 16, e.MessageText); return;
+            }
+            w.Error(50000, 16, e.MessageText + " [" + e.SqlState + "]");
+        }
+
+        static string Between(string m)
+        {
+            var x = System.Text.RegularExpressions.Regex.Match(m, "\"([^\"]*)\"");
+            return "'" + (x.Success ? x.Groups[1].Value : m) + "'";
+        }
+    }
+}

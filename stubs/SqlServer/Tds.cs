@@ -1,0 +1,299 @@
+// Stands for SQL Server's network layer: the TDS 7.4 packets and tokens that System.Data.SqlClient speaks.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+
+namespace SqlServer
+{
+    /// <summary>One TDS parameter or result column: its wire type and what it holds.</summary>
+    public class TdsValue
+    {
+        public string Name;
+        public byte Type;
+        public int MaxLength;
+        public byte Precision, Scale;
+        public bool Output;
+        public object Value;
+    }
+
+    /// <summary>Reads TDS messages (one or more packets) and writes responses split into packets.</summary>
+    public class TdsStream
+    {
+        readonly NetworkStream net;
+        public int PacketSize = 4096;
+        public TdsStream(NetworkStream s) { net = s; }
+
+        void ReadFull(byte[] buf, int off, int len)
+        {
+            while (len > 0)
+            {
+                int n = net.Read(buf, off, len);
+                if (n <= 0) throw new EndOfStreamException();
+                off += n; len -= n;
+            }
+        }
+
+        /// <summary>Reads a whole message; returns its packet type, or -1 when the client has gone.</summary>
+        public int ReadMessage(out byte[] payload, out bool reset)
+        {
+            reset = false;
+            var ms = new MemoryStream();
+            var head = new byte[8];
+            int type;
+            try
+            {
+                while (true)
+                {
+                    ReadFull(head, 0, 8);
+                    type = head[0];
+                    if ((head[1] & 0x18) != 0) reset = true;
+                    int len = (head[2] << 8) | head[3];
+                    var body = new byte[len - 8];
+                    ReadFull(body, 0, body.Length);
+                    ms.Write(body, 0, body.Length);
+                    if ((head[1] & 1) != 0) break;
+                }
+            }
+            catch (Exception e) when (e is IOException || e is EndOfStreamException || e is ObjectDisposedException)
+            {
+                payload = null;
+                return -1;
+            }
+            payload = ms.ToArray();
+            return type;
+        }
+
+        public void WriteMessage(byte type, byte[] data)
+        {
+            int max = PacketSize - 8, off = 0;
+            byte id = 1;
+            do
+            {
+                int n = Math.Min(max, data.Length - off);
+                var p = new byte[n + 8];
+                p[0] = type;
+                p[1] = (byte)(off + n >= data.Length ? 1 : 0);
+                p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8);
+                p[6] = id++;
+                Buffer.BlockCopy(data, off, p, 8, n);
+                net.Write(p, 0, p.Length);
+                off += n;
+            } while (off < data.Length);
+        }
+    }
+
+    /// <summary>Parses the client's LOGIN7, SQL batch and RPC payloads.</summary>
+    public class TdsParser
+    {
+        readonly byte[] b;
+        public int Pos;
+        public TdsParser(byte[] data, int pos = 0) { b = data; Pos = pos; }
+        public bool More => Pos < b.Length;
+        public byte U8() => b[Pos++];
+        public ushort U16() { var v = BitConverter.ToUInt16(b, Pos); Pos += 2; return v; }
+        public int I32() { var v = BitConverter.ToInt32(b, Pos); Pos += 4; return v; }
+        public long I64() { var v = BitConverter.ToInt64(b, Pos); Pos += 8; return v; }
+        public byte[] Bytes(int n) { var r = new byte[n]; Buffer.BlockCopy(b, Pos, r, 0, n); Pos += n; return r; }
+        public string Ucs2(int chars) { var s = Encoding.Unicode.GetString(b, Pos, chars * 2); Pos += chars * 2; return s; }
+
+        /// <summary>Skips ALL_HEADERS, returning the transaction descriptor it names.</summary>
+        public long AllHeaders()
+        {
+            int start = Pos, total = I32();
+            long tx = 0;
+            while (Pos < start + total)
+            {
+                int hlen = I32(), htype = U16();
+                if (htype == 2) tx = BitConverter.ToInt64(b, Pos);
+                Pos += hlen - 6;
+            }
+            Pos = start + total;
+            return tx;
+        }
+
+        public static Dictionary<string, string> Login7(byte[] p)
+        {
+            var r = new Dictionary<string, string>();
+            string Field(int at)
+            {
+                int off = BitConverter.ToUInt16(p, at), len = BitConverter.ToUInt16(p, at + 2);
+                return Encoding.Unicode.GetString(p, off, len * 2);
+            }
+            r["user"] = Field(40);
+            r["app"] = Field(48);
+            r["database"] = Field(68);
+            r["packetsize"] = BitConverter.ToInt32(p, 8).ToString();
+            return r;
+        }
+
+        /// <summary>Reads one RPC request: procedure name or id, then its parameters.</summary>
+        public string Rpc(List<TdsValue> pars)
+        {
+            string proc;
+            int nameLen = U16();
+            if (nameLen == 0xFFFF) { int id = U16(); proc = id == 10 ? "sp_executesql" : id == 13 ? "sp_prepexec" : "proc#" + id; }
+            else proc = Ucs2(nameLen);
+            U16(); // option flags
+            while (More && b[Pos] != 0xFF && b[Pos] != 0x80)
+            {
+                var v = new TdsValue { Name = Ucs2(U8()) };
+                v.Output = (U8() & 1) != 0;
+                ReadTypeInfo(v);
+                v.Value = ReadValue(v);
+                pars.Add(v);
+            }
+            return proc;
+        }
+
+        void ReadTypeInfo(TdsValue v)
+        {
+            v.Type = U8();
+            switch (v.Type)
+            {
+                case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: v.MaxLength = U8(); break;
+                case 0x6A: case 0x6C: v.MaxLength = U8(); v.Precision = U8(); v.Scale = U8(); break;
+                case 0x2A: case 0x2B: case 0x29: v.Scale = U8(); break;
+                case 0x28: break;
+                case 0xE7: case 0xA7: case 0xEF: case 0xAF: v.MaxLength = U16(); Pos += 5; break;
+                case 0xA5: case 0xAD: v.MaxLength = U16(); break;
+                case 0x63: case 0x23: v.MaxLength = I32(); Pos += 5; break;
+                case 0x22: v.MaxLength = I32(); break;
+                case 0x30: v.MaxLength = 1; break;
+                case 0x34: v.MaxLength = 2; break;
+                case 0x38: v.MaxLength = 4; break;
+                case 0x7F: v.MaxLength = 8; break;
+                case 0x32: v.MaxLength = 1; break;
+                case 0x3E: v.MaxLength = 8; break;
+                case 0x3B: v.MaxLength = 4; break;
+                case 0xF1: U8(); break; // xml without schema
+                default: throw new NotSupportedException("TDS type 0x" + v.Type.ToString("X2"));
+            }
+        }
+
+        byte[] Plp()
+        {
+            long total = I64();
+            if (total == -1) return null;
+            var ms = new MemoryStream();
+            for (int n = I32(); n != 0; n = I32()) ms.Write(Bytes(n), 0, n);
+            return ms.ToArray();
+        }
+
+        static readonly DateTime Epoch1 = new DateTime(1, 1, 1);
+        long UInt(int n) { long r = 0; for (int i = 0; i < n; i++) r |= (long)U8() << (8 * i); return r; }
+
+        object ReadValue(TdsValue v)
+        {
+            byte[] raw;
+            switch (v.Type)
+            {
+                case 0x30: return U8();
+                case 0x34: return (short)U16();
+                case 0x38: return I32();
+                case 0x7F: return I64();
+                case 0x32: return U8() != 0;
+                case 0x3E: return BitConverter.ToDouble(Bytes(8), 0);
+                case 0x3B: return BitConverter.ToSingle(Bytes(4), 0);
+                case 0x26:
+                    switch (U8()) { case 0: return null; case 1: return U8(); case 2: return (short)U16(); case 4: return I32(); default: return I64(); }
+                case 0x68: return U8() == 0 ? null : (object)(U8() != 0);
+                case 0x6D: { int n = U8(); return n == 0 ? null : n == 4 ? (object)BitConverter.ToSingle(Bytes(4), 0) : BitConverter.ToDouble(Bytes(8), 0); }
+                case 0x6E:
+                    {
+                        int n = U8(); if (n == 0) return null;
+                        long m = n == 4 ? I32() : ((long)I32() << 32) | (uint)I32();
+                        return m / 10000m;
+                    }
+                case 0x24: { int n = U8(); return n == 0 ? null : (object)new Guid(Bytes(16)); }
+                case 0x6A: case 0x6C:
+                    {
+                        int n = U8(); if (n == 0) return null;
+                        bool pos = U8() == 1;
+                        var mag = new System.Numerics.BigInteger(Concat(Bytes(n - 1), new byte[] { 0 }));
+                        var d = (decimal)mag;
+                        for (int i = 0; i < v.Scale; i++) d /= 10;
+                        return pos ? d : -d;
+                    }
+                case 0x6F:
+                    {
+                        int n = U8(); if (n == 0) return null;
+                        if (n == 4) { int days = U16(), mins = U16(); return new DateTime(1900, 1, 1).AddDays(days).AddMinutes(mins); }
+                        int d = I32(); uint t = (uint)I32();
+                        return new DateTime(1900, 1, 1).AddDays(d).AddTicks((long)Math.Round(t * (10000000m / 300m)));
+                    }
+                case 0x28: { int n = U8(); return n == 0 ? null : (object)Epoch1.AddDays(UInt(3)); }
+                case 0x29: case 0x2A: case 0x2B:
+                    {
+                        int n = U8(); if (n == 0) return null;
+                        int tl = v.Scale <= 2 ? 3 : v.Scale <= 4 ? 4 : 5;
+                        long t = UInt(tl);
+                        for (int i = v.Scale; i < 7; i++) t *= 10;
+                        if (v.Type == 0x29) return new TimeSpan(t);
+                        var dt = Epoch1.AddDays(UInt(3)).AddTicks(t);
+                        if (v.Type == 0x2A) return dt;
+                        short off = (short)U16();
+                        return new DateTimeOffset(dt.AddMinutes(off), TimeSpan.FromMinutes(off));
+                    }
+                case 0xE7: case 0xEF:
+                    raw = v.MaxLength == 0xFFFF ? Plp() : Short();
+                    return raw == null ? null : Encoding.Unicode.GetString(raw);
+                case 0xA7: case 0xAF:
+                    raw = v.MaxLength == 0xFFFF ? Plp() : Short();
+                    return raw == null ? null : Encoding.GetEncoding(1252).GetString(raw);
+                case 0xA5: case 0xAD:
+                    return v.MaxLength == 0xFFFF ? Plp() : Short();
+                case 0x63: case 0x23: case 0x22:
+                    {
+                        int n = I32(); if (n == -1) return null;
+                        raw = Bytes(n);
+                        return v.Type == 0x22 ? (object)raw : v.Type == 0x63 ? Encoding.Unicode.GetString(raw) : Encoding.GetEncoding(1252).GetString(raw);
+                    }
+                case 0xF1: raw = Plp(); return raw == null ? null : Encoding.Unicode.GetString(raw);
+            }
+            throw new NotSupportedException("TDS type 0x" + v.Type.ToString("X2"));
+        }
+
+        byte[] Short() { int n = U16(); return n == 0xFFFF ? null : Bytes(n); }
+        static byte[] Concat(byte[] a, byte[] c) { var r = new byte[a.Length + c.Length]; a.CopyTo(r, 0); c.CopyTo(r, a.Length); return r; }
+    }
+
+    /// <summary>Builds the server's token stream.</summary>
+    public class TdsWriter
+    {
+        public readonly MemoryStream Ms = new MemoryStream();
+        public void U8(int v) => Ms.WriteByte((byte)v);
+        public void U16(int v) { U8(v); U8(v >> 8); }
+        public void I32(int v) { U16(v); U16(v >> 16); }
+        public void I64(long v) { I32((int)v); I32((int)(v >> 32)); }
+        public void Bytes(byte[] v) => Ms.Write(v, 0, v.Length);
+        public void BVarchar(string s) { s = s ?? ""; U8(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
+        public void UsVarchar(string s) { s = s ?? ""; U16(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
+
+        /// <summary>Writes a token whose 2-byte length prefix covers what body writes.</summary>
+        public void Token(int token, Action<TdsWriter> body)
+        {
+            var inner = new TdsWriter();
+            body(inner);
+            U8(token); U16((int)inner.Ms.Length); Bytes(inner.Ms.ToArray());
+        }
+
+        public void EnvChange(int type, string newValue, string oldValue)
+            => Token(0xE3, w => { w.U8(type); w.BVarchar(newValue); w.BVarchar(oldValue); });
+
+        public void EnvChangeBytes(int type, byte[] newValue, byte[] oldValue)
+            => Token(0xE3, w => { w.U8(type); w.U8(newValue.Length); w.Bytes(newValue); w.U8(oldValue.Length); w.Bytes(oldValue); });
+
+        public void Done(int token, int status, long rows)
+        {
+            U8(token); U16(status); U16(0xC1); I64(rows);
+        }
+
+        public void Error(int number, int cls, string message, int state = 1)
+            => Token(0xAA, w => { w.I32(number); w.U8(state); w.U8(cls); w.UsVarchar(message); w.BVarchar("SqlServer"); w.BVarchar(""); w.I32(1); });
+
+        public void Info(int number, string message)
+            => Token(0xAB, w => { w.I32(number); w.U8(1); w.U8(0); w.UsVarchar(message); w.BVarchar("SqlServer"); w.BVarchar(""); w.I32(1); });
+    }
+}
