@@ -386,7 +386,7 @@ namespace Nordetra
 
             if (!isCorrectSet)
             {
-                MaintainPreferences maintainPreferences = new MaintainPreferences();
+                MaintainPreferences maintainPreferences = new MaintainPreferences(null);
                 MainWindow = maintainPreferences;
                 maintainPreferences.ShowDialog();
             }

@@ -59,7 +59,7 @@ namespace Nordetra.Views.Admin
                 {
                     fileNamePath = dlg.FileName;
 
-                    var frm = new NewDocumentView(CompanyId, item.Id, fileNamePath);
+                    var frm = new NewDocumentView(CompanyId, item.Id, fileNamePath, null, true);
 
                     if (frm.ShowDialog() == true)
                     {
@@ -86,7 +86,7 @@ namespace Nordetra.Views.Admin
                 if (treeListNode == null) return;
                 MyFileSystemItem item = treeListNode.Content as MyFileSystemItem;
 
-                var frm = new MaintainTaskDocumentView(this.CompanyId, item.Id, null);
+                var frm = new MaintainTaskDocumentView(this.CompanyId, item.Id, null, null);
 
                 var result = frm.ShowDialog();
                 if (result == true)
@@ -238,7 +238,7 @@ namespace Nordetra.Views.Admin
 
             var item = (MyFileSystemItem)treeListNode.Content;
 
-            MaintainFolderView frm = new MaintainFolderView(CompanyId, item.Id);
+            MaintainFolderView frm = new MaintainFolderView(CompanyId, item.Id, null);
 
             if (frm.ShowDialog() == true)
             {

@@ -153,7 +153,7 @@ namespace Nordetra.Views.Admin
             set
             {
                 _comAttributes = value;
-                RaisePropertyChanged("ComAttribute");
+                RaisePropertyChanged("ComAttributes");
             }
             get { return _comAttributes; }
         }
@@ -164,7 +164,7 @@ namespace Nordetra.Views.Admin
             set
             {
                 _comAtomicDataTypes = value;
-                RaisePropertyChanged("ComAtomicDataType");
+                RaisePropertyChanged("ComAtomicDataTypes");
             }
             get { return _comAtomicDataTypes; }
         }

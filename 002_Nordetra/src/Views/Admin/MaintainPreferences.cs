@@ -181,16 +181,16 @@ namespace Nordetra.Views.Admin
                     if (CompanyId > 0)
                     {
                         _preferences.DateFormat = await RepositoryServer.GetDateFormat(CompanyId.Value);
-                    }
 
-                    ComUser qMstUserLoggedIn = RepositoryLocal.GetComUser_ByUserName(CompanyId.Value, AuthenticationToken.Username);
+                        ComUser qMstUserLoggedIn = RepositoryLocal.GetComUser_ByUserName(CompanyId.Value, AuthenticationToken.Username);
 
-                    ComUserSetting qComUserSetting = await RepositoryServer.GetComUserSetting_ById(CompanyId.Value, qMstUserLoggedIn.Sid);
-                    if (qComUserSetting != null)
-                    {
-                        // Only the exact value "1" turns reminders on. Any other stored value
-                        // turns them off.
-                        _preferences.NotificationForTaskReminder = (qComUserSetting.VariableValue == "1" ? true : false);
+                        ComUserSetting qComUserSetting = await RepositoryServer.GetComUserSetting_ById(CompanyId.Value, qMstUserLoggedIn.Sid);
+                        if (qComUserSetting != null)
+                        {
+                            // Only the exact value "1" turns reminders on. Any other stored value
+                            // turns them off.
+                            _preferences.NotificationForTaskReminder = (qComUserSetting.VariableValue == "1" ? true : false);
+                        }
                     }
 
                     MstSystemSetting qMstSystemSettingShowPasswordPolicy = RepositoryLocal.GetMstSystemSetting_ById((long)MstSystemSettingsEnum.ShowPasswordPolicy);

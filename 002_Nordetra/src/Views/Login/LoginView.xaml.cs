@@ -111,7 +111,7 @@ namespace Nordetra.Views.Login
 				var result =await RegistryHelper.CheckRequiredValuesForSuccessfullLogin(true);
 				if (!result)
 				{
-					Application.Current.MainWindow = new MaintainPreferences();
+					Application.Current.MainWindow = new MaintainPreferences(null);
 					if (Application.Current.MainWindow.ShowDialog() == false)
 					{
 						return;
@@ -270,7 +270,7 @@ namespace Nordetra.Views.Login
 				{
 					if (loggedInUser.UserKind == default(UserKindsEnum) || loggedInUser.UserKind == UserKindsEnum.SystemAdministrator)
 					{
-						loginWindow.LoginSuccessfull();
+						loginWindow.LoginSuccessfull(null);
 					}
 					else
 					{

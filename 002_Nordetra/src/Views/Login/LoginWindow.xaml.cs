@@ -47,7 +47,7 @@ namespace Nordetra.Views.Login
                 
                string err = $"ErrorMessage= {e.Message}, ";
                 MessageBox.Show(err);
-                MaintainPreferences maintainPreferences = new MaintainPreferences();
+                MaintainPreferences maintainPreferences = new MaintainPreferences(null);
                 maintainPreferences.ShowDialog();
             }
             InitializeComponent();

@@ -1425,7 +1425,7 @@ namespace Nordetra.Views.Main
             {
                 // timespanoffset is the local UTC offset in milliseconds. For example, UTC+02:00
                 // sends 7200000.
-                var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + " &purpose="+purpose.Trim();
+                var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + "&purpose="+purpose.Trim();
                 var uri = new Uri(uriString);
                 var request = WebRequest.CreateHttp(uri);
                 request.Method = "POST";
@@ -1564,7 +1564,7 @@ namespace Nordetra.Views.Main
             try
             {
                 string requiredAccessType = RequiredAccessTypesEnum.Readonly.ToString();
-                var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + " &purpose=SendFileToOutlook";
+                var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + "&purpose=SendFileToOutlook";
                 var uri = new Uri(uriString);
                 var request = WebRequest.CreateHttp(uri);
                 request.Method = "POST";
@@ -1621,7 +1621,7 @@ namespace Nordetra.Views.Main
                 {
                     var comDocument = selectedItem as PseudoComDocument2;
                     
-                    var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + " &purpose=SendFileToMailRecipient";
+                    var uriString = Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + CompanyId + "/" + comDocument.Id + "/" + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + "&purpose=SendFileToMailRecipient";
                     var uri = new Uri(uriString);
                     var request = WebRequest.CreateHttp(uri);
                     request.Method = "POST";

@@ -43,7 +43,7 @@ namespace Nordetra.Views.Main
 
                 // build path and file name in read-only/temp folder
                 Uri myUri = new Uri(Branding.ApiBaseUri + "api/downloaddocumentlatestcontent/" + _vm.CompanyId + "/" + _vm.ComDocument.Id + "/"
-                                            + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + " &purpose=ViewedDocument");
+                                            + requiredAccessType + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + "&purpose=ViewedDocument");
 
 
                 // prepare the web page we will be asking for
@@ -209,7 +209,7 @@ namespace Nordetra.Views.Main
                             {
                                 args.Handled = true;
                                 MaintainTaskDocumentView frm = new MaintainTaskDocumentView(_vm.CompanyId,
-                                    _vm.ComDocument.ComFolderId, _vm.ComDocument.Id);
+                                    _vm.ComDocument.ComFolderId, _vm.ComDocument.Id, null);
                                 if (frm.ShowDialog() == true)
                                 {
                                     Init();

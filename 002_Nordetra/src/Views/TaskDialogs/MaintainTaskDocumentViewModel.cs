@@ -542,7 +542,7 @@ namespace Nordetra.Views.TaskDialogs
                 RaisePropertyChanged("Users");
             }
             RaisePropertyChanged("ComDocument");
-            RaisePropertyChanged("ComDocumentClassId");
+            RaisePropertyChanged("ComDocumentClassid");
             RaisePropertyChanged("Title");
             return true;
         }

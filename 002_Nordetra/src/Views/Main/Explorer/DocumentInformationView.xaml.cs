@@ -197,7 +197,7 @@ namespace Nordetra.Views.Main.Explorer
             };
             MyDxTabControl.Items.Add(newTab);
             MyDxTabControl.SelectedItem = newTab;
-            dv.SetDocument(fileNamePath, fileNamePath);
+            dv.SetDocument(fileNamePath, fileNamePath, null);
         }
 
         private async void GridControlVersions_OnCurrentItemChanged(object sender,
@@ -366,7 +366,7 @@ namespace Nordetra.Views.Main.Explorer
                     await response.GetResponseStream().CopyToAsync(fs);
                     fs.Close();
                 }
-                dv.SetDocument(fileName, fn);
+                dv.SetDocument(fileName, fn, null);
             }
             else
             {
@@ -437,7 +437,7 @@ namespace Nordetra.Views.Main.Explorer
                     await response.GetResponseStream().CopyToAsync(fs);
                     fs.Close();
                 }
-                dv.SetDocument(fileName, fn);
+                dv.SetDocument(fileName, fn, null);
             }
             else
             {

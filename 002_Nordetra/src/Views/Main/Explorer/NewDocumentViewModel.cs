@@ -395,7 +395,7 @@ namespace Nordetra.Views.Main.Explorer
 
             RaisePropertyChanged("Title");
             RaisePropertyChanged("FileSize");
-            RaisePropertyChanged("Folderpath");
+            RaisePropertyChanged("ComFolder");
             RaisePropertyChanged("PseudoComDocument");
             RaisePropertyChanged("ComDocumentClasses");
         }
@@ -408,7 +408,7 @@ namespace Nordetra.Views.Main.Explorer
 
             RaisePropertyChanged("Title");
             RaisePropertyChanged("FileSize");
-            RaisePropertyChanged("Folderpath");
+            RaisePropertyChanged("ComFolder");
             RaisePropertyChanged("PseudoComDocument");
             RaisePropertyChanged("ComDocumentClasses");
         }
