@@ -33,9 +33,9 @@ namespace MonitoringService.Tests
                 var form = HttpUtility.ParseQueryString(token.Body);
                 Assert.Equal("password", form["grant_type"]);
                 Assert.Equal("System", form["username"]);
-                Assert.Equal("System#123", form["password"]);
-                Assert.Equal("nordetraClient", form["client_id"]);
-                Assert.Equal("<desktop-client-secret>", form["client_secret"]);
+                Assert.Equal(run.Setting("Password"), form["password"]);
+                Assert.Equal(run.Setting("ClientId"), form["client_id"]);
+                Assert.Equal(run.Setting("ClientSecret"), form["client_secret"]);
                 Assert.Equal("True", form["forcelogin"]);
                 Assert.Equal("MonitoringService", form["client_application"]);
                 Assert.Equal("Bearer token-1", web.Requests.Single(r => r.Path == "/breeze/master/0/GetWindowsFolderList").Authorization);

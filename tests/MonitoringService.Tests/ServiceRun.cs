@@ -36,6 +36,9 @@ namespace MonitoringService.Tests
             config.Save(Path.Combine(Bin, "MonitoringService.exe.config"));
         }
 
+        public string Setting(string key) =>
+            (string)XDocument.Load(Path.Combine(Bin, "MonitoringService.exe.config")).Root.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == key).Attribute("value");
+
         public string Folder(string name)
         {
             var path = Path.Combine(Root, name);
