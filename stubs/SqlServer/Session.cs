@@ -123,9 +123,33 @@ namespace SqlServer
             }
             RollbackAll();
             var c = Open(pg);
+            Prepare(c);
             conn?.Dispose();
             conn = c;
             db = pg;
+        }
+
+        static string setup, setupHash;
+
+        /// <summary>Runs Setup.sql in a database that lacks this version of it.</summary>
+        static void Prepare(NpgsqlConnection c)
+        {
+            if (setup == null)
+            {
+                using (var r = new StreamReader(typeof(Session).Assembly.GetManifestResourceStream("Setup.sql")))
+                    setup = r.ReadToEnd();
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                    setupHash = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(setup)));
+            }
+            if (new NpgsqlCommand("SELECT obj_description(oid, 'pg_namespace') FROM pg_namespace WHERE nspname = 'sys'", c).ExecuteScalar() as string == setupHash) return;
+            lock (createLock)
+            {
+                using (var t = c.BeginTransaction())
+                {
+                    new NpgsqlCommand(setup + "\nCOMMENT ON SCHEMA sys IS '" + setupHash + "';", c, t).ExecuteNonQuery();
+                    t.Commit();
+                }
+            }
         }
 
         static bool DatabaseExists(string pg)
@@ -151,15 +175,12 @@ namespace SqlServer
                     c.Open();
                     new NpgsqlCommand("CREATE DATABASE " + Quote(pg), c).ExecuteNonQuery();
                 }
-                string setup;
-                using (var r = new StreamReader(typeof(Session).Assembly.GetManifestResourceStream("Setup.sql")))
-                    setup = r.ReadToEnd();
                 try
                 {
                     using (var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = pg, Pooling = false }.ConnectionString))
                     {
                         c.Open();
-                        new NpgsqlCommand(setup, c).ExecuteNonQuery();
+                        Prepare(c);
                     }
                 }
                 catch (Exception)
@@ -323,6 +344,7 @@ namespace SqlServer
             catch (PostgresException e) { Console.Error.WriteLine("-- " + e.SqlState + " " + e.MessageText + "\n" + lastSql); Error(e); }
             catch (NpgsqlException e) { w.Error(50000, 16, e.Message); }
             catch (NotSupportedException e) { w.Error(102, 15, e.Message); }
+            catch (Exception e) when (!(e is IOException)) { Console.Error.WriteLine(e + "\n" + sql); w.Error(50000, 16, "Stand-in failure: " + e.Message); }
             w.Done(inProc ? 0xFF : 0xFD, 3, 0);
             return false;
         }
@@ -562,7 +584,13 @@ namespace SqlServer
             int i = 1;
             if (t[i].Kind == TK.Var && t[i + 1].Is("=")) i += 2;
             var proc = ReadName(t, ref i, out var schema).ToLowerInvariant();
-            var args = Args(t, i, t.Count).Select(a => t[a.Item1 + 1].Is("=") ? Tuple.Create(a.Item1 + 2, a.Item2) : a).ToList();
+            var args = Args(t, i, t.Count).Select(a => a.Item1 + 1 < a.Item2 && t[a.Item1 + 1].Is("=") ? Tuple.Create(a.Item1 + 2, a.Item2) : a).ToList();
+            if (proc == "sp_executesql")
+            {
+                var text = (string)Scalar("SELECT CAST(" + Expr(t, args[0].Item1, args[0].Item2, ctx) + " AS text)", t);
+                foreach (var s in Parse(Tokenize(text))) Exec(s);
+                return;
+            }
             if (proc == "sp_rename") { Rename(args.Select(a => (string)Scalar("SELECT CAST(" + Expr(t, a.Item1, a.Item2, ctx) + " AS text)", t)).ToList()); return; }
             Run("SELECT * FROM " + Quote(schema) + "." + Quote(proc) + "(" + string.Join(", ", args.Select(a => Expr(t, a.Item1, a.Item2, ctx))) + ")", t);
         }

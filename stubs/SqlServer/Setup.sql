@@ -1,26 +1,30 @@
 -- Stands for what every SQL Server database brings along: the dbo schema, the sys catalog views the
 -- project queries, SQL Server's implicit int-to-bit conversion, string "+", rowversion and a few functions.
--- Run once in every database the stand-in creates.
+-- Runs in every database the stand-in opens whose sys schema does not carry this script's hash; it can run again.
 CREATE SCHEMA IF NOT EXISTS dbo;
 CREATE SCHEMA IF NOT EXISTS sys;
+DROP VIEW IF EXISTS sys.objects, sys.tables, sys.schemas, sys.columns, sys.indexes, sys.default_constraints, sys.databases,
+  public.sysobjects, sys.is_tables, sys.is_columns CASCADE;
 CREATE COLLATION IF NOT EXISTS sys.ci (provider = icu, locale = 'und-u-ks-level2', deterministic = false);
 
 -- SQL Server converts 0/1 to bit wherever a bit is expected.
 UPDATE pg_catalog.pg_cast SET castcontext = 'i' WHERE castsource = 'int4'::regtype AND casttarget = 'bool'::regtype;
 
 -- '+' joins strings.
+DROP OPERATOR IF EXISTS public.+ (text, text);
 CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = pg_catalog.textcat);
 
 -- rowversion: a database-wide counter, stored big-endian in 8 bytes, set on every insert and update.
-CREATE SEQUENCE public.rowversion_seq;
-CREATE FUNCTION sys.rowversion() RETURNS trigger LANGUAGE plpgsql AS $$
+CREATE SEQUENCE IF NOT EXISTS public.rowversion_seq;
+DROP FUNCTION IF EXISTS sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
+CREATE OR REPLACE FUNCTION sys.rowversion() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
   NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], '\x' || encode(int8send(nextval('public.rowversion_seq')), 'hex')));
   RETURN NEW;
 END $$;
 
 -- The stand-in's own spelling of a SQL Server name: lower case, a hash tail past 63 characters.
-CREATE FUNCTION sys.pgname(n text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+CREATE OR REPLACE FUNCTION sys.pgname(n text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT CASE WHEN lower(n) IN ('xmin','xmax','cmin','cmax','ctid','tableoid','oid') THEN lower(n) || '_'
               WHEN octet_length(lower(n)) > 63 THEN left(lower(n), 50) || '_' || left(md5(lower(n)), 12)
               ELSE lower(n) END $$;
@@ -36,7 +40,7 @@ CREATE VIEW sys.objects AS
   SELECT k.oid::int, k.conname::text COLLATE sys.ci, CASE k.contype WHEN 'p' THEN 'PK' WHEN 'f' THEN 'F' WHEN 'u' THEN 'UQ' ELSE 'C' END, k.connamespace::int, k.conrelid::int
   FROM pg_constraint k JOIN pg_namespace s ON s.oid = k.connamespace WHERE s.nspname = 'dbo';
 
-CREATE FUNCTION sys.object_id(p_name text, p_kind text DEFAULT NULL) RETURNS int LANGUAGE sql STABLE AS $$
+CREATE OR REPLACE FUNCTION sys.object_id(p_name text, p_kind text DEFAULT NULL) RETURNS int LANGUAGE sql STABLE AS $$
   SELECT o.object_id FROM sys.objects o
   WHERE o.name = sys.pgname(CASE WHEN p_name ~ '^\[.*\]$' AND p_name NOT LIKE '%].[%' THEN substr(p_name, 2, length(p_name) - 2)
                                  WHEN p_name LIKE '%].[%' THEN replace(regexp_replace(p_name, '^.*\]\.\[', ''), ']', '')
@@ -66,11 +70,18 @@ CREATE VIEW sys.is_columns AS
          column_name::text COLLATE sys.ci AS column_name, ordinal_position::int AS ordinal_position
   FROM information_schema.columns WHERE table_schema NOT IN ('pg_catalog', 'information_schema', 'sys');
 
-CREATE FUNCTION sys.serverproperty(p text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE lower(p) WHEN 'edition' THEN 'Standard Edition (64-bit)' WHEN 'productversion' THEN '11.0.2100.60'
-                       WHEN 'engineedition' THEN '2' WHEN 'productlevel' THEN 'RTM' END $$;
+CREATE OR REPLACE FUNCTION sys.db_id(p_name text) RETURNS int LANGUAGE sql STABLE AS $$
+  SELECT oid::int FROM pg_database WHERE datname = lower(p_name) $$;
 
-CREATE FUNCTION sys.datediff(part text, a timestamptz, b timestamptz) RETURNS int LANGUAGE sql IMMUTABLE AS $$
+-- SUM keeps its argument's type, as in SQL Server.
+DROP AGGREGATE IF EXISTS sys.tsum(integer), sys.tsum(bigint), sys.tsum(smallint), sys.tsum(numeric), sys.tsum(double precision), sys.tsum(real);
+CREATE AGGREGATE sys.tsum(integer) (sfunc = int4pl, stype = integer);
+CREATE AGGREGATE sys.tsum(bigint) (sfunc = int8pl, stype = bigint);
+CREATE AGGREGATE sys.tsum(numeric) (sfunc = numeric_add, stype = numeric);
+CREATE AGGREGATE sys.tsum(double precision) (sfunc = float8pl, stype = double precision);
+CREATE AGGREGATE sys.tsum(real) (sfunc = float4pl, stype = real);
+
+CREATE OR REPLACE FUNCTION sys.datediff(part text, a timestamptz, b timestamptz) RETURNS int LANGUAGE sql IMMUTABLE AS $$
   SELECT CASE part
     WHEN 'year' THEN (date_part('year', b) - date_part('year', a))::int
     WHEN 'month' THEN ((date_part('year', b) - date_part('year', a)) * 12 + date_part('month', b) - date_part('month', a))::int

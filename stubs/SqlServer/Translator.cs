@@ -275,6 +275,7 @@ namespace SqlServer
             var limits = new List<(int depth, string n)>();
             int depth = 0;
             var castDepth = new Stack<int>();
+            var suffix = new Dictionary<int, string>();
             for (int i = from; i < to; i++)
             {
                 var k = t[i];
@@ -304,6 +305,7 @@ namespace SqlServer
                             depth--;
                         }
                         o = k.Text == "!=" ? "<>" : k.Text;
+                        if (k.Text == ")" && suffix.TryGetValue(depth + 1, out var sfx)) { o += sfx; suffix.Remove(depth + 1); }
                         break;
                     case TK.Word:
                         string w = k.Text.ToLowerInvariant();
@@ -354,10 +356,13 @@ namespace SqlServer
                                 case "datalength": o = "octet_length"; break;
                                 case "len": o = "length"; break;
                                 case "count_big": o = "count"; break;
+                                case "count": o = "CAST(count"; suffix[depth + 1] = " AS integer)"; break;
+                                case "sum": o = "sys.tsum"; break;
                                 case "scope_identity": o = ctx.Identity == null ? "NULL" : Convert.ToString(ctx.Identity, CultureInfo.InvariantCulture); i = c; break;
                                 case "db_name": o = "current_database()"; i = c; break;
                                 case "object_id": o = "sys.object_id"; break;
-                                case "serverproperty": o = "sys.serverproperty"; break;
+                                case "serverproperty": o = ServerProperty(t[args[0].Item1].Text); i = c; break;
+                                case "db_id": o = "sys.db_id"; break;
                                 case "suser_sname": case "user_name": case "suser_name": o = "current_user"; i = c; break;
                                 case "charindex": o = "strpos(" + A(1) + ", " + A(0) + ")"; i = c; break;
                                 case "cast": o = "CAST"; castDepth.Push(depth + 1); break;
@@ -388,6 +393,19 @@ namespace SqlServer
             }
             foreach (var l in limits) sb.Append(" LIMIT ").Append(l.n);
             return sb.ToString();
+        }
+
+        static string ServerProperty(string p)
+        {
+            switch (p.ToLowerInvariant())
+            {
+                case "edition": return "'Standard Edition (64-bit)'";
+                case "engineedition": return "2";
+                case "productversion": return "'11.0.2100.60'";
+                case "productlevel": return "'RTM'";
+                case "servername": case "machinename": return "'127.0.0.1'";
+            }
+            return "NULL";
         }
 
         static string DatePart(string p)
