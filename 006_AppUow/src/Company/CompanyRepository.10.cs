@@ -12,7 +12,6 @@ using AppModel.Company;
 using AppUow.Helpers;
 using Microsoft.AspNet.Identity;
 using Z.EntityFramework.Plus;
-using File = AppModel.Company.File;
 
 
 namespace AppUow.Company
@@ -31,13 +30,13 @@ namespace AppUow.Company
           
 
 
-            if (objectKind == ObjectKindsEnum.ComDocuments.ToString()) //MOVE A DOCUMENT
+            if (objectKind == ObjectKindsEnum.File.ToString()) //MOVE A DOCUMENT
             {
                 //  DEFINITIONS
                 ComDocument comItem = Context.ComDocuments.Include("ComFolder").FirstOrDefault(p => p.Id == comItemId); //document being moved 
                 if (comItem == null) //NO DOCUMENT FOUND
                 {
-                    throw new System.Exception(ExceptionEnums.DocumentDoesNotExist.ToString());
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionMoveFailedDocumentDoesNotExist.ToString());
                 }
                   
             
@@ -48,7 +47,7 @@ namespace AppUow.Company
 
 
                 if (!(rightsListInFolderFrom.Contains(3))) {
-                    throw new System.Exception(ExceptionEnums.OperationNotAllowed.ToString()); //CUT PERMISSION NEEDED
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //CUT PERMISSION NEEDED
                 }
 
 
@@ -56,7 +55,7 @@ namespace AppUow.Company
                 List<Int64> rightsListInFolderTo = ComFolderQueryHelper.GetAllowedOperations(Context, comNewLocationId, userId);
 
                 if (!(rightsListInFolderTo.Contains(2))) {
-                    throw new System.Exception(ExceptionEnums.OperationNotAllowed.ToString()); //PASTE PERMISSION NEEDED
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //PASTE PERMISSION NEEDED
                 }
 
 
@@ -72,7 +71,7 @@ namespace AppUow.Company
                
                 if (tmp == null) //NO FOLDER FOUND
                 {
-                    throw new System.Exception(ExceptionEnums.FolderDoesNotExist.ToString());
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                 }
 
 
@@ -80,7 +79,7 @@ namespace AppUow.Company
                 // 3 or deeper.
                 if (tmp.Depth < 3) { //TARGET FOLDER MAY NOT BE IN THE TOP 2 LEVELS
 
-                    throw new System.Exception(ExceptionEnums.FolderNewLocationDepthCheckFails.ToString());
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                 }
               
 
@@ -88,7 +87,7 @@ namespace AppUow.Company
                 //AUDIT QUERY 
                 AddAuditEntry(
                     Context.Database,
-                    ComActivityTypesEnum.DocumentCutPaste,
+                    ComActivityTypesEnum.CutPasteContentToDifferentLocation,
                     userId,
                     userName,
                     null, //impersonatedUserId
@@ -101,7 +100,7 @@ namespace AppUow.Company
                     null,
                     null,
                     null,
-                    ObjectTypesEnum.File,
+                    ObjectTypesEnum.Document,
                     null,
                     comItem.ComFolder.NamePath + '?' + comItem.ComFolder.IdPath,
                     comNewLocationId,
@@ -130,7 +129,7 @@ namespace AppUow.Company
 
 
                 //IF DOCUMENT CLASS HAS THE ATTRIBUTE ACTION ON MODIFICATION TO MOVE CHILDREN , THE DESCENDANTS ARE MOVED TOO 
-                if (comDocumentClass.ActionOnModification == (Int64) ActionOnModificationEnums.MoveDescendants)
+                if (comDocumentClass.ActionOnModification == (Int64) ActionOnModificationEnum.MoveDescendants)
                 {
                     // Only documents whose ParentDocumentId is this document are selected, so
                     // grandchildren stay where they are.
@@ -142,7 +141,7 @@ namespace AppUow.Company
                         //AUDIT QUERY 
                         AddAuditEntry(
                             Context.Database,
-                            ComActivityTypesEnum.DocumentCutPaste,
+                            ComActivityTypesEnum.CutPasteContentToDifferentLocation,
                             userId,
                             userName,
                             null, //impersonatedUserId
@@ -155,7 +154,7 @@ namespace AppUow.Company
                             null,
                             null,
                             null,
-                            ObjectTypesEnum.File,
+                            ObjectTypesEnum.Document,
                             null,
                             doc.ComFolder.NamePath + '?' + doc.ComFolder.IdPath,
                             comNewLocationId,
@@ -179,7 +178,7 @@ namespace AppUow.Company
 
             };
 
-            if (objectKind == ObjectKindsEnum.ComFolders.ToString()) //MOVE A FOLDER 
+            if (objectKind == ObjectKindsEnum.Folder.ToString()) //MOVE A FOLDER 
             {
 
                 //DEFINITIONS
@@ -187,7 +186,7 @@ namespace AppUow.Company
 
                 if (comItem == null) //NO FOLDER FOUND
                 {
-                    throw new System.Exception(ExceptionEnums.FolderToMoveDoesNotExist.ToString());
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionMoveFailedFolderDoesNotExist.ToString());
                 }
 
 
@@ -197,7 +196,7 @@ namespace AppUow.Company
 
                 if (!(rights.Contains(3)))
                 {
-                    throw new System.Exception(ExceptionEnums.OperationNotAllowed.ToString()); //CUT PERMISSION NEEDED
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //CUT PERMISSION NEEDED
                 }
 
 
@@ -205,7 +204,7 @@ namespace AppUow.Company
                 List<Int64> rightsListInFolderTo = ComFolderQueryHelper.GetAllowedOperations(Context, comNewLocationId, userId);
 
                 if (!(rightsListInFolderTo.Contains(2))) {
-                    throw new System.Exception(ExceptionEnums.OperationNotAllowed.ToString()); //PASTE PERMISSION NEEDED
+                    throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //PASTE PERMISSION NEEDED
                 }
 
 
@@ -219,20 +218,20 @@ namespace AppUow.Company
                         (x, y) => y).FirstOrDefault();
 
                 if (tmp == null) //NO FOLDER FOUND
-                    throw new Exception(ExceptionEnums.FolderDoesNotExist.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
 
 
                 //CHECK IF THE PATH OF THE FOLDER BEING MOVED DOES NOT CONTAIN THE IDPATH OF THE TARGET FOLDER IN ORDER TO PREVENT CIRCULAR REFERENCES 
                 if (tmp.IdPath.StartsWith(comItem.IdPath))
                 {
-                    throw new Exception(ExceptionEnums.AttemptedCircularFolderTreeStructure.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedCausesLoop.ToString());
                 }
 
 
                 //CHECK IF DEPTH OF THE TARGET FOLDER IS INVALID 
                 if (tmp.Depth == 0) {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
                         
 
@@ -241,49 +240,49 @@ namespace AppUow.Company
                 
                 if (tmp.Depth == 1 && comItem.Depth == 1) 
                 {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
 
 
                 if (tmp.Depth == 1 && comItem.Depth > 2) 
                 {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
 
 
                 if (tmp.Depth == 2 && comItem.Depth == 1)
                 {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
 
 
 
                 if (tmp.Depth == 2 && comItem.Depth == 2)
                 {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
 
 
 
                 if (tmp.Depth > 2 && comItem.Depth < 3)
                 {
-                    throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
 
 
 
               //CHECK THE FOLDERKIND
-              if (comItem.FolderKind == (Int64)FolderKindsEnum.RootFolder)
+              if (comItem.FolderKind == (Int64)FolderKindsEnum.VirtualRoot)
                     {
-                        throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                 if (comItem.FolderKind == (Int64)FolderKindsEnum.EntityDefinitions)
                 {
                     // An EntityDefinitions folder may only be placed under a root folder.
-                    if (!(tmp.FolderKind == (Int64)FolderKindsEnum.RootFolder))
+                    if (!(tmp.FolderKind == (Int64)FolderKindsEnum.VirtualRoot))
                     {
-                        throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
                 }
 
@@ -291,20 +290,20 @@ namespace AppUow.Company
                 {
 
                     // Filtered folders may not be placed under live or root folders.
-                    if (tmp.FolderKind == (Int64)FolderKindsEnum.LiveFolder || tmp.FolderKind == (Int64)FolderKindsEnum.RootFolder)
+                    if (tmp.FolderKind == (Int64)FolderKindsEnum.LiveFolder || tmp.FolderKind == (Int64)FolderKindsEnum.VirtualRoot)
                     {
-                        throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
                 }
 
                 else if (comItem.FolderKind == (Int64)FolderKindsEnum.SentItem)
                     {
-                        throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                 else if (comItem.FolderKind == (Int64)FolderKindsEnum.SpecialProject)
                     {
-                        throw new Exception(ExceptionEnums.UnsupportedOperation.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
 
@@ -324,7 +323,7 @@ namespace AppUow.Company
                     if (comFolderAttribute != null && comFolderAttribute.StringValue == "Linked")
                     {
 
-                        throw new Exception(ExceptionEnums.LinkedFolderCannotBeMoved.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedFolderIsLinked.ToString());
 
                     }
 
@@ -393,7 +392,7 @@ namespace AppUow.Company
                 //LOG THIS UNIT OF WORK FOR AUDIT PURPOSES
                 AddAuditEntry(
                     Context.Database,
-                    ComActivityTypesEnum.FolderCutPaste,
+                    ComActivityTypesEnum.CutPasteContentToDifferentLocation,
                     userId,
                     userName,
                     null, //impersonatedUserId
@@ -406,7 +405,7 @@ namespace AppUow.Company
                     null,
                     null,
                     null,
-                    ObjectTypesEnum.File,
+                    ObjectTypesEnum.Document,
                     null,
                     comOldNamePath + '?' + comOldIdPath,
                     tmp.Id,
@@ -485,7 +484,7 @@ namespace AppUow.Company
             Context.ComDocuments.Attach(tmp.ComDocument);
             // The document row stays in place. Only its state is flagged, so the delete is
             // logical.
-            tmp.ComDocument.ObjectState = (int)ObjectState.Modified;
+            tmp.ComDocument.ObjectState = (int)ObjectStatesEnum.Deleted;
 
             
             // This check keeps a second ComDocumentDeleted row from being added when one already

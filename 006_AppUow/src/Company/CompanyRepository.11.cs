@@ -18,7 +18,6 @@ using AppUow.Helpers;
 using AppModel.Company;
 using Z.BulkOperations;
 using Z.EntityFramework.Plus;
-using SortDirection = AppModel.SortDirection;
 
 namespace AppUow.Company
 {
@@ -46,11 +45,11 @@ namespace AppUow.Company
 
             // Only a live document with the same name in the target folder blocks the restore.
             // Deleted documents with that name do not count.
-            bool documentAlreadyExists = Context.ComDocuments.Any(p => p.ComFolderId == comFolderParent.Id && p.Name == comDocument.Name && p.ObjectState == (int)ObjectStateEnum.Live);
+            bool documentAlreadyExists = Context.ComDocuments.Any(p => p.ComFolderId == comFolderParent.Id && p.Name == comDocument.Name && p.ObjectState == (int)ObjectStatesEnum.Live);
 
             if (documentAlreadyExists == true)
             {
-                throw new System.Exception(ExceptionEnums.DocumentAlreadyExists.ToString());
+                throw new System.Exception(ExceptionEnums.VeltevikExceptionDocumentRestorationFailedNameOfDocumentAlreadyExistsInLive.ToString());
             }
 
 
@@ -101,7 +100,7 @@ namespace AppUow.Company
                  {
                      ActorSid = userSid,
                      AuditDateTime = DateTimeOffset.UtcNow,
-                     ComActivityTypeId = (long)ComActivityTypesEnum.RestoreFolder,
+                     ComActivityTypeId = (long)ComActivityTypesEnum.RestoredFolderFromDeletedToDefault,
                      AuditObjectFolderId = x.ComFolder.Id,
                      AuditObjectFolderId2 = comFolderParent.Id,
                      AuditObjectDocumentId = x.ComDocument.Id
@@ -109,18 +108,16 @@ namespace AppUow.Company
 
                  entry.Description = GetDescription(
                      Context.Database,
-                     ComActivityTypesEnum.RestoreFolder,
+                     ComActivityTypesEnum.RestoredFolderFromDeletedToDefault,
                      userSid,
                      userName,
-                     objectFolderId: x.ComFolder.Id,
-                     objectFolderName: x.ComFolder.Name,
-                     objectFolderNamePath: x.ComFolder.NamePath + "?" + x.ComFolder.IdPath,
-                     objectFolderIdPath: null,
+                     auditObjectFolderId: x.ComFolder.Id,
+                     auditObjectFolderName: x.ComFolder.Name,
+                     value: x.ComFolder.NamePath + "?" + x.ComFolder.IdPath,
 
-                     objectDocumentId: x.ComDocument.Id,
-                     objectDocumentName: x.ComDocument.Name,
-                     objectDocumentIdPath: null,
-                     objectDocumentNamePath: comFolderParent.NamePath + "?" + comFolderParent.IdPath);
+                     auditObjectDocumentId: x.ComDocument.Id,
+                     auditObjectDocumentName: x.ComDocument.Name,
+                     value1: comFolderParent.NamePath + "?" + comFolderParent.IdPath);
 
 
                  return entry;
@@ -154,6 +151,14 @@ namespace AppUow.Company
         }
 
         #region CompanyRepositoryMethods
+
+        /// <summary>
+        /// Removes the document's deletion point once it is back among the live documents.
+        /// </summary>
+        private void DeleteDocumetnEntryForDocument(ComDocument comDocument)
+        {
+            Context.ComDocumentDeletionPoints.Where(p => p.ComDocumentId == comDocument.Id).Delete();
+        }
 
         private bool CreateComFolderDeletionPoint(ComFolder comFolder, List<ComFolder> lstChildFolder, List<ComDocument> lstComDocuments)
         {
@@ -214,9 +219,9 @@ namespace AppUow.Company
             {
                 List<long> allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comDocument.ComFolderId, userSid);
 
-                if (!allowedOperations.Contains((long)ComOperationsEnum.Edit))
+                if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                 {
-                    throw new Exception(ExceptionEnums.NoPermissionForAddDocuments.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 }
             }
 
@@ -240,16 +245,16 @@ namespace AppUow.Company
                 {
                     List<long> sourceOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comDocumentOriginal.ComFolderId, userSid);
 
-                    if (!sourceOperations.Contains((long)ComOperationsEnum.Edit))
+                    if (!sourceOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionForEditDocumentProperties.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                     List<long> targetOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comDocument.ComFolderId, userSid);
 
-                    if (!targetOperations.Contains((long)ComOperationsEnum.Edit))
+                    if (!targetOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionForAddDocuments.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
                 }
 
@@ -260,34 +265,34 @@ namespace AppUow.Company
                     var newDocumentClass = Context.ComDocumentClasses.FirstOrDefault(p => p.Id == comDocument.ComDocumentClassId);
                     if (newDocumentClass == null)
                     {
-                        throw new DbEntityValidationException(ExceptionEnums.DocumentClassDoesNotExist.ToString());
+                        throw new DbEntityValidationException(ExceptionEnums.VeltevikExceptionDocumentClassDoesNotExist.ToString());
                     }
 
                     if (newDocumentClass.IsActive == false)
                     {
-                        throw new DbEntityValidationException(ExceptionEnums.DocumentClassDoesNotExist.ToString());
+                        throw new DbEntityValidationException(ExceptionEnums.VeltevikExceptionDocumentClassDoesNotExist.ToString());
                     }
 
                     // This is checked against the document's new folder, because a move in the
                     // same save has already been allowed.
                     List<long> allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comDocument.ComFolderId, userSid);
 
-                    if (!allowedOperations.Contains((long)ComOperationsEnum.Edit))
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionForEditDocumentProperties.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                     AddAuditEntry(
                         Context.Database,
-                        ComActivityTypesEnum.EditDocumentPropertiesGeneric,
-                        actorSid: userSid,
+                        ComActivityTypesEnum.UpdatedDocumentAttribute,
+                        actorUserSid: userSid,
                         actorName: userName,
-                        objectFolderId: comDocument.ComFolderId,
-                        objectDocumentId: comDocument.Id,
-                        objectDocumentName: comDocument.Name,
+                        auditObjectFolderId: comDocument.ComFolderId,
+                        auditObjectDocumentId: comDocument.Id,
+                        auditObjectDocumentName: comDocument.Name,
 
-                        propertyName: "DOCUMENT CLASS",
-                        propertyValue: GetCleanValue(newDocumentClass.Name));
+                        property: "DOCUMENT CLASS",
+                        value: GetCleanValue(newDocumentClass.Name));
                 }
 
                 if (comDocumentOriginal.Name != comDocument.Name)
@@ -295,9 +300,9 @@ namespace AppUow.Company
                     // A rename is checked against the folder the document was in before this save.
                     List<long> renameOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comDocumentOriginal.ComFolderId, userSid);
 
-                    if (!renameOperations.Contains((long)ComOperationsEnum.Edit))
+                    if (!renameOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionForEditDocumentProperties.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                     // First throws if the document has no "DOCUMENT NAME" attribute. The change is
@@ -309,17 +314,17 @@ namespace AppUow.Company
 
                     AddAuditEntry(
                         Context.Database,
-                        ComActivityTypesEnum.EditDocumentPropertiesGeneric,
-                        actorSid: userSid,
+                        ComActivityTypesEnum.UpdatedDocumentAttribute,
+                        actorUserSid: userSid,
                         actorName: userName,
 
-                        objectFolderId: comDocument.ComFolderId,
+                        auditObjectFolderId: comDocument.ComFolderId,
 
-                        objectDocumentId: comDocument.Id,
-                        objectDocumentName: comDocumentOriginal.Name,
+                        auditObjectDocumentId: comDocument.Id,
+                        auditObjectDocumentName: comDocumentOriginal.Name,
 
-                        propertyName: "DOCUMENT NAME",
-                        propertyValue: comDocument.Name);
+                        property: "DOCUMENT NAME",
+                        value: comDocument.Name);
 
 
                     // This reads the class the document has after this save. If that class is not
@@ -330,16 +335,16 @@ namespace AppUow.Company
 
                     if (
                         currentDocumentClass.ActionOnModification ==
-                        (long)ActionOnModificationCategoryEnum.ModifyDocumentContentAlert)
+                        (long)ActionOnModificationEnum.ModifyDocumentContentAlert)
                     {
                         AddTaskHistoryEntry(
                         Context.Database,
-                        ComActivityTypesEnum.DocumentModifiedAlert,
-                        actorSid: userSid,
+                        ComActivityTypesEnum.ModifiedDocumentContent,
+                        actorUserSid: userSid,
                         actorName: userName,
 
-                        objectDocumentId: comDocument.Id,
-                        objectDocumentName: comDocument.Name);
+                        taskId: comDocument.Id,
+                        value: comDocument.Name);
                     }
                 }
             }

@@ -41,7 +41,7 @@ namespace AppUow.Company
                 var parentFolder = queryParent.FirstOrDefault();
 
                 if (parentFolder == null)
-                    throw new DbEntityValidationException(ExceptionEnums.ParentFolderIsNull.ToString());
+                    throw new DbEntityValidationException(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
 
                 // A new folder always takes its external application code from its parent,
                 // whatever the client sent.
@@ -58,12 +58,12 @@ namespace AppUow.Company
                 // compared.
                 if (duplicateFolder != null)
                 {
-                    var entityError = new EFEntityError(info, ExceptionEnums.FOLDER_NAME_IS_NOT_UNIQUE.ToString(), ExceptionEnums.FOLDER_NAME_IS_NOT_UNIQUE.ToString(), "Name");
+                    var entityError = new EFEntityError(info, ExceptionEnums.VeltevikExceptionFolderCreationFailedExistInLive.ToString(), ExceptionEnums.VeltevikExceptionFolderCreationFailedExistInLive.ToString(), "Name");
 
                     var errors = new List<EntityError>();
                     errors.Add(entityError);
 
-                    throw new EntityErrorsException(ExceptionEnums.FOLDER_NAME_IS_NOT_UNIQUE.ToString(), errors);
+                    throw new EntityErrorsException(ExceptionEnums.VeltevikExceptionFolderCreationFailedExistInLive.ToString(), errors);
                 }
 
 
@@ -93,35 +93,35 @@ namespace AppUow.Company
                 if (folderDb.ParentFolderId != comFolder.ParentFolderId)
                 {
                     // Validate Move
-                    if (folderDb.FolderKind == (int)FolderKindEnum.EnterpriseCabinet)
+                    if (folderDb.FolderKind == (int)FolderKindsEnum.Cabinet)
                     {
                         // Move rules by kind. Enterprise cabinets and the two template folder
                         // kinds can never be moved. An open folder may move only under an
                         // enterprise cabinet. Document and document class folders may not move
                         // under the root or a cabinet.
-                        throw new Exception(ExceptionEnums.FOLDER_CANNOT_BE_HOUSED_IN_CURRENT_FOLDER.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
-                    else if (folderDb.FolderKind == (int)FolderKindEnum.OpenFolder)
+                    else if (folderDb.FolderKind == (int)FolderKindsEnum.Folder)
                     {
-                        if (parentFolder.FolderKind != (int)FolderKindEnum.EnterpriseCabinet)
-                            throw new Exception(ExceptionEnums.FOLDER_CANNOT_BE_HOUSED_IN_CURRENT_FOLDER.ToString());
+                        if (parentFolder.FolderKind != (int)FolderKindsEnum.Cabinet)
+                            throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
-                    else if (folderDb.FolderKind == (int)FolderKindEnum.DocumentClassFolder
-                         || folderDb.FolderKind == (int)FolderKindEnum.DocumentFolder)
+                    else if (folderDb.FolderKind == (int)FolderKindsEnum.DocumentClassFolder
+                         || folderDb.FolderKind == (int)FolderKindsEnum.DocumentFolder)
                     {
-                        if (parentFolder.FolderKind == (int)FolderKindEnum.RootFolder
-                            || parentFolder.FolderKind == (int)FolderKindEnum.EnterpriseCabinet)
-                            { throw new Exception(ExceptionEnums.FOLDER_CANNOT_BE_HOUSED_IN_CURRENT_FOLDER.ToString()); }
+                        if (parentFolder.FolderKind == (int)FolderKindsEnum.VirtualRoot
+                            || parentFolder.FolderKind == (int)FolderKindsEnum.Cabinet)
+                            { throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString()); }
                     }
-                    else if (folderDb.FolderKind == (int)FolderKindEnum.CompanyCommTemplateFolder)
+                    else if (folderDb.FolderKind == (int)FolderKindsEnum.TemplateFolder)
                     {
-                        throw new Exception(ExceptionEnums.FOLDER_CANNOT_BE_HOUSED_IN_CURRENT_FOLDER.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
-                    else if (folderDb.FolderKind == (int)FolderKindEnum.CompanyDocTemplateFolder)
+                    else if (folderDb.FolderKind == (int)FolderKindsEnum.TemplateFolder)
                     {
-                        throw new Exception(ExceptionEnums.FOLDER_CANNOT_BE_HOUSED_IN_CURRENT_FOLDER.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
-                    else if (folderDb.FolderKind == (int)FolderKindEnum.LinkFolder)
+                    else if (folderDb.FolderKind == (int)FolderKindsEnum.LinkFolder)
                     {
                         // Check if link is already consumed
                         var comAttribute = Context.ComAttributes.First(p => p.Name == "FOLDER LINK STATUS");
@@ -130,7 +130,7 @@ namespace AppUow.Company
                         // matches.
                         var comFolderAttribute = Context.ComFolderAttributes.FirstOrDefault(q => q.ComAttributeId == comAttribute.Id && q.ComFolderId == comFolder.Id);
                         if (comFolderAttribute != null && comFolderAttribute.StringValue == "Linked")
-                            throw new Exception(ExceptionEnums.FOLDER_LINK_IS_ALREADY_CONSUMED.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedFolderIsLinked.ToString());
 
                     }
                 }
@@ -176,7 +176,7 @@ namespace AppUow.Company
 
                     // Circular reference - Parent cannot be placed under Child folders
                     if (parentFolder.IdPath.StartsWith(folderDb.IdPath))
-                        throw new DbEntityValidationException(ExceptionEnums.ParentCannotBeMovedIntoChildHierarchy.ToString());
+                        throw new DbEntityValidationException(ExceptionEnums.VeltevikExceptionMoveFailedCausesLoop.ToString());
 
                     // New Depth, Path and NamePath
                     comFolder.Depth = parentFolder.Depth + 1;
@@ -222,7 +222,7 @@ namespace AppUow.Company
                         ComFolderHelper.RemoveLinks(Context, (long)folderDb.ParentFolderId, comFolder.Id);
                         ComFolderHelper.PopulateLinks(Context, (long)comFolder.ParentFolderId, comFolder.Id);
 
-                        AddAuditEntry(Context.Database, ComActivityTypesEnum.MoveFolder, userId, userName, 
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.FolderLocationChanged, userId, userName, 
                             null, null, 
                             null, null, 
                             null, null, 
@@ -251,11 +251,11 @@ namespace AppUow.Company
 					            {
 						            ActorSid = sysUser.Sid,
 						            AuditDateTime = DateTimeOffset.UtcNow, // Times are always UTC
-						            ComActivityTypeId = (long)ComActivityTypesEnum.MoveFolder,
+						            ComActivityTypeId = (long)ComActivityTypesEnum.FolderLocationChanged,
 						            AuditObjectFolderId = x.Id,
 						            AuditObjectFolderId2 = x.ParentFolderId
 					            };
-					            auditEntry.Description = GetDescription(Context.Database, ComActivityTypesEnum.MoveFolder, 
+					            auditEntry.Description = GetDescription(Context.Database, ComActivityTypesEnum.FolderLocationChanged, 
 						            sysUser.Sid, sysUser.UserName,  null, null, 
 						            null, null, null, null, 
 						            x.Id, null, null, null, ObjectTypesEnum.Folder, null, 
@@ -301,15 +301,15 @@ namespace AppUow.Company
                     // state change is allowed, and it is logged only when the new state is Active
                     // or Inactive.
                     var comUserRole = userDb.ComUserRoles.FirstOrDefault(p => p.ComRole.Name == "SystemAdministrator");
-                    if (comUserRole != null && comUser.RecordState == (int)RecordStatusEnum.Inactive)
+                    if (comUserRole != null && comUser.RecordState == (int)UserRecordStatesEnum.InActive)
                     {
                         var exception = new Exception("Access cannot be revoed from SystemAdministrator");
                         throw exception;
                     }
 
-                    if (comUser.RecordState == (int)RecordStatusEnum.Active)
+                    if (comUser.RecordState == (int)UserRecordStatesEnum.Active)
                     {
-                        AddAuditEntry(Context.Database, ComActivityTypesEnum.UserAccessGranted, 
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.GrantedCompanyAccessToTheUser, 
                             userId, 
                             userName, 
                             comUser.Sid, 
@@ -317,9 +317,9 @@ namespace AppUow.Company
                             null, null, null, null, null, null, null,null,ObjectTypesEnum.Folder, null, null, null, null, null, null, null, null, null);
                     }
 
-                    if (comUser.RecordState == (int)RecordStatusEnum.Inactive)
+                    if (comUser.RecordState == (int)UserRecordStatesEnum.InActive)
                     {
-                        AddAuditEntry(Context.Database, ComActivityTypesEnum.UserAccessRevoked,
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.RevokedCompanyAccessFromTheUser,
                             userId,
                             userName, 
                             comUser.Sid, 
@@ -356,7 +356,7 @@ namespace AppUow.Company
             // Add Event
             if (info.EntityState == EntityState.Added)
             {
-                AddAuditEntry(Context.Database, ComActivityTypesEnum.UserGroupAssigned, userId, userName, 
+                AddAuditEntry(Context.Database, ComActivityTypesEnum.AddedUserToGroup, userId, userName, 
                     comUserGroup.ComUserSid, user.UserName, comUserGroup.ComGroupId, gr.Name, null, null, null, null, null,null, ObjectTypesEnum.Folder, null, null, null, null, null, null, null, null, null);
             }
 
@@ -367,7 +367,7 @@ namespace AppUow.Company
                 // audit entry.
                 if (comUserGroup.ToBeDeleted == 1)
                 {
-                    AddAuditEntry(Context.Database, ComActivityTypesEnum.UserGroupRevoked, userId, userName,
+                    AddAuditEntry(Context.Database, ComActivityTypesEnum.RemovedUserFromGroup, userId, userName,
                         comUserGroup.ComUserSid, user.UserName, comUserGroup.ComGroupId, gr.Name, null, null, null, null, null, null, ObjectTypesEnum.Folder, null, null, null, null, null, null, null, null, null);
                 }
             }
@@ -390,7 +390,7 @@ namespace AppUow.Company
                 var userFolderRole = Context.ComFolderRoles.AsNoTracking().First(p => p.Id == comGroupFolderRole.ComFolderRoleId);
                 var userFolder = Context.ComFolders.AsNoTracking().First(p => p.Id == comGroupFolderRole.ComFolderId);
 
-                AddAuditEntry(Context.Database, ComActivityTypesEnum.GroupFolderRoleDataRevoked, userId, userName, 
+                AddAuditEntry(Context.Database, ComActivityTypesEnum.RevokedFolderAccessRoleFromTheGroup, userId, userName, 
                     null, null, group.Id, group.Name, userFolderRole.Id, userFolderRole.Name, userFolder.Id, userFolder.NamePath, null, null, ObjectTypesEnum.Folder, null, null, 
                     userFolder.ParentFolderId, 
                     null, null, null, null, null, null);
@@ -411,7 +411,7 @@ namespace AppUow.Company
                 var userFolderRole = Context.ComFolderRoles.AsNoTracking().First(p => p.Id == comUserFolderRole.ComFolderRoleId);
                 var userFolder = Context.ComFolders.AsNoTracking().First(p => p.Id == comUserFolderRole.ComFolderId);
 
-                AddAuditEntry(Context.Database, ComActivityTypesEnum.UserFolderRoleDataRevoked, userId, userName, 
+                AddAuditEntry(Context.Database, ComActivityTypesEnum.RevokedFolderAccessRoleFromTheUser, userId, userName, 
                     user.Sid, user.UserName, null, null, userFolderRole.Id, userFolderRole.Name, userFolder.Id, userFolder.NamePath, null, null, ObjectTypesEnum.Folder, null, null, 
                     userFolder.ParentFolderId, 
                     null, null, null, null, null, null);
@@ -476,8 +476,8 @@ namespace AppUow.Company
             // extension ".pdf" gives "Inv-42.pdf".
             if (comDocumentClass.FileNamingPattern != null && comDocumentClass.FileNamingPattern != "")
             {
-                var comDateFormat = dbContext.ComSystemSettings.First(p => p.Id == (long)SystemSettingsEnum.DateFormat);
-                var comStringFormat = dbContext.ComSystemSettings.First(p => p.Id == (long)SystemSettingsEnum.StringFormat);
+                var comDateFormat = dbContext.ComSystemSettings.First(p => p.Id == (long)ComSystemSettingsEnum.DateFormat);
+                var comStringFormat = dbContext.ComSystemSettings.First(p => p.Id == (long)ComSystemSettingsEnum.TimeFormat);
 
                 var valuesToReplace = comDocumentClass.FileNamingPattern;
                 var idxStart = valuesToReplace.IndexOf("[");
@@ -508,7 +508,7 @@ namespace AppUow.Company
                         if (comAttribute != null)
                         {
                             // Look at Datatype
-                            if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTimeOffset)
+                            if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTime)
                             {
                                 if (comDocumentAttribute.DateTimeValue.HasValue)
                                 {

@@ -10,11 +10,8 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using AppModel;
-using AppModel.AppServices;
 using AppModel.Archive;
 using AppModel.Company;
-using AppModel.Identity;
-using AppModel.Temp;
 using AppUow.Helpers;
 using Breeze.ContextProvider;
 using Breeze.ContextProvider.EF6;
@@ -28,7 +25,7 @@ namespace AppUow.Company {
       var dClass = Context.ComDocumentClasses.AsNoTracking().First(p => p.Id == comDocumentClassId);
       var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, updateComDocument.ComFolderId,
         currentUserId);
-      if (!allowedOperations.Contains((long) AllowedOperationEnum.Write)) return;
+      if (!allowedOperations.Contains((long) FolderOperationsEnum.ContentCreationAndModification)) return;
       var documentClassAttribute = Context.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT CLASS");
       var documentNameAttribute = Context.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT NAME");
       var documentExtensionAttribute = Context.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT EXTENSION");
@@ -58,7 +55,7 @@ namespace AppUow.Company {
       comDocument.ComDocumentClassId = dClass.Id;
 
       AddAuditEntry(Context.Database,
-        ComActivityTypesEnum.CompanyDocumentUpdated,
+        ComActivityTypesEnum.UpdatedDocumentAttribute,
         currentUserId,
         currentUserName,
         null,
@@ -103,11 +100,11 @@ namespace AppUow.Company {
 
       var attributes = new List<long> {folderColor.Id};
       var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comFolder.Id, currentUserId);
-      if (!allowedOperations.Contains((long) AllowedOperationEnum.WriteAttributes)) return;
-      if (!(comFolder.FolderKind != (long) FolderKindEnum.ComSeparator &&
-            comFolder.FolderKind != (long) FolderKindEnum.ComSharedRoot &&
-            comFolder.FolderKind != (long) FolderKindEnum.ComRoot) ||
-          comFolder.FolderKind == (long) FolderKindEnum.ComRepositoryRoot) {
+      if (!allowedOperations.Contains((long) FolderOperationsEnum.ContentCreationAndModification)) return;
+      if (!(comFolder.FolderKind != (long) FolderKindsEnum.Special &&
+            comFolder.FolderKind != (long) FolderKindsEnum.SharedFolder &&
+            comFolder.FolderKind != (long) FolderKindsEnum.VirtualRoot) ||
+          comFolder.FolderKind == (long) FolderKindsEnum.Nordetra) {
         //Invalid folder kind
         return;
       }
@@ -122,7 +119,7 @@ namespace AppUow.Company {
       }
 
       AddAuditEntry(Context.Database,
-        ComActivityTypesEnum.CompanyDataUpdated,
+        ComActivityTypesEnum.UpdatedProperty,
         currentUserId,
         currentUserName,
         null,
@@ -195,8 +192,8 @@ namespace AppUow.Company {
       ReplaceIfNotNull(description, "{document}", "document", auditObjectDocumentId, auditObjectDocumentName);
       ReplaceIfNotNull(description, "{archivedatabase}", "archivedatabase", auditObjectArchiveDatabaseId, auditObjectArchiveDatabaseName);
 
-      if (activityTypeId == ComActivityTypesEnum.CompanyFolderAddedToFavourites ||
-          activityTypeId == ComActivityTypesEnum.CompanyFolderRemovedFromFavourites)
+      if (activityTypeId == ComActivityTypesEnum.CreatedFavourite ||
+          activityTypeId == ComActivityTypesEnum.RemovedFavourite)
       {
         ReplacePlaceholder(description, "{activitytype}", $"{{veltevik-hyperlink/activitytype/{(int)activityTypeId}/Favourites}}");
       }
@@ -261,12 +258,12 @@ namespace AppUow.Company {
     }
 
     public static string GetDescription(Database database, ComActivityTypesEnum activityTypeId, string actorUserSid, string actorName,
-      string auditObjectUserSid, string auditObjectUserName,
-      long? auditObjectGroupId, string auditObjectGroupName, long? auditObjectFolderRoleId,
-      string auditObjectFolderRoleName,
-      long? auditObjectFolderId, string auditObjectFolderName, string auditObjectRoleId, string auditObjectRoleName,
-      ObjectTypesEnum objecttype, string property, string value, long? auditObjectFolderId2, long? auditObjectDocumentId, string auditObjectDocumentName,
-      long? auditObjectArchiveDatabaseId, string auditObjectArchiveDatabaseName, string value1) {
+      string auditObjectUserSid = null, string auditObjectUserName = null,
+      long? auditObjectGroupId = null, string auditObjectGroupName = null, long? auditObjectFolderRoleId = null,
+      string auditObjectFolderRoleName = null,
+      long? auditObjectFolderId = null, string auditObjectFolderName = null, string auditObjectRoleId = null, string auditObjectRoleName = null,
+      ObjectTypesEnum objecttype = ObjectTypesEnum.None, string property = null, string value = null, long? auditObjectFolderId2 = null, long? auditObjectDocumentId = null, string auditObjectDocumentName = null,
+      long? auditObjectArchiveDatabaseId = null, string auditObjectArchiveDatabaseName = null, string value1 = null) {
       var type = database.SqlQuery<ComActivityType>(@"select * from comactivitytype where id = @p0", (int) activityTypeId)
         .First();
 
@@ -319,8 +316,8 @@ namespace AppUow.Company {
           auditObjectArchiveDatabaseName + "}");
       }
 
-      if (activityTypeId == ComActivityTypesEnum.CompanyFolderAddedToFavourites ||
-          activityTypeId == ComActivityTypesEnum.CompanyFolderRemovedFromFavourites) {
+      if (activityTypeId == ComActivityTypesEnum.CreatedFavourite ||
+          activityTypeId == ComActivityTypesEnum.RemovedFavourite) {
         description = description.Replace("{activitytype}",
           "{veltevik-hyperlink/activitytype/" + ((int) activityTypeId).ToString() + "/Favourites}");
       }
@@ -382,7 +379,7 @@ namespace AppUow.Company {
     }
 
     public static void AddTaskHistoryEntry(Database database, ComActivityTypesEnum activityTypeId, string actorUserSid,
-      string actorName, long taskId, string value, string value1) {
+      string actorName, long taskId, string value = null, string value1 = null) {
       try {
         var type = database.SqlQuery<ComActivityType>(@"select * from comactivitytype where id = @p0", (int) activityTypeId)
           .First();
@@ -429,7 +426,7 @@ namespace AppUow.Company {
       var attributes = new List<long> { folderLinkStatus.Id };
 
       var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, comFolder.Id, currentUserId);
-      if (!allowedOperations.Contains((long) AllowedOperationEnum.Write)) return;
+      if (!allowedOperations.Contains((long) FolderOperationsEnum.ContentCreationAndModification)) return;
 
       var folderLinkStatusAttr =
         Context.ComAttributes.First(p => p.Name == "FOLDER LINK STATUS");
@@ -437,7 +434,7 @@ namespace AppUow.Company {
         q.ComAttributeId == folderLinkStatusAttr.Id && q.ComFolderId == comFolder.Id);
       if (folderAttr != null && folderAttr.StringValue == "Linked") {
         AddAuditEntry(Context.Database,
-          ComActivityTypesEnum.CompanyDelinkFolder,
+          ComActivityTypesEnum.DelinkedFolder,
           currentUserId,
           currentUserName,
           null,

@@ -45,11 +45,11 @@ namespace AppUow.Company
             var allowedOperations = new List<long>();
             allowedOperations.AddRange(ComFolderQueryHelper.GetAllowedOperations(this.Context, storedComDocument.ComFolderId, currentuserId));
 
-            if (!allowedOperations.Contains((long)ComOperationsEnum.FullControl))
+            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentDeletion))
                 {
                 return;
                 }
-            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusesEnum.Active).FirstOrDefault();
+            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusEnum.Open).FirstOrDefault();
 
 
             if (comTask == null)
@@ -87,7 +87,7 @@ namespace AppUow.Company
                    Context.SaveChanges();
 
                    //Register Entry in Task History
-                   AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantActivation, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
+                   AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
                    }
                 else // If it doesn't exist we create it newly
                     {
@@ -119,13 +119,13 @@ namespace AppUow.Company
                         IsSupervisor = false,
                         IsSelfMadeSupervisor = false,
                         IsOwner = true,
-                        Status = (int)TaskParticipantStatusesEnum.Active
+                        Status = (int)TaskStatusEnum.Open
                         };
                     Context.ComTaskParticipants.Add(comTaskParticipant);
 
                     //Register Entry in Task History
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantRegistration, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantActivation, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantAdded, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskOwner.UserName, null);
 
                     }
 
@@ -145,7 +145,7 @@ namespace AppUow.Company
                     Context.ComTaskParticipants.Remove(comTaskParticipant);
 
                     //Register Entry in Task History
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantDeactivation, currentuserId, currentUserName, updatedComDocument.Id, comTask.TaskOwner, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, currentuserId, currentUserName, updatedComDocument.Id, comTask.TaskOwner, null);
                     }
 
                 // The document attribute and the task row both carry the owner's name, so they are
@@ -184,11 +184,11 @@ namespace AppUow.Company
             var allowedOperations = new List<long>();
             allowedOperations.AddRange(ComFolderQueryHelper.GetAllowedOperations(this.Context, storedComDocument.ComFolderId, currentuserId));
 
-            if (!allowedOperations.Contains((long)ComOperationsEnum.FullControl))
+            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentDeletion))
                 {
                 return;
                 }
-            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusesEnum.Active).FirstOrDefault();
+            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusEnum.Open).FirstOrDefault();
 
 
             if (comTask == null)
@@ -221,7 +221,7 @@ namespace AppUow.Company
                     Context.SaveChanges();
 
                     //Register Entry in Task History
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorActivation, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorDefined, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
 
                     }
                 else
@@ -253,15 +253,15 @@ namespace AppUow.Company
                         IsSupervisor = true,
                         IsSelfMadeSupervisor = false,
                         IsOwner = false,
-                        Status = (int)TaskParticipantStatusesEnum.Active
+                        Status = (int)TaskStatusEnum.Open
                         };
                     Context.ComTaskParticipants.Add(comTaskParticipant);
 
                     //Register Entry in Task History
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantRegistration, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantAdded, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
                     
                     //Register the supervision at the same time as the registration
-                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorActivation, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
+                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorDefined, currentuserId, currentUserName, updatedComDocument.Id, comNewTaskSuperVisor.UserName, null);
 
                     }
 
@@ -312,11 +312,11 @@ namespace AppUow.Company
             var allowedOperations = new List<long>();
             allowedOperations.AddRange(ComFolderQueryHelper.GetAllowedOperations(this.Context, storedComDocument.ComFolderId, currentuserName));
 
-            if (!allowedOperations.Contains((long)ComOperationsEnum.FullControl))
+            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentDeletion))
                 {
                 return;
                 }
-            var comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusesEnum.Active).FirstOrDefault();
+            var comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusEnum.Open).FirstOrDefault();
 
 
             if (comTask == null)
@@ -365,12 +365,12 @@ namespace AppUow.Company
                     IsSupervisor = false,
                     IsSelfMadeSupervisor = false,
                     IsOwner = false,
-                    Status = (int)TaskParticipantStatusesEnum.Active
+                    Status = (int)TaskStatusEnum.Open
                     };
                 Context.ComTaskParticipants.Add(comParticipant);
 
                 //Register Entry in Task History
-                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantRegistration, currentuserName, currentUserName, updatedComDocument.Id, comNewparticipant.UserName, null);
+                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantAdded, currentuserName, currentUserName, updatedComDocument.Id, comNewparticipant.UserName, null);
 
                 }
 
@@ -399,11 +399,11 @@ namespace AppUow.Company
             var allowedOperations = new List<long>();
             allowedOperations.AddRange(ComFolderQueryHelper.GetAllowedOperations(this.Context, storedComDocument.ComFolderId, currentuserId));
 
-            if (!allowedOperations.Contains((long)ComOperationsEnum.FullControl))
+            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentDeletion))
                 {
                 return;
                 }
-            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusesEnum.Active).FirstOrDefault();
+            comTask = Context.ComTasks.Where(p => p.Id == updateComDocument.Id && p.TaskStatus == (int)TaskStatusEnum.Open).FirstOrDefault();
 
 
             if (comTask == null)
@@ -417,7 +417,7 @@ namespace AppUow.Company
             // A task is listed in either the private or the public table. A move happens only when
             // the task is found in the opposite table. If it is in neither, no row is created, but
             // the kind fields below are still updated.
-            if (taskKind == (int)TaskKindsEnum.PRIVATE_0)
+            if (taskKind == (int)TaskKindsEnum.Private)
                 {
                 ComTaskPublic comTaskPublicToBeDeleted = Context.ComTasksPublic.Where(q => q.Id == comTask.Id).FirstOrDefault();
                 if (comTaskPublicToBeDeleted != null)

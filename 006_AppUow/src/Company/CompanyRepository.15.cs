@@ -7,7 +7,6 @@ using Breeze.ContextProvider;
 using Breeze.ContextProvider.EF6;
 
 using AppModel;
-using AppDal;
 using System.Data.Entity;
 using System.Transactions;
 using System.Security.Principal;
@@ -404,7 +403,7 @@ namespace AppUow.Company
             // folder on the incoming object.
             List<long> allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, storedComDocument.ComFolderId, userID);
 
-            if (!allowedOperations.Contains((long)ComIconsEnum.ActionUploadDocumentSimpleEditin))
+            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
             {
                 return;
             }
@@ -430,7 +429,7 @@ namespace AppUow.Company
 
             // The history entry records the new priority text. It is added before SaveChanges, so
             // it is issued ahead of the attribute and task updates.
-            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.CmdTaskChangePriority, userID, userName, comTask.Id, oComDocumentAttribute.StringValue, null);
+            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskPriorityChanged, userID, userName, comTask.Id, oComDocumentAttribute.StringValue, null);
 
 
             // Writes the attribute value and the IsHighPriority flag in one save.

@@ -14,26 +14,26 @@ namespace AppUow.Company
     /// Breeze context provider over the company database, also exposing a static helper for writing
     /// audit entries.
     /// </summary>
-    public class CompanyRepository : EFContextProvider<CompanyDbContext>
+    public partial class CompanyRepository : EFContextProvider<CompanyDbContext>
     {
         /// <summary>
         /// Builds the description from the activity type's template, replacing each placeholder
         /// only when its object was supplied, then inserts one audit row through raw SQL on the
         /// given database with a UTC timestamp.
         /// </summary>
-        public static void AddAuditEntry(System.Data.Entity.Database database, ComActivityTypesEnum activityTypeId, string actorUserSid, string actorName, string auditObjectUserSid,
-            string auditObjectUserName, long? auditObjectGroupId, string auditObjectGroupName,
-            long? auditObjectFolderRoleId, string auditObjectFolderRoleName,
-            long? auditObjectFolderId, string auditObjectFolderName,
-            string auditObjectRoleId, string auditObjectRoleName, ObjectTypesEnum objecttype, string property, string value, long? auditObjectFolderId2, long? auditObjectDocumentId, string auditObjectDocumentName,
-            long? auditObjectArchiveDatabaseId, string auditObjectArchiveDatabaseName, string value1, long? auditObjectFolderId3)
+        public static void AddAuditEntry(System.Data.Entity.Database database, ComActivityTypesEnum activityTypeId, string actorUserSid, string actorName, string auditObjectUserSid = null,
+            string auditObjectUserName = null, long? auditObjectGroupId = null, string auditObjectGroupName = null,
+            long? auditObjectFolderRoleId = null, string auditObjectFolderRoleName = null,
+            long? auditObjectFolderId = null, string auditObjectFolderName = null,
+            string auditObjectRoleId = null, string auditObjectRoleName = null, ObjectTypesEnum objecttype = ObjectTypesEnum.None, string property = null, string value = null, long? auditObjectFolderId2 = null, long? auditObjectDocumentId = null, string auditObjectDocumentName = null,
+            long? auditObjectArchiveDatabaseId = null, string auditObjectArchiveDatabaseName = null, string value1 = null, long? auditObjectFolderId3 = null)
         {
             var comActivityTypes = database.SqlQuery<ComActivityType>("select * from comactivitytype where id = @p0", (int)activityTypeId);
             // First throws when no activity type row has this id. The stored template is required.
             var comActivityType = comActivityTypes.First();
             var description = comActivityType.FormatString;
             // For Undefined, "#objecttype#" is left in the description as is.
-            if (objecttype != ObjectTypesEnum.Undefined)
+            if (objecttype != ObjectTypesEnum.None)
                 description = description.Replace("#objecttype#", objecttype.ToString().ToLower());
             // The actor link is always filled. A null sid or name is concatenated as empty text.
             description = description.Replace("{actor}", "{veltevik-hyperlink/user/" + actorUserSid + "/" + actorName + "}");
@@ -74,7 +74,7 @@ namespace AppUow.Company
                 description = description.Replace("{archivedatabase}", "{veltevik-hyperlink/archivedatabase/" + auditObjectArchiveDatabaseId.Value.ToString() + "/" + auditObjectArchiveDatabaseName + "}");
             // Only the two favourites activities get an activity-type link. Other templates keep
             // any "{activitytype}" placeholder.
-            if (activityTypeId == ComActivityTypesEnum.AddToFavorites || activityTypeId == ComActivityTypesEnum.RemoveFromFavorites)
+            if (activityTypeId == ComActivityTypesEnum.CreatedFavourite || activityTypeId == ComActivityTypesEnum.RemovedFavourite)
                 description = description.Replace("{activitytype}", "{veltevik-hyperlink/activitytype/" + ((int)activityTypeId).ToString() + "/Favourites}");
 
             if (property != null)

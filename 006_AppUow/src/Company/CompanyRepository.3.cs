@@ -166,11 +166,11 @@ namespace AppUow.Company {
                         var auditEntriesFolders = foldersAffected.Select(x => new ComAuditEntry {
                                 ActorSid = sysUser.Sid,
                                 AuditDateTime = DateTimeOffset.UtcNow,
-                                ComActivityTypeId = (long) ComActivityTypesEnum.FolderDeleted,
+                                ComActivityTypeId = (long) ComActivityTypesEnum.DeletedFolder,
                                 AuditObjectFolderId = x.Id,
                                 AuditObjectFolderId2 = x.ParentFolderId,
                                 Description = GetDescription(Context.Database,
-                                    ComActivityTypesEnum.FolderDeleted,
+                                    ComActivityTypesEnum.DeletedFolder,
                                     sysUser.Sid,
                                     sysUser.UserName,
                                     null,
@@ -183,7 +183,7 @@ namespace AppUow.Company {
                                     null,
                                     null,
                                     null,
-                                    ObjectTypesEnum.Unknown,
+                                    ObjectTypesEnum.None,
                                     null,
                                     x.NamePath + "?" + x.IdPath,
                                     null,
@@ -218,11 +218,11 @@ namespace AppUow.Company {
                         var auditEntriesFoldersAttributesModified = attributesAffected.Select(x => new ComAuditEntry {
                                 ActorSid = sysUser.Sid,
                                 AuditDateTime = DateTimeOffset.UtcNow,
-                                ComActivityTypeId = (long) ComActivityTypesEnum.FolderAttributeModified,
+                                ComActivityTypeId = (long) ComActivityTypesEnum.UpdatedFolderAttribute,
                                 AuditObjectFolderId = x.Id,
                                 AuditObjectFolderId2 = null,
                                 Description = GetDescription(Context.Database,
-                                    ComActivityTypesEnum.FolderAttributeModified,
+                                    ComActivityTypesEnum.UpdatedFolderAttribute,
                                     sysUser.Sid,
                                     sysUser.UserName,
                                     null,
@@ -235,7 +235,7 @@ namespace AppUow.Company {
                                     x.Name,
                                     null,
                                     null,
-                                    ObjectTypesEnum.Unknown,
+                                    ObjectTypesEnum.None,
                                     "FOLDER CATEGORY",
                                     comUnclassifiedFoldercategory.Name,
                                     null,
@@ -267,7 +267,7 @@ namespace AppUow.Company {
                         foldersWithContent.UpdateFromQuery(x => new ComFolder {
                                 ComFolderCategoryId = comUnclassifiedFoldercategory.Id,
                                 ComTemplateFolderId = null,
-                                FolderKind = (int) ComFolderKindEnum.DynamicSubfolder
+                                FolderKind = (int) FolderKindsEnum.Folder
                             },
                             bulkOperationFactory => bulkOperationFactory.BatchTimeout = 18000);
 

@@ -127,12 +127,12 @@ namespace AppUow.Company
                         if (varObject == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteNote.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
                         folderId = varObject.ComFolderId;
 
                         AddAuditEntry
-                        (Context.Database, ComActivityTypesEnum.UploadNoteForDocument,
+                        (Context.Database, ComActivityTypesEnum.NoteAddedOnFile,
                         userSid, userName, null, null, null, null, null,
                         null, varObject.ComFolderId, null,
                         null, null, ObjectTypesEnum.Folder, null, varObject.ComFolder.NamePath + '?' + varObject.ComFolder.IdPath, null, varObject.Id, varObject.Name, null, null, null);
@@ -149,12 +149,12 @@ namespace AppUow.Company
                         if (varObject == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteFolder.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
                         folderId = note.ComFolderId.Value;
 
                         AddAuditEntry
-                        (Context.Database, ComActivityTypesEnum.UploadNoteForFolder,
+                        (Context.Database, ComActivityTypesEnum.NoteAddedOnFolder,
                         userSid, userName, null, null, null, null, null,
                         null, folderId, null,
                         null, null, ObjectTypesEnum.Folder, null, varObject.NamePath + '?' + varObject.IdPath, null, null, null, null, null, null);
@@ -170,9 +170,9 @@ namespace AppUow.Company
                     #region Security
                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, folderId, userSid);
 
-                    if (!allowedOperations.Contains((long)AllowedOperationsStringEnums.AddDocument))
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionToAddDocument.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
 
@@ -313,7 +313,7 @@ namespace AppUow.Company
                         if (varFolder == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteNote.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
                         fId = varFolder.ComFolderId;
                     }
@@ -329,7 +329,7 @@ namespace AppUow.Company
                         if (varFolder == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteFolder.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
 
                         fId = (long)reminder.ComFolderId;
@@ -337,9 +337,9 @@ namespace AppUow.Company
 
                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, fId, userSid);
 
-                    if (!allowedOperations.Contains((long)AllowedOperationsStringEnums.AddDocument))
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionToAddDocument.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
 
@@ -375,7 +375,7 @@ namespace AppUow.Company
                         if (varFolder == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteNote.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
                         fId = varFolder.ComFolderId;
                     }
@@ -391,7 +391,7 @@ namespace AppUow.Company
                         if (varFolder == null)
                         {
 
-                            throw new Exception(ExceptionEnums.CannotUpdateOrDeleteFolder.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
 
                         fId = (long)comNotification.ComFolderId;
@@ -399,9 +399,9 @@ namespace AppUow.Company
 
                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, fId, userSid);
 
-                    if (!allowedOperations.Contains((long)AllowedOperationsStringEnums.AddDocument))
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                     {
-                        throw new Exception(ExceptionEnums.NoPermissionToAddDocument.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
 
@@ -501,7 +501,7 @@ namespace AppUow.Company
                                 var folderCategory = Context.ComFolderAttributes.First(q => q.ComAttributeId == comAttributesCategory.Id && q.ComFolderId == varObject.Id);
 
                                 AddAuditEntry
-                                       (Context.Database, ComActivityTypesEnum.LinkedExternalFolder,
+                                       (Context.Database, ComActivityTypesEnum.RelinkedFolder,
                                        userSid, userName, null, null, null, null, null,
                                        null, comFolderAttribute.ComFolderId, null,
                                        null, null, ObjectTypesEnum.Folder, null, p1 + '\\' + varObject.Name + '\\' + '?' + varObject.IdPath, varObject.ParentFolderId, null, null, null, null, null, null);
@@ -509,7 +509,7 @@ namespace AppUow.Company
                             else
                             {
                                 AddAuditEntry
-                                      (Context.Database, ComActivityTypesEnum.UnlinkedExternalFolder,
+                                      (Context.Database, ComActivityTypesEnum.DelinkedFolder,
                                       userSid, userName, null, null, null, null, null,
                                       null, comFolderAttribute.ComFolderId, null,
                                       null, null, ObjectTypesEnum.Folder, null, p1 + '\\' + varObject.Name + '\\' + '?' + varObject.IdPath, varObject.ParentFolderId, null, null, null, null, null, null);

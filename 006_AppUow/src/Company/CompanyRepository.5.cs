@@ -133,7 +133,7 @@ namespace AppUow.Company
 
                         if (comTaskParticipant.IsSupervisor)
                         {
-                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ActivityTaskOwnerCleaned, userSid, userName,
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnershipRevoked, userSid, userName,
                             comTaskParticipant.ComDocumentId, comDocumentAttribute.StringValue, null);
                         }
 
@@ -141,7 +141,7 @@ namespace AppUow.Company
                         // non-empty previous owner.
                         if (!String.IsNullOrEmpty(previousOwner) && previousOwner != comDocumentAttribute.StringValue)
                         {
-                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ActivityTaskDocumentLost, userSid, userName,
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDocumentLost, userSid, userName,
                             comTaskParticipant.ComDocumentId, previousOwner, null);
                         }
                     }
@@ -189,14 +189,14 @@ namespace AppUow.Company
                             Context.SaveChanges();
                         }
 
-                        AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ActivityTaskSupervisorCleaned, userSid, userName,
+                        AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorshipRevoked, userSid, userName,
                             comTaskParticipant.ComDocumentId, comDocumentAttribute.StringValue, null);
 
                         // Logged only when there was an earlier supervisor and it differs from the
                         // new one. Re-assigning the same user adds no entry.
                         if (!String.IsNullOrEmpty(previousSupervisor) && previousSupervisor != comDocumentAttribute.StringValue)
                         {
-                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ActivityTaskDocumentLost, userSid, userName,
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDocumentLost, userSid, userName,
                             comTaskParticipant.ComDocumentId, previousSupervisor, null);
                         }
                     }
@@ -288,7 +288,7 @@ namespace AppUow.Company
 
                 // History records the raw user name of the removed participant.
                 ComUser comUserP = Context.ComUsers.First(q => q.Sid == comTaskParticipant.ComUserSid);
-                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ActivityTaskParticipantDeleted, userSid, userName,
+                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantDeletion, userSid, userName,
                     comTaskParticipant.ComDocumentId, comUserP.UserName, null);
             }
 
@@ -319,11 +319,11 @@ namespace AppUow.Company
                     .FirstOrDefault(p => p.Id == comFavourite.ComFolderId);
                 // A favourite must point at an existing folder; otherwise the save fails with
                 // ObjectNotFound.
-                if (comFolder == null) throw new Exception(ExceptionEnums.ObjectNotFound.ToString());
+                if (comFolder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
                 // The folder path is sent as NamePath and IdPath joined by '?', followed by the
                 // parent folder Id.
-                AddAuditEntry(Context.Database, ComActivityTypesEnum.ActivityFavouriteCreated, userSid, userName,
+                AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedFavourite, userSid, userName,
                         null, null, null,
                         null, null,
                         null, comFolder.Id, comFolder.Name,
@@ -339,9 +339,9 @@ namespace AppUow.Company
                 comFavourite.ComUserSid = userSid;
                 var comFolder = Context.ComFolders.AsNoTracking()
                 .FirstOrDefault(p => p.Id == comFavourite.ComFolderId);
-                if (comFolder == null) throw new Exception(ExceptionEnums.ObjectNotFound.ToString());
+                if (comFolder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
-                AddAuditEntry(Context.Database, ComActivityTypesEnum.ActivityFavouriteDeleted, userSid, userName,
+                AddAuditEntry(Context.Database, ComActivityTypesEnum.RemovedFavourite, userSid, userName,
                         null, null, null,
                         null, null,
                         null, comFolder.Id, comFolder.Name,
@@ -367,7 +367,7 @@ namespace AppUow.Company
                 // Only archives in the current state get closed. The list is materialised first,
                 // so the loop never queries while it changes tracked rows.
                 List<ComArchiveDatabase> comArchiveDatabases = Context.ComArchiveDatabases
-                    .Where(p => p.RecordState == (Int64)ComStandardRecordStatesEnum.StateCurrent).ToList();
+                    .Where(p => p.RecordState == (Int64)CompanyRecordStatesEnum.Live).ToList();
                 foreach (ComArchiveDatabase comArchiveDatabase1 in comArchiveDatabases)
                 {
                     //Seemingly suppress transaction is important to ensure that we create a new connection at every
@@ -376,7 +376,7 @@ namespace AppUow.Company
                     {
                         // These tracked rows are changed in memory and written by the surrounding
                         // save.
-                        comArchiveDatabase1.RecordState = (Int64)ComStandardRecordStatesEnum.StateArchived;
+                        comArchiveDatabase1.RecordState = (int)CompanyRecordStatesEnum.Readonly;
                         comArchiveDatabase1.ClosingDateTime = DateTimeOffset.UtcNow;
                         using (ArchiveDbContext archiveDbContext = new ArchiveDbContext())
                         {
@@ -384,7 +384,7 @@ namespace AppUow.Company
                             // before writing to it.
                             ConnectionTools.ChangeDatabase(archiveDbContext, comArchiveDatabase1.Database, "", "", "", false, "CompanyConnectionString");
                             AppModel.Archive.ComSystemSetting comSystemSetting1 = archiveDbContext.ComSystemSettings
-                                .First(p => p.Id == (int) ComSystemSettingIdsEnum.LastDataEntryDateTime);
+                                .First(p => p.Id == (int) ArchiveSystemSettingsEnum.ClosingDateTime);
                             // The "s" format gives a sortable, culture-invariant timestamp in the
                             // form yyyy-MM-ddTHH:mm:ss, in UTC.
                             comSystemSetting1.VariableValue = DateTimeOffset.UtcNow.ToString("s", CultureInfo.InvariantCulture);
@@ -412,7 +412,7 @@ namespace AppUow.Company
                     {
                         ConnectionTools.CreateDatabase(archiveDbContext, connectionString, "", "", "", false, "ArchiveConnectionString");
                         AppModel.Archive.ComSystemSetting comSystemSetting1 = archiveDbContext.ComSystemSettings
-                            .First(p => p.Id == (int) ComSystemSettingIdsEnum.ArchiveName);
+                            .First(p => p.Id == (int) ArchiveSystemSettingsEnum.CompanyIdentifier);
                         comSystemSetting1.VariableValue = comSystemSetting.VariableValue;
                         archiveDbContext.SaveChanges();
                     }

@@ -32,11 +32,11 @@ namespace AppUow.Company
             var content = Properties.Resources.Task;
 
             // Any state other than Active or Archived is shown as "(Deleted)".
-            content = content.Replace("@Tag-TaskDocumentStatus@", comDocument.ObjectState == ObjectState.Active ? "" :
-                comDocument.ObjectState == ObjectState.Archived ? "<a href='#' style=' text-decoration: none; text-align: center;padding:5px;text-decoration:none; float:right;font-size:21px; color:red'>(Archived)</a>" : "<a style=' text-decoration: none; text-align: center;padding:5px;text-decoration:none,float:right;font-size:21px; color: red;'>(Deleted)</a>");
+            content = content.Replace("@Tag-TaskDocumentStatus@", comDocument.ObjectState == (int)ObjectStatesEnum.Live ? "" :
+                comDocument.ObjectState == (int)ObjectStatesEnum.Archived ? "<a href='#' style=' text-decoration: none; text-align: center;padding:5px;text-decoration:none; float:right;font-size:21px; color:red'>(Archived)</a>" : "<a style=' text-decoration: none; text-align: center;padding:5px;text-decoration:none,float:right;font-size:21px; color: red;'>(Deleted)</a>");
 
-            if (GetLoggedInUser_UserKind() == UserKindsEnum.Administrator || GetLoggedInUser_UserKind() == UserKindsEnum.MainSupervisor
-                || GetLoggedInUser_UserKind() == UserKindsEnum.Supervisor || isOwner || isSupervisor)
+            if (GetLoggedInUser_UserKind() == UserKindsEnum.SystemAdministrator || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator
+                || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator || isOwner || isSupervisor)
             {
                 content = content.Replace("@Tag-TaskEdit@", "<a href='#Edit' style='float:right;font-size:15px; color:white'>Edit</a> &nbsp;");
             }
@@ -140,7 +140,7 @@ namespace AppUow.Company
             // Supervision" and "Make Me Participant" links. Other kinds only show the supervisor
             // name and, for open tasks, "Add Note" to participants. Every branch replaces each of
             // these placeholders once, so none is left unfilled.
-            if (comTask.TaskKind == (int)TaskKindEnum.Individual)
+            if (comTask.TaskKind == (int)TaskKindsEnum.Private)
             {
                 var myTask = comTaskParticipant.FirstOrDefault(p => p.ComUserSid == userSid);
 
@@ -263,8 +263,8 @@ namespace AppUow.Company
 
             if (comDocumentAttribute.StringValue == TaskStatusEnum.Open.ToString())
             {
-                if (GetLoggedInUser_UserKind() == UserKindsEnum.Administrator || GetLoggedInUser_UserKind() == UserKindsEnum.MainSupervisor
-                || GetLoggedInUser_UserKind() == UserKindsEnum.Supervisor || isOwner || isSupervisor)
+                if (GetLoggedInUser_UserKind() == UserKindsEnum.SystemAdministrator || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator
+                || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator || isOwner || isSupervisor)
                 {
                     var links = "<a href='#CompleteTask' style='float:right;font-size:15px; color:Blue'>Complete Task</a> &nbsp;<a href='#DismissTask' style='float:right;font-size:15px; color:Blue'>Dismiss Task</a>";
 
@@ -277,8 +277,8 @@ namespace AppUow.Company
             }
             else
             {
-                if (GetLoggedInUser_UserKind() == UserKindsEnum.Administrator || GetLoggedInUser_UserKind() == UserKindsEnum.MainSupervisor
-                        || GetLoggedInUser_UserKind() == UserKindsEnum.Supervisor || isOwner || isSupervisor)
+                if (GetLoggedInUser_UserKind() == UserKindsEnum.SystemAdministrator || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator
+                        || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator || isOwner || isSupervisor)
                 {
                     content = content.Replace("@Tag-TaskStatusLink@", "<a href='#ReopenTask' style='float:right;font-size:15px; color:Blue'>ReOpen</a>");
                 }
@@ -313,10 +313,10 @@ namespace AppUow.Company
                 }
                 else
                 {
-                    if (tPart.Status == (int)TaskStatusEnum.Accepted || tPart.Status == (int)TaskStatusEnum.Rejected)
+                    if (tPart.Status == (int)TaskStatusEnum.Open || tPart.Status == (int)TaskStatusEnum.Aborted)
                     {
-                        if (GetLoggedInUser_UserKind() == UserKindsEnum.Administrator || GetLoggedInUser_UserKind() == UserKindsEnum.MainSupervisor
-                            || GetLoggedInUser_UserKind() == UserKindsEnum.Supervisor || isOwner || isSupervisor || tPart.ComUserSid == userSid)
+                        if (GetLoggedInUser_UserKind() == UserKindsEnum.SystemAdministrator || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator
+                            || GetLoggedInUser_UserKind() == UserKindsEnum.CompanyAdministrator || isOwner || isSupervisor || tPart.ComUserSid == userSid)
                         {
                             // The Sid is put into the link anchor unencoded; the client reads the
                             // target user from this fragment.

@@ -32,12 +32,12 @@ namespace AppUow.Company
                 // SystemAdministrator wins over CompanyAdministrator when both roles are held.
                 if (user.IsBuiltIn)
                 {
-                    return UserKindsEnum.Super;
+                    return UserKindsEnum.BuiltIn;
                 }
 
-                if (user.RecordState == RecordStatesEnum.Deleted)
+                if (user.RecordState == (int)UserRecordStatesEnum.InActive)
                 {
-                    return UserKindsEnum.Deleted;
+                    return UserKindsEnum.InActive;
                 }
 
 
@@ -45,21 +45,21 @@ namespace AppUow.Company
                 // any other non-deleted state falls through to InsufficientPermission even with
                 // this role.
                 var systemAdministrator = db.MstUserRoles.FirstOrDefault(p =>
-                    p.MstUser.RecordState == RecordStatesEnum.Inserted && p.MstUser.Sid == user.Sid &&
+                    p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstUser.Sid == user.Sid &&
                     p.MstRole.Name == "SystemAdministrator");
                 if (systemAdministrator != null)
                 {
                     return UserKindsEnum.SystemAdministrator;
                 }
                 var companyAdministrator = db.MstUserRoles.FirstOrDefault(p =>
-                    p.MstUser.RecordState == RecordStatesEnum.Inserted && p.MstUser.Sid == user.Sid &&
+                    p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstUser.Sid == user.Sid &&
                     p.MstRole.Name == "CompanyAdministrator");
                 if (companyAdministrator != null)
                 {
                     return UserKindsEnum.CompanyAdministrator;
                 }
                     
-                return UserKindsEnum.InsufficientPermission;
+                return UserKindsEnum.User;
             }
         }
     }

@@ -42,7 +42,7 @@ namespace AppUow.Company
                     if (entityInfo.EntityState == Breeze.ContextProvider.EntityState.Added)
                     {
                         //add audit trail entry (DatabaseAdded)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.DatabaseAdded, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, null, null, null, null, comArchiveDatabase.Id, comArchiveDatabase.Database, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedArchiveDatabase, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, null, null, null, null, comArchiveDatabase.Id, comArchiveDatabase.Database, null, null);
                     }
                 }
             }
@@ -71,7 +71,7 @@ namespace AppUow.Company
                         this.Context.ComFolderCategoryAttributes.Add(comFodlerCategoryAttribute);
 
                         //add audit trail entry (FolderCategoryAdded)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.FolderCategoryAdded, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, comFolderCategory.Name, null, null, null, null, null, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedFolderCategory, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, comFolderCategory.Name, null, null, null, null, null, null, null);
                         // Saves once per added category, so the attribute link and the audit row
                         // are stored before the next category is processed.
                         this.Context.SaveChanges();
@@ -101,7 +101,7 @@ namespace AppUow.Company
                         this.Context.ComDocumentClassAttributes.Add(comDocumentClassAttribute);
 
                         //add audit trail entry (DocumentClassAdded)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.DocumentClassAdded, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, comDocumentClass.Name, null, null, null, null, null, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedDocumentClass, userSid, userName, null, null, null, null, null, null, null, null, null, null, default(ObjectTypesEnum), null, comDocumentClass.Name, null, null, null, null, null, null, null);
                         this.Context.SaveChanges();
                     }
                 }
@@ -128,7 +128,7 @@ namespace AppUow.Company
                             var comTask = this.Context.ComDocuments.First(p => p.Id == comTaskParticipant.ComDocumentId);
 
                             //add audit trail (TaskStatusChanged)
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChanged, userSid, userName, comTask.Id, Enum.GetName(typeof(TaskStatusEnum), comTaskParticipant.Status), null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChange, userSid, userName, comTask.Id, Enum.GetName(typeof(TaskStatusEnum), comTaskParticipant.Status), null);
                         }
 
                         if (comTaskParticipant.Status == (int)TaskStatusEnum.Open)
@@ -156,12 +156,12 @@ namespace AppUow.Company
                                 if (comTaskParticipant.IsOwner)
                                 {
                                     //add audit entry (TaskOwnerAdded -> assigned ownership)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskOwnerAdded, userSid, userName, comTask.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnerDefined, userSid, userName, comTask.Id, comUser.UserName, null);
                                 }
                                 else
                                 {
                                     //add audit entry (TaskOwnerRemoved -> removed ownership)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskOwnerRemoved, userSid, userName, comTask.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnershipRevoked, userSid, userName, comTask.Id, comUser.UserName, null);
                                 }
                             }
                             if (originalIsSupervisor.Value != null && (bool)originalIsSupervisor.Value != comTaskParticipant.IsSupervisor)
@@ -169,12 +169,12 @@ namespace AppUow.Company
                                 if (comTaskParticipant.IsSupervisor)
                                 {
                                     //add audit entry (TaskSupervisorAdded -> supervisor created)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorAdded, userSid, userName, comTask.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorDefined, userSid, userName, comTask.Id, comUser.UserName, null);
                                 }
                                 else
                                 {
                                     //add audit entry (TaskSupervisorRemoved -> supervisor removed)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorRemoved, userSid, userName, comTask.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorshipRevoked, userSid, userName, comTask.Id, comUser.UserName, null);
                                 }
                             }
 
@@ -184,7 +184,7 @@ namespace AppUow.Company
                             if (originalStatus.Value != null)
                             {
                                 //add audit entry (TaskStatusChanged - clear)
-                                this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChanged, userSid, userName, comTask.Id, Enum.GetName(typeof(TaskStatusEnum), comTaskParticipant.Status), comUser.UserName);
+                                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChange, userSid, userName, comTask.Id, Enum.GetName(typeof(TaskStatusEnum), comTaskParticipant.Status), comUser.UserName);
                             }
                         }
                     }
@@ -257,7 +257,7 @@ namespace AppUow.Company
                         var comTask1 = this.Context.ComTasks.First(p => p.Id == comTaskParticipant.ComDocumentId);
                         var comUser = this.Context.ComUsers.First(q => q.Sid == comTaskParticipant.ComUserSid);
                         //add audit trail entry (TaskParticipantAdd)
-                        this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                        AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
                         // An owner participant replaces the TASK OWNER attribute value and the
                         // denormalised ComTask.TaskOwner, so both stay in step.
                         if (comTaskParticipant.IsOwner)
@@ -268,7 +268,7 @@ namespace AppUow.Company
                             comDocumentAttribute.StringValue = GetCleanValue(comUser.UserName);
 
                             //add audit trail entry (TaskOwnerAdded)
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskOwnerAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnerDefined, userSid, userName, comDocument.Id, comUser.UserName, null);
 
                             comTask1.TaskOwner = comUser.UserName;
                         }
@@ -283,7 +283,7 @@ namespace AppUow.Company
                             comDocumentAttribute.StringValue = GetCleanValue(comUser.UserName);
 
                             //add audit trail entry (TaskSupervisorAdded)
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorDefined, userSid, userName, comDocument.Id, comUser.UserName, null);
 
                             comTask1.TaskSupervisor = comUser.UserName;
                         }
@@ -309,7 +309,7 @@ namespace AppUow.Company
                         {
                             continue;
                         }
-                        if (comDocumentClass.ActionOnModification != (int)DocumentClassActionTypesEnum.Dms)
+                        if (comDocumentClass.ActionOnModification != (int)ActionOnModificationEnum.Task)
                         {
                             continue;
                         }
@@ -345,14 +345,14 @@ namespace AppUow.Company
                         var comFolder = this.Context.ComFolders.First(p => p.Id == comDocument.ComFolderId);
                         // The folder's name path and id path are joined with '?' into one audit
                         // field. Example: "Root\Sub\" and "1\5\" give "Root\Sub\?1\5\".
-                        this.AddAuditEntry(this.Context.Database, ComActivityTypesEnum.TaskDetailsSet, userSid, userName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
-                        this.AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskDescriptionChanged, userSid, userName, comDocument.Id, comDocumentAttribute.StringValue, null);
+                        AddAuditEntry(this.Context.Database, ComActivityTypesEnum.TaskCreation, userSid, userName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskNameChanged, userSid, userName, comDocument.Id, comDocumentAttribute.StringValue, null);
 
-                        this.AddAuditEntry(this.Context.Database, ComActivityTypesEnum.DocumentCheckedIn, userSid, userName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, default(ObjectTypesEnum), comAttribute.Name, comDocumentAttribute.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        AddAuditEntry(this.Context.Database, ComActivityTypesEnum.ModifiedDocumentContent, userSid, userName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, default(ObjectTypesEnum), comAttribute.Name, comDocumentAttribute.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                         var comAttributeX = this.Context.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT CLASS");
                         var comDocumentAttributeX = this.Context.ComDocumentAttributes.AsNoTracking().FirstOrDefault(p => p.ComDocumentId == comDocument.Id && p.ComAttributeId == comAttributeX.Id);
-                        this.AddAuditEntry(this.Context.Database, ComActivityTypesEnum.DocumentCheckedIn, userSid, userName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, default(ObjectTypesEnum), comAttributeX.Name, comDocumentAttributeX.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        AddAuditEntry(this.Context.Database, ComActivityTypesEnum.ModifiedDocumentContent, userSid, userName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, default(ObjectTypesEnum), comAttributeX.Name, comDocumentAttributeX.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                         // Default attributes are filled with the description as the value and
                         // "NORDETRA TASK" as a fixed text. Both timestamps are the current UTC
@@ -390,8 +390,8 @@ namespace AppUow.Company
                         var comAttributeDueDate = this.Context.ComAttributes.First(p => p.Name == "TASK DUE DATE");
                         var comDocumentAttributeDueDate = this.Context.ComDocumentAttributes.First(p => p.ComDocumentId == comDocument.Id && p.ComAttributeId == comAttributeDueDate.Id);
 
-                        this.AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskStartDateChanged, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeStartDate.DateTimeValue), null);
-                        this.AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskDueDateChanged, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeDueDate.DateTimeValue), null);
+                        AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskStartDate, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeStartDate.DateTimeValue), null);
+                        AddTaskHistoryEntry(this.Context.Database, ComActivityTypesEnum.TaskDueDate, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeDueDate.DateTimeValue), null);
 
                         //extend hardcoded System user to the ComNotification - needed for generation of Reminders
                         var comNotification = new ComNotification()
@@ -541,16 +541,16 @@ namespace AppUow.Company
                                 comUser = this.Context.ComUsers.First(q => q.Sid == comTaskParticipant.ComUserSid);
                             }
                             //add audit trail entry (TaskParticipantAdd)
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ParticipantAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
                             // Only one of the owner or supervisor history entries is written, and
                             // owner takes precedence.
                             if (comTaskParticipant.IsOwner)
                             {
-                                this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskOwnerAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnerDefined, userSid, userName, comDocument.Id, comUser.UserName, null);
                             }
                             else if (comTaskParticipant.IsSupervisor)
                             {
-                                this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskSupervisorAdded, userSid, userName, comDocument.Id, comUser.UserName, null);
+                                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorDefined, userSid, userName, comDocument.Id, comUser.UserName, null);
                             }
                         }
                     }
@@ -590,7 +590,7 @@ namespace AppUow.Company
                         this.Context.SaveChanges();
 
                         //add audit trail entry (FolderAdded)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.FolderAdded, userSid, userName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedFolder, userSid, userName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
 
                         AppUow.Helpers.ComFolderHelper.PopulateComFolderAttributes(this.Context, comFolder, DateTimeOffset.UtcNow, userSid, userName);
 
@@ -667,7 +667,7 @@ namespace AppUow.Company
                         var comFolder = this.Context.ComFolders.AsNoTracking().First(p => p.Id == userFolderRole.ComFolderId);
 
                         //add audit trail entry (UserFolderRoleInclude)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.UserFolderRoleInclude, userSid, userName, comUser.Sid, comUser.UserName, null, null, comFolderRole.Id, comFolderRole.Name, comFolder.Id, comFolder.NamePath, null, null, default(ObjectTypesEnum), null, null, null, null, null, null, null, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.GrantedFolderAccessRoleToTheUser, userSid, userName, comUser.Sid, comUser.UserName, null, null, comFolderRole.Id, comFolderRole.Name, comFolder.Id, comFolder.NamePath, null, null, default(ObjectTypesEnum), null, null, null, null, null, null, null, null, null);
                     }
                 }
             }
@@ -684,7 +684,7 @@ namespace AppUow.Company
                         var comFolder = this.Context.ComFolders.AsNoTracking().First(p => p.Id == groupFolderRole.ComFolderId);
 
                         //add audit trail entry (GroupFolderRoleInclude)
-                        this.AddAuditEntry(Context.Database, ComActivityTypesEnum.GroupFolderRoleInclude, userSid, userName, null, null, comGroup.Id, comGroup.Name, comFolderRole.Id, comFolderRole.Name, comFolder.Id, comFolder.NamePath, null, null, default(ObjectTypesEnum), null, null, comFolder.ParentFolderId, null, null, null, null, null, null);
+                        AddAuditEntry(Context.Database, ComActivityTypesEnum.GrantedFolderAccessRoleToTheGroup, userSid, userName, null, null, comGroup.Id, comGroup.Name, comFolderRole.Id, comFolderRole.Name, comFolder.Id, comFolder.NamePath, null, null, default(ObjectTypesEnum), null, null, comFolder.ParentFolderId, null, null, null, null, null, null);
                     }
                 }
             }
@@ -738,7 +738,7 @@ namespace AppUow.Company
                         var comDocumentClass = this.Context.ComDocumentClasses.AsNoTracking().FirstOrDefault(p => p.Id == comDocument.ComDocumentClassId);
                         // Attribute changes on non-Dms documents are stored without any task
                         // follow-up.
-                        if (comDocumentClass.ActionOnModification != (int)DocumentClassActionTypesEnum.Dms)
+                        if (comDocumentClass.ActionOnModification != (int)ActionOnModificationEnum.Task)
                         {
                             continue;
                         }
@@ -785,7 +785,7 @@ namespace AppUow.Company
                                 };
                                 this.Context.ComTasksPublic.Add(comTaskPublic);
                             }
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskKindChanged, userSid, userName, comDocument.Id, x == TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskKindChanged, userSid, userName, comDocument.Id, x == TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
                         }
                     }
 
@@ -793,7 +793,7 @@ namespace AppUow.Company
                     {
                         var comDocument = this.Context.ComDocuments.First(p => p.Id == comDocumentAttribute.ComDocumentId);
                         var comDocumentClass = this.Context.ComDocumentClasses.AsNoTracking().FirstOrDefault(p => p.Id == comDocument.ComDocumentClassId);
-                        if (comDocumentClass.ActionOnModification != (int)DocumentClassActionTypesEnum.Dms)
+                        if (comDocumentClass.ActionOnModification != (int)ActionOnModificationEnum.Task)
                         {
                             continue;
                         }
@@ -854,7 +854,7 @@ namespace AppUow.Company
                                 }
                             }
 
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskKindChanged, userSid, userName, comDocument.Id, x == TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskKindChanged, userSid, userName, comDocument.Id, x == TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
                         }
 
                         //update reminder data from the ComTasks records (for Reminders is used start/end date)
@@ -891,11 +891,11 @@ namespace AppUow.Company
                         //add audit trail for the TaskStart/TaskDue changes
                         if (comDocumentAttribute.ComAttributeId == comAttributeTaskDueDate.Id)
                         {
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDueDateChanged, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDueDate, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
                         }
                         if (comDocumentAttribute.ComAttributeId == comAttributeTaskStartDate.Id)
                         {
-                            this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStartDateChanged, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStartDate, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
                         }
 
                         if (comDocumentAttribute.ComAttributeId == comAttribute.Id)
@@ -907,7 +907,7 @@ namespace AppUow.Company
                             // Completed and Closed both move the task from the open set to the
                             // closed set and stamp the completion date. They differ only in how
                             // the current user's participant row is handled.
-                            if (comDocumentAttribute.StringValue == TaskStatusEnum.Completed.ToString() || comDocumentAttribute.StringValue == TaskStatusEnum.Closed.ToString())
+                            if (comDocumentAttribute.StringValue == TaskStatusEnum.Completed.ToString() || comDocumentAttribute.StringValue == TaskStatusEnum.Completed.ToString())
                             {
                                 //1 add entry to ComTasksClosed
                                 var comTaskClosed = this.Context.ComTasksClosed.FirstOrDefault(q => q.Id == comDocument.Id);
@@ -944,11 +944,11 @@ namespace AppUow.Company
                                 var comDocumentAttributeTaskCompletionDate = this.Context.ComDocumentAttributes.First(p => p.ComAttributeId == comAttribute.Id && p.ComDocumentId == comDocument.Id);
                                 comDocumentAttributeTaskCompletionDate.DateTimeValue = DateTimeOffset.UtcNow;
 
-                                this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskCompletionDateChanged, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeTaskCompletionDate.DateTimeValue), null);
+                                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskCompletionDate, userSid, userName, comDocument.Id, Convert.ToString(comDocumentAttributeTaskCompletionDate.DateTimeValue), null);
 
                                 if (comDocumentAttribute.StringValue == TaskStatusEnum.Completed.ToString())
                                 {
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskClosed, userSid, userName, comDocument.Id, TaskStatusEnum.Completed.ToString(), null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChange, userSid, userName, comDocument.Id, TaskStatusEnum.Completed.ToString(), null);
                                     //close current users participant status (participant == closed)
                                     //null close reminder
                                     var comTaskParticipant = this.Context.ComTaskParticipants.FirstOrDefault(q => q.ComDocumentId == comDocument.Id && q.Status == (int)TaskStatusEnum.Open && q.ComUserSid == userSid);
@@ -964,16 +964,16 @@ namespace AppUow.Company
                                         }
                                     }
                                 }
-                                else if (comDocumentAttribute.StringValue == TaskStatusEnum.Closed.ToString())
+                                else if (comDocumentAttribute.StringValue == TaskStatusEnum.Completed.ToString())
                                 {
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskClosed, userSid, userName, comDocument.Id, TaskStatusEnum.Closed.ToString(), null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskStatusChange, userSid, userName, comDocument.Id, TaskStatusEnum.Completed.ToString(), null);
                                     //close all users participant status (participant == closed) - since only participant can close the task - this is task closed by participant
                                     //null close reminders
                                     var comTaskParticipant = this.Context.ComTaskParticipants.FirstOrDefault(q => q.ComDocumentId == comDocument.Id && q.Status == (int)TaskStatusEnum.Open && q.ComUserSid == userSid);
                                     if (comTaskParticipant != null)
                                     {
                                         //set participant status
-                                        comTaskParticipant.Status = (int)TaskStatusEnum.Closed;
+                                        comTaskParticipant.Status = (int)TaskStatusEnum.Completed;
                                         //close reminder
                                         var comReminder = this.Context.ComReminders.FirstOrDefault(q => q.ComDocumentId == comDocument.Id && q.IsDismissed == false && q.ComUserSid == comTaskParticipant.ComUserSid && q.ComNotificationId == comNotification1.Id);
                                         if (comReminder != null)
@@ -991,7 +991,7 @@ namespace AppUow.Company
                                 var comTaskParticipants = this.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocument.Id && q.Status == (int)TaskStatusEnum.Open).ToList();
                                 foreach (var comTaskParticipant in comTaskParticipants)
                                 {
-                                    comTaskParticipant.Status = (int)TaskStatusEnum.Closed;
+                                    comTaskParticipant.Status = (int)TaskStatusEnum.Completed;
                                 }
 
                                 //revoke other participants reminders - same as the task
@@ -1031,7 +1031,7 @@ namespace AppUow.Company
 
                                 // Saves status and set membership first, so the reopen history
                                 // entry follows a stored state.
-                                this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskReopened, userSid, userName, comDocument.Id, null, null);
+                                AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.ReopenedTask, userSid, userName, comDocument.Id, null, null);
 
                                 //update the owner's participant status to Open
                                 var comTaskOwner = this.Context.ComTaskParticipants.FirstOrDefault(q => q.ComDocumentId == comDocument.Id && q.IsOwner == true);
@@ -1040,7 +1040,7 @@ namespace AppUow.Company
                                     comTaskOwner.Status = (int)TaskStatusEnum.Open;
                                     var comUser = this.Context.ComUsers.First(q => q.Sid == comTaskOwner.ComUserSid);
                                     //add audit trail entry (TaskParticipantChangedStatus)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantChangedStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
                                     //make owner visible in the "Active Reminders" panel
                                     var comReminder = this.Context.ComReminders.First(q => q.ComDocumentId == comDocument.Id && q.IsDismissed == true && q.ComUserSid == comTaskOwner.ComUserSid && q.ComNotificationId == comNotification1.Id);
                                     comReminder.IsDismissed = false;
@@ -1053,7 +1053,7 @@ namespace AppUow.Company
                                     comTaskSupervisor.Status = (int)TaskStatusEnum.Open;
                                     var comUser = this.Context.ComUsers.First(q => q.Sid == comTaskSupervisor.ComUserSid);
                                     //add audit trail entry (TaskParticipantChangedStatus)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantChangedStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
                                     //make supervisor visible in the "Active Reminders" panel
                                     var comReminder = this.Context.ComReminders.First(q => q.ComDocumentId == comDocument.Id && q.IsDismissed == true && q.ComUserSid == comTaskSupervisor.ComUserSid && q.ComNotificationId == comNotification1.Id);
                                     comReminder.IsDismissed = false;
@@ -1065,13 +1065,13 @@ namespace AppUow.Company
                                 comDocumentAttributeTaskCompletionDate.DateTimeValue = null;
 
                                 //update participant to Open only if its status is Closed - persons that were rejected were already closed/completed when task was closed
-                                var comTaskParticipants = this.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocument.Id && q.Status == (int)TaskStatusEnum.Closed && q.IsOwner == false && q.IsSupervisor == false).ToList();
+                                var comTaskParticipants = this.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocument.Id && q.Status == (int)TaskStatusEnum.Completed && q.IsOwner == false && q.IsSupervisor == false).ToList();
                                 foreach (var comTaskparticipant in comTaskParticipants)
                                 {
                                     comTaskparticipant.Status = (int)TaskStatusEnum.Open;
                                     var comUser = this.Context.ComUsers.First(q => q.Sid == comTaskparticipant.ComUserSid);
                                     //add audit trail entry (TaskParticipantChangedStatus)
-                                    this.AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskParticipantChangedStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
+                                    AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, userSid, userName, comDocument.Id, comUser.UserName, null);
                                 }
 
                                 //update their reminders

@@ -16,55 +16,6 @@ namespace AppUow.Company
 {
     public partial class CompanyRepository : EFContextProvider<CompanyDbContext>
     {
-        #region DbSet
-
-        public IQueryable<ComSimpleDocument> ComSimpleDocuments
-        {
-            get { return Context.ComSimpleDocuments; }
-        }
-
-        public IQueryable<ComTemplateFolder> ComTemplateFolders
-        {
-            get { return Context.ComTemplateFolders; }
-        }
-
-        public IQueryable<ComDocumentAttribute> ComDocumentAttributes
-        {
-            get { return Context.ComDocumentAttributes; }
-        }
-
-        public IQueryable<ComFolderCategory> ComFolderCategories
-        {
-            get { return Context.ComFolderCategories; }
-        }
-
-        public IQueryable<ComDocument> ComDocuments
-        {
-            get { return Context.ComDocuments; }
-        }
-
-        public IQueryable<ComDocumentVersion> ComDocumentVersions
-        {
-            get { return Context.ComDocumentVersions; }
-        }
-
-        public IQueryable<ComFolder> ComFolders
-        {
-            get { return Context.ComFolders; }
-        }
-
-        public IQueryable<ComFolderLive> ComFoldersLive
-        {
-            get { return Context.ComFoldersLive; }
-        }
-
-        public IQueryable<ComDocumentLive> ComDocumentsLive
-        {
-            get { return Context.ComDocumentsLive; }
-        }
-
-        #endregion
-
         #region Helper
 
         #region ComTemplateFolder
@@ -107,24 +58,24 @@ namespace AppUow.Company
             SqlCommand SqlCmd = null;
             try
             {
-                if (objectKind == ObjectKindsEnum.DOCUMENT.ToString())
+                if (objectKind == ObjectKindsEnum.File.ToString())
                 {
                     var comItemDocumentQuery = Context.ComDocumentsLive.Where(p => p.Id == comItemId).Join(Context.ComDocuments, x => x.Id, y => y.Id, (x, y) => y);
                     var comItemDocument = comItemDocumentQuery.Include("ComFolder").FirstOrDefault();
                     if (comItemDocument == null)
                     {
-                        throw new Exception(ExceptionEnums.OBJECTNOTFOUND.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
                     var comFolderQuery = Context.ComFoldersLive.Where(p => p.Id == comNewLocationId).Join(Context.ComFolders, x => x.Id, y => y.Id, (x, y) => y);
                     var comParentFolder = comFolderQuery.FirstOrDefault();
                     if (comParentFolder == null)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDPARENTFOLDER.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
                     }
                     // Documents may only be placed in folders at depth 3 or deeper.
                     if (comParentFolder.Depth < 3)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     var comUserSid = HttpContext.Current.User.Identity.GetUserId();
                     var comUserName = HttpContext.Current.User.Identity.GetUserName();
@@ -203,8 +154,8 @@ namespace AppUow.Company
                     SqlCmd.Dispose();
                     SqlCmd = null;
                     // Add the audit.
-                    AddAuditEntry(Context.Database, ComActivityTypesEnum.CPY, comUserSid, comUserName, parentFolderId: comItemDocument.ComFolderId, objectType: ObjectTypesEnum.DOCUMENT, sourceObjectName: comItemDocument.ComFolder.NamePath + '?' + comItemDocument.ComFolder.IdPath,
-                      targetLocationId: comParentFolder.Id, targetObjectId: comItemDocument.Id, targetObjectName: comItemDocument.Name, targetObjectParentPath: comParentFolder.NamePath + '?' + comParentFolder.IdPath);
+                    AddAuditEntry(Context.Database, ComActivityTypesEnum.CopyPasteContentToDifferentLocation, comUserSid, comUserName, auditObjectFolderId: comItemDocument.ComFolderId, objecttype: ObjectTypesEnum.Document, value: comItemDocument.ComFolder.NamePath + '?' + comItemDocument.ComFolder.IdPath,
+                      auditObjectFolderId2: comParentFolder.Id, auditObjectDocumentId: comItemDocument.Id, auditObjectDocumentName: comItemDocument.Name, value1: comParentFolder.NamePath + '?' + comParentFolder.IdPath);
                     Context.SaveChanges();
                     return;
                 }
@@ -217,10 +168,10 @@ namespace AppUow.Company
                     var comItemFolder = comItemFolderQuery.Include("SubFolders").FirstOrDefault();
                     if (comItemFolder == null)
                     {
-                        throw new Exception(ExceptionEnums.OBJECTNOTFOUND.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
                     // No-op.
-                    if (comItemFolder.ObjectState != (int)ComObjectStateEnum.COMACTIVE)
+                    if (comItemFolder.ObjectState != (int)ObjectStatesEnum.Live)
                     {
                         return;
                     }
@@ -228,40 +179,40 @@ namespace AppUow.Company
                     var comParentFolder = comFolderQuery.FirstOrDefault();
                     if (comParentFolder == null)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDPARENTFOLDER.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
                     }
                     // Depth rules: depth 0 accepts nothing, and depth 1 accepts only depth 2
                     // folders. Depth 2 and deeper accept only folders of depth 3 or more.
                     if (comParentFolder.Depth == 0) // THROW ROOT
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     if (comParentFolder.Depth == 1 && comItemFolder.Depth == 1)  // THROW FOLDERS
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     if (comParentFolder.Depth == 1 && comItemFolder.Depth > 2)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     if (comParentFolder.Depth == 2 && comItemFolder.Depth == 1)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     if (comParentFolder.Depth == 2 && comItemFolder.Depth == 2)
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     if (comParentFolder.Depth > 2 && comItemFolder.Depth < 3) // THROW DOCUMENTS
                     {
-                        throw new Exception(ExceptionEnums.INVALIDFOLDERLEVEL.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotValid.ToString());
                     }
                     // IdPath ends with a backslash, so "1\5\" matches a target "1\5\8\" but not
                     // "1\50\". This stops a folder from being copied into itself or into one of
                     // its descendants.
                     if (comParentFolder.IdPath.StartsWith(comItemFolder.IdPath))
                     {
-                        throw new Exception(ExceptionEnums.INVALIDSELFRECURSION.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedCausesLoop.ToString());
                     }
                     var comUserSid = HttpContext.Current.User.Identity.GetUserId();
                     var comUserName = HttpContext.Current.User.Identity.GetUserName();
@@ -305,19 +256,19 @@ namespace AppUow.Company
                     Context.SaveChanges();
                     ComFolderHelper.PopulateComFolderAttributes(Context, comNewFolder, DateTimeOffset.UtcNow, comUserSid, comUserName);
                     // Add the audit.
-                    AddAuditEntry(Context.Database, ComActivityTypesEnum.CPY, comUserSid, comUserName, parentFolderId: comItemFolder.Id, objectType: ObjectTypesEnum.DOCUMENT, sourceObjectName: comItemFolder.NamePath + '?' + comItemFolder.IdPath,
-                       targetLocationId: comParentFolder.Id, targetObjectParentPath: comNewFolder.NamePath + '?' + comNewFolder.IdPath);
+                    AddAuditEntry(Context.Database, ComActivityTypesEnum.CopyPasteContentToDifferentLocation, comUserSid, comUserName, auditObjectFolderId: comItemFolder.Id, objecttype: ObjectTypesEnum.Document, value: comItemFolder.NamePath + '?' + comItemFolder.IdPath,
+                       auditObjectFolderId2: comParentFolder.Id, value1: comNewFolder.NamePath + '?' + comNewFolder.IdPath);
                     // Inactive subfolders, and everything below them, are skipped. Each recursive
                     // call checks its depth rules again against the new parent.
                     foreach (var comDirectory in comItemFolder.SubFolders)
                     {
-                        if (comDirectory.ObjectState != (int)ComObjectStateEnum.COMACTIVE)
+                        if (comDirectory.ObjectState != (int)ObjectStatesEnum.Live)
                         {
                             continue;
                         }
                         // The recursive call shares the same connection and context. Its own
                         // finally block releases only the reader, command and stream it created.
-                        CopyPaste(comNewFolder.Id, ObjectKindsEnum.FOLDER.ToString(), comDirectory.Id, con);
+                        CopyPaste(comNewFolder.Id, ObjectKindsEnum.Folder.ToString(), comDirectory.Id, con);
                     }
                     Context.SaveChanges();
                 }

@@ -53,11 +53,11 @@ namespace AppUow.Company
                 var comFolderAttribute = comDbContext.ComFolderAttributes.First(p => p.ComFolderId == comFolder.Id && p.ComAttributeId == comFolderCategoryAttribute.Id);
                 comFolderAttribute.StringValue = CompanyRepository.GetCleanValue(unclassified.Name);
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UPDATE_FOLDER_ATTRIBUTE, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.COMFOLDER, "FOLDER CATEGORY", unclassified.Name);
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER CATEGORY", unclassified.Name);
 
             // Recursion stops at the first descendant that is not NORMAL or not in the template
             // category, so deeper template folders below it keep their category.
-            var comFolderChilds = comDbContext.ComFolders.Where(p => p.ParentFolderId == comFolder.Id && p.ComFolderCategoryId == templateFolder.Id && p.ObjectState == ObjectStatesEnum.NORMAL).ToList();
+            var comFolderChilds = comDbContext.ComFolders.Where(p => p.ParentFolderId == comFolder.Id && p.ComFolderCategoryId == templateFolder.Id && p.ObjectState == (int)ObjectStatesEnum.Live).ToList();
 
             foreach (var comFolderChild in comFolderChilds)
             {
@@ -75,7 +75,7 @@ namespace AppUow.Company
         {
             // Only a NORMAL child with the exact template name counts as existing; a folder in any
             // other state is ignored and a new sibling with the same name is created.
-            ComFolder existingFolder = comDbContext.ComFolders.FirstOrDefault(p => p.ParentFolderId == comFolder.Id && p.Name == childTemplateFolder.Name && p.ObjectState == ObjectStatesEnum.NORMAL);
+            ComFolder existingFolder = comDbContext.ComFolders.FirstOrDefault(p => p.ParentFolderId == comFolder.Id && p.Name == childTemplateFolder.Name && p.ObjectState == (int)ObjectStatesEnum.Live);
             ComFolder newFolder = null;
 
             if (existingFolder == null)
@@ -89,7 +89,7 @@ namespace AppUow.Company
                     ComExternalApplicationCd = comFolder.ComExternalApplicationCd,
                     Name = childTemplateFolder.Name,
                     NamePath = comFolder.NamePath + childTemplateFolder.Name + "\\",
-                    ObjectState = ObjectStatesEnum.NORMAL,
+                    ObjectState = (int)ObjectStatesEnum.Live,
                     ParentFolderId = comFolder.Id,
                     ComFolderCategoryId = templateFolderCategory.Id,
                     IdPath = comFolder.IdPath + System.Guid.NewGuid().ToString(),
@@ -121,7 +121,7 @@ namespace AppUow.Company
 
                 // The audit value joins NamePath and the final IdPath with '?', so it has to come
                 // after the IdPath rewrite and save.
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.ADD_FOLDER, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, null, null, null, ObjectTypesEnum.COMFOLDER, null, newFolder.NamePath + '?' + newFolder.IdPath);
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.CreatedFolder, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, null, null, null, ObjectTypesEnum.Folder, null, newFolder.NamePath + '?' + newFolder.IdPath);
 
                 // Each attribute lookup uses First, so a missing attribute definition throws
                 // partway through and leaves the folder and any earlier attributes already saved.
@@ -151,7 +151,7 @@ namespace AppUow.Company
 
                 comDbContext.SaveChanges();
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UPDATE_FOLDER_ATTRIBUTE, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.COMFOLDER, "FOLDER CATEGORY", templateFolderCategory.Name);
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER CATEGORY", templateFolderCategory.Name);
 
                 comAttribute = comDbContext.ComAttributes.AsNoTracking().First(p => p.Name == "FOLDER COLOUR");
 
@@ -170,7 +170,7 @@ namespace AppUow.Company
 
                 comDbContext.SaveChanges();
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UPDATE_FOLDER_ATTRIBUTE, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.COMFOLDER, "FOLDER COLOUR", icon.ToString());
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER COLOUR", icon.ToString());
 
                 comAttribute = comDbContext.ComAttributes.AsNoTracking().First(p => p.Name == "FOLDER CREATION DATE");
 
@@ -312,7 +312,7 @@ namespace AppUow.Company
                 {
                     ComAttributeId = comAttribute.Id,
                     ComFolderId = newFolder.Id,
-                    StringValue = ObjectStatesEnum.NORMAL.ToString().ToUpper()
+                    StringValue = ObjectStatesEnum.Live.ToString().ToUpper()
                 };
 
                 comDbContext.ComFolderAttributes.Add(comFolderAttribute);
@@ -328,7 +328,7 @@ namespace AppUow.Company
                     // Only children still carrying the template category are reset; children in
                     // other categories are left untouched. The reset runs before this folder is
                     // reclassified, and it happens only when the folder was already classified.
-                    var comFolderChilds = comDbContext.ComFolders.Where(p => p.ParentFolderId == newFolder.Id && p.ComFolderCategoryId == templateFolderCategory.Id && p.ObjectState == ObjectStatesEnum.NORMAL).ToList();
+                    var comFolderChilds = comDbContext.ComFolders.Where(p => p.ParentFolderId == newFolder.Id && p.ComFolderCategoryId == templateFolderCategory.Id && p.ObjectState == (int)ObjectStatesEnum.Live).ToList();
 
                     foreach (var comFolderChild in comFolderChilds)
                     {
@@ -360,7 +360,7 @@ namespace AppUow.Company
                     comFolderAttribute.StringValue = CompanyRepository.GetCleanValue(templateFolderCategory.Name);
                 }
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UPDATE_FOLDER_ATTRIBUTE, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, newFolder.Id, newFolder.Name, null, null, ObjectTypesEnum.COMFOLDER, "FOLDER CATEGORY", templateFolderCategory.Name);
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, newFolder.Id, newFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER CATEGORY", templateFolderCategory.Name);
             }
 
             // Recursion follows the template tree by ParentFolderId; a cycle in the template list

@@ -64,13 +64,13 @@ namespace AppUow.Helpers
                     var previousNamePath = previousParentNamePath + "\\" + comFolder.Name + "\\";
 
                     CompanyRepository.AddAuditEntry(context.Database, 
-                    ComActivityTypesEnum.AA_FOLDER_MOVED,
-                    actorSid: userSid,
-                    actorUserName: userName,
+                    ComActivityTypesEnum.FolderLocationChanged,
+                    actorUserSid: userSid,
+                    actorName: userName,
                     auditObjectFolderId: comFolder.Id,
-                    stringValue: (oldComFolder.NamePath + '?' + oldComFolder.IdPath),
+                    value: (oldComFolder.NamePath + '?' + oldComFolder.IdPath),
                     auditObjectFolderId2: comFolder.ParentFolderId,
-                    information: (previousNamePath + '?' + comFolder.IdPath));
+                    value1: (previousNamePath + '?' + comFolder.IdPath));
                 }
             }
         }
@@ -79,7 +79,7 @@ namespace AppUow.Helpers
         /// Deletes every link from an ancestor of parentFolderId to a descendant of childFolderId.
         /// Both id sets are sub-queries, so the whole delete runs as one statement in the database.
         /// </summary>
-        public static void RemoveLinks(CompanyDbContext context, long parentFolderId, long childFolderId )
+        public static void RemoveLinks(this CompanyDbContext context, long parentFolderId, long childFolderId )
         {
             var parentFolderIds = context.ComFolderLines
                 .Where(p => p.ChildFolderId == parentFolderId)
@@ -104,7 +104,7 @@ namespace AppUow.Helpers
         /// example, 2 ancestors and 3 descendants insert 6 rows, and if either list is empty
         /// nothing is inserted.
         /// </summary>
-        public static void PopulateLinks(CompanyDbContext context, long parentFolderId, long childFolderId)
+        public static void PopulateLinks(this CompanyDbContext context, long parentFolderId, long childFolderId)
         {
             // Both lists are materialised before any insert, so rows added in the loop cannot feed
             // back into these queries.
@@ -138,7 +138,7 @@ namespace AppUow.Helpers
         /// idPath must end with a backslash and must not start with one. A leading backslash would
         /// give an empty segment, which long.Parse rejects.
         /// </summary>
-        public static void PopulateLinks(CompanyDbContext context, string idPath)
+        public static void PopulateLinks(this CompanyDbContext context, string idPath)
         {
             // For example, "1\5\9\" becomes ["1","5","9"], so folder 9 gets the links (1,9), (5,9)
             // and (9,9), including the link to itself.
@@ -163,7 +163,7 @@ namespace AppUow.Helpers
         /// <summary>
         /// Each folder is handled on its own, so its IdPath must already be final before this call.
         /// </summary>
-        public static void PopulateLinks(CompanyDbContext context, List<ComFolder> comFolders)
+        public static void PopulateLinks(this CompanyDbContext context, List<ComFolder> comFolders)
         {
             foreach (var comFolder in comFolders)
             {
@@ -176,7 +176,7 @@ namespace AppUow.Helpers
         /// folder, it then rebuilds the paths, links, live rows and attributes of the folders found
         /// under its name path.
         /// </summary>
-        public static void ApplyFolderCategory(CompanyDbContext context, ComFolder comFolder)
+        public static void ApplyFolderCategory(this CompanyDbContext context, ComFolder comFolder)
         {
             // Validate that the new Folder Category exists and is active.
             var userSid = HttpContext.Current.User.Identity.GetUserId();
@@ -189,12 +189,12 @@ namespace AppUow.Helpers
             // FolderCategoryNotFound exception.
             if (comFolderCategory == null)
             {
-                throw new Exception(ExceptionEnums.FolderCategoryNotFound.ToString());
+                throw new Exception(ExceptionEnums.VeltevikExceptionFolderCategoryDoesNotExist.ToString());
             }
 
             if (!comFolderCategory.IsActive)
             {
-                throw new Exception(ExceptionEnums.FolderCategoryNotFound.ToString());
+                throw new Exception(ExceptionEnums.VeltevikExceptionFolderCategoryDoesNotExist.ToString());
             }
 
             var comAttribute = context.ComAttributes.AsNoTracking().First(p => (p.Name == "FOLDER CATEGORY"));
@@ -223,13 +223,13 @@ namespace AppUow.Helpers
                 if ((comFolder.Name.ToLower() != "virtual root") && (comFolder.Name.ToLower() != "nordetra"))
                 {
                     CompanyRepository.AddAuditEntry(context.Database,
-                        ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE,
-                        actorSid: userSid, 
-                        actorUserName:userName,
+                        ComActivityTypesEnum.UpdatedFolderAttribute,
+                        actorUserSid: userSid, 
+                        actorName:userName,
                         auditObjectFolderId: comFolder.Id,
                         auditObjectFolderName: comFolder.Name,
-                        fieldName: comAttribute.Name,
-                        stringValue: comFolderAttribute.StringValue);
+                        property: comAttribute.Name,
+                        value: comFolderAttribute.StringValue);
                 }
 
             }
@@ -246,13 +246,13 @@ namespace AppUow.Helpers
                     (tmpValue != comFolderAttribute.StringValue))
                 {
                     CompanyRepository.AddAuditEntry(context.Database,
-                        ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE,
-                        actorSid: userSid,
-                        actorUserName: userName,
+                        ComActivityTypesEnum.UpdatedFolderAttribute,
+                        actorUserSid: userSid,
+                        actorName: userName,
                         auditObjectFolderId: comFolder.Id,
                         auditObjectFolderName: comFolder.Name,
-                        fieldName: comAttribute.Name,
-                        stringValue: comFolderAttribute.StringValue);
+                        property: comAttribute.Name,
+                        value: comFolderAttribute.StringValue);
                 }
             }
 
@@ -357,18 +357,18 @@ namespace AppUow.Helpers
                                 {
                                     ActorSid = userSid,
                                     AuditDateTime = DateTimeOffset.UtcNow,
-                                    ComActivityTypeId = (int) ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE,
+                                    ComActivityTypeId = (int) ComActivityTypesEnum.UpdatedFolderAttribute,
                                     AuditObjectFolderId = x.Id,
                                     AuditObjectFolderId2 = x.ParentFolderId
                                 };
 
                                 tmp.Description =
                                     CompanyRepository.GetDescription(context.Database,
-                                        ComActivityTypesEnum.AA_FOLDER_CREATED, systemUser.Sid, systemUser.UserName,
+                                        ComActivityTypesEnum.CreatedFolder, systemUser.Sid, systemUser.UserName,
                                         auditObjectFolderId:
                                             x.Id,
                                         auditObjectFolderName:
-                                            x.Name, stringValue: (x.NamePath + '?' + x.IdPath));
+                                            x.Name, value: (x.NamePath + '?' + x.IdPath));
                                 return tmp;
                             });
                     context.BulkInsert(comAuditEntryList);
@@ -425,13 +425,13 @@ namespace AppUow.Helpers
                     if ((comFolder.Name.ToLower() != "virtual root") && (comFolder.Name.ToLower() != "nordetra"))
                     {
                         CompanyRepository.AddAuditEntry(context.Database,
-                            ComActivityTypesEnum.AA_FOLDER_ICON_UPDATE, 
-                            actorSid: userSid, 
-                            actorUserName: userName, 
+                            ComActivityTypesEnum.UpdatedFolderAttribute, 
+                            actorUserSid: userSid, 
+                            actorName: userName, 
                             auditObjectFolderId: comFolder.Id, 
                             auditObjectFolderName:comFolder.Name,
-                            fieldName:comAttribute.Name,
-                            stringValue: comFolderAttribute.StringValue);
+                            property:comAttribute.Name,
+                            value: comFolderAttribute.StringValue);
                     }
 
                 }
@@ -446,13 +446,13 @@ namespace AppUow.Helpers
                         (tmpValue != comFolderAttribute.StringValue))
                     {
                         CompanyRepository.AddAuditEntry(context.Database,
-                            ComActivityTypesEnum.AA_FOLDER_ICON_UPDATE,
-                            actorSid: userSid, 
-                            actorUserName: userName,
+                            ComActivityTypesEnum.UpdatedFolderAttribute,
+                            actorUserSid: userSid, 
+                            actorName: userName,
                             auditObjectFolderId: comFolder.Id,
                             auditObjectFolderName: comFolder.Name,
-                            fieldName: comAttribute.Name,
-                            stringValue: comFolderAttribute.StringValue);
+                            property: comAttribute.Name,
+                            value: comFolderAttribute.StringValue);
                     }
 
                 }
@@ -511,7 +511,7 @@ namespace AppUow.Helpers
                     {
                         // Detach...
                         subFolder.ComFolderCategoryId = comFolderCategory.Id;
-                        subFolder.FolderKind = (int) FolderKindsEnum.NormalFolder;
+                        subFolder.FolderKind = (int) FolderKindsEnum.Folder;
 
                         // First throws if the subfolder has no category attribute row.
                         var subFolderCategoryAttribute =
@@ -522,12 +522,12 @@ namespace AppUow.Helpers
                         if ((comFolder.Name.ToLower() != "virtual root") && (comFolder.Name.ToLower() != "nordetra"))
                         { 
                             CompanyRepository.AddAuditEntry(context.Database,
-                                              ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE,
+                                              ComActivityTypesEnum.UpdatedFolderAttribute,
                                               systemUser.Sid, systemUser.UserName,
                                               auditObjectFolderId: subFolder.Id,
                                               auditObjectFolderName: subFolder.Name,
-                                              fieldName:folderCategoryAttribute.Name,
-                                              stringValue: subFolderCategoryAttribute.StringValue,
+                                              property:folderCategoryAttribute.Name,
+                                              value: subFolderCategoryAttribute.StringValue,
                                               auditObjectFolderId2: subFolder.ParentFolderId);
                         }
                     }
@@ -559,7 +559,7 @@ namespace AppUow.Helpers
         /// Bulk-inserts the full attribute set and audit entries for each folder in the list. It
         /// assumes none of these rows exist yet, since nothing is checked or updated.
         /// </summary>
-        public static void PopulateComFolderAttributes(CompanyDbContext companyDbContext, List<ComFolder> comFolderList, DateTimeOffset comFolderCreationDateTime, string userSid, string userName)
+        public static void PopulateComFolderAttributes(this CompanyDbContext companyDbContext, List<ComFolder> comFolderList, DateTimeOffset comFolderCreationDateTime, string userSid, string userName)
         {
             // Attempt to fetch the ComAttribute using its name
             var comAttribute = companyDbContext.ComAttributes.AsNoTracking().First(p => p.Name == "FOLDER NAME");
@@ -601,18 +601,18 @@ namespace AppUow.Helpers
                         {
                             ActorSid = userSid,
                             AuditDateTime = DateTimeOffset.UtcNow,
-                            ComActivityTypeId = (int) ComActivityTypesEnum.AA_FOLDER_ICON_UPDATE,
+                            ComActivityTypeId = (int) ComActivityTypesEnum.UpdatedFolderAttribute,
                             AuditObjectFolderId = x.Id
                         };
 
                         tmp.Description =
                             CompanyRepository.GetDescription(companyDbContext.Database,
-                                ComActivityTypesEnum.AA_FOLDER_ICON_UPDATE, userSid,
+                                ComActivityTypesEnum.UpdatedFolderAttribute, userSid,
                                 userName, auditObjectFolderId:
                                     x.Id,
                                 auditObjectFolderName:
-                                    x.Name, fieldName: comAttribute.Name,
-                                stringValue: ((IconsEnum)x.ComIconId).ToString());
+                                    x.Name, property: comAttribute.Name,
+                                value: ((IconsEnum)x.ComIconId).ToString());
                         return tmp;
                     });
             companyDbContext.BulkInsert(comAuditEntryList);
@@ -644,18 +644,18 @@ namespace AppUow.Helpers
                         {
                             ActorSid = userSid,
                             AuditDateTime = DateTimeOffset.UtcNow,
-                            ComActivityTypeId = (int) ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE,
+                            ComActivityTypeId = (int) ComActivityTypesEnum.UpdatedFolderAttribute,
                             AuditObjectFolderId = x.Id
                         };
 
                         tmp.Description =
                             CompanyRepository.GetDescription(companyDbContext.Database,
-                                ComActivityTypesEnum.AA_FOLDER_CATEGORY_UPDATE, userSid,
+                                ComActivityTypesEnum.UpdatedFolderAttribute, userSid,
                                 userName, auditObjectFolderId:
                                     x.Id,
                                 auditObjectFolderName:
-                                    x.Name, fieldName: comAttribute.Name,
-                                stringValue:companyDbContext.ComFolderCategories.First(p => p.Id == x.ComFolderCategoryId).Name);
+                                    x.Name, property: comAttribute.Name,
+                                value:companyDbContext.ComFolderCategories.First(p => p.Id == x.ComFolderCategoryId).Name);
                         return tmp;
                     });
             companyDbContext.BulkInsert(comAuditEntryList);
@@ -818,7 +818,7 @@ namespace AppUow.Helpers
         /// Single-folder version. It runs the name, icon and category Apply methods, which may add
         /// audit entries, and then adds the fixed attributes through the tracked context.
         /// </summary>
-        public static void PopulateComFolderAttributes(CompanyDbContext companyDbContext, ComFolder comFolder, DateTimeOffset comFolderCreationDateTime, string userSid, string userName)
+        public static void PopulateComFolderAttributes(this CompanyDbContext companyDbContext, ComFolder comFolder, DateTimeOffset comFolderCreationDateTime, string userSid, string userName)
         {
 
             ApplyFolderName(companyDbContext, comFolder);
@@ -946,5 +946,67 @@ namespace AppUow.Helpers
             }
         }
 
+        /// <summary>
+        /// Unarchives the folder and the archived folders below it. Their documents stay archived,
+        /// as their contents stay in the archive database.
+        /// </summary>
+        public static void UnarchiveFolder(CompanyDbContext context, ComFolder comFolder, string userSid, string userName)
+        {
+            var folderIds = context.ComFolders.AsNoTracking().Where(p => p.IdPath.StartsWith(comFolder.IdPath))
+                .Join(context.ComFoldersArchived.AsNoTracking(), x => x.Id, y => y.Id, (x, y) => x.Id)
+                .ToList();
+
+            context.ComFoldersArchived.Where(p => folderIds.Contains(p.Id)).Delete();
+            context.BulkInsert(folderIds.Select(id => new ComFolderLive { Id = id }));
+            context.ComFolders.Where(p => folderIds.Contains(p.Id)).Update(x => new ComFolder { ObjectState = (int)ObjectStatesEnum.Live });
+            SetFolderAttribute(context, folderIds, "FOLDER STATUS", ObjectStatesEnum.Live.ToString().ToUpper(), null);
+            SetFolderAttribute(context, folderIds, "FOLDER ARCHIVED BY", null, null);
+            SetFolderAttribute(context, folderIds, "FOLDER ARCHIVAL DATE", null, null);
+
+            CompanyRepository.AddAuditEntry(context.Database, ComActivityTypesEnum.UnArchivedFolder, userSid, userName,
+                auditObjectFolderId: comFolder.Id, auditObjectFolderName: comFolder.Name, objecttype: ObjectTypesEnum.Folder,
+                value: comFolder.NamePath + '?' + comFolder.IdPath, auditObjectFolderId2: comFolder.ParentFolderId);
+
+            context.SaveChanges();
+        }
+
+        /// <summary>
+        /// Sets one attribute of the given folders, adding the attribute row where a folder has none.
+        /// </summary>
+        internal static void SetFolderAttribute(CompanyDbContext context, List<long> folderIds, string attributeName, string stringValue, DateTimeOffset? dateTimeValue)
+        {
+            if (folderIds.Count == 0) return;
+            var comAttribute = context.ComAttributes.AsNoTracking().First(p => p.Name == attributeName);
+            var rows = context.ComFolderAttributes.Where(p => p.ComAttributeId == comAttribute.Id && folderIds.Contains(p.ComFolderId));
+            var present = rows.Select(p => p.ComFolderId).ToList();
+            rows.Update(x => new ComFolderAttribute { StringValue = stringValue, DateTimeValue = dateTimeValue });
+            context.BulkInsert(folderIds.Except(present).Select(id => new ComFolderAttribute
+            {
+                ComFolderId = id,
+                ComAttributeId = comAttribute.Id,
+                StringValue = stringValue,
+                DateTimeValue = dateTimeValue
+            }).ToList());
+        }
+
+        /// <summary>
+        /// Sets one attribute of the given documents, adding the attribute row where a document has
+        /// none.
+        /// </summary>
+        internal static void SetDocumentAttribute(CompanyDbContext context, List<long> documentIds, string attributeName, string stringValue, DateTimeOffset? dateTimeValue)
+        {
+            if (documentIds.Count == 0) return;
+            var comAttribute = context.ComAttributes.AsNoTracking().First(p => p.Name == attributeName);
+            var rows = context.ComDocumentAttributes.Where(p => p.ComAttributeId == comAttribute.Id && documentIds.Contains(p.ComDocumentId));
+            var present = rows.Select(p => p.ComDocumentId).ToList();
+            rows.Update(x => new ComDocumentAttribute { StringValue = stringValue, DateTimeValue = dateTimeValue });
+            context.BulkInsert(documentIds.Except(present).Select(id => new ComDocumentAttribute
+            {
+                ComDocumentId = id,
+                ComAttributeId = comAttribute.Id,
+                StringValue = stringValue,
+                DateTimeValue = dateTimeValue
+            }).ToList());
+        }
     }
 }

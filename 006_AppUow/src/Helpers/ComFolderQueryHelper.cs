@@ -15,7 +15,7 @@ namespace AppUow.Helpers
             ComFolder comFolder = companyDbContext.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
             // The folder must exist; a missing id throws with the enum name as the message rather
             // than returning false.
-            if (comFolder == null) throw new Exception(ExceptionEnums.NonExistentFolder.ToString());
+            if (comFolder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
             // Parents come from ComFolderLines rows whose child is this folder, so the result
             // depends on which ancestor rows those lines hold.
@@ -32,7 +32,7 @@ namespace AppUow.Helpers
                              && comFolderParents.Any(q => q.Id == p.ComFolderId)
                              && p.ComFolderRole.ComFolderRoleOperations
                                  .Any(r => r.ComFolderOperationId == comFolderOperationId
-                                           && r.ComFolderPermissionId == (int)PermissionTypesEnum.ParentAllow));
+                                           && r.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed));
 
             // The role filter, parent lookup and operation check run as one database query when
             // Any is evaluated.
@@ -45,7 +45,7 @@ namespace AppUow.Helpers
         public static bool IsOperationIntroducedOnAnyParentFolderToUserViaGroup(CompanyDbContext companyDbContext, long comFolderId, int comFolderOperationId, string userSid)
         {
             ComFolder comFolder = companyDbContext.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
-            if (comFolder == null) throw new Exception(ExceptionEnums.NonExistentFolder.ToString());
+            if (comFolder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
             IQueryable<ComFolder> comFolderParents = companyDbContext.ComFolders.Join(companyDbContext.ComFolderLines,
                  x => x.Id,
@@ -55,7 +55,7 @@ namespace AppUow.Helpers
 
             // Groups count only while their record state is Live, so membership in an inactive
             // group grants nothing.
-            IQueryable<long> setGroups = companyDbContext.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)RecordStatesEnum.Live).Select(f2 => f2.ComGroup.Id);
+            IQueryable<long> setGroups = companyDbContext.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active).Select(f2 => f2.ComGroup.Id);
 
             // Both the parent folder and the group must match the same role row for a grant to
             // count.
@@ -64,7 +64,7 @@ namespace AppUow.Helpers
                     && setGroups.Any(q => q == p.ComGroupId)
                     && p.ComFolderRole.ComFolderRoleOperations
                         .Any(r => r.ComFolderOperationId == comFolderOperationId
-                                  && r.ComFolderPermissionId == (int)PermissionTypesEnum.ParentAllow));
+                                  && r.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed));
 
             bool isOperationIntroducedOnAnyParentFolderToUserViaGroup = comGroupFolderRoles.Any();
             return isOperationIntroducedOnAnyParentFolderToUserViaGroup;
@@ -78,9 +78,9 @@ namespace AppUow.Helpers
         {
             var comFolder = companyDbContext.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
             if (comFolder == null)
-                throw new Exception(ExceptionEnums.NonExistentFolder.ToString());
+                throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
-            var setGroups = companyDbContext.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)RecordStatesEnum.Live).Select(f2 => f2.ComGroup.Id);
+            var setGroups = companyDbContext.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active).Select(f2 => f2.ComGroup.Id);
             var comUserFolderRoles = companyDbContext.ComUserFolderRoles.AsNoTracking()
                 .Where(p => p.ComUserSid == userSid);
 
@@ -92,14 +92,14 @@ namespace AppUow.Helpers
             var allComUserbasedRoleOperations = comUserFolderRoles
                 .SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation })
                 .Where(p =>
-                    p.roleOperation.ComFolderPermissionId == (int)PermissionTypesEnum.ParentAllow
+                    p.roleOperation.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed
                     && p.folderRole.ComFolder.IdPath.StartsWith("1\\")
                 );
 
             var allComGroupbasedRoleOperations = comGroupFolderRoles
                 .SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation })
                 .Where(p =>
-                    p.roleOperation.ComFolderPermissionId == (int)PermissionTypesEnum.ParentAllow
+                    p.roleOperation.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed
                     && p.folderRole.ComFolder.IdPath.StartsWith("1\\")
                 );
 
@@ -137,6 +137,58 @@ namespace AppUow.Helpers
             { comFolderIdsUnion = repository.Context.ComFoldersLive.AsNoTracking().Select(x => new ComFolderId() { Id = x.Id }); }
 
             return comFolderIdsUnion;
+        }
+
+        /// <summary>
+        /// The folders at and below startFolderId (the start folder itself only when
+        /// includeStartFolder) that are in one of the given states and that the user may view: a
+        /// view grant through a direct or active-group role on the folder or an ancestor, as in
+        /// GetAllowedOperations.
+        /// </summary>
+        public static IQueryable<ComFolder> ListOfAccessibleFolders(long startFolderId, CompanyRepository repository, string userSid, ObjectStatesEnum objectState, bool includeStartFolder = true)
+        {
+            var context = repository.Context;
+            var startFolder = context.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == startFolderId);
+            if (startFolder == null)
+                throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
+            var startIdPath = startFolder.IdPath;
+
+            var setGroups = context.ComUserGroups.AsNoTracking()
+                .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active)
+                .Select(f2 => f2.ComGroupId);
+            var viewIdPaths = context.ComUserFolderRoles.AsNoTracking()
+                .Where(p => p.ComUserSid == userSid
+                            && p.ComFolderRole.ComFolderRoleOperations.Any(r => r.ComFolderOperationId == (long)FolderOperationsEnum.ContentView
+                                                                            && r.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed))
+                .Select(p => p.ComFolder.IdPath)
+                .Concat(context.ComGroupFolderRoles.AsNoTracking()
+                    .Where(p => setGroups.Contains(p.ComGroupId)
+                                && p.ComFolderRole.ComFolderRoleOperations.Any(r => r.ComFolderOperationId == (long)FolderOperationsEnum.ContentView
+                                                                                && r.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed))
+                    .Select(p => p.ComFolder.IdPath));
+
+            var folders = context.ComFolders.AsNoTracking()
+                .Where(p => p.IdPath.StartsWith(startIdPath)
+                            && (includeStartFolder || p.Id != startFolderId)
+                            && viewIdPaths.Any(v => p.IdPath.StartsWith(v)));
+
+            IQueryable<long> stateIds = null;
+            if (objectState.HasFlag(ObjectStatesEnum.Live))
+                stateIds = context.ComFoldersLive.AsNoTracking().Select(x => x.Id);
+            if (objectState.HasFlag(ObjectStatesEnum.Archived))
+            {
+                var archived = context.ComFoldersArchived.AsNoTracking().Select(x => x.Id);
+                stateIds = stateIds == null ? archived : stateIds.Concat(archived);
+            }
+            if (objectState.HasFlag(ObjectStatesEnum.Deleted))
+            {
+                var deleted = context.ComFoldersDeleted.AsNoTracking().Select(x => x.Id);
+                stateIds = stateIds == null ? deleted : stateIds.Concat(deleted);
+            }
+            if (stateIds != null)
+                folders = folders.Where(p => stateIds.Contains(p.Id));
+
+            return folders;
         }
     }
 }

@@ -39,18 +39,18 @@ namespace AppUow.Master
             }
             else if (user.RecordState == 0)
             {
-                return UserKindsEnum.Inactive;
+                return UserKindsEnum.InActive;
             }
 
             var systemAdministratorRole = MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == 1 && p.MstUser.Sid == user.Sid
-                                        && p.MstRole.Name == RolesEnum.SystemAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString());
             if (systemAdministratorRole != null)
             {
                 return UserKindsEnum.SystemAdministrator;
             }
 
             var companyAdministratorRole = MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == 1 && p.MstUser.Sid == user.Sid
-                                        && p.MstRole.Name == RolesEnum.CompanyAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.CompanyAdministrator.ToString());
             if (companyAdministratorRole != null)
             {
                 return UserKindsEnum.CompanyAdministrator;
@@ -139,21 +139,21 @@ namespace AppUow.Master
 
                             if (info.OriginalValuesMap != null && info.OriginalValuesMap.ContainsKey("Email") && (string)info.OriginalValuesMap["Email"] != user.Email)
                             {
-                                CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.EditObject, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
-                                    null, null, null, null, null, null, null, null, ObjectTypesEnum.MstUser, "Email", user.Email);
+                                CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.UpdatedProperty, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
+                                    null, null, null, null, null, null, null, null, ObjectTypesEnum.User, "Email", user.Email);
                             }
                             if (info.OriginalValuesMap != null && info.OriginalValuesMap.ContainsKey("FullName") && (string)info.OriginalValuesMap["FullName"] != user.FullName)
                             {
 
-                                CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.EditObject, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
-                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.MstUser, "FullName", user.FullName);
+                                CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.UpdatedProperty, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
+                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.User, "FullName", user.FullName);
                             }
                             if (info.OriginalValuesMap != null && info.OriginalValuesMap.ContainsKey("RecordState") && !(Convert.ToInt32(
                                     info.OriginalValuesMap["RecordState"]) == user.RecordState))
                             {
                                 if (user.RecordState == 0)
                                 {
-                                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.DeactivateUser, loggedInUserSid, loggedInUserName, user.Sid, user.UserName);
+                                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.InActivatedUser, loggedInUserSid, loggedInUserName, user.Sid, user.UserName);
                                 }
                             }
                             if (info.OriginalValuesMap != null && info.OriginalValuesMap.ContainsKey("RecordState") && !(Convert.ToInt32(
@@ -161,7 +161,7 @@ namespace AppUow.Master
                             {
                                 if (user.RecordState == 1)
                                 {
-                                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.ActivateUser, loggedInUserSid, loggedInUserName, user.Sid, user.UserName);
+                                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.ActivatedUser, loggedInUserSid, loggedInUserName, user.Sid, user.UserName);
                                 }
                             }
 
@@ -223,7 +223,7 @@ namespace AppUow.Master
                                             FullName = user.FullName,
                                             IsBuiltIn = user.IsBuiltIn,
                                             Email = user.Email,
-                                            RecordState = user.MstUserRoles.Any(p => p.MstRole.Name == RolesEnum.SystemAdministrator.ToString()) ? (byte)1 : (byte)0
+                                            RecordState = user.MstUserRoles.Any(p => p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString()) ? (byte)1 : (byte)0
                                         };
                                         compContext.ComUsers.Add(newUser);
                                     }
@@ -267,7 +267,7 @@ namespace AppUow.Master
 
                                 foreach (var user in mstUsers)
                                 {
-                                    var systemAdminRole = user.MstUserRoles.FirstOrDefault(p => p.MstRole.Name == RolesEnum.SystemAdministrator.ToString());
+                                    var systemAdminRole = user.MstUserRoles.FirstOrDefault(p => p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString());
                                     if (systemAdminRole != null)
                                     {
                                         var userFolderRole = new ComUserFolderRole()
@@ -280,7 +280,7 @@ namespace AppUow.Master
                                     }
                                 }
 
-                                CompanyRepository.AddAuditEntry(compContext.Database, ComActivityTypesEnum.CreateDatabase, loggedInUserSid, loggedInUserName);
+                                CompanyRepository.AddAuditEntry(compContext.Database, ComActivityTypesEnum.CreatedArchiveDatabase, loggedInUserSid, loggedInUserName);
 
                                 compContext.SaveChanges();
 
@@ -406,139 +406,139 @@ namespace AppUow.Master
 
                 // Manage Extreme roles
                 // Rule 1: Adding the SystemAdministrator role removes any CompanyAdministrator, Auditor and DataExtractor role
-                if (role.Name == RolesEnum.SystemAdministrator.ToString())
+                if (role.Name == UserKindsEnum.SystemAdministrator.ToString())
                 {
                     var myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                        && p.MstRole.Name == RolesEnum.CompanyAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.CompanyAdministrator.ToString());
 
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                    && p.MstRole.Name == RolesEnum.Auditor.ToString());
+                                    && p.MstRole.Name == UserKindsEnum.Auditor.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.Auditor.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.Auditor.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.Auditor.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.Auditor.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                        && p.MstRole.Name == RolesEnum.DataExtractor.ToString());
+                        && p.MstRole.Name == UserKindsEnum.DataExtractor.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.DataExtractor.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.DataExtractor.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.DataExtractor.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.DataExtractor.ToString());
                     }
                 }
 
                 // Rule 2: Adding the CompanyAdministrator role removes any SystemAdministrator, Auditor and DataExtractor role
-                if (role.Name == RolesEnum.CompanyAdministrator.ToString())
+                if (role.Name == UserKindsEnum.CompanyAdministrator.ToString())
                 {
                     var myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                        && p.MstRole.Name == RolesEnum.SystemAdministrator.ToString());
+                        && p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                            && p.MstRole.Name == RolesEnum.Auditor.ToString());
+                                            && p.MstRole.Name == UserKindsEnum.Auditor.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.Auditor.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.Auditor.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.Auditor.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.Auditor.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                        && p.MstRole.Name == RolesEnum.DataExtractor.ToString());
+                        && p.MstRole.Name == UserKindsEnum.DataExtractor.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.DataExtractor.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.DataExtractor.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.DataExtractor.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.DataExtractor.ToString());
                     }
                 }
 
                 // Rule 3: Adding the Auditor role removes any CompanyAdministrator and SystemAdministrator role
-                if (role.Name == RolesEnum.Auditor.ToString())
+                if (role.Name == UserKindsEnum.Auditor.ToString())
                 {
                     var myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                        && p.MstRole.Name == RolesEnum.CompanyAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.CompanyAdministrator.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                        && p.MstRole.Name == RolesEnum.SystemAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString());
                     }
                 }
 
                 // Rule 4: Adding the DataExtractor role removes any CompanyAdministrator and SystemAdministrator role
-                if (role.Name == RolesEnum.DataExtractor.ToString())
+                if (role.Name == UserKindsEnum.DataExtractor.ToString())
                 {
                     var myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                        && p.MstRole.Name == RolesEnum.CompanyAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.CompanyAdministrator.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.CompanyAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.CompanyAdministrator.ToString());
                     }
 
                     myRole = Context.MstUserRoles.FirstOrDefault(p => p.MstUserSid == userRole.MstUserSid
-                                        && p.MstRole.Name == RolesEnum.SystemAdministrator.ToString());
+                                        && p.MstRole.Name == UserKindsEnum.SystemAdministrator.ToString());
                     if (myRole != null)
                     {
                         Context.MstUserRoles.Remove(myRole);
                     }
 
-                    if (userManager.IsInRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString()))
+                    if (userManager.IsInRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString()))
                     {
-                        userManager.RemoveFromRole(userRole.MstUserSid, RolesEnum.SystemAdministrator.ToString());
+                        userManager.RemoveFromRole(userRole.MstUserSid, UserKindsEnum.SystemAdministrator.ToString());
                     }
                     
                 }
@@ -546,17 +546,17 @@ namespace AppUow.Master
                 // If company context update company's database
                 var companies = Context.MstCompanies.AsNoTracking().ToList();
                 var currentDatabase = Context.Database.Connection.Database;
-                var systemRoleId = Context.MstRoles.Where(p => p.Name == RolesEnum.SystemAdministrator.ToString()).Select(p => p.Sid).First();
-                var companyRoleId = Context.MstRoles.Where(p => p.Name == RolesEnum.CompanyAdministrator.ToString()).Select(p => p.Sid).First();
-                var auditorRoleId = Context.MstRoles.Where(p => p.Name == RolesEnum.Auditor.ToString()).Select(p => p.Sid).First();
-                var extractorRoleId = Context.MstRoles.Where(p => p.Name == RolesEnum.DataExtractor.ToString()).Select(p => p.Sid).First();
+                var systemRoleId = Context.MstRoles.Where(p => p.Name == UserKindsEnum.SystemAdministrator.ToString()).Select(p => p.Sid).First();
+                var companyRoleId = Context.MstRoles.Where(p => p.Name == UserKindsEnum.CompanyAdministrator.ToString()).Select(p => p.Sid).First();
+                var auditorRoleId = Context.MstRoles.Where(p => p.Name == UserKindsEnum.Auditor.ToString()).Select(p => p.Sid).First();
+                var extractorRoleId = Context.MstRoles.Where(p => p.Name == UserKindsEnum.DataExtractor.ToString()).Select(p => p.Sid).First();
 
                 foreach (MstCompany company in companies)
                 {
                     Context.Database.Connection.ChangeDatabase(company.Database);
 
                     // System, company, auditor, extractor roles are treated in manager extreme w any other role in system
-                    if (role.Name == RolesEnum.SystemAdministrator.ToString())
+                    if (role.Name == UserKindsEnum.SystemAdministrator.ToString())
                     {
                         var sqlCommand = "delete comuserrole where " +
                                         "((ComUserSid = @ComUserSid) and (ComRoleSid = @ComRoleSid))";
@@ -595,7 +595,7 @@ namespace AppUow.Master
                             new SqlParameter("@ComFolderRoleId", 4L)); // Use the super folder role
                     }
 
-                    if (role.Name == RolesEnum.CompanyAdministrator.ToString())
+                    if (role.Name == UserKindsEnum.CompanyAdministrator.ToString())
                     {
                         var sqlCommand = "delete comuserrole where " +
                                         "((ComUserSid = @ComUserSid) and (ComRoleSid = @ComRoleSid))";
@@ -634,7 +634,7 @@ namespace AppUow.Master
                             new SqlParameter("@ComFolderRoleId", item.ComFolderRoleId)); // Use the super folder role
                     }
 
-                    if (role.Name == RolesEnum.Auditor.ToString())
+                    if (role.Name == UserKindsEnum.Auditor.ToString())
                     {
                         var sqlCommand = "delete comuserrole where " +
                                         "((ComUserSid = @ComUserSid) and (ComRoleSid = @ComRoleSid))";
@@ -648,7 +648,7 @@ namespace AppUow.Master
                             new SqlParameter("@ComRoleSid", companyRoleId)); // Company will be removed if found
                     }
 
-                    if (role.Name == RolesEnum.DataExtractor.ToString())
+                    if (role.Name == UserKindsEnum.DataExtractor.ToString())
                     {
                         var sqlCommand = "delete comuserrole where " +
                                         "((ComUserSid = @ComUserSid) and (ComRoleSid = @ComRoleSid))";
@@ -670,7 +670,7 @@ namespace AppUow.Master
                         new SqlParameter("@ComUserSid", userRole.MstUserSid),
                         new SqlParameter("@ComRoleSid", userRole.MstRoleSid));
 
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.AssignRoleToUser, loggedInUserSid, loggedInUserName,
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.GrantedRoleToTheUser, loggedInUserSid, loggedInUserName,
                         user.Id, user.UserName, null, null, null, null, null, null,
                         role.Id, role.Name);
                 }
@@ -704,7 +704,7 @@ namespace AppUow.Master
                         new SqlParameter("@ComUserSid", userRole.MstUserSid),
                         new SqlParameter("@ComRoleSid", userRole.MstRoleSid));
 
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.RevokeRoleFromUser, loggedInUserSid, loggedInUserName,
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.RevokedRoleFromTheUser, loggedInUserSid, loggedInUserName,
                         user.Id, user.UserName, null, null, null, null, null, null, role.Id, role.Name);
                 }
                 Context.Database.Connection.ChangeDatabase(currentDatabase);
@@ -754,10 +754,10 @@ namespace AppUow.Master
                 if (user.Password != null && loggedInUserSid != user.Sid)
                 {
                     // Read the password policy settings
-                    string passwordStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordPolicyId.ToString()).VariableValue;
+                    string passwordStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.ShowPasswordPolicy.ToString()).VariableValue;
 
                     string MaxLoginTriesStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.MaxLoginTriesId.ToString()).VariableValue;
-                    string PasswordLengthStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLengthId.ToString()).VariableValue;
+                    string PasswordLengthStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLength.ToString()).VariableValue;
 
                     int MaxLoginTries = Convert.ToInt32(MaxLoginTriesStr);
                     int PasswordLength = Convert.ToInt32(PasswordLengthStr);
@@ -782,7 +782,7 @@ namespace AppUow.Master
                     foreach (MstCompany company in companies)
                     {
                         Context.Database.Connection.ChangeDatabase(company.Database);
-                        CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.ResetUserPassword, loggedInUserSid, loggedInUserName,
+                        CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.ResetPasswordOfTheUser, loggedInUserSid, loggedInUserName,
                             user.Sid, user.UserName);
                     }
                     Context.Database.Connection.ChangeDatabase(currentDatabase);
@@ -792,7 +792,7 @@ namespace AppUow.Master
             if (info.EntityState == EntityState.Added)
             {
                 // Read the minimum password length
-                string MaxLoginTriesStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLengthId.ToString()).VariableValue;
+                string MaxLoginTriesStr = Context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLength.ToString()).VariableValue;
 
                 int PasswordLength = Convert.ToInt32(MaxLoginTriesStr);
 
@@ -822,14 +822,14 @@ namespace AppUow.Master
                     throw new Exception(result.Errors.First());
                 }
 
-                result = userManager.AddToRoles(master.Id, RolesEnum.User.ToString());
+                result = userManager.AddToRoles(master.Id, UserKindsEnum.User.ToString());
                 if (result.Errors.Any())
                 {
                     throw new Exception(result.Errors.First());
                 }
 
                 user.Sid = master.Id;
-                IdentityRole defaultRole = Context.Roles.First(p => p.Name == RolesEnum.User.ToString());
+                IdentityRole defaultRole = Context.Roles.First(p => p.Name == UserKindsEnum.User.ToString());
                 MstUserRole mstUserRole = new MstUserRole() { MstRoleSid = defaultRole.Id };
                 user.MstUserRoles = new List<MstUserRole>() { mstUserRole };
 
@@ -869,13 +869,13 @@ namespace AppUow.Master
                         new SqlParameter("@RecordState", recordState)); // User is inactive until it's role is defined
                     }
 
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.CreateUser, loggedInUserSid, loggedInUserName,
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedUser, loggedInUserSid, loggedInUserName,
                         user.Sid, user.UserName);
 
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.EditObject, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
-                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.MstUser, "Email", user.Email);
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.EditObject, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
-                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.MstUser, "FullName", user.FullName);
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.UpdatedProperty, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
+                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.User, "Email", user.Email);
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.UpdatedProperty, loggedInUserSid, loggedInUserName, user.Sid, user.UserName,
+                                        null, null, null, null, null, null, null, null, ObjectTypesEnum.User, "FullName", user.FullName);
 
                     var sqlCommand2 = "insert into comuserrole " +
                                         "(ComUserSid, ComRoleSid) " +
@@ -885,9 +885,9 @@ namespace AppUow.Master
                         new SqlParameter("@ComUserSid", user.Sid),
                         new SqlParameter("@ComRoleSid", defaultRole.Id));
 
-                    if (defaultRole.Name != RolesEnum.User.ToString())
+                    if (defaultRole.Name != UserKindsEnum.User.ToString())
                     {
-                        CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.AssignRoleToUser, loggedInUserSid, loggedInUserName,
+                        CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.GrantedRoleToTheUser, loggedInUserSid, loggedInUserName,
                         user.Sid, user.UserName, null, null, null, null, null, null,
                         defaultRole.Id, defaultRole.Name);
                     }
@@ -937,7 +937,7 @@ namespace AppUow.Master
                     long recordId = Context.Database.SqlQuery<long>(sqlCommand,
                         new SqlParameter("@Name", group.Name)).FirstOrDefault();
 
-                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.CreateGroup, loggedInUserSid, loggedInUserName,
+                    CompanyRepository.AddAuditEntry(Context.Database, ComActivityTypesEnum.CreatedGroup, loggedInUserSid, loggedInUserName,
                         null, null, recordId, group.Name);
                 }
                 Context.Database.Connection.ChangeDatabase(currentDatabase);

@@ -4,7 +4,6 @@ using System.Data.Entity.Migrations;
 using System.Linq;
 using AppModel;
 using AppModel.Company;
-using AppModel.Identity;
 using System.Web;
 using Z.EntityFramework.Extensions;
 using Z.EntityFramework.Plus;
@@ -13,6 +12,7 @@ namespace AppUow.Company.Migrations
 {
     public partial class CompanyConfiguration : DbMigrationsConfiguration<CompanyDbContext>
     {
+#if SEED_AUDIT_ENTRIES
         public void SeedAuditEntriesForFile(CompanyDbContext context, ComUser sysUser)
         {
             // First throws if no attribute with this exact name exists, so the attribute must be
@@ -72,13 +72,14 @@ namespace AppUow.Company.Migrations
 
             context.SaveChanges();
         }
+#endif
 
         public void SeedFolderOperations(CompanyDbContext context)
         {
             var op = new ComFolderOperation()
             {
                 Id = 1,
-                Name = FolderOperationsEnum.Read.ToString()
+                Name = FolderOperationsEnum.ContentView.ToString()
             };
             // Matches on Name rather than Id, so rerunning updates the existing row instead of
             // adding a duplicate.
@@ -87,21 +88,21 @@ namespace AppUow.Company.Migrations
             op = new ComFolderOperation()
             {
                 Id = 2,
-                Name = FolderOperationsEnum.Update.ToString()
+                Name = FolderOperationsEnum.ContentCreationAndModification.ToString()
             };
             context.ComFolderOperations.AddOrUpdate(p => p.Name, op);
 
             op = new ComFolderOperation()
             {
                 Id = 3,
-                Name = FolderOperationsEnum.Delete.ToString()
+                Name = FolderOperationsEnum.ContentCut.ToString()
             };
             context.ComFolderOperations.AddOrUpdate(p => p.Name, op);
 
             op = new ComFolderOperation()
             {
                 Id = 4,
-                Name = FolderOperationsEnum.DataChange.ToString()
+                Name = FolderOperationsEnum.ContentDeletion.ToString()
             };
             context.ComFolderOperations.AddOrUpdate(p => p.Name, op);
 
@@ -116,7 +117,7 @@ namespace AppUow.Company.Migrations
             var role = new ComFolderRole()
             {
                 Id = 1,
-                Name = FolderRolesEnum.Reader.ToString(),
+                Name = FolderRolesEnum.Viewer.ToString(),
                 ComFolderRoleOperations = new List<ComFolderRoleOperation>()
                 {
                     new ComFolderRoleOperation()
@@ -132,7 +133,7 @@ namespace AppUow.Company.Migrations
             role = new ComFolderRole()
             {
                 Id = 2,
-                Name = FolderRolesEnum.Editor.ToString(),
+                Name = FolderRolesEnum.Creator.ToString(),
                 ComFolderRoleOperations = new List<ComFolderRoleOperation>()
                 {
                     new ComFolderRoleOperation()
@@ -152,7 +153,7 @@ namespace AppUow.Company.Migrations
             role = new ComFolderRole()
             {
                 Id = 3,
-                Name = FolderRolesEnum.Contributor.ToString(),
+                Name = FolderRolesEnum.Organizer.ToString(),
                 ComFolderRoleOperations = new List<ComFolderRoleOperation>()
                 {
                     new ComFolderRoleOperation()
@@ -177,7 +178,7 @@ namespace AppUow.Company.Migrations
             role = new ComFolderRole()
             {
                 Id = 4,
-                Name = FolderRolesEnum.Owner.ToString(),
+                Name = FolderRolesEnum.FullAccess.ToString(),
                 ComFolderRoleOperations = new List<ComFolderRoleOperation>()
                 {
                     new ComFolderRoleOperation()

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace AppUow.Company.Migrations
 {
-    public partial class CompanyConfiguration : DbMigrationsConfiguration<AppModel.Company.CompanyDbContext>
+    public partial class CompanyConfiguration : DbMigrationsConfiguration<CompanyDbContext>
     {
         /// <summary>
         /// Seeds the icon set keyed on Id, so a rerun updates the rows in place rather than
@@ -69,13 +69,13 @@ namespace AppUow.Company.Migrations
             {
                 rootFolder = new AppModel.Company.ComFolder
                 {
-                    ObjectState = ObjectState.Added
+                    ObjectState = (int)ObjectStatesEnum.Live
                     ,
                     Id = 0
                     ,
                     Name = "VIRTUAL ROOT"
                     ,
-                    FolderKind = (long)AppModel.FolderKindEnum.VirtualRoot
+                    FolderKind = (int)AppModel.FolderKindsEnum.VirtualRoot
                     ,
                     ComIconId = 0
                     ,
@@ -124,12 +124,12 @@ VALUES (0,{rootFolder.Id},@Name,@CreatedBy,{rootFolder.FolderKind},{rootFolder.C
 
             // The site folder is found by kind, not by Id; any existing folder of this kind skips
             // the whole block, including its live copy and links.
-            var folder = context.ComFolders.FirstOrDefault(p => p.FolderKind == (long)AppModel.FolderKindEnum.ComSite);
+            var folder = context.ComFolders.FirstOrDefault(p => p.FolderKind == (long)AppModel.FolderKindsEnum.Site);
             if (folder == null)
             {
                 folder = new AppModel.Company.ComFolder
                 {
-                    ObjectState = ObjectState.Modified
+                    ObjectState = (int)ObjectStatesEnum.Live
                     ,
                     Id = 1
                     ,
@@ -137,9 +137,9 @@ VALUES (0,{rootFolder.Id},@Name,@CreatedBy,{rootFolder.FolderKind},{rootFolder.C
                     ,
                     ParentFolderId = 0
                     ,
-                    FolderKind = (long)AppModel.FolderKindEnum.ComSite
+                    FolderKind = (int)AppModel.FolderKindsEnum.Site
                     ,
-                    ComIconId = (long)AppModel.ComIcons.NordetraComSite
+                    ComIconId = (long)AppModel.IconsEnum.Site
                     ,
                     IdPath = "1\\"
                     ,
@@ -193,7 +193,7 @@ VALUES ({(long)folder.ObjectState},{folder.Id},@Name,@CreatedBy,0,{folder.Folder
         {
             var rootFolder = context.ComFolders.First(p => p.Name == "VIRTUAL ROOT");
 
-            var folder = context.ComFolders.First(p => p.FolderKind == (long)AppModel.FolderKindEnum.ComSite);
+            var folder = context.ComFolders.First(p => p.FolderKind == (long)AppModel.FolderKindsEnum.Site);
 
 
         }
@@ -283,29 +283,29 @@ VALUES ({(long)folder.ObjectState},{folder.Id},@Name,@CreatedBy,0,{folder.Folder
         {
             var a = new AppModel.Company.ComAtomicDataType()
             {
-                Id = (long)AppModel.AtomicDataTypesEnum.Adt_String,
-                Name = AppModel.AtomicDataTypesEnum.Adt_String.ToString()
+                Id = (long)AppModel.AtomicDataTypesEnum.String,
+                Name = AppModel.AtomicDataTypesEnum.String.ToString()
             };
             context.ComAtomicDataTypes.AddOrUpdate(p => p.Name, a);
 
             a = new AppModel.Company.ComAtomicDataType()
             {
-                Id = (long)AppModel.AtomicDataTypesEnum.Adt_Integer,
-                Name = AppModel.AtomicDataTypesEnum.Adt_Integer.ToString()
+                Id = (long)AppModel.AtomicDataTypesEnum.Integer,
+                Name = AppModel.AtomicDataTypesEnum.Integer.ToString()
             };
             context.ComAtomicDataTypes.AddOrUpdate(p => p.Name, a);
 
             a = new AppModel.Company.ComAtomicDataType()
             {
-                Id = (long)AppModel.AtomicDataTypesEnum.Adt_Double,
-                Name = AppModel.AtomicDataTypesEnum.Adt_Double.ToString()
+                Id = (long)AppModel.AtomicDataTypesEnum.Double,
+                Name = AppModel.AtomicDataTypesEnum.Double.ToString()
             };
             context.ComAtomicDataTypes.AddOrUpdate(p => p.Name, a);
 
             a = new AppModel.Company.ComAtomicDataType()
             {
-                Id = (long)AppModel.AtomicDataTypesEnum.Adt_Decimal,
-                Name = AppModel.AtomicDataTypesEnum.Adt_Decimal.ToString()
+                Id = (long)AppModel.AtomicDataTypesEnum.Decimal,
+                Name = AppModel.AtomicDataTypesEnum.Decimal.ToString()
             };
             context.ComAtomicDataTypes.AddOrUpdate(p =>p.Name, a);
 

@@ -1,12 +1,7 @@
 using System.Data.Entity;
 using System.Data.Entity.Validation;
-using Domain.Context;
 using System.Linq;
-using AppModel.Context;
-using AppModel.Comm;
-using Domain.EntityConfiguration;
 using System.Data.Entity.Migrations;
-using AppLibrary.Exceptions;
 using AppModel.Company;
 
 namespace AppUow.Company.Migrations

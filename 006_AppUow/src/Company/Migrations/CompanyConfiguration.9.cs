@@ -92,7 +92,7 @@ namespace AppUow.Company.Migrations
                     FullName = fullName,
                     IsBuiltIn = isBuiltIn,
                     Email = email,
-                    RecordState = RecordStateEnum.Added
+                    RecordState = (int)UserRecordStatesEnum.Active
                 };
                 context.ComUsers.Add(user);
             }

@@ -21,7 +21,7 @@ namespace AppUow.Company.Migrations
         {
             // AddOrUpdate matches on Name, not Id, so a row with the same name is updated rather
             // than added again.
-            var initialRecord1 = new ComFolderPermission { Id = 1, Name = FolderPermissionsEnum.All.ToString() };
+            var initialRecord1 = new ComFolderPermission { Id = 1, Name = FolderPermissionsEnum.Allowed.ToString() };
             context.ComFolderPermissions.AddOrUpdate(p => p.Name, initialRecord1);
 
             context.SaveChanges();
@@ -207,6 +207,7 @@ namespace AppUow.Company.Migrations
             context.SaveChanges();
         }
 
+#if SEED_AUDIT_ENTRIES
         public void SeedAuditEntries(CompanyDbContext context, bool addMigrationEntries)
         {
             // Migration audit entries are written only when the caller asks for them.
@@ -324,5 +325,6 @@ namespace AppUow.Company.Migrations
 
             context.SaveChanges();
         }
+#endif
     }
 }

@@ -28,9 +28,9 @@ namespace AppUow.Company.Migrations
             // compile.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Tns_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.WbClientNamingConvention,
                 ComExternalApplicationCd = "WB",
-                Name = ComExternalApplicationFeaturesEnum.Tns_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.WbClientNamingConvention.ToString(),
                 StringValue = @"[WB-ClientCode]#Client#WB-Client#WB-ClientUniqueHandle#[WB-ClientCode]#~WB-Client"
             };
             // FirstOrDefault on the DbSet queries the database, not the rows added earlier in this
@@ -44,9 +44,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Tns_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.WbImportClaimLocation,
                 ComExternalApplicationCd = "WB",
-                Name = ComExternalApplicationFeaturesEnum.Tns_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.WbImportClaimLocation.ToString(),
                 StringValue = @"$WB-ClientUniqueHandle\_Claims#Red#Unclassified#FOLDER NAME#_Claims#\[WB-AltClaimNumber]#Claim#WB-Claim#WB-ClaimNumber#[WB-AltClaimNumber]#~WB-Claim"
             };
             // Same insert-if-missing rule as the first block: an existing row with this Id is left
@@ -58,9 +58,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Tns_ExportPolicyClassDesc,
+                Id = (long)ComExternalApplicationFeaturesEnum.WbImportPolicyLocation,
                 ComExternalApplicationCd = "WB",
-                Name = ComExternalApplicationFeaturesEnum.Tns_ExportPolicyClassDesc.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.WbImportPolicyLocation.ToString(),
                 StringValue = @"$WB-ClientUniqueHandle\[WB-PolicyClassDescription]#Policy#WB-PolicyClass#WB-PolicyClassDescription#[WB-PolicyClassDescription]#~WB-PolicyClass,WB-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -72,9 +72,9 @@ namespace AppUow.Company.Migrations
             // and values. The Id alone decides whether a row is inserted.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaClientNamingConvention,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.BaClientNamingConvention.ToString(),
                 StringValue = @"[BA-ClientNo_IDX], [BA-ClientName]#Client#BA-Client#BA-ClientUniqueHandle#^[BA-ClientNo_IDX], #~BA-Client"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -85,9 +85,9 @@ namespace AppUow.Company.Migrations
             // default.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_ExportSubAgent,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaSubAgentNamingConvention,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_ExportSubAgent.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.BaSubAgentNamingConvention.ToString(),
                 StringValue = @"[BA-SubAgentNo_IDX], [BA-SubAgentName]#Client#BA-SubAgent#BA-SubAgentUniqueHandle#[BA-SubAgentNo_IDX], [BA-SubAgentName]#~BA-SubAgent",
                 LocationExpression = "Const(SubAgents)"
             };
@@ -97,9 +97,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaImportClaimLocation,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.BaImportClaimLocation.ToString(),
                 StringValue = @"$BA-ClientUniqueHandle\Claims#Red#Unclassified#FOLDER NAME#Claims#\[BA-ClaimNumber], [?BA-PolicyClassCode], [?BA-Description]#Claim#BA-Claim#BA-ClaimNumber#^[BA-ClaimNumber]#~BA-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -108,9 +108,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_ExportMemo,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaImportMemoLocation,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_ExportMemo.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.BaImportMemoLocation.ToString(),
                 StringValue = @"$BA-ClientUniqueHandle\Memos#Blue#Unclassified#FOLDER NAME#Memos#\[BA-MemoNumber], [?BA-PolicyClassCode], [?BA-Description]#Policy#BA-Memo#BA-MemoNumber#^[BA-MemoNumber]#~BA-Memo,BA-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -121,9 +121,9 @@ namespace AppUow.Company.Migrations
             // entity's defaults. Only the Id, application code and name are seeded.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_UpdateClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaImportPolicyDocument,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_UpdateClient.ToString()
+                Name = ComExternalApplicationFeaturesEnum.BaImportPolicyDocument.ToString()
             };
             // Because only absence of the Id is checked, giving these update rows values later
             // here would not fill them in on databases that already have them.
@@ -133,9 +133,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_UpdateClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaImportClaimDocument,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_UpdateClaim.ToString()
+                Name = ComExternalApplicationFeaturesEnum.BaImportClaimDocument.ToString()
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
             {
@@ -143,9 +143,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ba_UpdatePolicy,
+                Id = (long)ComExternalApplicationFeaturesEnum.BaImportPolicyLocation,
                 ComExternalApplicationCd = "BA",
-                Name = ComExternalApplicationFeaturesEnum.Ba_UpdatePolicy.ToString()
+                Name = ComExternalApplicationFeaturesEnum.BaImportPolicyLocation.ToString()
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
             {
@@ -155,9 +155,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ft_ExportCompany,
+                Id = (long)ComExternalApplicationFeaturesEnum.FtCompanyNamingConvention,
                 ComExternalApplicationCd = "FT",
-                Name = ComExternalApplicationFeaturesEnum.Ft_ExportCompany.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.FtCompanyNamingConvention.ToString(),
                 StringValue = @"[FT-Company], [FT-CompanyCode]#Company#FT-Company#FT-CompanyUniqueHandle#*, [FT-CompanyCode]#~FT-Company"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -169,9 +169,9 @@ namespace AppUow.Company.Migrations
             // level, so edits to one usually need to be made to the other.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ft_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.FtClaimantLocation,
                 ComExternalApplicationCd = "FT",
-                Name = ComExternalApplicationFeaturesEnum.Ft_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.FtClaimantLocation.ToString(),
                 StringValue = @"$FT-CompanyUniqueHandle\![FT-Surname] [?FT-OtherNameS], [FT-ClaimNumber], [?FT-IncidentDate]#Client#FT-Claimant#FT-ClaimNumber#^[FT-Surname] [?FT-OtherNameS], [FT-ClaimNumber]#~FT-Claimant"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -180,9 +180,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Ft_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.FtClaimLocation,
                 ComExternalApplicationCd = "FT",
-                Name = ComExternalApplicationFeaturesEnum.Ft_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.FtClaimLocation.ToString(),
                 StringValue = @"$FT-CompanyUniqueHandle\![FT-Surname] [?FT-OtherNameS], [FT-ClaimNumber], [?FT-IncidentDate]#Client#FT-Claimant#FT-ClaimNumber#^[FT-Surname] [?FT-OtherNameS], [FT-ClaimNumber]#~FT-Claimant\[FT-ClaimNumber]#Claim#FT-Claim#FT-ClaimNumber#[FT-ClaimNumber]#~FT-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -194,9 +194,9 @@ namespace AppUow.Company.Migrations
             //RC
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Rc_ExportCompany,
+                Id = (long)ComExternalApplicationFeaturesEnum.RcCompanyNamingConvention,
                 ComExternalApplicationCd = "RC",
-                Name = ComExternalApplicationFeaturesEnum.Rc_ExportCompany.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.RcCompanyNamingConvention.ToString(),
                 StringValue = @"[RC-Company], [RC-CompanyCode]#Company#RC-Company#RC-CompanyUniqueHandle#*, [RC-CompanyCode]#~RC-Company"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -207,9 +207,9 @@ namespace AppUow.Company.Migrations
             // in step when editing.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Rc_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.RcClaimantLocation,
                 ComExternalApplicationCd = "RC",
-                Name = ComExternalApplicationFeaturesEnum.Rc_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.RcClaimantLocation.ToString(),
                 StringValue = @"$RC-CompanyUniqueHandle\![RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER], [?RC-LOSS_DATE]#Client#RC-Claimant#RC-ClaimNumber#^[RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER]#~RC-Claimant"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -220,9 +220,9 @@ namespace AppUow.Company.Migrations
             // as written.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Rc_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.RcClaimLocation,
                 ComExternalApplicationCd = "RC",
-                Name = ComExternalApplicationFeaturesEnum.Ft_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.FtClaimLocation.ToString(),
                 StringValue = @"$RC-CompanyUniqueHandle\![RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER], [?RC-LOSS_DATE]#Client#RC-Claimant#RC-ClaimNumber#^[RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER]#~RC-Claimant\[RC-ClaimNumber]#Claim#RC-Claim#RC-ClaimNumber#[RC-ClaimNumber]#~RC-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -234,9 +234,9 @@ namespace AppUow.Company.Migrations
             //IN
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.In_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.InClientNamingConvention,
                 ComExternalApplicationCd = "IN",
-                Name = ComExternalApplicationFeaturesEnum.In_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.InClientNamingConvention.ToString(),
                 StringValue = @"[IN-ClientName], [IN-ClientId]#Client#IN-Client#IN-ClientUniqueHandle#[IN-ClientName], [IN-ClientId]#~IN-Client"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -248,9 +248,9 @@ namespace AppUow.Company.Migrations
             // here will not reach existing databases.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.In_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.InImportClaimLocation,
                 ComExternalApplicationCd = "IN",
-                Name = ComExternalApplicationFeaturesEnum.In_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.InImportClaimLocation.ToString(),
                 StringValue = @"$IN-ClientUniqueHandle\_Claims#Red#Unclassified#FOLDER NAME#_Claims#IN-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -260,9 +260,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.In_ExportPolicyClassOfRisk,
+                Id = (long)ComExternalApplicationFeaturesEnum.InImportPolicyLocation,
                 ComExternalApplicationCd = "IN",
-                Name = ComExternalApplicationFeaturesEnum.In_ExportPolicyClassOfRisk.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.InImportPolicyLocation.ToString(),
                 StringValue = @"$IN-ClientUniqueHandle\[IN-PolicyClassOfRiskName]#Policy#IN-PolicyClass#IN-PolicyClassOfRiskId#[IN-PolicyClassOfRiskName]#~IN-PolicyClass,IN-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -274,9 +274,9 @@ namespace AppUow.Company.Migrations
             // values around it.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.In_ExportAuthorisedRep,
+                Id = (long)ComExternalApplicationFeaturesEnum.INSubQualifierType,
                 ComExternalApplicationCd = "IN",
-                Name = ComExternalApplicationFeaturesEnum.In_ExportAuthorisedRep.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.INSubQualifierType.ToString(),
                 StringValue = @"IN-AuthorisedRepId"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -286,9 +286,9 @@ namespace AppUow.Company.Migrations
             //PT
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Pt_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.PtClientNamingConvention,
                 ComExternalApplicationCd = "PT",
-                Name = ComExternalApplicationFeaturesEnum.Pt_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.PtClientNamingConvention.ToString(),
                 StringValue = @"[PT-ClientCode], [?PT-ClientName]#Client#PT-Client#PT-ClientUniqueHandle#^[PT-ClientCode],#~PT-Client"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -298,9 +298,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Pt_ExportClaim,
+                Id = (long)ComExternalApplicationFeaturesEnum.PtImportClaimLocation,
                 ComExternalApplicationCd = "PT",
-                Name = ComExternalApplicationFeaturesEnum.Pt_ExportClaim.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.PtImportClaimLocation.ToString(),
                 StringValue = @"$PT-ClientUniqueHandle\Claims#Red#Unclassified#FOLDER NAME#Claims#\[PT-ClaimNumber]#Claim#PT-Claim#PT-ClaimNumber#[PT-ClaimNumber]#~PT-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -310,9 +310,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Pt_ExportPolicy,
+                Id = (long)ComExternalApplicationFeaturesEnum.PtImportPolicyLocation,
                 ComExternalApplicationCd = "PT",
-                Name = ComExternalApplicationFeaturesEnum.Pt_ExportPolicy.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.PtImportPolicyLocation.ToString(),
                 StringValue = @"$PT-ClientUniqueHandle\Policies#Aqua#Unclassified#FOLDER NAME#Policies#\[PT-PolicyNumber]#Policy#PT-Policy#PT-PolicyNumber#[PT-PolicyNumber]#~PT-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -323,7 +323,7 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Sf_ExportBroker,
+                Id = (long)ComExternalApplicationFeaturesEnum.SfBroker,
                 ComExternalApplicationCd = "SF",
                 Name = "SF-Broker",
                 StringValue = @"[SF-TradingAs]-[SF-AccountId]#Client#SF-Broker#SF-UniqueHandle#*-[SF-AccountId]#~SF-Broker",
@@ -356,7 +356,7 @@ namespace AppUow.Company.Migrations
                 // added. If it holds another Id, a second row named SF-AccountRecordType is added.
                 externalApplicationFeature = new ComExternalApplicationFeature()
                 {
-                    Id = (long)ComExternalApplicationFeaturesEnum.Sf_ExportAccountRecordType,
+                    Id = (long)ComExternalApplicationFeaturesEnum.SfAccountRecordType,
                     ComExternalApplicationCd = "SF",
                     Name = "SF-AccountRecordType",
                     StringValue = @"[SF-AccountName]-[SF-AccountId]#Client#SF-AccountRecordType#SF-UniqueHandle#*-[SF-AccountId]#~SF-AccountRecordType",
@@ -372,7 +372,7 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Sf_ExportSteadfastCompany,
+                Id = (long)ComExternalApplicationFeaturesEnum.SfSteadfastCompany,
                 ComExternalApplicationCd = "SF",
                 Name = "SF-SteadfastCompany",
                 StringValue = @"[SF-AccountName]-[SF-AccountId]#Client#SF-SteadfastCompany#SF-UniqueHandle#*-[SF-AccountId]#~SF-SteadfastCompany",
@@ -385,7 +385,7 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Sf_ExportTypeDetail,
+                Id = (long)ComExternalApplicationFeaturesEnum.SfTypeDetail,
                 ComExternalApplicationCd = "SF",
                 Name = "SF-TypeDetail",
                 StringValue = @"[SF-AccountName]-[SF-AccountId]#Client#SF-TypeDetail#SF-UniqueHandle#*-[SF-AccountId]#~SF-TypeDetail",
@@ -400,9 +400,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_DateFormat,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlDateTimeFormat,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_DateFormat.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlDateTimeFormat.ToString(),
                 StringValue = @"dd/MM/yyyy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -412,9 +412,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportClient,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlClientNamingConvention,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportClient.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlClientNamingConvention.ToString(),
                 StringValue = @"[GL-AssociateName], [GL-AssociateNo_IDX]#Client#GL-Client#GL-AssociateUniqueHandle#[GL-AssociateNo_IDX]#~GL-Client"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -427,9 +427,9 @@ namespace AppUow.Company.Migrations
             // together and in that order here.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportLicence,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlImportLicenceLocation,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportLicence.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlImportLicenceLocation.ToString(),
                 StringValue = @"$GL-AssociateUniqueHandle\[GL-LicenceNumber]#Red#GL-Licence#GL-LicenceNumber#[GL-LicenceNumber]#~GL-Licence"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -439,9 +439,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportPermission,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlImportPermissionLocation,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportPermission.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlImportPermissionLocation.ToString(),
                 StringValue = @"$GL-LicenceUniqueHandle\[GL-PermissionNumber]#Green#GL-Permission#GL-PermissionNumber#[GL-PermissionNumber]#~GL-Permission"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -451,9 +451,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportDocument,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlImportPermissionDocument,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportDocument.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlImportPermissionDocument.ToString(),
                 StringValue = @"$GL-PermissionUniqueHandle\[GL-FileName]#Unclassified#[GL-DocDescription]"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -463,9 +463,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportCase,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlCaseNamingConvention,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportCase.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlCaseNamingConvention.ToString(),
                 StringValue = @"[GL-CaseNumber]#Red#GL-Case#GL-CaseUniqueHandle#[GL-CaseNumber]#~GL-Case",
                 LocationExpression = @"Const(Cases)"
             };
@@ -476,9 +476,9 @@ namespace AppUow.Company.Migrations
 
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.Gl_ExportEvent,
+                Id = (long)ComExternalApplicationFeaturesEnum.GlEventNamingConvention,
                 ComExternalApplicationCd = "GL",
-                Name = ComExternalApplicationFeaturesEnum.Gl_ExportEvent.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.GlEventNamingConvention.ToString(),
                 StringValue = @"[GL-EventNumber]#Red#GL-Event#GL-EventUniqueHandle#[GL-EventNumber]#~GL-Event",
                 LocationExpression = @"Const(Events)"
             };
@@ -490,9 +490,9 @@ namespace AppUow.Company.Migrations
             //EN
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.En_ExportInsured,
+                Id = (long)ComExternalApplicationFeaturesEnum.EnInsuredNamingConvention,
                 ComExternalApplicationCd = "EN",
-                Name = ComExternalApplicationFeaturesEnum.En_ExportInsured.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.EnInsuredNamingConvention.ToString(),
                 StringValue = @"[EN-InsuredName]#Client#EN-Insured#EN-InsuredUniqueHandle#[EN-InsuredName]#~EN-Insured"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -504,9 +504,9 @@ namespace AppUow.Company.Migrations
             // The document string adds a further backslash-separated file-name level after it.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.En_ExportPolicy,
+                Id = (long)ComExternalApplicationFeaturesEnum.EnImportPolicyLocation,
                 ComExternalApplicationCd = "EN",
-                Name = ComExternalApplicationFeaturesEnum.En_ExportPolicy.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.EnImportPolicyLocation.ToString(),
                 StringValue = @"$EN-InsuredUniqueHandle\[EN-Product]#Yellow#Unclassified#FOLDER NAME#EN-Product#\[EN-PolicyNumber]#Policy#EN-Policy#EN-PolicyNumber#[EN-PolicyNumber]#~EN-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)
@@ -515,9 +515,9 @@ namespace AppUow.Company.Migrations
             }
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
-                Id = (long)ComExternalApplicationFeaturesEnum.En_ExportDocument,
+                Id = (long)ComExternalApplicationFeaturesEnum.EnImportPolicyDocument,
                 ComExternalApplicationCd = "EN",
-                Name = ComExternalApplicationFeaturesEnum.En_ExportDocument.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.EnImportPolicyDocument.ToString(),
                 StringValue = @"$EN-InsuredUniqueHandle\[EN-Product]#Yellow#Unclassified#FOLDER NAME#EN-Product#\[EN-PolicyNumber]\[DOCUMENT_FileName]#Unclassified#[DOCUMENT_FileName]#EN-Policy"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)

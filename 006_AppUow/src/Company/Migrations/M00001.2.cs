@@ -5,6 +5,9 @@ namespace AppUow.Company.Migrations
 {
     public sealed partial class M00001 : DbMigration, IMigrationMetadata
     {
-
+        public override void Up()
+        {
+            this.UpExtension();
+        }
     }
 }

@@ -474,11 +474,9 @@ namespace AppUow.Master.Migrations
                     // the CompanyConnectionString source.
                     companyDbContext.ChangeDatabase(
                       initialCatalog: company.Database,
-                      userId: "",
+                      userSid: "",
                       password: "",
-                      fromFile: false,
-                      dataSource: "CompanyConnectionString",
-                      isThreadSafe: false);
+                      configConnectionStringName: "CompanyConnectionString");
                     // If one company's database fails, that company is skipped and the loop goes
                     // on. Rows already added to the master context for that company before the
                     // failure stay pending and are saved at the end.
