@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Nordetra.Models.Company;
 using Breeze.Sharp;
-using Nordetra.Model;
-using Nordetra.UserControls.Helper;
 
 
 

@@ -3,11 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Nordetra.Models.Company;
 using Breeze.Sharp;
-using Nordetra.Models.User;
-using Nordetra.Models.System;
 using DevExpress.Xpf.Grid;
-using Nordetra.UserControls;
-using Nordetra.UserControls.Helper;
 
 namespace Nordetra.Repository
 {

@@ -2,8 +2,6 @@ using Nordetra.Models.Company;
 using Breeze.Sharp;
 using System;
 using System.Threading.Tasks;
-using Nordetra.UserControls;
-using Nordetra.Model;
 
 namespace Nordetra.Repository
 {

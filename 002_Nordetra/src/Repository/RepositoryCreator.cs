@@ -3,7 +3,6 @@ using Breeze.Sharp;
 using Nordetra.Models;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
-using Nordetra.Utils;
 
 namespace Nordetra.Repository {
     /// <summary>

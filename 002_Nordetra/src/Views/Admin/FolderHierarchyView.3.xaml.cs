@@ -16,11 +16,8 @@ using Nordetra.Views.Main;
 using IOPath = System.IO.Path;
 using MessageBox = System.Windows.MessageBox;
 using Nordetra.Helpers;
-using Nordetra.Services.CacheService;
 using Nordetra.Views.Main.TreeViewHelpers;
 using Nordetra.Models;
-using Nordetra.Models.Notification;
-using Microsoft.Graph;
 
 using DevExpress.Xpf.Editors; 
 

@@ -20,12 +20,9 @@ using Nordetra.Repository;
 using Nordetra.Views;
 using Nordetra.Views.Main;
 using Nordetra.Views.Main.Explorer;
-using Nordetra.Views.Main.ExplorerModule;
 using Nordetra.Views.Main.TreeViewHelpers;
-using Nordetra.Views.Shared;
 using Nordetra.Views.TaskDialogs;
 
-using AppInterfaces;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Core;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Nordetra.Models.Admin;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Views.Admin;

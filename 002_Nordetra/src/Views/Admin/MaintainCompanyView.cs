@@ -15,7 +15,6 @@ using NHotkey;
 using NHotkey.Wpf;
 using Nordetra.Extensions;
 using Nordetra.Helpers;
-using Nordetra.Managers;
 using Nordetra.Models;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;

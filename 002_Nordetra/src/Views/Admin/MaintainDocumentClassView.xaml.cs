@@ -8,7 +8,6 @@ using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Nordetra.Helpers;
-using Nordetra.ViewModels.Admin;
 using Nordetra.Repository;
 using Nordetra.Models.Company;
 using System.ComponentModel;

@@ -6,16 +6,13 @@ using System.Windows.Interop;
 using Breeze.Sharp;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Nordetra.Models.Models;
 using Nordetra.Models.Master;
 using Nordetra.Models.Company;
 using Nordetra.Repository;
-using Nordetra.Models.Common;
 using Nordetra.Helpers;
 using Nordetra.ViewModels;
 using Nordetra.Services;
 using Nordetra.Extensions;
-using System.Web.UI.WebControls;
 using System.Threading.Tasks;
 
 namespace Nordetra.Views.Admin

@@ -10,16 +10,12 @@ using DevExpress.Data.Filtering;
 using DevExpress.Data.Browsing;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
-using Nordetra.Commands;
-using Nordetra.Filters;
-using Nordetra.Models.Admin;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Models;
 using Nordetra.Repository;
 using Nordetra.ViewModels;
 using Breeze.Sharp;
-using Nordetra.Main;
 
 namespace Nordetra.Views.Admin
 {

@@ -4,7 +4,6 @@ using Nordetra.Helpers;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Repository;
-using Nordetra.ViewModels.Admin;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -20,7 +20,6 @@ using Nordetra.Models;
 using Nordetra.Services;
 using Nordetra.Helpers;
 using Nordetra.Models.Master;
-using Nordetra.Exceptions;
 using System.Windows.Media.Animation;
 using Nordetra.Repository;
 using System.ComponentModel;

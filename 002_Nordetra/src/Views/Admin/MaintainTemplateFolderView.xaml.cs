@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Nordetra.Converters;
-using Nordetra.Source;
 using Breeze.Sharp;
 using Nordetra.ViewModels;
 

@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Windows.Interop;
-using Nordetra.Exceptions;
 using Nordetra.Views.Main;
 using Nordetra.Views.Login;
 using Nordetra.Models.Master;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using Nordetra.Models;
-using Nordetra.Helper;
 using Nordetra.Repository;
 using MessageBox = System.Windows.MessageBox;
 using Image = System.Windows.Controls.Image;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
-using Nordetra.AppModel.Company;
 using Nordetra.Helpers;
 using Nordetra.Models;
 

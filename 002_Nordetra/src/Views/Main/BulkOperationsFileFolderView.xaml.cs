@@ -8,7 +8,6 @@ namespace Nordetra.Views.Main
     using DevExpress.Xpf.LayoutControl;
     using Helpers;
     using Models.Company;
-    using Models.Data;
     using Models.Master;
     using Repository;
     using Services;

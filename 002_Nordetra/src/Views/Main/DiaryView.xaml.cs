@@ -1,4 +1,3 @@
-using AppHelper;
 using AppModel.Company;
 using Default;
 using DevExpress.Data;
@@ -6,7 +5,6 @@ using DevExpress.Data.Async.Helpers;
 using DevExpress.Data.Filtering;
 using DevExpress.XtraPrinting;
 using Microsoft.Win32;
-using Nordetra.Framework;
 using Nordetra.Helpers;
 using Nordetra.Models;
 using Nordetra.Models.Company;

@@ -10,7 +10,6 @@ namespace Nordetra.Views.Main
     using DevExpress.Xpf.Core.ServerMode;
     using DevExpress.Xpf.Grid.TreeList;
     using Nordetra.Helpers;
-    using Nordetra.Helpers.TypedViewModels;
     using Nordetra.Models;
     using Nordetra.Models.Company;
     using Nordetra.Models.Master;

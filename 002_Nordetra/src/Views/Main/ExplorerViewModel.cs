@@ -16,11 +16,7 @@ using Nordetra.Repository;
 using Nordetra.Services;
 using Nordetra.Helpers;
 using Nordetra.Extensions;
-using Nordetra.Helpers.Wpf;
-using Nordetra.WpfClient;
 
-using Nordetra.Writers.ExtractMsg;
-using Nordetra.Writers.OpenOffice;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
@@ -32,7 +28,6 @@ using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Editors;
 using DevExpress.XtraSpreadsheet;
-using Nordetra.Services.Caching;
 using System.Dynamic;
 using System.Windows.Threading;
 

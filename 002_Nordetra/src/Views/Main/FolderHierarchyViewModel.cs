@@ -1,11 +1,9 @@
 using DevExpress.Xpf.Grid;
-using Nordetra.Helper;
 using Nordetra.Models;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Repository;
 using Nordetra.Services;
-using Nordetra.Views.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
-using AppModel.Common;
 using AppModel.Company;
 using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
@@ -23,13 +22,11 @@ using Nordetra.Repository;
 using Nordetra.Services;
 using Nordetra.Views.Admin;
 using Nordetra.Views.Main;
-using Default = AppModel.Common.Default;
 using View = Nordetra.Views.Admin;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core.ServerMode;
 using DevExpress.Xpf.Bars;
 using System.ComponentModel;
-using AppModel.MailApp.Client;
 
 namespace Nordetra.Views.TaskDialogs
 {

@@ -11,7 +11,6 @@ using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.PropertyGrid;
-using Nordetra.Defs;
 using Nordetra.Helpers;
 using Nordetra.Models.Company;
 using Nordetra.Repository;
@@ -588,7 +587,7 @@ namespace Nordetra.Views.TaskDialogs
             }
         }
 
-        private void pGrid_CellValueChanged(object sender, CellValueChangedEventArgs args)
+        private void pGrid_CellValueChanged(object sender, DevExpress.Xpf.PropertyGrid.CellValueChangedEventArgs args)
         {
             try
             {

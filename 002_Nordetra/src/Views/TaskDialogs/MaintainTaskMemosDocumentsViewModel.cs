@@ -4,13 +4,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Nordetra.ApplicationClasses;
-using Nordetra.ApplicationClasses.Methods;
-using Nordetra.CBEntityManager;
-using Nordetra.CBEntityManager.Enums;
-using Nordetra.ExceptionClasses;
 using Nordetra.Helpers;
-using Nordetra.Interfaces;
 using Nordetra.Models;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
@@ -20,7 +14,6 @@ using Breeze.Sharp;
 using Microsoft.Win32;
 using Nordetra.Views.TaskDialogs;
 using NordetraInterfaces;
-using Action = NordetraInterfaces.Action;
 
 
 namespace Nordetra.Views.TaskDialogs

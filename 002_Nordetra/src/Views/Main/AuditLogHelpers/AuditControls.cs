@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using NordetraInterfaces.DataEntryInterface;
 using DevExpress.Xpf.Editors;
 
 namespace Nordetra.Views.Main.AuditLogHelpers

@@ -15,7 +15,6 @@ namespace Nordetra.Views.Main.Explorer
     using Models.Company;
     using Helpers;
     using Repository;
-    using Core;
 
     /// <summary>
     /// Interaction logic for MaintainFolderView.xaml

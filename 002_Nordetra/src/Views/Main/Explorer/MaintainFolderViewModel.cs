@@ -3,7 +3,6 @@ using DevExpress.Xpf.Grid;
 using Nordetra.Extensions;
 using Nordetra.Helpers;
 using Nordetra.Models;
-using Nordetra.Models.Binders;
 using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Repository;

@@ -27,8 +27,6 @@ using Nordetra.Repository;
 using Nordetra.Services;
 using Nordetra.ViewModels;
 using Nordetra.Views.Admin;
-using Nordetra.Views.Main.Appl;
-using Nordetra.Download;
 using System.Net.Http.Formatting;
 using System.Data.OleDb;
 using System.Globalization;

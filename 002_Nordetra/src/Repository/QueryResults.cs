@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+
+namespace Nordetra.Repository
+{
+    /// <summary>The shape of the GetHasFolders reply: { hasFolders }.</summary>
+    public class b<T>
+    {
+        public b(T hasFolders)
+        {
+            this.hasFolders = hasFolders;
+        }
+
+        public T hasFolders { get; set; }
+    }
+
+    /// <summary>The shape of the GetAllowedOperations reply: { allowedOperations } (comma-separated ids).</summary>
+    public class f<T>
+    {
+        public f(T allowedOperationCsv)
+        {
+            this.allowedOperationCsv = allowedOperationCsv;
+        }
+
+        [JsonProperty("allowedOperations")]
+        public T allowedOperationCsv { get; set; }
+    }
+}
