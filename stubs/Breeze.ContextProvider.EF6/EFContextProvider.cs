@@ -89,19 +89,10 @@ namespace Breeze.ContextProvider.EF6
 
         protected override void RunInDbTransaction(Action save, TransactionSettings transactionSettings)
         {
-            var opened = OpenDbConnection();
-            try
+            using (var transaction = DbContext.Database.BeginTransaction((IsolationLevel)Enum.Parse(typeof(IsolationLevel), transactionSettings.IsolationLevel.ToString())))
             {
-                using (var transaction = DbContext.Database.BeginTransaction((IsolationLevel)Enum.Parse(typeof(IsolationLevel), transactionSettings.IsolationLevel.ToString())))
-                {
-                    save();
-                    transaction.Commit();
-                }
-            }
-            finally
-            {
-                if (opened)
-                    CloseDbConnection();
+                save();
+                transaction.Commit();
             }
         }
 

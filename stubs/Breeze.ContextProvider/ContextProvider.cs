@@ -34,48 +34,54 @@ namespace Breeze.ContextProvider
 
             Dictionary<Type, List<EntityInfo>> saveMap = null;
             List<KeyMapping> keyMappings = null;
-            Action openAndSave = () =>
+            Action save = () =>
             {
-                var opened = OpenDbConnection();
-                try
+                saveMap = new Dictionary<Type, List<EntityInfo>>();
+                foreach (var entityInfo in entityInfos)
                 {
-                    saveMap = new Dictionary<Type, List<EntityInfo>>();
-                    foreach (var entityInfo in entityInfos)
-                    {
-                        if (!BeforeSaveEntity(entityInfo))
-                            continue;
-                        var type = entityInfo.Entity.GetType();
-                        if (!saveMap.TryGetValue(type, out var list))
-                            saveMap.Add(type, list = new List<EntityInfo>());
-                        list.Add(entityInfo);
-                    }
+                    if (!BeforeSaveEntity(entityInfo))
+                        continue;
+                    var type = entityInfo.Entity.GetType();
+                    if (!saveMap.TryGetValue(type, out var list))
+                        saveMap.Add(type, list = new List<EntityInfo>());
+                    list.Add(entityInfo);
+                }
 
-                    saveMap = BeforeSaveEntities(saveMap);
-                    keyMappings = SaveChangesCore(saveMap);
-                    AfterSaveEntities(saveMap, keyMappings);
-                }
-                finally
-                {
-                    if (opened)
-                        CloseDbConnection();
-                }
+                saveMap = BeforeSaveEntities(saveMap);
+                keyMappings = SaveChangesCore(saveMap);
+                AfterSaveEntities(saveMap, keyMappings);
             };
 
-            switch (transactionSettings.TransactionType)
+            // The connection opened for the save stays open until the transaction has ended, so
+            // the commit still finds it.
+            var opened = false;
+            try
             {
-                case TransactionType.TransactionScope:
-                    using (var scope = new TransactionScope(TransactionScopeOption.Required, transactionSettings.ToTransactionOptions()))
-                    {
-                        openAndSave();
-                        scope.Complete();
-                    }
-                    break;
-                case TransactionType.DbTransaction:
-                    RunInDbTransaction(openAndSave, transactionSettings);
-                    break;
-                default:
-                    openAndSave();
-                    break;
+                switch (transactionSettings.TransactionType)
+                {
+                    case TransactionType.TransactionScope:
+                        using (var scope = new TransactionScope(TransactionScopeOption.Required, transactionSettings.ToTransactionOptions()))
+                        {
+                            opened = OpenDbConnection();
+                            save();
+                            scope.Complete();
+                        }
+
+                        break;
+                    case TransactionType.DbTransaction:
+                        opened = OpenDbConnection();
+                        RunInDbTransaction(save, transactionSettings);
+                        break;
+                    default:
+                        opened = OpenDbConnection();
+                        save();
+                        break;
+                }
+            }
+            finally
+            {
+                if (opened)
+                    CloseDbConnection();
             }
 
             return new SaveResult

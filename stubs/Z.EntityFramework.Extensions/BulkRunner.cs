@@ -60,7 +60,8 @@ namespace Z.EntityFramework.Extensions
         /// <summary>Writes the entities in the given state, BatchSize rows per SaveChanges.</summary>
         public static int Write<T>(ObjectContext context, IEnumerable<T> entities, EntityState state, BulkOperation options) where T : class
         {
-            var list = entities.ToList();
+            // A query is read untracked, so rows the caller's context already holds come fresh.
+            var list = entities is IQueryable<T> query ? QueryableExtensions.AsNoTracking(query).ToList() : entities.ToList();
             if (list.Count == 0)
                 return 0;
 
@@ -74,9 +75,28 @@ namespace Z.EntityFramework.Extensions
                     foreach (var pair in pairs)
                     {
                         if (state == EntityState.Added)
+                        {
                             bulkContext.Set(pair.Copy.GetType()).Add(pair.Copy);
-                        else
-                            bulkContext.Entry(pair.Copy).State = state;
+                            continue;
+                        }
+
+                        var entry = bulkContext.Entry(pair.Copy);
+                        entry.State = state;
+                        // Rows are written by key alone, as bulk writes do: the concurrency
+                        // columns are matched against the row as it stands, and a row already
+                        // gone is left out.
+                        var tokens = ConcurrencyNames(bulkContext, pair.Copy.GetType());
+                        if (tokens.Count == 0)
+                            continue;
+                        var current = entry.GetDatabaseValues();
+                        if (current == null)
+                        {
+                            entry.State = EntityState.Detached;
+                            continue;
+                        }
+
+                        foreach (var token in tokens)
+                            entry.Property(token).OriginalValue = current[token];
                     }
 
                     written += bulkContext.SaveChanges();
@@ -157,6 +177,15 @@ namespace Z.EntityFramework.Extensions
                 if (property.CanWrite)
                     property.SetValue(to, property.GetValue(from));
             }
+        }
+
+        private static List<string> ConcurrencyNames(DbContext bulkContext, Type type)
+        {
+            var workspace = ((IObjectContextAdapter)bulkContext).ObjectContext.MetadataWorkspace;
+            var oType = workspace.GetItems<EntityType>(DataSpace.OSpace)
+                .First(t => ((ObjectItemCollection)workspace.GetItemCollection(DataSpace.OSpace)).GetClrType(t) == type);
+            var cType = (EntityType)workspace.GetEdmSpaceType(oType);
+            return cType.Properties.Where(p => p.ConcurrencyMode == ConcurrencyMode.Fixed).Select(p => p.Name).ToList();
         }
 
         private static IEnumerable<string> ScalarNames(DbContext bulkContext, Type type)
