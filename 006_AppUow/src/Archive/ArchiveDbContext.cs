@@ -39,6 +39,9 @@ namespace AppUow.Archive
 		protected override void OnModelCreating(DbModelBuilder modelBuilder)
 		{
 			base.OnModelCreating(modelBuilder);
+			// The master's Identity user and role types belong to the master database only.
+			modelBuilder.Ignore<AppModel.Master.ApplicationUser>();
+			modelBuilder.Ignore<AppModel.Master.ApplicationRole>();
 			// Table names match the entity class names, not their plural forms.
 			modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
 

@@ -43,6 +43,10 @@ namespace AppUow.Company
             // The base call maps the Identity tables. The conventions are removed after it, so
             // they still apply to the whole model when it is built.
             base.OnModelCreating(modelBuilder);
+            // The master's Identity user and role types share the model assembly and derive from
+            // the Identity types mapped here; they belong to the master database only.
+            modelBuilder.Ignore<AppModel.Master.ApplicationUser>();
+            modelBuilder.Ignore<AppModel.Master.ApplicationRole>();
             // Table names stay singular, matching the entity class names. Turning pluralising back
             // on would rename every table.
             modelBuilder.Conventions.Remove<System.Data.Entity.ModelConfiguration.Conventions.PluralizingTableNameConvention>();
