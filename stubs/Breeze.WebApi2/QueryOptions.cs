@@ -24,7 +24,8 @@ namespace Breeze.WebApi2
             if (options.TryGetValue("$filter", out var filter) && !string.IsNullOrWhiteSpace(filter))
             {
                 var parameter = Expression.Parameter(type, "it");
-                var body = new FilterParser(filter, parameter).Parse();
+                // In memory a null along a path must not throw, as it does not in a database.
+                var body = new FilterParser(filter, parameter, query is EnumerableQuery).Parse();
                 query = Call(query, "Where", Expression.Lambda(body, parameter));
             }
 
@@ -108,12 +109,14 @@ namespace Breeze.WebApi2
         private readonly string _text;
         private int _pos;
         private readonly Dictionary<string, ParameterExpression> _scope = new Dictionary<string, ParameterExpression>();
-        private ParameterExpression _it;
+        private readonly ParameterExpression _it;
+        private readonly bool _nullSafe;
 
-        public FilterParser(string text, ParameterExpression it)
+        public FilterParser(string text, ParameterExpression it, bool nullSafe)
         {
             _text = text;
             _it = it;
+            _nullSafe = nullSafe;
         }
 
         public Expression Parse()
@@ -263,7 +266,7 @@ namespace Breeze.WebApi2
                 SkipSpace();
                 if ((name == "any" || name == "all") && Peek() == '(')
                     return AnyAll(current, name);
-                current = PropertyOf(current, name);
+                current = _nullSafe && !current.Type.IsValueType ? NullSafePropertyOf(current, name) : PropertyOf(current, name);
             }
 
             return current;
@@ -338,6 +341,14 @@ namespace Breeze.WebApi2
         internal static Expression MemberPath(Expression root, string path)
         {
             return path.Split('/').Aggregate(root, PropertyOf);
+        }
+
+        /// <summary>target == null ? null : target.name, the value made nullable.</summary>
+        private static Expression NullSafePropertyOf(Expression target, string name)
+        {
+            var property = PropertyOf(target, name);
+            var type = property.Type.IsValueType && Nullable.GetUnderlyingType(property.Type) == null ? typeof(Nullable<>).MakeGenericType(property.Type) : property.Type;
+            return Expression.Condition(Expression.Equal(target, Expression.Constant(null, target.Type)), Expression.Constant(null, type), Expression.Convert(property, type));
         }
 
         private static Expression PropertyOf(Expression target, string name)
