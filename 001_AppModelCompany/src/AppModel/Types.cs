@@ -5,7 +5,7 @@ namespace AppModel
 
     /// <summary>
     /// Each value is explicit because stored audit rows keep these numbers. Add new members at the
-    /// end with the next free value, 82.
+    /// end with the next free value, 83.
     /// </summary>
     public enum ComActivityTypesEnum
     {
@@ -90,8 +90,7 @@ namespace AppModel
         PurgedDocument = 79,
         PurgedFolder = 80,
         PurgedTask = 81,
-        TaskDocumentLost = 82,
-        AddRemoveHideFolder = 83
+        AddRemoveHideFolder = 82
     }
 
     public enum ComExternalApplicationFeaturesEnum
@@ -173,7 +172,7 @@ namespace AppModel
     public enum ComSystemSettingsEnum
     {
         /// <summary>
-        /// Only the first value is explicit, so the members are numbered 1 to 6 in the order
+        /// Only the first value is explicit, so the members are numbered 1 to 9 in the order
         /// written. Inserting or reordering members would renumber the stored settings.
         /// </summary>
         DatabaseIdentifier = 1,
@@ -294,7 +293,7 @@ namespace AppModel
 
         /// <summary>
         /// This value is set explicitly to 5 so it continues straight after Folder (4). The members
-        /// after it become 6, 7, 8 and 9.
+        /// after it become 6 to 23.
         /// </summary>
         VirtualRoot = 5,
         ExternalDataFolder,

@@ -141,7 +141,7 @@ namespace AppUow.Company
                         // non-empty previous owner.
                         if (!String.IsNullOrEmpty(previousOwner) && previousOwner != comDocumentAttribute.StringValue)
                         {
-                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDocumentLost, userSid, userName,
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.OwnershipRevoked, userSid, userName,
                             comTaskParticipant.ComDocumentId, previousOwner, null);
                         }
                     }
@@ -196,7 +196,7 @@ namespace AppUow.Company
                         // new one. Re-assigning the same user adds no entry.
                         if (!String.IsNullOrEmpty(previousSupervisor) && previousSupervisor != comDocumentAttribute.StringValue)
                         {
-                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.TaskDocumentLost, userSid, userName,
+                            AddTaskHistoryEntry(Context.Database, ComActivityTypesEnum.SupervisorshipRevoked, userSid, userName,
                             comTaskParticipant.ComDocumentId, previousSupervisor, null);
                         }
                     }
