@@ -44,6 +44,18 @@ namespace Nordetra.Repository
             return lstItems.FirstOrDefault();
         }
 
+        /// <summary>The cached groups by name; disabled ones only when includeDisabled.</summary>
+        public static List<ComGroup> GetComGroup_All(long companyId, bool includeDisabled)
+        {
+            var em = App.EntityManagerProvider.GetCompany(companyId);
+
+            var query = new EntityQuery<ComGroup>();
+            var lst = em.ExecuteQueryLocally<ComGroup>(query)
+                .Where(p => includeDisabled || p.RecordState == (int)TypeRecordState.Enabled)
+                .OrderBy(p => p.Name);
+            return lst.ToList();
+        }
+
         public static List<ComUser> GetComUser_All(long companyId)
         {
             var em = App.EntityManagerProvider.GetCompany(companyId);
