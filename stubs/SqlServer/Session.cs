@@ -39,7 +39,13 @@ namespace SqlServer
         /// <summary>Original spelling of every identifier seen, to give result columns SQL Server's case.</summary>
         static readonly Dictionary<string, string> spellings = new Dictionary<string, string>();
 
-        public Session(NetworkStream s) { tds = new TdsStream(s); }
+        readonly HashSet<string> tableVars = new HashSet<string>();
+
+        public Session(NetworkStream s)
+        {
+            tds = new TdsStream(s);
+            ctx.Var = v => tableVars.Contains(v) ? Quote("tv_" + v.Substring(1)) : v;
+        }
 
         public void Run()
         {
@@ -246,6 +252,7 @@ namespace SqlServer
             r.AllHeaders();
             string sql = r.Ucs2((p.Length - r.Pos) / 2);
             vars.Clear();
+            tableVars.Clear();
             inProc = false;
             RunText(sql);
             w.Done(0xFD, 0, 0);
@@ -258,12 +265,14 @@ namespace SqlServer
             var pars = new List<TdsValue>();
             string proc = r.Rpc(pars);
             vars.Clear();
+            tableVars.Clear();
             inProc = true;
             string sql;
             if (proc == "sp_executesql")
             {
                 sql = (string)pars[0].Value;
-                foreach (var v in pars.Skip(2)) vars[v.Name.ToLowerInvariant()] = (v.Value, PgType(v));
+                // An untyped NULL (SqlClient sends it as nvarchar) takes its type from where it is used.
+                foreach (var v in pars.Skip(2)) vars[v.Name.ToLowerInvariant()] = (v.Value, v.Value == null && PgType(v) == NpgsqlDbType.Text ? NpgsqlDbType.Unknown : PgType(v));
             }
             else
             {
@@ -381,7 +390,7 @@ namespace SqlServer
             var cmd = new NpgsqlCommand(pgSql, conn) { CommandTimeout = 0 };
             foreach (var name in toks.Where(k => k.Kind == TK.Var).Select(k => k.Text.ToLowerInvariant()).Distinct())
             {
-                if (name.StartsWith("@@") || !vars.TryGetValue(name, out var v)) continue;
+                if (name.StartsWith("@@") || tableVars.Contains(name) || !vars.TryGetValue(name, out var v)) continue;
                 cmd.Parameters.Add(new NpgsqlParameter(name.Substring(1), v.type) { Value = v.val ?? DBNull.Value });
             }
             return cmd;
@@ -435,6 +444,7 @@ namespace SqlServer
                     if (b == "DATABASE") { CreateDatabase(t[2].Text.ToLowerInvariant()); Done(0); return; }
                     if (b == "FULLTEXT") { FullText(t); return; }
                     if (b == "TABLE") { CreateTable(t); return; }
+                    if (b == "FUNCTION") { Run(Function(t), t, true); return; }
                     if (b == "INDEX" || b == "UNIQUE" || b == "NONCLUSTERED" || b == "CLUSTERED") { CreateIndex(t); return; }
                     break;
                 case "DROP":
@@ -468,7 +478,9 @@ namespace SqlServer
                 var col = IdentityColumn(identityFix.Value.schema, identityFix.Value.table);
                 if (col == null) return;
                 string q = Quote(identityFix.Value.schema) + "." + Quote(identityFix.Value.table);
-                pgSql = "SELECT setval(pg_get_serial_sequence(" + Lit(q) + ", " + Lit(col) + "), GREATEST(1, (SELECT max(" + Quote(col) + ") FROM " + q + ")))";
+                // As SQL Server, the identity moves on only when an explicit value went past it.
+                pgSql = "SELECT setval(s, m) FROM (SELECT pg_get_serial_sequence(" + Lit(q) + ", " + Lit(col) + ") s, (SELECT max(" + Quote(col) + ") FROM " + q + ") m) x"
+                    + " WHERE m >= coalesce(pg_sequence_last_value(s::regclass), 1)";
             }
             lastSql = pgSql;
             string save = null;
@@ -535,7 +547,8 @@ namespace SqlServer
                 if (t[i].Is("TABLE"))
                 {
                     var cols = Args(t, i + 2, Close(t, i + 1)).Select(c => { int j = c.Item1 + 1; return Quote(t[c.Item1].Text) + " " + Type(t, ref j, out _); });
-                    Run("CREATE TEMP TABLE IF NOT EXISTS " + Quote(name) + " (" + string.Join(", ", cols) + "); TRUNCATE " + Quote(name), t, true);
+                    tableVars.Add(name);
+                    Run("CREATE TEMP TABLE IF NOT EXISTS " + Quote("tv_" + name.Substring(1)) + " (" + string.Join(", ", cols) + "); TRUNCATE " + Quote("tv_" + name.Substring(1)), t, true);
                     continue;
                 }
                 Type(t, ref i, out var sqlType);
@@ -849,6 +862,108 @@ namespace SqlServer
                 r.Add(new Tok(TK.Op, ")"));
             }
             return r;
+        }
+
+        // ---- functions ----
+
+        /// <summary>CREATE FUNCTION (scalar or multi-statement table-valued) as a PL/pgSQL function.</summary>
+        string Function(List<Tok> t)
+        {
+            int i = 2;
+            var name = ReadName(t, ref i, out var schema);
+            var pars = new List<string>();
+            var locals = new List<string>();
+            var tables = new HashSet<string>();
+            int close = Close(t, i);
+            foreach (var a in Args(t, i + 1, close))
+            {
+                int j = a.Item1 + 1;
+                if (t[j].Is("AS")) j++;
+                var type = Type(t, ref j, out _);
+                pars.Add(Quote("_" + t[a.Item1].Text.Substring(1)) + " " + (type.StartsWith("varchar") ? "text" : type));
+            }
+            i = close + 1; // RETURNS
+            i++;
+            string returns, rtn = null;
+            var body = new StringBuilder();
+            var fctx = new Ctx { Var = v => tables.Contains(v) ? Quote("tv_" + v.Substring(1)) : Quote("_" + v.Substring(1)) };
+            if (t[i].Kind == TK.Var)
+            {
+                rtn = t[i].Text.ToLowerInvariant();
+                tables.Add(rtn);
+                int c = Close(t, i + 2);
+                var cols = Args(t, i + 3, c).Select(a => { int j = a.Item1 + 1; return Quote(t[a.Item1].Text) + " " + Type(t, ref j, out _); }).ToList();
+                returns = "TABLE(" + string.Join(", ", cols) + ")";
+                body.Append("CREATE TEMP TABLE IF NOT EXISTS " + fctx.Var(rtn) + " (" + string.Join(", ", cols) + "); TRUNCATE " + fctx.Var(rtn) + ";\n");
+                i = c + 1;
+            }
+            else returns = Type(t, ref i, out _);
+            if (t[i].Is("AS")) i++;
+            var stmts = Parse(t.Skip(i).ToList());
+            foreach (var st in stmts) Pl(st, body, fctx, locals, tables, rtn);
+            return "CREATE OR REPLACE FUNCTION " + Quote(schema) + "." + Quote(name) + "(" + string.Join(", ", pars) + ") RETURNS " + returns
+                + " LANGUAGE plpgsql SET search_path = dbo, public AS $fn$\n#variable_conflict use_column\n"
+                + (locals.Count > 0 ? "DECLARE\n" + string.Join("", locals.Select(l => l + ";\n")) : "")
+                + "BEGIN\n" + body + "END $fn$";
+        }
+
+        void Pl(Stmt s, StringBuilder sb, Ctx c, List<string> locals, HashSet<string> tables, string rtn)
+        {
+            if (s.Block != null) { foreach (var x in s.Block) Pl(x, sb, c, locals, tables, rtn); return; }
+            if (s.Cond != null)
+            {
+                sb.Append(s.Loop ? "WHILE " : "IF ").Append(Expr(s.Cond, 0, s.Cond.Count, c)).Append(s.Loop ? " LOOP\n" : " THEN\n");
+                if (s.Then != null) Pl(s.Then, sb, c, locals, tables, rtn);
+                if (s.Else != null) { sb.Append("ELSE\n"); Pl(s.Else, sb, c, locals, tables, rtn); }
+                sb.Append(s.Loop ? "END LOOP;\n" : "END IF;\n");
+                return;
+            }
+            var t = s.Toks;
+            string a = t[0].Text.ToUpperInvariant();
+            if (a == "DECLARE")
+            {
+                foreach (var d in Args(t, 1, t.Count))
+                {
+                    int i = d.Item1;
+                    var name = t[i++].Text.ToLowerInvariant();
+                    if (t[i].Is("AS")) i++;
+                    if (t[i].Is("TABLE"))
+                    {
+                        tables.Add(name);
+                        var cols = Args(t, i + 2, Close(t, i + 1)).Select(x => { int j = x.Item1 + 1; return Quote(t[x.Item1].Text) + " " + Type(t, ref j, out _); });
+                        sb.Append("CREATE TEMP TABLE IF NOT EXISTS " + c.Var(name) + " (" + string.Join(", ", cols) + "); TRUNCATE " + c.Var(name) + ";\n");
+                        continue;
+                    }
+                    var type = Type(t, ref i, out _);
+                    locals.Add(c.Var(name) + " " + type);
+                    if (i < d.Item2 && t[i].Is("=")) sb.Append(c.Var(name) + " := (" + Expr(t, i + 1, d.Item2, c) + ");\n");
+                }
+                return;
+            }
+            if (a == "SET" && t[1].Kind == TK.Var)
+            {
+                string v = c.Var(t[1].Text.ToLowerInvariant()), e = Expr(t, 3, t.Count, c);
+                sb.Append(v + " := " + (t[2].Text.Length == 2 ? v + " " + t[2].Text[0] + " " : "") + "(" + e + ");\n");
+                return;
+            }
+            if (a == "SET" || a == "PRINT") return;
+            if (a == "RETURN")
+            {
+                sb.Append(rtn != null ? "RETURN QUERY SELECT * FROM " + c.Var(rtn) + ";\nRETURN;\n" : "RETURN " + Expr(t, 1, t.Count, c) + ";\n");
+                return;
+            }
+            if (a == "SELECT" && t.Count > 2 && t[1].Kind == TK.Var && t[2].Is("="))
+            {
+                int end = t.Count;
+                foreach (var kw in new[] { "FROM", "WHERE", "ORDER", "GROUP" }) { int f = Find(t, kw); if (f > 0 && f < end) end = f; }
+                var items = Args(t, 1, end);
+                sb.Append("SELECT " + string.Join(", ", items.Select(x => Expr(t, x.Item1 + 2, x.Item2, c))) + " INTO " + string.Join(", ", items.Select(x => c.Var(t[x.Item1].Text.ToLowerInvariant()))) + " " + Expr(t, end, t.Count, c) + ";\n");
+                return;
+            }
+            if (a == "INSERT" && !t[1].Is("INTO")) t.Insert(1, new Tok(TK.Word, "INTO"));
+            if (a == "DELETE" && !t[1].Is("FROM")) t.Insert(1, new Tok(TK.Word, "FROM"));
+            if (a == "UPDATE") t = UpdateFrom(t);
+            sb.Append(Expr(t, 0, t.Count, c)).Append(";\n");
         }
 
         // ---- results ----

@@ -16,7 +16,7 @@ CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = pg_catalog
 
 -- rowversion: a database-wide counter, stored big-endian in 8 bytes, set on every insert and update.
 CREATE SEQUENCE IF NOT EXISTS public.rowversion_seq;
-DROP FUNCTION IF EXISTS sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
+DROP FUNCTION IF EXISTS sys.fts_query(text), sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
 CREATE OR REPLACE FUNCTION sys.rowversion() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
   NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], '\x' || encode(int8send(nextval('public.rowversion_seq')), 'hex')));
@@ -90,3 +90,10 @@ CREATE OR REPLACE FUNCTION sys.datediff(part text, a timestamptz, b timestamptz)
     WHEN 'minute' THEN floor(extract(epoch FROM b - a) / 60)::int
     WHEN 'second' THEN floor(extract(epoch FROM b - a))::int
     ELSE floor(extract(epoch FROM b - a) * 1000)::int END $$;
+
+-- A CONTAINS search condition ("word*", "a b", AND/OR/NEAR) as a tsquery: every word must occur, a trailing * matches a prefix.
+CREATE OR REPLACE FUNCTION sys.fts_query(q text) RETURNS tsquery LANGUAGE sql IMMUTABLE AS $$
+  SELECT to_tsquery('simple', coalesce(array_to_string(array(
+    SELECT regexp_replace(w, '[^[:alnum:]_]', '', 'g') || CASE WHEN w LIKE '%*' THEN ':*' ELSE '' END
+    FROM regexp_split_to_table(lower(regexp_replace(coalesce(q, ''), '["()]|\m(and|or|near|not)\M', ' ', 'gi')), '\s+') w
+    WHERE regexp_replace(w, '[^[:alnum:]_]', '', 'g') <> ''), ' & '), '')) $$;

@@ -265,7 +265,8 @@ namespace SqlServer
         {
             public long RowCount;
             public object Identity;
-            public Func<string, bool> IsVar = v => true;
+            /// <summary>What a @variable becomes (a parameter, a PL/pgSQL variable or a table variable's temp table).</summary>
+            public Func<string, string> Var = v => v;
         }
 
         /// <summary>Rewrites the tokens from..to of an expression or query into PostgreSQL text.</summary>
@@ -293,7 +294,7 @@ namespace SqlServer
                         else if (v == "@@trancount") o = "0";
                         else if (v == "@@version") o = "'Microsoft SQL Server 2012 (stand-in on PostgreSQL)'";
                         else if (v == "@@spid") o = "pg_backend_pid()";
-                        else o = v;
+                        else o = ctx.Var(v);
                         break;
                     case TK.Op:
                         if (k.Text == "(") depth++;
@@ -377,6 +378,11 @@ namespace SqlServer
                                 case "datediff": o = "sys.datediff('" + DatePart(t[args[0].Item1].Text) + "', " + A(1) + ", " + A(2) + ")"; i = c; break;
                                 case "datepart": o = "CAST(date_part('" + DatePart(t[args[0].Item1].Text) + "', " + A(1) + ") AS integer)"; i = c; break;
                                 case "year": case "month": case "day": o = "CAST(date_part('" + w + "', " + A(0) + ") AS integer)"; i = c; break;
+                                case "containstable": case "freetexttable":
+                                    o = "(SELECT \"id\" AS \"key\", 1 AS \"rank\" FROM " + A(0) + " WHERE " + FullText(A(1), A(2)) + ")";
+                                    i = c;
+                                    break;
+                                case "contains": case "freetext": o = FullText(A(0), A(1)); i = c; break;
                                 case "iif": o = "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)"; i = c; break;
                             }
                         }
@@ -394,6 +400,9 @@ namespace SqlServer
             foreach (var l in limits) sb.Append(" LIMIT ").Append(l.n);
             return sb.ToString();
         }
+
+        static string FullText(string column, string search)
+            => "to_tsvector('simple', coalesce(CAST(" + column + " AS text), '')) @@ sys.fts_query(" + search + ")";
 
         static string ServerProperty(string p)
         {
