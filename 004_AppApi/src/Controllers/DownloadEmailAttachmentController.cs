@@ -31,7 +31,7 @@ namespace AppApi.Controllers
             string dbName = null;
             using (var mdb = new MasterDbContext())
             {
-                dbName = mdb.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted)?.Database;
+                dbName = mdb.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline)?.Database;
                 if (dbName == null)
                 {
                     var errResp = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -56,7 +56,7 @@ namespace AppApi.Controllers
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
 
-            if (document.ObjectState == ObjectState.Archived)
+            if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {
                 var arcLoc = document.ComDocumentAttributes.First(p => p.ComAttribute.Name == "DOCUMENT ARCHIVE LOCATION");
                 var arcDb = new AppUow.Archive.ArchiveDbContext();
@@ -88,8 +88,8 @@ namespace AppApi.Controllers
             var keepAttachments = true;
             List<string> emlFileList = new List<string>();
             List<string> msgFileList = new List<string>();
-            string[] attachmentFiles = reader.ExtractToFolder(tempFile, tempFolder, emlFileList, msgFileList, keepAttachments);
-            var targetAttachment = attachmentFiles.FirstOrDefault(p => p.EndsWith("\\" + attachmentName));
+            string[] attachmentFiles = reader.ExtractToFolder(tempFile, tempFolder);
+            var targetAttachment = attachmentFiles.FirstOrDefault(p => p.EndsWith(Path.DirectorySeparatorChar + attachmentName));
             if(targetAttachment == null)
             {
                 throw new Exception("ATTACHMENT_NOT_FOUND");

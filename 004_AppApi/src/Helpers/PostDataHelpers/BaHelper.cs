@@ -1046,7 +1046,7 @@ namespace AppApi.Helpers.PostDataHelpers
                             else // BA-SubAgent
                             {
                                 string locationExpression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" && p.Name ==
-                                         ComExternalApplicationFeaturesEnum.SubQualifierExpression.ToString()).LocationExpression;
+                                         ComExternalApplicationFeaturesEnum.BaSubAgentNamingConvention.ToString()).LocationExpression;
                                 string subQualifier = XmlHelper.EvaluateExpression(locationExpression, attributeTable);
 
                                 List<ComExternalApplicationRootFolder> t = companyDbContext.ComExternalApplicationRootFolders.AsNoTracking().Where(p => p.ComExternalApplicationWindowsFolderId
@@ -1064,7 +1064,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         if (comFolder == null)
                         {
                             comFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folderName, "BA",
-                                objectType, (int)ComFoldersEnum.Client, (int)iconEnumValue, qualifiedType);
+                                objectType, (int)FolderKindsEnum.Entity, (int)iconEnumValue, qualifiedType);
                         }
                         else
                         {
@@ -1144,7 +1144,7 @@ namespace AppApi.Helpers.PostDataHelpers
                               
 
                                 comFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folderName, "BA",
-                                    objectType, (int)ComFoldersEnum.Client, (int)iconEnumValue, qualifiedType);
+                                    objectType, (int)FolderKindsEnum.Entity, (int)iconEnumValue, qualifiedType);
 
 
                                 // Optional folder icon for the unclassified child folder
@@ -1155,7 +1155,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                 Enum.TryParse<IconsEnum>(iconFolderName, out var enumIconValue);
 
                                 ComFolder childClientFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, comFolder, array[6],
-                                    "BA", "Unclassified", (int)ComFoldersEnum.Client, (int)enumIconValue, qualifiedType);
+                                    "BA", "Unclassified", (int)FolderKindsEnum.Entity, (int)enumIconValue, qualifiedType);
 
 
                                 // The last argument is false whenever tmpFolder is set, which is
@@ -1217,8 +1217,8 @@ namespace AppApi.Helpers.PostDataHelpers
                                     // pair is the one captured before the GUID rename, and the new
                                     // pair is the path after the move. Each pair is stored as
                                     // "NamePath?IdPath".
-                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderMoved, systemUser.Sid, systemUser.UserName, null, null, null, null, null,
-                                                null, tmpFolder.Id, null, null, null, ObjectTypesEnum.NA, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath,
+                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName, null, null, null, null, null,
+                                                null, tmpFolder.Id, null, null, null, ObjectTypesEnum.None, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath,
                                                 tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, comFolder.ParentFolderId);
 
                                     var resultFolders =
@@ -1241,14 +1241,14 @@ namespace AppApi.Helpers.PostDataHelpers
                                     // "R\Smith\" plus the suffix "Docs\" gives "R\Smith\Docs\".
                                     var result2s = resultFolders.Select(x => new ComAuditEntry
                                     {
-                                        Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderMoved, systemUser.Sid, systemUser.UserName,
-                                        null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.NA, null,
+                                        Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName,
+                                        null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.None, null,
                                        (tmpOldFolderNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length)) + '?' + (tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length)),
                                        x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath),
 
                                         ActorSid = systemUser.Sid,
                                         AuditDateTime = DateTimeOffset.UtcNow,
-                                        ComActivityTypeId = (long)ComActivityTypesEnum.FolderMoved,
+                                        ComActivityTypeId = (long)ComActivityTypesEnum.FolderLocationChanged,
                                         AuditObjectFolderId = x.Id,
                                         AuditObjectFolderId2 = x.ParentFolderId,
                                     });
@@ -1265,7 +1265,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     else
                     {
                         comFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folderName, "BA",
-                            objectType, (int)ComFoldersEnum.Client, (int)iconEnumValue, qualifiedType);
+                            objectType, (int)FolderKindsEnum.Entity, (int)iconEnumValue, qualifiedType);
                     }
 
                     // Ensure correct attribution under existing parent...
@@ -1319,7 +1319,7 @@ namespace AppApi.Helpers.PostDataHelpers
 
 
                             string locationExpression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" && p.Name ==
-                       ComExternalApplicationFeaturesEnum.SubQualifierExpression.ToString()).LocationExpression;
+                       ComExternalApplicationFeaturesEnum.BaSubAgentNamingConvention.ToString()).LocationExpression;
                             subQualifier = XmlHelper.EvaluateExpression(locationExpression, attributeTable);
 
                             if (!string.IsNullOrEmpty(subQualifier))
@@ -1379,7 +1379,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         else
                         {
                             parentFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folderName.Substring(0, 1),
-                            null, "Unclassified", (int)ComFoldersEnum.Unclassified, (int)IconsEnum.Folder, "NotApplicable");
+                            null, "Unclassified", (int)FolderKindsEnum.EntityGroupHead, (int)IconsEnum.EntityGroupHead, "NotApplicable");
                         }
                     }
                 }
@@ -1440,7 +1440,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 if (entityAction == "CreatedOrModified")
                 {
                     string folderIdentifierAttributeName = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == 
-                        "BA" && p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_PolicyDocument)).StringValue;
+                        "BA" && p.Id == (long)(ComExternalApplicationFeaturesEnum.BaImportPolicyDocument)).StringValue;
 
                     if (!string.IsNullOrEmpty(folderIdentifierAttributeName))
                         InsertFile(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderIdentifierAttributeName);
@@ -1452,7 +1452,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 if (entityAction == "CreatedOrModified")
                 {
                     string folderIdentifierAttributeName = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == 
-                        "BA" && p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_ClaimDocument)).StringValue;
+                        "BA" && p.Id == (long)(ComExternalApplicationFeaturesEnum.BaImportClaimDocument)).StringValue;
 
                     if (!string.IsNullOrEmpty(folderIdentifierAttributeName))
                         InsertFile(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderIdentifierAttributeName);
@@ -1468,7 +1468,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 if (entityAction == "CreatedOrModified")
                 {
                     string expression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" 
-                        && p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_Client)).StringValue;
+                        && p.Id == (long)(ComExternalApplicationFeaturesEnum.BaClientNamingConvention)).StringValue;
                     if (!string.IsNullOrEmpty(expression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, expression, entityType);  // only a single, raw value to support...
@@ -1481,7 +1481,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 if (entityAction == "CreatedOrModified")
                 {
                     string expression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" 
-                        && p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_SubAgent)).StringValue;
+                        && p.Id == (long)(ComExternalApplicationFeaturesEnum.BaSubAgentNamingConvention)).StringValue;
                     if (!string.IsNullOrEmpty(expression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, expression, entityType);  // only a single, raw value to support...
@@ -1497,7 +1497,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 {
                     {
                         string expression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" && 
-                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_PolicyClass)).StringValue;
+                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BaImportMemoLocation)).StringValue;
                         if (!string.IsNullOrEmpty(expression))
                         {
                             SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, expression, entityType);  // only a single, raw value to support...
@@ -1506,7 +1506,7 @@ namespace AppApi.Helpers.PostDataHelpers
 
                     {
                         string expression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" &&
-                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_Policy)).StringValue;
+                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BaImportPolicyLocation)).StringValue;
                         if (!string.IsNullOrEmpty(expression))
                         {
                             SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, expression, entityType);  // only a single, raw value to support...
@@ -1520,7 +1520,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 if (entityAction == "CreatedOrModified")
                 {
                     string expression = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().First(p => p.ComExternalApplicationCd == "BA" &&
-                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BA_Claim)).StringValue;
+                            p.Id == (long)(ComExternalApplicationFeaturesEnum.BaImportClaimLocation)).StringValue;
                     if (!string.IsNullOrEmpty(expression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, expression, entityType);  // only a single, raw value to support...

@@ -595,8 +595,8 @@ namespace AppApi.Helpers.PostDataHelpers
                                     // "NamePath?IdPath" pairs, taken from before the temporary
                                     // rename and after the move, so the GUID name never shows up
                                     // in the audit trail.
-                                    AppUow.Company.CompanyRepository.AddAuditEntry(companyDbContext.Database, AppModel.ComActivityTypesEnum.ActorRenamedFolder, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id,
-                                            null, null, null, AppModel.ObjectTypesEnum.Other, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
+                                    AppUow.Company.CompanyRepository.AddAuditEntry(companyDbContext.Database, AppModel.ComActivityTypesEnum.RenamedFolder, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id,
+                                            null, null, null, AppModel.ObjectTypesEnum.None, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
 
 
                                     // Each descendant gets its own rename audit entry. Its old
@@ -609,11 +609,11 @@ namespace AppApi.Helpers.PostDataHelpers
                                         {
                                             ActorSid = systemUser.Sid,
                                             AuditDateTime = DateTimeOffset.UtcNow,
-                                            ComActivityTypeId = (long)AppModel.ComActivityTypesEnum.ActorRenamedFolder,
+                                            ComActivityTypeId = (long)AppModel.ComActivityTypesEnum.RenamedFolder,
                                             AuditObjectFolderId = x.Id,
                                             AuditObjectFolderId2 = x.ParentFolderId,
-                                            Description = AppUow.Company.CompanyRepository.GetDescription(companyDbContext.Database, AppModel.ComActivityTypesEnum.ActorRenamedFolder, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id,
-                                            null, null, null, AppModel.ObjectTypesEnum.Other, null, tmpOldFolderNamePath + (x.NamePath.Substring(tmpFolder.NamePath.Length)) + '?' + tmpOldFolderIdPath + (x.IdPath.Substring(tmpFolder.IdPath.Length)), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath)
+                                            Description = AppUow.Company.CompanyRepository.GetDescription(companyDbContext.Database, AppModel.ComActivityTypesEnum.RenamedFolder, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id,
+                                            null, null, null, AppModel.ObjectTypesEnum.None, null, tmpOldFolderNamePath + (x.NamePath.Substring(tmpFolder.NamePath.Length)) + '?' + tmpOldFolderIdPath + (x.IdPath.Substring(tmpFolder.IdPath.Length)), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath)
                                         });
 
                                     // BulkInsert writes the audit rows directly, and the
@@ -862,7 +862,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 {
                     // An empty import path turns the upload into a silent no-op. The feature row
                     // itself must exist, because First throws otherwise.
-                    var path = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeatureEnum.EN_DocumentImportPath).StringValue;
+                    var path = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeaturesEnum.EnImportPolicyDocument).StringValue;
                     if (!string.IsNullOrEmpty(path))
                     {
                         InsertFile(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, path);
@@ -876,7 +876,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (action == "CreatedOrModified")
                 {
-                    var syncExpression = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeatureEnum.EN_ClientSyncExpression).StringValue;
+                    var syncExpression = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeaturesEnum.EnInsuredNamingConvention).StringValue;
                     if (!string.IsNullOrEmpty(syncExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, syncExpression, entityType);
@@ -888,7 +888,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (action == "CreatedOrModified")
                 {
-                    var syncExpression = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeatureEnum.EN_PolicySyncExpression).StringValue;
+                    var syncExpression = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "EN" && p.Id == (long)AppModel.ComExternalApplicationFeaturesEnum.EnImportPolicyLocation).StringValue;
                     if (!string.IsNullOrEmpty(syncExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, syncExpression, entityType);

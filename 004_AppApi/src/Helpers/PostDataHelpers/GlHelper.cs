@@ -11,12 +11,8 @@ using DataTable = System.Data.DataTable;
 using AppModel;
 using AppModel.Company;
 using AppApi.Models;
-using AppUow.GlCaseDatabase;
-using AppUow.GlClientDatabase;
 using AppUow.Company;
-using AppApi.Utilities;
 using Newtonsoft.Json;
-using AppApi.AppStart;
 using System.Data.Entity;
 
 namespace AppApi.Helpers.PostDataHelpers
@@ -329,7 +325,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 }
                 else if (comAttribute.ComAtomicDataTypeId == 1)
                 {
-                    var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.OptimusEntityDateTimeOffsetFormat.ToString()).First();
+                    var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.GlDateTimeFormat.ToString()).First();
                     // The date must match the configured format exactly, or ParseExact throws
                     // FormatException. A value with no offset is read as UTC. An empty value
                     // stores null.
@@ -346,7 +342,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 }
                 else if (comAttribute.ComAtomicDataTypeId == 1)
                 {
-                    var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.OptimusEntityDateTimeOffsetFormat.ToString()).First();                 
+                    var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.GlDateTimeFormat.ToString()).First();                 
                     DateTimeOffset? tmpValue = !String.IsNullOrEmpty(attributeValue) ? (DateTimeOffset?)DateTimeOffset.ParseExact(attributeValue, tmpFormat.StringValue, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal) : (DateTimeOffset?)null;
                     comFolderAttribute.DateTimeValue = tmpValue;
                 }
@@ -389,7 +385,7 @@ namespace AppApi.Helpers.PostDataHelpers
             }
             else if (comAttribute.ComAtomicDataTypeId == 1)
             {
-                var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.OptimusEntityDateTimeOffsetFormat.ToString()).First();
+                var tmpFormat = companyDbContext.ComExternalApplicationFeatures.AsNoTracking().Where(p => p.Name == ComExternalApplicationFeaturesEnum.GlDateTimeFormat.ToString()).First();
                 DateTimeOffset? dateTimeValue = !String.IsNullOrEmpty(attributeValue) ? (DateTimeOffset?)DateTimeOffset.ParseExact(attributeValue, tmpFormat.StringValue, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal) : (DateTimeOffset?)null;
 
                 // The date row is matched on the parsed date and also needs a non-null
@@ -939,13 +935,13 @@ namespace AppApi.Helpers.PostDataHelpers
                                         // It records the path from before the move against the
                                         // folder's parent now, and the path after the move against
                                         // the new entity folder's parent.
-                                        AppUow.Company.CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.ObjectFolderMove, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, 0, null, tmpOldNamePath + '?' + tmpOldIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, comFolder.ParentFolderId);
+                                        AppUow.Company.CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, 0, null, tmpOldNamePath + '?' + tmpOldIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, comFolder.ParentFolderId);
                                         // The descendants are read again after the bulk update, so
                                         // their NamePath and IdPath are the values after the move.
                                         var modifiedDevicePaths = companyDbContext.ComFolders.Where(x => x.Id != tmpFolder.Id && x.IdPath.StartsWith(tmpFolder.IdPath)).ToList();
                                         IEnumerable<ComAuditEntry> AuditEntriesQry = modifiedDevicePaths.Select(x =>
                                         {
-                                            var tmp = new ComAuditEntry { ActorSid = systemUser.Sid, AuditDateTime = DateTimeOffset.UtcNow, ComActivityTypeId = (long)ComActivityTypesEnum.ObjectFolderMove, AuditObjectFolderId = x.Id, AuditObjectFolderId2 = x.ParentFolderId};
+                                            var tmp = new ComAuditEntry { ActorSid = systemUser.Sid, AuditDateTime = DateTimeOffset.UtcNow, ComActivityTypeId = (long)ComActivityTypesEnum.FolderLocationChanged, AuditObjectFolderId = x.Id, AuditObjectFolderId2 = x.ParentFolderId};
                                             // The old path of each descendant is rebuilt by
                                             // putting the saved old prefix in place of the current
                                             // prefix. Example: old "\R\S\Smith\" with current
@@ -953,7 +949,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                             // "\R\S\Smith\Docs\" for the child. This only holds
                                             // while each child path starts with tmpFolder's
                                             // current paths.
-                                            tmp.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.ObjectFolderMove, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, 0, null, tmpOldNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length) + '?' + tmpOldIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath);                                        
+                                            tmp.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, 0, null, tmpOldNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length) + '?' + tmpOldIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath);                                        
                                             return tmp;
                                         });
                                         // The query is lazy, so the audit rows are built only when
@@ -1114,7 +1110,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                 // Not found, need to create it
                                 //
 
-                                comFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, comFolder, folderName.Substring(0, 1), null, "Unclassified", 8, (int) IconsEnum.GreenIA, "NotApplicable");
+                                comFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, comFolder, folderName.Substring(0, 1), null, "Unclassified", 8, (int) IconsEnum.Green, "NotApplicable");
                             }
                         }
                     }
@@ -1176,7 +1172,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlPermissionDocumentPath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlImportPermissionDocument select p).First().StringValue;
                     // An empty configured path switches the entity type off without an error,
                     // while a missing feature row throws from First.
                     if (!String.IsNullOrEmpty(folderExpression))
@@ -1192,7 +1188,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlClientPath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlClientNamingConvention select p).First().StringValue;
                     if (!String.IsNullOrEmpty(folderExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderExpression, entityType);
@@ -1204,7 +1200,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlLicencePath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlImportLicenceLocation select p).First().StringValue;
                     if (!String.IsNullOrEmpty(folderExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderExpression, entityType);
@@ -1216,7 +1212,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlPermissionPath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlImportPermissionLocation select p).First().StringValue;
                     if (!String.IsNullOrEmpty(folderExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderExpression, entityType);
@@ -1228,7 +1224,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlCasePath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlCaseNamingConvention select p).First().StringValue;
                     if (!String.IsNullOrEmpty(folderExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderExpression, entityType);
@@ -1240,7 +1236,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.PostXmlGlEventPath select p).First().StringValue;
+                    var folderExpression = (from p in companyDbContext.ComExternalApplicationFeatures where p.ComExternalApplicationCd == "GL" && p.Id == (long)ComExternalApplicationFeaturesEnum.GlEventNamingConvention select p).First().StringValue;
                     if (!String.IsNullOrEmpty(folderExpression))
                     {
                         SynchronizeFolderHierarchy(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, folderExpression, entityType);

@@ -532,7 +532,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                 // The audit entry for the moved folder pairs the path it had
                                 // before the move, in the form "NamePath?IdPath", with its new
                                 // path.
-                                CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderMoved, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, ObjectTypesEnum.None, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
+                                CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, ObjectTypesEnum.None, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
 
                                 List<ComFolder> movedChildFolders = companyDbContext.ComFolders
                                     .Where(x => x.Id != tmpFolder.Id && x.IdPath.StartsWith(tmpFolder.IdPath))
@@ -546,11 +546,11 @@ namespace AppApi.Helpers.PostDataHelpers
                                     {
                                         ActorSid = systemUser.Sid,
                                         AuditDateTime = DateTimeOffset.UtcNow,
-                                        ComActivityTypeId = (long)ComActivityTypesEnum.FolderMoved,
+                                        ComActivityTypeId = (long)ComActivityTypesEnum.FolderLocationChanged,
                                         AuditObjectFolderId = x.Id,
                                         AuditObjectFolderId2 = x.ParentFolderId
                                     };
-                                    auditEntry.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderMoved, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.None, null, (tmpOldFolderNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length)) + '?' + (tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length)), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath);
+                                    auditEntry.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.None, null, (tmpOldFolderNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length)) + '?' + (tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length)), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath);
                                     return auditEntry;
                                 });
                                 // BulkInsert writes the entries in one batch; SaveChanges then

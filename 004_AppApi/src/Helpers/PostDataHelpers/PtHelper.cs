@@ -1,9 +1,6 @@
-using AppApi.Helpers.Settings;
 using AppApi.Models;
 using AppModel;
 using AppModel.Company;
-using AppModel.Identity;
-using AppUow.Application;
 using AppUow.Company;
 using System;
 using System.Data;
@@ -521,7 +518,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 else
                 {
                     XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier,
-                        companyDbContext, parentFolder, comFolder, newFolderName, "PT", folderEntityTypeString, linkIntent, isDormant: true);
+                        companyDbContext, parentFolder, comFolder, newFolderName, "PT", folderEntityTypeString, linkIntent);
 
                     SynchronizeFolder(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, comFolder, parameterHashs[5], mandatoryAttribute);
 
@@ -679,7 +676,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 {
                     // First throws when the feature row is missing. An empty feature value turns
                     // that hierarchy off.
-                    string portalFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeatureEnum.VeltevikPortalClientFolders).StringValue;
+                    string portalFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeaturesEnum.PtClientNamingConvention).StringValue;
                     if (!string.IsNullOrEmpty(portalFolderSign))
                     {
                         SynchronizeFolderHierarchy(entityType, xmlChunkModel, companyDbContext,
@@ -692,7 +689,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    string productPolicyFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeatureEnum.ProductPolicyFolders).StringValue;
+                    string productPolicyFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeaturesEnum.PtImportPolicyLocation).StringValue;
                     if (!string.IsNullOrEmpty(productPolicyFolderSign))
                     {
                         SynchronizeFolderHierarchy(entityType, xmlChunkModel, companyDbContext,
@@ -705,7 +702,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
                 if (entityAction == "CreatedOrModified")
                 {
-                    string productClaimFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeatureEnum.ProductClaimFolders).StringValue;
+                    string productClaimFolderSign = companyDbContext.ComExternalApplicationFeatures.First(p => p.ComExternalApplicationCd == "PT" && p.Id == (int)ComExternalApplicationFeaturesEnum.PtImportClaimLocation).StringValue;
                     if (!string.IsNullOrEmpty(productClaimFolderSign))
                     {
                         SynchronizeFolderHierarchy(entityType, xmlChunkModel, companyDbContext,

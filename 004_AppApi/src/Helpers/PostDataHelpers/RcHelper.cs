@@ -552,7 +552,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         else
                         {
                             folder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, folder, folderName.Substring(0, 1), null,
-                                "Unclassified", 8, (int)IconsEnum.Books_Stack, "NotApplicable");
+                                "Unclassified", 8, (int)IconsEnum.EntityGroupHead, "NotApplicable");
                         }
                     }
                 }

@@ -7,10 +7,7 @@ using Z.EntityFramework.Plus;
 using AppApi.Models;
 using AppModel;
 using AppModel.Company;
-using AppModel.DashboardModels.Admin;
-using AppModel.Helpers;
 using AppUow;
-using AppUow.Aggregated;
 using AppUow.Company;
 using AppUow.Helpers;
 
@@ -476,7 +473,7 @@ namespace AppApi.Helpers.PostDataHelpers
                             // fresh folder is created for the account.
                             if (folderExpressionParts.Length < 7)
                             {
-                                XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folder, folderName, "SF", lookupAttributeName, folderLinkingMethod, useUpperCaseFolderName: true);
+                                XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folder, folderName, "SF", lookupAttributeName, folderLinkingMethod);
                             }
                             else
                             {
@@ -539,7 +536,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                 // The old folder is mapped under the transfer folder with its own
                                 // category name. Because tmpFolder is set on this path, its name
                                 // is kept in its current case instead of upper case.
-                                XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, comFolderForTransferedFolder, existingFolderToBeMoved, existingFolderToBeMoved.Name, "SF", comFolderCategory.Name, folderLinkingMethod, useUpperCaseFolderName: tmpFolder != null ? false : true);
+                                XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, comFolderForTransferedFolder, existingFolderToBeMoved, existingFolderToBeMoved.Name, "SF", comFolderCategory.Name, folderLinkingMethod, setName: tmpFolder != null ? false : true);
 
                                 if (tmpFolder != null)
                                 {
@@ -565,7 +562,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                     // One audit entry records the moved folder's old and new path.
                                     // Each path is written as "NamePath?IdPath". The entry is made
                                     // under the "System" user, which must exist, or First throws.
-                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderUpdated, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, ObjectTypesEnum.Folder, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
+                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, tmpFolder.Id, null, null, null, ObjectTypesEnum.Folder, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null, null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, folder.ParentFolderId);
 
                                     // Descendants are loaded after the final SaveChanges, so their
                                     // paths are already the new ones. The old paths are rebuilt
@@ -579,10 +576,10 @@ namespace AppApi.Helpers.PostDataHelpers
                                             {
                                                 ActorSid = systemUser.Sid,
                                                 AuditDateTime = DateTimeOffset.UtcNow,
-                                                ComActivityTypeId = (int)ComActivityTypesEnum.FolderUpdated,
+                                                ComActivityTypeId = (int)ComActivityTypesEnum.UpdatedFolderAttribute,
                                                 AuditObjectFolderId = x.Id,
                                                 AuditObjectFolderId2 = x.ParentFolderId,
-                                                Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderUpdated, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.Folder, null, tmpOldFolderNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length) + '?' + tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath)
+                                                Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, systemUser.Sid, systemUser.UserName, null, null, null, null, null, null, x.Id, null, null, null, ObjectTypesEnum.Folder, null, tmpOldFolderNamePath + x.NamePath.Substring(tmpFolder.NamePath.Length) + '?' + tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length), x.ParentFolderId, null, null, null, null, x.NamePath + '?' + x.IdPath)
                                             };
                                             return a;
                                         }
@@ -609,7 +606,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 {
                     // A non-account folder found by unmapped search is adopted in place and
                     // renamed in upper case.
-                    XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folder, folderName, "SF", lookupAttributeName, folderLinkingMethod, useUpperCaseFolderName: true);
+                    XmlHelper.MapManuallyCreatedFolderToEntity(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, parentFolder, folder, folderName, "SF", lookupAttributeName, folderLinkingMethod);
                 }
 
                 // Attributes are synced for every folder found or created on this path, using the
@@ -745,7 +742,7 @@ namespace AppApi.Helpers.PostDataHelpers
                             else
                             {
                                 // Autocreate Alpha Grouping Category Folder For Businesses
-                                folder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, folder, folderName.Substring(0, 1), "SF", "Unclassified", (int)ComFolderCategoryEnum.Alpha, 21, "NotApplicable");
+                                folder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, folder, folderName.Substring(0, 1), "SF", "Unclassified", (int)FolderKindsEnum.EntityGroupHead, 21, "NotApplicable");
                             }
                         }
                     }

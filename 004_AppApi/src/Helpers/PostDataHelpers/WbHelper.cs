@@ -534,7 +534,7 @@ namespace AppApi.Helpers.PostDataHelpers
                                     // The old location is written as NamePath and IdPath joined by
                                     // '?', with the same format for the new location; descendants
                                     // get the same kind of entry below.
-                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.MoveFolder, systemUser.Sid, systemUser.UserName,
+                                    CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName,
                                        null, null, null, null, null, null, tmpFolder.Id, null,
                                        null, null, 0, null, tmpOldFolderNamePath + '?' + tmpOldFolderIdPath, tmpFolder.ParentFolderId, null, null,
                                        null, null, tmpFolder.NamePath + '?' + tmpFolder.IdPath, childComFolder.ParentFolderId);
@@ -554,8 +554,8 @@ namespace AppApi.Helpers.PostDataHelpers
                                         // the moved folder's current path prefix for its old one.
                                         // Example: old "A\Acme\", current "A\Acme\Acme\", and
                                         // child "A\Acme\Acme\Docs\" give "A\Acme\Docs\".
-                                        var xxx = new ComAuditEntry { ActorSid = systemUser.Sid, AuditDateTime = DateTimeOffset.UtcNow, ComActivityTypeId = (long)ComActivityTypesEnum.MoveFolder, AuditObjectFolderId = x.Id, AuditObjectFolderId2 = x.ParentFolderId };
-                                        xxx.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.MoveFolder, systemUser.Sid, systemUser.UserName,
+                                        var xxx = new ComAuditEntry { ActorSid = systemUser.Sid, AuditDateTime = DateTimeOffset.UtcNow, ComActivityTypeId = (long)ComActivityTypesEnum.FolderLocationChanged, AuditObjectFolderId = x.Id, AuditObjectFolderId2 = x.ParentFolderId };
+                                        xxx.Description = CompanyRepository.GetDescription(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged, systemUser.Sid, systemUser.UserName,
                                             null, null, null, null, null, null, x.Id, null,
                                             null, null, 0, null, tmpOldFolderNamePath
                                             + x.NamePath.Substring(tmpFolder.NamePath.Length) + '?' + tmpOldFolderIdPath + x.IdPath.Substring(tmpFolder.IdPath.Length), x.ParentFolderId, null, null,
@@ -666,7 +666,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         }
                         else
                         {
-                            currentComFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, currentComFolder, folderName.Substring(0, 1), null, "Unclassified", 8, (int)IconsEnum.Icon864, "NotApplicable");
+                            currentComFolder = XmlHelper.CreateFolder(xmlChunkModel, attributeTable, databaseQualifier, companyDbContext, currentComFolder, folderName.Substring(0, 1), null, "Unclassified", 8, (int)IconsEnum.EntityGroupHead, "NotApplicable");
                         }
                     }
                 }

@@ -12,7 +12,7 @@ using Z.EntityFramework.Plus;
 
 namespace AppApi.Helpers.PostDataHelpers
 {
-  public static class XmlHelper
+  public static partial class XmlHelper
   {
     // ================================================================================
 
@@ -73,7 +73,7 @@ namespace AppApi.Helpers.PostDataHelpers
               {
                 var newnode = new ExpressionNode
                 {
-                  NodeType = EnumExpressionNodeType.Attribute,
+                  NodeType = EnumExpressionNodeType.Param,
                   Value = currentText.Trim()
                 };
 
@@ -101,7 +101,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
               var newnode = new ExpressionNode
               {
-                NodeType = EnumExpressionNodeType.Attribute,
+                NodeType = EnumExpressionNodeType.Param,
                 Value = currentText.Trim()
               };
 
@@ -134,7 +134,7 @@ namespace AppApi.Helpers.PostDataHelpers
             }
 
             currentnode.Value = EvaluateFunction(currentnode.Value, lst, attributeTable);
-            currentnode.NodeType = EnumExpressionNodeType.Attribute;
+            currentnode.NodeType = EnumExpressionNodeType.Param;
 
             goDown = false;
 
@@ -414,10 +414,10 @@ namespace AppApi.Helpers.PostDataHelpers
       companyDbContext.SaveChanges();
 
       //ping audit stuff
-      CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.ComFolderAdded,
+      CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.CreatedFolder,
         sysUser.Sid, sysUser.UserName,
         null, null, null, null, null, null,
-        newFolder.Id, null, null, null, ObjectTypesEnum.ComFolder,
+        newFolder.Id, null, null, null, ObjectTypesEnum.Folder,
         null,
         newFolder.NamePath + '?' + newFolder.IdPath, newFolder.ParentFolderId, null, null, null, null, null, null);
       //to here
@@ -497,10 +497,10 @@ namespace AppApi.Helpers.PostDataHelpers
         nameInsteadofAttr = nameInsteadofAttr.Substring(0,
           nameInsteadofAttr.LastIndexOf("\\", StringComparison.Ordinal));
 
-        CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.EntityFolderRename,
+        CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.RenamedFolder,
           sysUser.Sid, sysUser.UserName,
           null, null, null, null, null, null,
-          comFolder.Id, null, null, null, ObjectTypesEnum.ComFolder,
+          comFolder.Id, null, null, null, ObjectTypesEnum.Folder,
           null,
           dbFolder.NamePath + '?' + dbFolder.IdPath, comFolder.ParentFolderId, null, null, null, null,
           comFolder.NamePath + '?' + comFolder.IdPath, null);
@@ -558,10 +558,10 @@ namespace AppApi.Helpers.PostDataHelpers
 
         if (folderAttribute.StringValue != comFolder.Name)
         {
-          CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderNameChange,
+          CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.RenamedFolder,
             sysUser.Sid, sysUser.UserName,
             null, null, null, null, null, null,
-            comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.ComFolder,
+            comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder,
             attributeFolderName.Name, comFolder.Name, comFolder.ParentFolderId, null, null, null, null, null, null);
         }
 
@@ -590,10 +590,10 @@ namespace AppApi.Helpers.PostDataHelpers
         companyDbContext.ComFolderAttributes.Add(folderLinkAttribute);
 
         //ping audit stuff
-        CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderNameChange,
+        CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.RenamedFolder,
           sysUser.Sid, sysUser.UserName,
           null, null, null, null, null, null,
-          comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.ComFolder,
+          comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder,
           attributeLinkStatus.Name, linkStatus, comFolder.ParentFolderId, null, null, null, null, null, null);
         //to here
       }
@@ -702,10 +702,10 @@ namespace AppApi.Helpers.PostDataHelpers
               });
 
               //ping audit stuff
-              CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.EntityFolderMove,
+              CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderLocationChanged,
                 sysUser.Sid, sysUser.UserName,
                 null, null, null, null, null, null,
-                comFolder.Id, null, null, null, ObjectTypesEnum.ComFolder,
+                comFolder.Id, null, null, null, ObjectTypesEnum.Folder,
                 null, comOldNamePath + '?' + comOldIdPath, comFolder.ParentFolderId, null,
                 null, null, null, comFolder.NamePath + '?' + comFolder.IdPath, oldParentFolderId);
               //to here
@@ -732,10 +732,10 @@ namespace AppApi.Helpers.PostDataHelpers
           if (folderNameAttribute.StringValue != comFolder.Name)
           {
             //ping audit stuff
-            CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.FolderNameChange,
+            CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.RenamedFolder,
               sysUser.Sid, sysUser.UserName,
               null, null, null, null, null, null,
-              comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.ComFolder,
+              comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder,
               attributeFolderName.Name, comFolder.Name, comFolder.ParentFolderId, null, null, null, null, null, null);
             //to here
           }
