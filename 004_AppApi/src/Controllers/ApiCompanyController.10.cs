@@ -154,14 +154,14 @@ namespace AppApi.Controllers
 
                         if (parentFolder == null)
                         {
-                            Exception ex = new Exception(ExceptionEnums.ParentFolderNotFound.ToString());
+                            Exception ex = new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
                             throw ex;
                         }
 
                         var folderWithWritePermission = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, parentFolderId, userId);
-                        if (!folderWithWritePermission.Contains((Int64)ContextOperationsEnum.Write))
+                        if (!folderWithWritePermission.Contains((Int64)FolderOperationsEnum.ContentCreationAndModification))
                         {
-                            Exception ex = new Exception(ExceptionEnums.SaveWithoutWritePermission.ToString());
+                            Exception ex = new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                             throw ex;
                         }
 
@@ -172,19 +172,19 @@ namespace AppApi.Controllers
                         // The new folder's kind follows its parent's kind: a live folder gets a
                         // Folder, and a Folder gets a SubFolder. For those two kinds the fixed
                         // icon is used and any icon sent in the request is ignored.
-                        if (parentFolder.FolderKind == ((int)(ComFolderKindsEnum.LiveFolder)))
+                        if (parentFolder.FolderKind == ((int)(FolderKindsEnum.LiveFolder)))
                         {
-                            folder.FolderKind = ((int)(ComFolderKindsEnum.Folder));
-                            folder.ComIconId = (Int64)IconsEnum.Folder;
+                            folder.FolderKind = ((int)(FolderKindsEnum.Folder));
+                            folder.ComIconId = (Int64)IconsEnum.Yellow;
                         }
-                        else if (parentFolder.FolderKind == ((int)(ComFolderKindsEnum.Folder)))
+                        else if (parentFolder.FolderKind == ((int)(FolderKindsEnum.Folder)))
                         {
-                            folder.FolderKind = ((int)(ComFolderKindsEnum.SubFolder));
-                            folder.ComIconId = (Int64)IconsEnum.SubFolder;
+                            folder.FolderKind = ((int)(FolderKindsEnum.Folder));
+                            folder.ComIconId = (Int64)IconsEnum.Yellow;
                         }
                         else
                         {
-                            folder.FolderKind = ((int)(ComFolderKindsEnum.None));
+                            folder.FolderKind = ((int)(FolderKindsEnum.Folder));
                             folder.ComIconId = folderIconId;
                         }
 
@@ -226,20 +226,9 @@ namespace AppApi.Controllers
                         _repository.Context.ComFoldersLive.Add(folderLive);
                         _repository.Context.SaveChanges();
 
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database,
-                                activityTypeId: ((int)ComActivityTypesEnum.InitialCreationOfComFolder),
-                                actorUserNetworkId: userId, actorSid: null,
-                                actorComPerId: null, actorDisplayName: currentLoggedInUser,
-                                actorComPerNo: null,
-                                actorEmail: null, actorDesignationId: null,
-                                actorDesignation: null, actorGroupId: null,
-                                actorGroup: null, auditObjectFolderId: folder.Id,
-                                auditObjectComPerId: null, auditObjectEmail: null,
-                                auditObjectType: ((int)ObjectTypesEnum.ComFolder),
-                                auditObjectId: null, auditObjectDescriptor: folder.NamePath + '?' + folder.IdPath,
-                                auditObjectFolderId2: folder.ParentFolderId, auditObjectFolderId3: null,
-                                auditObjectFolderId4: null, auditObjectFolderNamePath: null,
-                                letterId: null, innerActivityId: null);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.CreatedFolder, userId, currentLoggedInUser,
+                                auditObjectFolderId: folder.Id, objecttype: ObjectTypesEnum.Folder,
+                                value: folder.NamePath + '?' + folder.IdPath, auditObjectFolderId2: folder.ParentFolderId);
 
 
                         // Attributes are first populated through the helper, and then the
@@ -257,7 +246,7 @@ namespace AppApi.Controllers
                             comFolderAttribute.ComAttributeId = attributeId;
                             comFolderAttribute.ComFolderId = folder.Id;
 
-                            if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.String)
+                            if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.String)
                             {
                                 var value = (String)x["StringValue"].Value<string>();
                                 if (comFolderAttribute.StringValue != value)
@@ -265,7 +254,7 @@ namespace AppApi.Controllers
                                     comFolderAttribute.StringValue = value;
                                 }
                             }
-                            else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.DateTime)
+                            else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTime)
                             {
                                 var value = (DateTime)x["DateTimeValue"].Value<DateTime>();
                                 if (comFolderAttribute.DateTimeValue != (DateTimeOffset)value)
@@ -273,7 +262,7 @@ namespace AppApi.Controllers
                                     comFolderAttribute.DateTimeValue = (DateTimeOffset)value;
                                 }
                             }
-                            else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.Boolean)
+                            else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.Boolean)
                             {
                                 var value = (bool)x["BooleanValue"].Value<bool>();
                                 if (comFolderAttribute.BooleanValue != value)
@@ -335,9 +324,9 @@ namespace AppApi.Controllers
                         // Changing a folder needs Write permission on the folder itself. Creating
                         // one needs Write on the parent.
                         var folderWithDeleteOperationPermission = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, (Int64)folderId, userId);
-                        if (!folderWithDeleteOperationPermission.Contains((Int64)ContextOperationsEnum.Write))
+                        if (!folderWithDeleteOperationPermission.Contains((Int64)FolderOperationsEnum.ContentDeletion))
                         {
-                            Exception ex = new Exception(ExceptionEnums.DeleteWithoutWritePermission.ToString());
+                            Exception ex = new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                             throw ex;
                         }
 
@@ -399,21 +388,13 @@ namespace AppApi.Controllers
                                     {
                                         ActorSid = sysUser.Sid,
                                         AuditDateTime = DateTimeOffset.UtcNow,
-                                        ComActivityTypeId = (Int64)ComActivityTypesEnum.NameUpdatedOfComFolder,
+                                        ComActivityTypeId = (Int64)ComActivityTypesEnum.RenamedFolder,
                                         AuditObjectFolderId = x.Id,
                                         AuditObjectFolderId2 = x.ParentFolderId,
-                                        Description = CompanyRepository.GetDescription(
-                                                dbContext: _repository.Context.Database,
-                                                activityTypeId: ((int)ComActivityTypesEnum.NameUpdatedOfComFolder),
-                                                actorSid: sysUser.Sid, actorDisplayName: sysUser.UserName, actorComPerNo: null, actorEmail: null,
-                                                actorDesignationId: null, actorDesignation: null, actorGroupId: null, actorGroup: null,
-                                                auditObjectFolderId: x.Id,
-                                                auditObjectComPerId: null,
-                                                auditObjectEmail: null, auditObjectType: (int)ObjectTypesEnum.ComFolder,
-                                                auditObjectId: null, auditObjectDescriptor: x.NamePath + '?' + x.IdPath,
-                                                auditObjectFolderId2: x.ParentFolderId, auditObjectFolderId3: null,
-                                                auditObjectFolderId4: null, auditObjectFolderNamePath: parentFolder.NamePath + x.NamePath.Substring(oldNamePathLength) + '?' + x.IdPath
-                                            )
+                                        Description = CompanyRepository.GetDescription(_repository.Context.Database, ComActivityTypesEnum.RenamedFolder, sysUser.Sid, sysUser.UserName,
+                                                auditObjectFolderId: x.Id, objecttype: ObjectTypesEnum.Folder,
+                                                value: parentFolder.NamePath + x.NamePath.Substring(oldNamePathLength) + '?' + x.IdPath,
+                                                auditObjectFolderId2: x.ParentFolderId)
 
                                     });
                                     _repository.Context.BulkInsert(auditEntries);
@@ -430,9 +411,9 @@ namespace AppApi.Controllers
                         var attributesList = (from x in existingAttributes
                                               join y in availableComAttributes on x.ComAttributeId equals y.Id
                                               where y.IsBuiltIn == true && y.ComExternalApplicationCd == null
-                                               && (y.ApplicableObjectKind == null || y.ApplicableObjectKind == ((Int32)ObjectKindsEnum.FileFolderCategory))
+                                               && (y.ApplicableObjectKind == null || y.ApplicableObjectKind == ((Int32)ObjectKindsEnum.Folder))
                                                && y.IsAvailableForManualAddition == false
-                                               && y.Id != ((Int64)ComAttributesEnum.Task)
+                                               && y.Name != "TASK STATUS"
                                               select x);
 
                         // The folder's attribute rows, minus the built-in, auto-populated kinds
@@ -465,7 +446,7 @@ namespace AppApi.Controllers
                                 comFolderAttribute.ComAttributeId = attributeId;
                                 comFolderAttribute.ComFolderId = folder.Id;
 
-                                if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.String)
+                                if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.String)
                                 {
                                     var value = (String)x["StringValue"].Value<string>();
                                     if (comFolderAttribute.StringValue != value)
@@ -473,7 +454,7 @@ namespace AppApi.Controllers
                                         comFolderAttribute.StringValue = value;
                                     }
                                 }
-                                else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.DateTime)
+                                else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTime)
                                 {
                                     var value = (DateTime)x["DateTimeValue"].Value<DateTime>();
                                     if (comFolderAttribute.DateTimeValue != (DateTimeOffset)value)
@@ -481,7 +462,7 @@ namespace AppApi.Controllers
                                         comFolderAttribute.DateTimeValue = (DateTimeOffset)value;
                                     }
                                 }
-                                else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.Boolean)
+                                else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.Boolean)
                                 {
                                     var value = (bool)x["BooleanValue"].Value<bool>();
                                     if (comFolderAttribute.BooleanValue != value)
@@ -524,7 +505,7 @@ namespace AppApi.Controllers
                                 comFolderAttribute.ComAttributeId = attributeId;
                                 comFolderAttribute.ComFolderId = folder.Id;
 
-                                if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.String)
+                                if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.String)
                                 {
                                     var value = (String)x["StringValue"].Value<string>();
                                     if (comFolderAttribute.StringValue != value)
@@ -532,7 +513,7 @@ namespace AppApi.Controllers
                                         comFolderAttribute.StringValue = value;
                                     }
                                 }
-                                else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.DateTime)
+                                else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTime)
                                 {
                                     var value = (DateTime)x["DateTimeValue"].Value<DateTime>();
                                     if (comFolderAttribute.DateTimeValue != (DateTimeOffset)value)
@@ -540,7 +521,7 @@ namespace AppApi.Controllers
                                         comFolderAttribute.DateTimeValue = (DateTimeOffset)value;
                                     }
                                 }
-                                else if (comAttribute.ComAtomicDataTypeId == (long)ComAtomicDataTypesEnum.Boolean)
+                                else if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.Boolean)
                                 {
                                     var value = (bool)x["BooleanValue"].Value<bool>();
                                     if (comFolderAttribute.BooleanValue != value)

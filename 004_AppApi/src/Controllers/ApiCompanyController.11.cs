@@ -37,7 +37,7 @@ namespace AppApi.Controllers
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userId);
 				// A caller without List permission gets the same NotFound as for a missing folder,
 				// so the response does not show whether the folder exists.
-				if (!allowedOperations.Contains((long)ComFolderOperationList.List))
+				if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -94,7 +94,7 @@ namespace AppApi.Controllers
                 var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userId);
                 // The same List permission check as for reminders applies. A denied caller gets
                 // NotFound, the same as for a missing folder.
-                if (!allowedOperations.Contains((long)ComFolderOperationList.List))
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
                 {
                     return NotFound();
                 }
@@ -145,7 +145,7 @@ namespace AppApi.Controllers
                 //Folder Authority control
                 var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userId);
                 // A denied caller gets the same NotFound as for a missing document.
-                if (!allowedOperations.Contains((long)ComFolderOperationList.List))
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
                 {
                     return NotFound();
                 }
@@ -195,7 +195,7 @@ namespace AppApi.Controllers
 
                 //Folder Authority control
                 var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userId);
-                if (!allowedOperations.Contains((long)ComFolderOperationList.List))
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
                 {
                     return NotFound();
                 }

@@ -37,7 +37,7 @@ namespace AppApi.Controllers
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comDocument.ComFolderId);
                 //Test sys user rights
                 var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
-                var flag = setAllowedOperationIds.Contains((long) ComFolderOperationsEnum.View);
+                var flag = setAllowedOperationIds.Contains((long) FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
                     return NotFound();
@@ -90,7 +90,7 @@ namespace AppApi.Controllers
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
                 //Test sys user rights
                 var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
-                var flag = setAllowedOperationIds.Contains((long)ComFolderOperationsEnum.View);
+                var flag = setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
                     return NotFound();
@@ -137,7 +137,7 @@ namespace AppApi.Controllers
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
                 //Test sys user rights
                 var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
-                var flag = setAllowedOperationIds.Contains((long)ComFolderOperationsEnum.View);
+                var flag = setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
                     return NotFound();

@@ -5,7 +5,6 @@ using System.Web.Http;
 using AppApi.Helpers;
 using AppApi.Providers;
 using AppModel.Company;
-using AppModel.Common.Models;
 using AppUow.Company;
 using AppUow.Helpers;
 using Breeze.ContextProvider;

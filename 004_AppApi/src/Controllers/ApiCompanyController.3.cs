@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.Http;
 using AppApi.Helpers;
 using AppApi.Providers;
-using AppUow.Base;
 using AppUow.Company;
 using Breeze.WebApi2;
 using Microsoft.AspNet.Identity;
@@ -51,7 +50,7 @@ namespace AppApi.Controllers
             var currentFolderIdPathWithoutIt = currentFolder.IdPath;
             var currentFolderIdParents = currentFolderIdPathWithoutIt.Substring(0, currentFolderIdPathWithoutIt.Length - 1).Split('\\').Select(long.Parse).ToList();
             var userSid = User.Identity.GetUserId();
-            var setGroups = _repository.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)RecordState.Active).Select(f2 => f2.ComGroup.Id);
+            var setGroups = _repository.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)AppModel.GroupRecordStatesEnum.Active).Select(f2 => f2.ComGroup.Id);
             var setChildcurrent = (_repository.Context.ComFolders.AsNoTracking()
                                         .Join(_repository.Context.ComFolderLines.AsNoTracking(), x => x.Id, a => a.ChildFolderId, (x, a) => new { x, a })
                                         .Where(x => x.a.ParentFolderId == currentFolder.Id)

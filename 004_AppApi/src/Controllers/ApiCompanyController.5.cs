@@ -4,9 +4,7 @@ using System.Linq;
 using System.Web.Http;
 using Breeze.WebApi2;
 using AppApi.Helpers;
-using AppModel.Common;
 using AppModel.Company;
-using AppModel.HR;
 using AppApi.Providers;
 
 

@@ -31,7 +31,7 @@ namespace AppApi.Controllers
                 var startFolder =
                     _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == startLocation);
                 // If no Start Folder, return
-                if (startFolder == null) throw new Exception(ExceptionEnums.ItemNotFound.ToString());
+                if (startFolder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                 if (string.IsNullOrWhiteSpace(searchTerm))
                 {
                     IQueryable<ComDocument> baseList; // this will hold the base list, to which we add where criteria
@@ -39,7 +39,7 @@ namespace AppApi.Controllers
                     // Get all FolderList for which User Has Read Document Permission
                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, startLocation, requestingUserId);
                     // Exit Function if No Permission
-                    if (!allowedOperations.Contains((long)ComPermissionClass.ReadDocument))
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentView))
                     {
                       var pseudoComDocument3 = new { Results = new List<PseudoComDocument2>() };
                       return Ok(pseudoComDocument3);
@@ -130,7 +130,7 @@ namespace AppApi.Controllers
                         // Get all FolderList for which User Has Read Document Permission
                         var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, startLocation, requestingUserId);
                         // Exit Function if No Permission
-                        if (!allowedOperations.Contains((long)ComPermissionClass.ReadDocument))
+                        if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentView))
                         {
                           var pseudoComDocument3 = new { Results = new List<PseudoComDocument2>() };
                           return Ok(pseudoComDocument3);
@@ -190,7 +190,7 @@ namespace AppApi.Controllers
                         // Get all FolderList for which User Has Read Document Permission
                         var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, startLocation, requestingUserId);
                         // Exit Function if No Permission
-                        if (!allowedOperations.Contains((long)ComPermissionClass.ReadDocument))
+                        if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentView))
                         {
                           var pseudoComDocument3 = new { Results = new List<PseudoComDocument2>() };
                           return Ok(pseudoComDocument3);

@@ -117,12 +117,12 @@ namespace AppApi.Controllers
                         select x;
                     var parentFolder = resultParentFolder.FirstOrDefault();
                     if (parentFolder == null)
-                        throw new Exception(ExceptionEnums.CouldNotFindParentFolderForDocument.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
                     //determine allowed operations and make sure we have the necessary rights
                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, userId);
-                    if (!allowedOperations.Contains((long)ComOperationsEnum.EDIT))
-                        throw new Exception(ExceptionEnums.InsufficientRightsCurrentUserToModifyThisDocument.ToString());
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
                     foreach (var child in documentInformation.Children().ToList())
                     {
@@ -144,8 +144,8 @@ namespace AppApi.Controllers
                                 documentAttribute.StringValue = number.Name;
 
                                 //Activity Log
-                                CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateDocumentAttributeValue, userId, userDisplayName, null, null, null, null, null,
-                                       null, document.ComFolderId, null, null, null, ObjectTypesEnum.ComDocumentAttribute, attr.Name,
+                                CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, userId, userDisplayName, null, null, null, null, null,
+                                       null, document.ComFolderId, null, null, null, ObjectTypesEnum.Document, attr.Name,
                                      documentAttribute.StringValue, null, document.Id, document.Name, null, null, null, null);
                             }
                         }
@@ -161,8 +161,8 @@ namespace AppApi.Controllers
                             documentAttribute.StringValue = value;
 
                             //Activity Log
-                            CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateDocumentAttributeValue, userId, userDisplayName, null, null, null, null, null,
-                                    null, document.ComFolderId, null, null, null, ObjectTypesEnum.ComDocumentAttribute, attr.Name,
+                            CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, userId, userDisplayName, null, null, null, null, null,
+                                    null, document.ComFolderId, null, null, null, ObjectTypesEnum.Document, attr.Name,
                                     documentAttribute.StringValue, null, document.Id, document.Name, null, null, null, null);
                         }
                         if (jProperty.Name == "documentName")
@@ -181,8 +181,8 @@ namespace AppApi.Controllers
                                 documentAttribute.StringValue = value;
 
                                 //Activity Log
-                                CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateDocumentAttributeValue, userId, userDisplayName, null, null, null, null, null,
-                                        null, document.ComFolderId, null, null, null, ObjectTypesEnum.ComDocumentAttribute, attr.Name,
+                                CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, userId, userDisplayName, null, null, null, null, null,
+                                        null, document.ComFolderId, null, null, null, ObjectTypesEnum.Document, attr.Name,
                                        documentAttribute.StringValue, null, document.Id, document.Name, null, null, null, null);
                             }
                         }

@@ -16,12 +16,8 @@ namespace AppApi.Controllers
     /// Signed-in users save notifications, reminders and notes on a folder or a document here. All
     /// three actions follow the same pattern of transaction, commit, and rollback on null or error.
     /// </summary>
-    [BreezeController]
-    [Authorize]
-    [AuthorizeNormalUsage]
-    public class ApiCompanyController : ApiController
+    public partial class ApiCompanyController : ApiController
     {
-        private readonly CompanyRepository _repository;
 
         /// <summary>
         /// Both ids are nullable. The shared save method decides which target applies and returns

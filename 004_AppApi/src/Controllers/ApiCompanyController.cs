@@ -2,7 +2,6 @@ using Breeze.ContextProvider;
 using Breeze.ContextProvider.EF6;
 using Breeze.WebApi2;
 using AppUow.Company;
-using AppModel.Common;
 using AppModel.Company;
 using AppModel.Master;
 using System;
@@ -25,8 +24,6 @@ using Newtonsoft.Json;
 using AppUow;
 using AppApi.Providers;
 using AppApi.Helpers;
-using AppUow.Common.FileSystem;
-using AppUow.Common;
 
 namespace AppApi.Controllers
 {
@@ -249,7 +246,7 @@ namespace AppApi.Controllers
 				// required to read.
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
 				
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -337,7 +334,7 @@ namespace AppApi.Controllers
 				
 				// Participants are listed only when the user may view the folder the notification
 				// resolves to.
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -374,7 +371,7 @@ namespace AppApi.Controllers
 				// document's folder.
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
 				
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -409,7 +406,7 @@ namespace AppApi.Controllers
 				var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p=> p.Id == comDocument.ComFolderId);
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
 				
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -448,7 +445,7 @@ namespace AppApi.Controllers
 				var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p=> p.Id == comDocument.ComFolderId);
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
 				
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}
@@ -501,7 +498,7 @@ namespace AppApi.Controllers
 				var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p=> p.Id == comFolderId);
 				var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
 				
-				if(!allowedOperations.Contains((long)ComOperations.View))
+				if(!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView))
 				{
 					return NotFound();
 				}

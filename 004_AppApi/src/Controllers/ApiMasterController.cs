@@ -46,7 +46,7 @@ namespace AppApi.Controllers
             var companies = _dbContext.MstCompanies.AsQueryable();
             if (searchTerm == "/loggable")
             {
-                companies = companies.Where(p => p.RecordState != RegisteredStatesEnum.Deleted);
+                companies = companies.Where(p => p.RecordState != (int)CompanyRecordStatesEnum.Offline);
                 var companies2 = companies.ToList();
                 var companies3 = new List<MstCompany>();
                 foreach (var mstCompany in companies2)
@@ -56,7 +56,7 @@ namespace AppApi.Controllers
                         ConnectionTools.ChangeDatabase(cn, mstCompany.Database, "", "", "", false, "CompanyConnectionString", false);
                         var flag =
                             cn.ComUserRoles.Include("ComUser").Any(
-                                p => p.ComUserSid == sysUser && p.ComUser.RecordState == RegisteredStatesEnum.Active);
+                                p => p.ComUserSid == sysUser && p.ComUser.RecordState == (int)UserRecordStatesEnum.Active);
                         if (flag)
                         {
                             companies3.Add(mstCompany);

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Query;
 using AppUow.Company;
 using AppModel.Company;
 using AppUow.Master;
@@ -23,7 +23,7 @@ namespace AppApi.Controllers
             string companyDb = null;
             using (var dbM = new MasterDbContext())
             {
-                companyDb = dbM.MstCompanies.AsNoTracking().First(p => p.Id == companyId && p.RecordState != RecordState.Deleted).Database;
+                companyDb = dbM.MstCompanies.AsNoTracking().First(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline).Database;
             }
             _repository.SetDatabase(companyDb);            
         }

@@ -4,11 +4,11 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Builder;
-using System.Web.OData.Extensions;
-using System.Web.OData.Query;
-using System.Web.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
+using Microsoft.AspNet.OData.Routing;
 using AppModel;
 using AppModel.Company;
 using AppModel.Master;
@@ -47,7 +47,7 @@ namespace AppApi.Controllers
             {
                 // Companies whose record is marked Deleted are treated the same as unknown ids. A
                 // non-numeric companyId makes Convert.ToInt64 throw.
-                dbName = db.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordStatusEnum.Deleted)?.Database;
+                dbName = db.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)CompanyRecordStatesEnum.Offline)?.Database;
 
                 // When no live company matches, the request ends here with 400 and the repository
                 // is never pointed at a database.
@@ -152,14 +152,14 @@ namespace AppApi.Controllers
             // The folder state follows a separate mapping from the document store. For example,
             // objectState 3 searches deleted documents but only within folders listed as live
             // checked-in or checked-out, while 4 lists folders of all states.
-            ObjectStatesEnum searchLocationObjectState = ObjectStatesEnum.LiveCheckedInOrCheckedOut;
+            ObjectStatesEnum searchLocationObjectState = ObjectStatesEnum.Live;
             if (objectState == 2)
             {
-                searchLocationObjectState = ObjectStatesEnum.ArchivedCheckedInOrCheckedOut;
+                searchLocationObjectState = ObjectStatesEnum.Archived;
             }
             else if (objectState == 4)
             {
-                searchLocationObjectState = ObjectStatesEnum.AllRecords;
+                searchLocationObjectState = (ObjectStatesEnum.Live | ObjectStatesEnum.Archived | ObjectStatesEnum.Deleted);
             }
 
             var listOfFolders = ComFolderQueryHelper.ListOfAccessibleFolders(searchLocation, _repository, userId, searchLocationObjectState).Select(p => p.Id);

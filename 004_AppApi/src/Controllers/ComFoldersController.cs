@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Query;
 using AppUow.Company;
 using AppModel.Company;
 using AppUow.Master;
@@ -25,7 +25,7 @@ namespace AppApi.Controllers
             string companyDb = null;
             using (var dbM = new MasterDbContext())
             {
-                companyDb = dbM.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted)?.Database;
+                companyDb = dbM.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline)?.Database;
                 if (companyDb == null)
                 {
                     var message = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Extensions;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
 using AppUow;
 using AppUow.Company;
 using AppModel.Company;
@@ -29,7 +29,7 @@ namespace AppApi.Controllers
             string companyDb = null;
             using (var dbM = new MasterDbContext())
             {
-                var company = dbM.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted);
+                var company = dbM.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline);
                 companyDb = company?.Database;
                 if (companyDb == null)
                 {

@@ -9,7 +9,6 @@ using AppModel.Company;
 using Breeze.WebApi2;
 using Microsoft.AspNet.Identity;
 using Z.EntityFramework.Extensions;
-using AppApi.Services;
 using AppApi.Helpers;
 using AppUow.Company;
 using System.Data;
@@ -17,7 +16,6 @@ using System.Drawing.Imaging;
 using AppModel;
 using System.Data.Entity.Infrastructure;
 using Breeze.ContextProvider;
-using AppModel.Company.CompanyInterface;
 using Newtonsoft.Json.Linq;
 using Microsoft.OData.Edm;
 using Newtonsoft.Json.Serialization;
@@ -41,7 +39,7 @@ namespace AppApi.Controllers
                 ComFolder folder = null;
                 // First throws when no matching folder exists; the catch below turns that into an
                 // HTTP error response.
-                folder = _repository.ComFolders.AsNoTracking().First(p => p.FolderKind == (int)ComFolderKindList.PrivateAdmin  && p.Name == "nordetra");
+                folder = _repository.ComFolders.AsNoTracking().First(p => p.FolderKind == (int)FolderKindsEnum.Nordetra  && p.Name == "nordetra");
 
                 string idPath = folder.IdPath;
                 long id = folder.Id;
@@ -49,7 +47,7 @@ namespace AppApi.Controllers
                 // This query is deferred and is composed into the group-role filter below, so it
                 // runs as a subquery rather than a separate round trip.
                 var setGroups = _repository.ComUserGroups.AsNoTracking()
-                    .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)ComRecordState.Active)
+                    .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active)
                     .Select(f2 => f2.ComGroup.Id);
                 // The two StartsWith tests on IdPath keep roles on the folder's ancestors (which
                 // are inherited) and on its descendants (which reveal visible subfolders), and
@@ -62,11 +60,11 @@ namespace AppApi.Controllers
                 // "1\", so roles outside that root never confer access here.
                 var setUOA = (from folderRole in userFolderRoles
                               from roleOperation in folderRole.ComFolderRole.ComFolderRoleOperations
-                              select new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (int)ComFolderPermissionList.CanSecureRead &&
+                              select new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed &&
                     p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
                 var setGOA = (from folderRole in groupFolderRoles
                               from roleOperation in folderRole.ComFolderRole.ComFolderRoleOperations
-                              select new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (int)ComFolderPermissionList.CanSecureRead &&
+                              select new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (int)FolderPermissionsEnum.Allowed &&
                     p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
                 // The ancestor-or-self subset: a read right on any of these is inherited by this
                 // folder.

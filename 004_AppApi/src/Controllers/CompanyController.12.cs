@@ -13,7 +13,6 @@ using Microsoft.AspNet.Identity;
 using System.Data.Entity;
 using System;
 using AppUow.Company;
-using AppApi.Core;
 using System.Collections.Generic;
 
 namespace AppApi.Controllers

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using static MoreLinq.Extensions.DistinctByExtension;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
@@ -11,7 +12,6 @@ using AppModel;
 using AppModel.Company;
 using AppUow.Helpers;
 using Microsoft.AspNet.Identity;
-using Microsoft.Ajax.Utilities;
 using Newtonsoft.Json.Linq;
 using AppApi.Providers;
 using AppUow.Company;
@@ -118,9 +118,9 @@ namespace AppApi.Controllers
                 var attributeLockedBy = _repository.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT LOCKED BY");
                 var attributeCheckoutLocation = _repository.ComAttributes.AsNoTracking().First(p => p.Name == "DOCUMENT CHECKOUT LOCATION");
 
-                if (userKind == UserKindsEnum.CompanyAdmin || userKind == UserKindsEnum.CompanySuperAdmin || userKind == UserKindsEnum.ExternalUser)
+                if (userKind == UserKindsEnum.CompanyAdministrator || userKind == UserKindsEnum.SystemAdministrator || userKind == UserKindsEnum.BuiltIn)
                 {
-                    var comDocumentAttributes = _repository.Context.ComDocumentAttributes.Where(p => p.ComAttributeId == attributeLockType.Id && p.StringValue != null && (p.StringValue == RequiredAccessTypesEnum.SharedLock.ToString() || p.StringValue == RequiredAccessTypesEnum.ExclusiveLock.ToString()));
+                    var comDocumentAttributes = _repository.Context.ComDocumentAttributes.Where(p => p.ComAttributeId == attributeLockType.Id && p.StringValue != null && (p.StringValue == RequiredAccessTypesEnum.ShortTerm.ToString() || p.StringValue == RequiredAccessTypesEnum.Checkedout.ToString()));
                     var comDocuments = comDocumentAttributes.Join(_repository.ComDocuments, y => y.ComDocumentId, x => x.Id, (y, x) => x);
 
                     var psComDocuments = comDocuments.Select(comDocument => new PseudoComDocument2
@@ -153,7 +153,7 @@ namespace AppApi.Controllers
                 }
                 else
                 {
-                    var folderIds = _repository.ListOfAccessibleFolders(1, userSid, ObjectStatesEnum.Active, true).Select(p => p.Id);
+                    var folderIds = _repository.ListOfAccessibleFolders(1, userSid, ObjectStatesEnum.Live, true).Select(p => p.Id);
                     var documentIds = _repository.ComDocumentAttributes.Where(p => p.ComAttributeId == attributeLockedBy.Id && p.StringValue != null && p.StringValue == userName).Select(q => q.ComDocumentId);
                     var loop = documentIds.ToList();
                     var comDocuments = documentIds.Join(_repository.ComDocuments, y => y, x => x.Id, (y, x) => x).Join(folderIds, h => h.ComFolderId, z => z, (h, z) => h);
@@ -207,7 +207,7 @@ namespace AppApi.Controllers
                     .FirstOrDefault(p => p.ComFolderId == comFolderId);
 
                 if (folder == null)
-                    throw new Exception(ExceptionEnums.EntityNotFound.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
 
                 var comFavourites =
@@ -237,7 +237,7 @@ namespace AppApi.Controllers
             {
                 using (var masterRepository = new MasterDbContext())
                 {
-                    var comAlreadyExit = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordsStatesEnum.Exist);
+                    var comAlreadyExit = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
                     if (comAlreadyExit == null)
                     {
                         throw new Exception("Operation failed because company is not live!");
@@ -260,12 +260,12 @@ namespace AppApi.Controllers
                     if (comDocument.ObjectState == (int)ObjectStatesEnum.Deleted)
                     {
                         //"Deleted Object States, do not allowed to modify."
-                        throw new Exception(ExceptionEnums.DocumentHaveDeletedState.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentIsNotLive.ToString());
                     }
-                    else if (comDocument.ObjectState == (int)ObjectStatesEnum.ArchiveNoCopy)
+                    else if (comDocument.ObjectState == (int)ObjectStatesEnum.Archived)
                     {
                         //"Deleted Object States, do not allowed to modify."
-                        throw new Exception(ExceptionEnums.DocumentHaveDeletedState.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentIsNotLive.ToString());
                     }
 
                     _repository.UpdateDocumentClass(comDocument, comDocumentClassId);

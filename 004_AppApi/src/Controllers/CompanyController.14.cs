@@ -3,7 +3,6 @@ using AppApi.Providers;
 using AppModel;
 using AppModel.Company;
 using AppModel.Master;
-using AppUow.Admin;
 using AppUow.Company;
 using AppUow.Helpers;
 using AppUow.Master;
@@ -184,7 +183,7 @@ namespace AppApi.Controllers
                 var _folder = _currentFolder.First();
                 if (_folder.ObjectState == (byte)ObjectStatesEnum.Deleted || _folder.ObjectState == (byte)ObjectStatesEnum.Archived)
                 {
-                    throw (new Exception(ExceptionEnums.IsLocked.ToString()));
+                    throw (new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()));
                 }
 
                 using (var transaction = _repository.Context.Database.BeginTransaction())

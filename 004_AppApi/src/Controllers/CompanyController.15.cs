@@ -12,17 +12,10 @@ using Microsoft.AspNet.Identity.Owin;
 using AppApi.Helpers;
 using AppApi.Providers;
 using AppModel;
-using AppModel.Ado;
 using AppModel.Company;
-using AppModel.CommonModel;
-using AppModel.Epos;
-using AppModel.Tasks;
 using AppUow.Company;
-using AppModel.Sys;
-using AppModel.Calendar;
 using System.Transactions;
 using System.Net.Http;
-using AppModel.Addressing;
 using AppUow.Helpers;
 using Z.EntityFramework.Plus;
 
@@ -38,7 +31,7 @@ namespace AppApi.Controllers
                 var userId = User.Identity.GetUserId();
                 var localObjectState = ObjectStatesEnum.Live;
                 if (objectState == 2) localObjectState = ObjectStatesEnum.Archived;
-                else if (objectState == 4) localObjectState = ObjectStatesEnum.DeleteMarked;
+                else if (objectState == 4) localObjectState = ObjectStatesEnum.Deleted;
                 // Only folder ids are projected, so this stays a query composed into the join
                 // below and nothing runs on the server until Count.
                 var listOfFolders = ComFolderQueryHelper.ListOfAccessibleFolders(searchLocation, _repository, userId, localObjectState, false).Select(p => p.Id);

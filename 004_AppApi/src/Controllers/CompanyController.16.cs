@@ -9,8 +9,6 @@ using AppModel;
 using AppApi.Helpers;
 using AppUow.Helpers;
 using Microsoft.AspNet.Identity;
-using AppUow.User;
-using AppUow.Common;
 
 namespace AppApi.Controllers
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Web.Http;
 using AppApi.Helpers;
 using AppModel;
-using AppModel.Classes;
 using AppModel.Company;
 using AppUow.Company;
 using AppUow.Helpers;

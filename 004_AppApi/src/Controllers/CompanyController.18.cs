@@ -13,7 +13,6 @@ using AppModel;
 using System.Transactions;
 using System.Web;
 using System.Drawing.Imaging;
-using AppModel.Lbl;
 using AppModel.Company;
 using System.Net;
 using System.Net.Http;
@@ -66,13 +65,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComFolders.AsNoTracking().Where(p => p.Id == comFolderId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.DetailsDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.DetailsDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.DelinkFolders(qy);
@@ -99,7 +98,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -115,13 +114,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.ChangeTaskOwner(qy, Convert.ToString(comuserSid));
@@ -149,7 +148,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -165,13 +164,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.ChangeTaskSupervisor(qy, Convert.ToString(comuserSid));
@@ -199,7 +198,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -215,13 +214,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.ChangeTaskKind(qy, Convert.ToInt32(taskKind));
@@ -248,7 +247,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -264,13 +263,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.ChangeTaskPriority(qy, Convert.ToInt32(taskPriority));
@@ -297,7 +296,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -313,13 +312,13 @@ namespace AppApi.Controllers
 
                     var v = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId);
                     var qy = v.First();
-                    if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Added))
+                    if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.None))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
-                    else if (qy.ObjectState == Convert.ToInt32(ObjectStateEnum.Deleted))
+                    else if (qy.ObjectState == Convert.ToInt32(ObjectStatesEnum.Deleted))
                     {
-                        throw new Exception(ExceptionEnums.StudentDoesNotExist.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     _repository.AddAsParticipant(qy, Convert.ToString(comuserSid));
@@ -346,7 +345,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -362,7 +361,7 @@ namespace AppApi.Controllers
                     AppModel.Company.ComDocumentClass docClass;
                     foreach (var comDocumentId in ls)
                     {
-                        var currentDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(q => q.Id == comDocumentId && q.ObjectState == (int)ObjectStateEnum.Deleted);
+                        var currentDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(q => q.Id == comDocumentId && q.ObjectState == (int)ObjectStatesEnum.Deleted);
 
                         if (currentDocument != null)
                         {
@@ -376,14 +375,14 @@ namespace AppApi.Controllers
                                 {
                                     _repository.purgeTaskInformation(currentDocument);
                                     _repository.purgeDocumentInformation(currentDocument);
-                                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ActivityPurgeTaskAlert, uid, userName,
-                                        objectName: namePath + currentDocument.Name);
+                                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.PurgedTask, uid, userName,
+                                        auditObjectDocumentId: currentDocument.Id, auditObjectDocumentName: namePath + currentDocument.Name);
                                 }
                                 else
                                 {
                                     _repository.purgeDocumentInformation(currentDocument);
-                                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ActivityPurgeDocumentAlert, uid, userName,
-                                        objectName: namePath + currentDocument.Name);
+                                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.PurgedDocument, uid, userName,
+                                        auditObjectDocumentId: currentDocument.Id, auditObjectDocumentName: namePath + currentDocument.Name);
                                 }
                             }
                         }
@@ -411,7 +410,7 @@ namespace AppApi.Controllers
                 using (var masterRepository = new AppUow.Master.MasterDbContext())
                 {
                     var company = masterRepository.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database
-                        && p.RecordState == (int)RecordStateEnum.Live);
+                        && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (company == null)
                         throw new Exception("Operation failed because company is not live!");

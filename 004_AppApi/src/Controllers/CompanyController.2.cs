@@ -21,13 +21,8 @@ using AppApi.Providers;
 
 namespace AppApi.Controllers
 {
-    [AuthorizeSession]
-    [AuthorizeNormalUsage]
-    [BreezeController]
-    [Authorize]
-    public class CompanyController : ApiController
+    public partial class CompanyController : ApiController
     {
-        readonly CompanyRepository _repository = new CompanyRepository();
 
         [HttpPost]
         public HttpResponseMessage RevokeSupervisior(JObject inputValues)
@@ -39,7 +34,7 @@ namespace AppApi.Controllers
             {
                 using (var masterDbContext = new MasterDbContext())
                 {
-                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Live);
+                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -49,28 +44,28 @@ namespace AppApi.Controllers
                     long comDocumentId = inputValues["comDocumentId"].Value<long>();
 
                     ComDocument comDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == comDocumentId);
-                    if (comDocument.ObjectState != (int)RecordStateEnum.Live)
-                        throw new Exception(ExceptionEnums.MarkedForDeletionCannotForward.ToString());
+                    if (comDocument.ObjectState != (int)ObjectStatesEnum.Live)
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentIsNotLive.ToString());
 
 
                     ComTask comTask = _repository.Context.ComTasks.First(p => p.Id == comDocumentId);
 
                     ComTaskParticipant comTaskParticipant = _repository.Context.ComTaskParticipants.FirstOrDefault(p => p.ComDocumentId == comDocumentId && p.ComUserSid == userSid);
                     if (comTaskParticipant == null)
-                        throw new Exception(ExceptionEnums.NotATaskParticipant.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionParticipantDoesNotExist.ToString());
                     if (comTaskParticipant.IsSelfMadeSupervisor)
                     {
                         //revoking the guy who has himself made as a supervisor
                         comTaskParticipant.IsSupervisor = false; comTaskParticipant.IsSelfMadeSupervisor = false;
                         //adding it to task history
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.RevokedMyselfAsSupervisorOfTask, userSid, yourUserName, comDocument.Id, yourUserName);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorshipRevoked, userSid, yourUserName, comDocument.Id, yourUserName);
                     }
                     else
                     {
                         if (comTaskParticipant.IsSupervisor)
-                            throw new Exception(ExceptionEnums.OrganizationCannotRevokeAsSupervisor.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         else
-                            throw new Exception(ExceptionEnums.NotASupervisorOfTheTask.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionParticipantDoesNotExistAsSupervisor.ToString());
                     }
 
                     ComUser sysUser = _repository.Context.ComUsers.AsNoTracking().First(p => p.UserName == "System");
@@ -115,7 +110,7 @@ namespace AppApi.Controllers
             {
                 using (var masterDbContext = new MasterDbContext())
                 {
-                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Live);
+                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -130,7 +125,7 @@ namespace AppApi.Controllers
                     ComFolder comFolder = qComFolders.FirstOrDefault();
 
                     if (comFolder == null)
-                        throw new Exception(ExceptionEnums.NoFolderFoundForRestore.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderRestorationFailedFolderDoesNotExistInDeletedList.ToString());
 
                     _repository.RestoreFolder(comFolder);
 
@@ -154,7 +149,7 @@ namespace AppApi.Controllers
             {
                 using (var masterDbContext = new MasterDbContext())
                 {
-                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Live);
+                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -170,7 +165,7 @@ namespace AppApi.Controllers
                     ComFolder comFolder = qComFolders.FirstOrDefault();
 
                     if (comFolder == null)
-                        throw new Exception(ExceptionEnums.NoFolderFoundForRestore.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderRestorationFailedFolderDoesNotExistInDeletedList.ToString());
 
                     var qComFolders2 = _repository.Context.ComFoldersLive.AsNoTracking().Join(
                             _repository.Context.ComFolders.AsNoTracking().Where(p => p.Id == newComFolderParentId),
@@ -178,7 +173,7 @@ namespace AppApi.Controllers
                     ComFolder newParentComFolder = qComFolders2.FirstOrDefault();
 
                     if (newParentComFolder == null)
-                        throw new Exception(ExceptionEnums.NoNewParentFolderFound.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderRestorationFailedDestinationFolderDoesNotExist.ToString());
 
                     _repository.RestoreFolderTo(comFolder, newParentComFolder);
 
@@ -202,7 +197,7 @@ namespace AppApi.Controllers
             {
                 using (var masterDbContext = new MasterDbContext())
                 {
-                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Live);
+                    MstCompany mstCompany = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
@@ -217,7 +212,7 @@ namespace AppApi.Controllers
                     var comDocument = qDocuments.Include("ComFolder").FirstOrDefault();
 
                     if (comDocument == null) //if not found then some one else restored it before this call
-                        throw new Exception(ExceptionEnums.NoDocumentFoundForRestore.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentRestorationFailedFileDoesNotExistInDeletedList.ToString());
 
                     //need to again attach it as we had used AsNoTracking() while fetching 
                     _repository.Context.ComDocuments.Attach(comDocument); comDocument.AutoTimeStamp = null; _repository.Context.SaveChanges(); //saving because there can multiple calls for concurrent delete or any types of calls on the document
@@ -225,7 +220,7 @@ namespace AppApi.Controllers
                     _repository.RestoreDocument(comDocument);
                     var documentClass = _repository.Context.ComDocumentClasses.FirstOrDefault(q => q.Id == comDocument.ComDocumentClassId);
 
-                    if (documentClass.ActionOnModification == (int)ActionOnFolderModificationEnum.HardDelete)
+                    if (documentClass.ActionOnModification == (int)ActionOnModificationEnum.Task)
                     {
                         var qChildDocuments = _repository.Context.ComDocumentsDeleted.AsNoTracking().Join(
                             _repository.Context.ComDocuments.AsNoTracking().Where(p => p.ParentDocumentId == comDocumentId),
@@ -239,14 +234,14 @@ namespace AppApi.Controllers
                         ComUser sysUser = _repository.Context.ComUsers.AsNoTracking().First(p => p.UserName == "System");
                         ComNotification comNotification = _repository.Context.ComNotifications.First(p => p.ComDocumentId == comDocumentId && p.ComUserSid == sysUser.Sid);
 
-                        var comTaskParticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocumentId && q.Status != (int)ApprovalTaskStatus.Completed).ToList();
+                        var comTaskParticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocumentId && q.Status != (int)TaskStatusEnum.Completed).ToList();
                         foreach (ComTaskParticipant comTaskparticipant in comTaskParticipants)
                         {
-                            comTaskparticipant.Status = (int)ApprovalTaskStatus.Completed;
+                            comTaskparticipant.Status = (int)TaskStatusEnum.Completed;
 
                             var comUser = _repository.Context.ComUsers.First(q => q.Sid == comTaskparticipant.ComUserSid);
                             //history for the participant
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.AbortingTaskForUser, currentLoginUserSid, yourUserName, comDocument.Id, comUser.UserName);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, currentLoginUserSid, yourUserName, comDocument.Id, comUser.UserName);
                         }
 
                         var comReminders = _repository.Context.ComReminders.Where(q => q.ComDocumentId == comDocumentId && q.IsDismissed == true && q.ComNotificationId == comNotification.Id).ToList();
@@ -271,7 +266,7 @@ namespace AppApi.Controllers
                         //modifying the attributes
                         var comAttributeStatus = _repository.ComAttributes.First(q => q.Name == "TASK STATUS");
                         var commDocumentAttributeTaskStatus = _repository.ComDocumentAttributes.First(p => p.ComAttributeId == comAttributeStatus.Id && p.ComDocumentId == comDocumentId);
-                        commDocumentAttributeTaskStatus.StringValue = TaskStatusEnum.Active.ToString();
+                        commDocumentAttributeTaskStatus.StringValue = TaskStatusEnum.Open.ToString();
 
                         var comAttributeComCompletionDate = _repository.Context.ComAttributes.AsNoTracking().First(p => p.Name == "TASK COMPLETION DATE");
                         var commDocumentAttributeTaskCompletionDate = _repository.Context.ComDocumentAttributes.First(p => p.ComAttributeId == comAttributeComCompletionDate.Id && p.ComDocumentId == comDocument.Id);
@@ -279,10 +274,10 @@ namespace AppApi.Controllers
 
                         //modifying the ComTask
                         var comTask = _repository.ComTasks.First(q => q.Id == comDocumentId);
-                        comTask.TaskStatus = (int)TaskStatusEnum.Active;
+                        comTask.TaskStatus = (int)TaskStatusEnum.Open;
 
                         //add in task history
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.RestoringTask, currentLoginUserSid, yourUserName, comDocument.Id);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ReopenedTask, currentLoginUserSid, yourUserName, comDocument.Id);
 
                         _repository.Context.SaveChanges();
                     }

@@ -15,11 +15,9 @@ using AppApi.Helpers;
 using AppApi.Providers;
 using AppModel;
 using AppModel.Company;
-using AppModel.FileShareWcfService;
 using AppModel.Master;
 using AppUow;
 using AppUow.Company;
-using AppUow.Company.Company;
 using AppUow.Helpers;
 using AppUow.Master;
 using Breeze.ContextProvider;
@@ -52,7 +50,7 @@ namespace AppApi.Controllers
                     var mstCompany = masterDbContext.MstCompanies.FirstOrDefault(
                         p =>
                             p.Database == _repository.Context.Database.Connection.Database &&
-                            p.RecordState == (int) RecordStateEnum.Live);
+                            p.RecordState == (int) CompanyRecordStatesEnum.Live);
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
@@ -68,7 +66,7 @@ namespace AppApi.Controllers
                                 x => x.Id, y => y.Id, (x, y) => y).Include("ComFolder").ToList();
                     if (comDocumentsDeleted == null)
                     {
-                        throw new Exception(ExceptionEnums.FailedToGetRecycleBinDocument.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentRestorationFailedFileDoesNotExistInDeletedList.ToString());
                     }
 
                     foreach (var comDocumentDeleted in comDocumentsDeleted)
@@ -77,7 +75,7 @@ namespace AppApi.Controllers
                             (x, y) => y).FirstOrDefault();
                         if (newComFolder == null)
                         {
-                            throw new Exception(ExceptionEnums.FolderIsNotLive.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionMoveFailedTargetFolderIsNotLive.ToString());
                         }
 
                         _repository.RestoreDocumentTo(comDocumentDeleted, newComFolder);
@@ -85,7 +83,7 @@ namespace AppApi.Controllers
                             _repository.Context.ComDocumentClasses.FirstOrDefault(
                                 q => q.Id == comDocumentDeleted.ComDocumentClassId);
 
-                        if (comDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.CreateNewVersion) //it is a workflow document
+                        if (comDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.GenerateNewVersionNumber) //it is a workflow document
                         {
                             var childDocumentsDeleted =
                                 _repository.Context.ComDocumentsDeleted.AsNoTracking().Join(
@@ -100,12 +98,12 @@ namespace AppApi.Controllers
 
                             var sysUser = _repository.Context.ComUsers.AsNoTracking().First(p => p.UserName == "System");
                             var sysNotification = _repository.Context.ComNotifications.First(p => p.ComDocumentId == comDocumentId && p.ComUserSid == sysUser.Sid);
-                            var comTaskparticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocumentId && q.Status != (short)TaskParticipantStatusEnum.Participant).ToList();
+                            var comTaskparticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocumentId && q.Status != (short)TaskStatusEnum.Open).ToList();
                             foreach (var comTaskparticipant in comTaskparticipants)
                             {
-                                comTaskparticipant.Status = (short)TaskParticipantStatusEnum.Participant;
+                                comTaskparticipant.Status = (short)TaskStatusEnum.Open;
                                 var comUser = _repository.Context.ComUsers.First(q => q.Sid == comTaskparticipant.ComUserSid);
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskAssignee_TaskRestored, currentUserId, currentUserName, comDocumentId, comUser.UserName, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ReOpenTaskForParticipant, currentUserId, currentUserName, comDocumentId, comUser.UserName, null);
                             }
                             var comReminders = _repository.Context.ComReminders.Where(q => q.ComDocumentId == comDocumentId && q.IsDismissed == true && q.ComNotificationId == sysNotification.Id).ToList();
                             foreach (var comReminder in comReminders)
@@ -128,7 +126,7 @@ namespace AppApi.Controllers
                             var documentAttributeTaskStatus =
                                 _repository.ComDocumentAttributes.First(
                                     p => p.ComAttributeId == comTaskAttribute.Id && p.ComDocumentId == comDocumentId);
-                            documentAttributeTaskStatus.StringValue = TaskStatusEnum.Active.ToString();
+                            documentAttributeTaskStatus.StringValue = TaskStatusEnum.Open.ToString();
                             //erase completion date
                             comTaskAttribute = _repository.Context.ComAttributes.AsNoTracking().First(p => p.Name == "TASK COMPLETION DATE");
                             var documentAttributeTaskCompletionDate =
@@ -136,8 +134,8 @@ namespace AppApi.Controllers
                                     p => p.ComAttributeId == comTaskAttribute.Id && p.ComDocumentId == comDocumentId);
                             documentAttributeTaskCompletionDate.DateTimeValue = null;
                             var comTask = _repository.ComTasks.First(q => q.Id == comDocumentId);
-                            comTask.TaskStatus = (int)TaskStatusEnum.Active;
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.Task_Restored, currentUserId, currentUserName, comDocumentId, null, null);
+                            comTask.TaskStatus = (int)TaskStatusEnum.Open;
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ReopenedTask, currentUserId, currentUserName, comDocumentId, null, null);
 
                             _repository.Context.SaveChanges();
                         }
@@ -169,7 +167,7 @@ namespace AppApi.Controllers
                     var mstCompany = masterDbContext.MstCompanies.FirstOrDefault(
                         p =>
                             p.Database == _repository.Context.Database.Connection.Database &&
-                            p.RecordState == (int) RecordStateEnum.Live);
+                            p.RecordState == (int) CompanyRecordStatesEnum.Live);
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
@@ -231,7 +229,7 @@ namespace AppApi.Controllers
                     var mstCompany = masterDbContext.MstCompanies.FirstOrDefault(
                         p =>
                             p.Database == _repository.Context.Database.Connection.Database &&
-                            p.RecordState == (int) RecordStateEnum.Live);
+                            p.RecordState == (int) CompanyRecordStatesEnum.Live);
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
@@ -279,7 +277,7 @@ namespace AppApi.Controllers
                     var mstCompany = masterDbContext.MstCompanies.FirstOrDefault(
                         p =>
                             p.Database == _repository.Context.Database.Connection.Database &&
-                            p.RecordState == (int) RecordStateEnum.Live);
+                            p.RecordState == (int) CompanyRecordStatesEnum.Live);
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }

@@ -32,7 +32,7 @@ namespace AppApi.Controllers
 
                 using (var dbMaster = new MasterDbContext())
                 {
-                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Active);
+                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                     {
@@ -85,7 +85,7 @@ namespace AppApi.Controllers
 
                 using (var dbMaster = new MasterDbContext())
                 {
-                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Active);
+                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                     {
@@ -154,7 +154,7 @@ namespace AppApi.Controllers
 
                 using (var dbMaster = new MasterDbContext())
                 {
-                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)RecordStateEnum.Active);
+                    var mstCompany = dbMaster.MstCompanies.FirstOrDefault(p => p.Database == _repository.Context.Database.Connection.Database && p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     if (mstCompany == null)
                     {
@@ -174,11 +174,11 @@ namespace AppApi.Controllers
                         var currentDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(q => q.Id == comDocumentId);
                         var comDocumentClass = _repository.Context.ComDocumentClasses.AsNoTracking().FirstOrDefault(q => q.Id == currentDocument.ComDocumentClassId);
 
-                        if (comDocumentClass.ActionOnModification == (int)DocumentActionOnModificationTypesEnum.TaskDocument)
+                        if (comDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.Task)
                         {
                             var comAttribute = _repository.Context.ComAttributes.AsNoTracking().FirstOrDefault(q => q.Name == "TASK STATUS");
                             var comDocumentAttribute = _repository.Context.ComDocumentAttributes.First(p => p.ComAttributeId == comAttribute.Id && p.ComDocumentId == currentDocument.Id);
-                            comDocumentAttribute.StringValue = Convert.ToString(TaskStatusEnum.Removed);
+                            comDocumentAttribute.StringValue = Convert.ToString(TaskStatusEnum.Aborted);
 
                             var sysUser = _repository.Context.ComUsers.AsNoTracking().First(p => p.UserName == "System");
                             var comNotification = _repository.Context.ComNotifications.First(p => p.ComDocumentId == currentDocument.Id && p.ComUserSid == sysUser.Sid);
@@ -186,18 +186,18 @@ namespace AppApi.Controllers
                             comAttribute = _repository.Context.ComAttributes.AsNoTracking().First(p => p.Name == "TASK COMPLETION DATE");
                             comDocumentAttribute = _repository.Context.ComDocumentAttributes.First(p => p.ComAttributeId == comAttribute.Id && p.ComDocumentId == currentDocument.Id);
                             comDocumentAttribute.DateTimeValue = DateTimeOffset.UtcNow;
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCompletedDateModified, loginUserSid, loginUserName, currentDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCompletionDate, loginUserSid, loginUserName, currentDocument.Id, Convert.ToString(comDocumentAttribute.DateTimeValue), null);
 
                             var comTask = _repository.ComTasks.First(p => p.Id == comDocumentId);
-                            comTask.TaskStatus = (int)TaskStatusEnum.Removed;
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskStatusModified, loginUserSid, loginUserName, comDocumentId, Convert.ToString(TaskStatusEnum.Removed), null);
+                            comTask.TaskStatus = (int)TaskStatusEnum.Aborted;
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskStatusChange, loginUserSid, loginUserName, comDocumentId, Convert.ToString(TaskStatusEnum.Aborted), null);
 
-                            var taskParticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == currentDocument.Id && q.Status == (int)ParticipantStatusEnum.Active).ToList();
+                            var taskParticipants = _repository.Context.ComTaskParticipants.Where(q => q.ComDocumentId == currentDocument.Id && q.Status == (int)TaskStatusEnum.Open).ToList();
                             foreach (var comTaskparticipant in taskParticipants)
                             {
-                                comTaskparticipant.Status = (int)ParticipantStatusEnum.Removed;
+                                comTaskparticipant.Status = (int)TaskStatusEnum.Aborted;
                                 var comUser = _repository.Context.ComUsers.First(q => q.Sid == comTaskparticipant.ComUserSid);
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskParticipantModified, comUser.Sid, comUser.UserName, comDocumentId, Convert.ToString(TaskStatusEnum.Removed), null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, comUser.Sid, comUser.UserName, comDocumentId, Convert.ToString(TaskStatusEnum.Aborted), null);
                             }
 
                             var comReminders = _repository.Context.ComReminders.Where(q => q.ComDocumentId == currentDocument.Id && q.IsDismissed == false && q.ComNotificationId == comNotification.Id).ToList();
@@ -235,8 +235,8 @@ namespace AppApi.Controllers
                         {
                             var comAttributeLockType = _repository.Context.ComAttributes.FirstOrDefault(q => q.Name == "DOCUMENT LOCK TYPE");
                             var documentLockTypeAttribute = _repository.Context.ComDocumentAttributes.FirstOrDefault(q => q.ComAttributeId == comAttributeLockType.Id && q.ComDocumentId == comDocument.Id);
-                            if (documentLockTypeAttribute.StringValue == LockTypesEnum.Operation.ToString()
-                                || documentLockTypeAttribute.StringValue == LockTypesEnum.User.ToString())
+                            if (documentLockTypeAttribute.StringValue == LockTypesEnum.ShortTerm.ToString()
+                                || documentLockTypeAttribute.StringValue == LockTypesEnum.Checkedout.ToString())
                             {
                                 var errorResponse = new HttpResponseMessage(System.Net.HttpStatusCode.NotFound)
                                 {
@@ -251,9 +251,9 @@ namespace AppApi.Controllers
 
                             var comFolder = _repository.ComFolders.FirstOrDefault(q => q.Id == comDocument.ComFolderId);
 
-                            CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.DocumentDeleted, loginUserSid, loginUserName,
-                                toFolderId: comDocument.ComFolderId, comDocumentId: comDocument.Id, comDocumentDisplayName: comDocument.Name,
-                                folderPathTo: String.Concat(comFolder.NamePath, "?", comFolder.IdPath));
+                            CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.DeletedDocument, loginUserSid, loginUserName,
+                                auditObjectFolderId: comDocument.ComFolderId, auditObjectDocumentId: comDocument.Id, auditObjectDocumentName: comDocument.Name,
+                                value: String.Concat(comFolder.NamePath, "?", comFolder.IdPath));
 
                         }
 

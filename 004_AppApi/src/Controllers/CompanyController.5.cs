@@ -50,7 +50,7 @@ namespace AppApi.Controllers
             {
                var market = context.MstCompanies.FirstOrDefault(p =>
                   p.Database == _repository.Context.Database.Connection.Database
-                  && p.RecordState != RecordStateEnum.Archived);
+                  && p.RecordState != (int)CompanyRecordStatesEnum.Readonly);
 
                if (market == null)
                {
@@ -86,12 +86,12 @@ namespace AppApi.Controllers
                   return new HttpResponseMessage(HttpStatusCode.NoContent);
                }
                else if (a1.StringValue != CompanyRepository.GetCleanValue(userName)
-                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.Consultant_Company
-                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.Credential_Partner_Admin
-                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.Credential_IT_Admin
+                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.SystemAdministrator
+                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.CompanyAdministrator
+                        && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.BuiltIn
                    )
                {
-                  throw new Exception(ExceptionEnums.NotAllowed.ToString());
+                  throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                }
 
                // The lock is stored twice, as named attributes and as columns on the document;
@@ -168,7 +168,7 @@ namespace AppApi.Controllers
             {
                var market = context.MstCompanies.FirstOrDefault(p =>
                   p.Database == _repository.Context.Database.Connection.Database
-                  && p.RecordState != RecordStateEnum.Archived);
+                  && p.RecordState != (int)CompanyRecordStatesEnum.Readonly);
 
                if (market == null)
                {

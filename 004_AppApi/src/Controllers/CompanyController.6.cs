@@ -2,12 +2,9 @@ using System;
 using System.Web.Http;
 using Breeze.WebApi2;
 using AppModel;
-using AppModel.Main;
 using AppUow.Company;
 using AppUow.Helpers;
 using AppModel.Company;
-using AppModel.Company.Enumerator;
-using AppModel.Main.Enumerators;
 using AppApi.Helpers;
 using AppApi.Providers;
 using Microsoft.AspNet.Identity;
@@ -152,7 +149,7 @@ namespace AppApi.Controllers
                 if (document == null) throw new Exception("DOCUMENT_DOES_NOT_EXIST");
 
                 var operationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, userSid);
-                if (!operationIds.Contains((long)ENUM_ComAttributeOperation.SELECT))
+                if (!operationIds.Contains((long)FolderOperationsEnum.ContentView))
                 {
                     return new List<ComDocument>().AsQueryable();
                 }
@@ -208,7 +205,7 @@ namespace AppApi.Controllers
                 var document = _repository.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == id);
                 if (document == null) throw new Exception("DOCUMENT_DOES_NOT_EXIST");
                 var operationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, userSid);
-                if (!operationIds.Contains((long)ENUM_ComAttributeOperation.SELECT))
+                if (!operationIds.Contains((long)FolderOperationsEnum.ContentView))
                 {
                     return new List<PseudoComDocument2>().AsQueryable();
                 }
@@ -286,10 +283,10 @@ namespace AppApi.Controllers
                 string userSid = User.Identity.GetUserId();
 
                 var folder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
-                if (folder == null) throw new Exception(ExceptionEnums.FOLDER_NO_LONGER_EXIST.ToString());
+                if (folder == null) throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
                 var operationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, userSid);
-                if (!operationIds.Contains((long)ENUM_ComAttributeOperation.SELECT))
+                if (!operationIds.Contains((long)FolderOperationsEnum.ContentView))
                 {
                     return new List<ComNote>().AsQueryable();
                 }
@@ -349,7 +346,7 @@ namespace AppApi.Controllers
                 if (document == null) throw new Exception("DOCUMENT_DOES_NOT_EXIST");
 
                 var operationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, userSid);
-                if (!operationIds.Contains((long)ENUM_ComAttributeOperation.SELECT))
+                if (!operationIds.Contains((long)FolderOperationsEnum.ContentView))
                 {
                     return new List<ComNote>().AsQueryable();
                 }

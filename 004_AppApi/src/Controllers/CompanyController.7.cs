@@ -159,7 +159,7 @@ namespace AppApi.Controllers
                 AppModel.Company.ComFolder comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
 
                 if (comFolder == null)
-                    throw new Exception(ExceptionEnums.FolderDoesntExist.ToString());
+                    throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
 
                 List<long> allowedOperations =
                         ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, userId);

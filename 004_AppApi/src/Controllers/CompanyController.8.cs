@@ -7,7 +7,6 @@ using Breeze.ContextProvider;
 using Breeze.WebApi2;
 using Newtonsoft.Json.Linq;
 using AppApi.Helpers;
-using AppModel.Common;
 using AppModel.Company;
 using AppUow.Company;
 using AppApi.Models;

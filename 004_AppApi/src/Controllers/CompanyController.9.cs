@@ -9,18 +9,14 @@ using AppModel.Company;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using AppModel;
-using AppModel.Security;
 using Newtonsoft.Json;
 using AppApi.Providers;
 using Microsoft.AspNet.Identity.Owin;
 using System.Data.SqlClient;
-using AppUow.Identity;
-using AppModel.Homes;
 using AppUow;
 using AppApi.Helpers;
 using System.Security.Policy;
 using Microsoft.Owin.Security.OAuth;
-using AppApi.Providers.ODataQueryOptions;
 
 namespace AppApi.Controllers
 {   
@@ -39,7 +35,7 @@ namespace AppApi.Controllers
 
                 if (tmp == null)
                 {
-                    throw ExceptionHelper.ThrowHttpResponseException(ExceptionEnums.FolderNoLongerExists.ToString());
+                    throw ExceptionHelper.ThrowHttpResponseException(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                 }
 
                 var IdPath = tmp.IdPath;
@@ -225,7 +221,7 @@ namespace AppApi.Controllers
                 // rethrown unchanged so its status is kept.
                 if (!(ex is HttpResponseException))
                 {
-                    throw ExceptionHelper.ThrowHttpResponseException(ExceptionEnums.FolderNoLongerExists.ToString());
+                    throw ExceptionHelper.ThrowHttpResponseException(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                 }
 
                 throw;

@@ -19,14 +19,11 @@ using AppModel;
 using AppModel.Company;
 using AppModel.Master;
 using AppUow.Company;
-using AppUow.Company.Code;
 using AppUow.Company.Migrations;
 using AppUow.Master;
-using Bouncycastle;
 using Breeze.ContextProvider;
+using Breeze.ContextProvider.EF6;
 using Breeze.WebApi2;
-using Gnostice.Documents.Filters;
-using Gnostice.Documents.Operations;
 using Microsoft.AspNet.Identity;
 using MsgReader.Outlook;
 using Newtonsoft.Json;
@@ -232,7 +229,7 @@ namespace AppApi.Controllers
                     var isSupervisor = inputValues["isSupervisor"].Value<long>();
                     var comDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == comDocumentId);
                     if (!(comDocument.ObjectState == 1))
-                        throw new Exception(ExceptionEnums.OBJECT_MUST_BE_UNCHANGED.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionDocumentIsNotLive.ToString());
                     var comTask = _repository.Context.ComTasks.First(p => p.Id == comDocumentId);
 
                     #region Updates participant
@@ -247,13 +244,13 @@ namespace AppApi.Controllers
                             IsSupervisor = isSupervisor == 1,
                             IsSelfMadeSupervisor = isSupervisor == 1,
                             IsOwner = false,
-                            Status = (int) ComTaskParticipantStatusEnum.Incomplete
+                            Status = (int) TaskStatusEnum.Open
                         };
                         _repository.Context.ComTaskParticipants.Add(comTaskParticipant);
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.HAS_SEEN_PARTICIPATION, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.UpdateParticipantTaskStatus, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
                         if (isSupervisor == 1)
                         {
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SELF_MADE_SUPERVISION, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorDefined, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
                         }
                     }
                     else
@@ -262,11 +259,11 @@ namespace AppApi.Controllers
                         {
                             comTaskParticipant.IsSupervisor = true;
                             comTaskParticipant.IsSelfMadeSupervisor = true;
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SELF_MADE_SUPERVISION, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorDefined, senderUserSid, senderUserName, comDocument.Id, senderUserName, null);
                         }
                         else
                         {
-                            throw new Exception(ExceptionEnums.YOU_ARE_ALREADY_A_TASK_PARTICIPANT.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionParticipantAlreadyExists.ToString());
                         }
                     }
 
@@ -319,7 +316,7 @@ namespace AppApi.Controllers
                         }
                         else
                         {
-                            throw new Exception(ExceptionEnums.TASK_SUPERVISOR_ALREADY_ASSIGNED.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionSupervisorAlreadyExists.ToString());
                         }
                     }
 

@@ -1,5 +1,4 @@
 using AppModel.Company;
-using AppUow.Images;
 using AppUow.Company;
 using AppUow.Helpers;
 using Breeze.ContextProvider;
@@ -8,8 +7,8 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.OData;
-using System.Web.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Query;
 using System;
 using AppApi.Models;
 using Microsoft.AspNet.Identity;
@@ -202,7 +201,7 @@ namespace AppApi.Controllers
 
             var comDocument = version.ComDocument;
             //in case of an old document, we need to use the archive database
-            if (comDocument.ObjectState == ObjectState.Unchanged)
+            if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {
                 ComDocumentAttribute documentAttribute = comDocument.ComDocumentAttributes.First(p => p.ComAttribute.Name == "DOCUMENT ARCHIVE LOCATION");
                 var ctx = new ArchiveDbContext();
@@ -222,7 +221,7 @@ namespace AppApi.Controllers
             ComDocumentVersion latestVersion = document.ComDocumentVersions.OrderByDescending(p => p.DocumentVersion).First();
 
             //Task defintion is a special kind.Construct a style html file to display information
-            if (document.ComDocumentClass.ActionOnModification == (byte)Enums.ComDocumentClassActionOnModification.TaskEvent)
+            if (document.ComDocumentClass.ActionOnModification == (byte)AppModel.ActionOnModificationEnum.Task)
             {
                 var content = _repository.GetTaskContent(document, true, timespanoffset);
                 var arr = Encoding.ASCII.GetBytes(content);
@@ -274,7 +273,7 @@ namespace AppApi.Controllers
             }
 
             //for all other extensions just return the preview. if the version requested is not the latest version, we have to generate a new preview
-            if (comDocument.ObjectState == ObjectState.Unchanged || latestVersion.DocumentVersion > version.DocumentVersion)
+            if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived || latestVersion.DocumentVersion > version.DocumentVersion)
             {
                 if (string.Equals(document.ComDocumentExtension.Name.ToLower(), ".msg", StringComparison.OrdinalIgnoreCase) ||
                     string.Equals(document.ComDocumentExtension.Name.ToLower(), ".eml", StringComparison.OrdinalIgnoreCase) ||

@@ -31,7 +31,7 @@ namespace AppApi.Controllers
             string dbName = null;
             using (var mdb = new MasterDbContext())
             {
-                dbName = mdb.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted)?.Database;
+                dbName = mdb.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline)?.Database;
                 if (dbName == null)
                 {
                     var errResp = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -55,7 +55,7 @@ namespace AppApi.Controllers
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
 
-            if (document.ObjectState == ObjectState.Archived)
+            if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {
                 var arcLoc = document.ComDocumentAttributes.First(p => p.ComAttribute.Name == "DOCUMENT ARCHIVE LOCATION");
                 var arcDb = new ArchiveDbContext();

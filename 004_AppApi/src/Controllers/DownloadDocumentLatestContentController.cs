@@ -50,7 +50,7 @@ namespace AppApi.Controllers
             // Lookup company
             using (var db = new MasterDbContext())
             {
-                databaseName = db.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordStateEnum.Deleted)?.Database;
+                databaseName = db.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)CompanyRecordStatesEnum.Offline)?.Database;
                 if (databaseName == null)
                 {
                     HttpResponseMessage httpResponseMessage = this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -73,7 +73,7 @@ namespace AppApi.Controllers
 
                 string requestContentStream = "";
 
-                if (outputMode != RequiredAccessTypesEnum.OpenReadOnly.ToString())
+                if (outputMode != RequiredAccessTypesEnum.Readonly.ToString())
                 {
                     using (var br = new BinaryReader(HttpContext.Current.Request.InputStream))
                     {
@@ -111,21 +111,21 @@ namespace AppApi.Controllers
                 var folder = _repository.Context.ComFolders.AsNoTracking().FirstOrDefault(q => q.Id == document.ComFolderId);
 
                 if (purpose == "BrowserOpenDocument")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ViewedDocumentFromBrowser, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ViewedDocument, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 if (purpose == "ViewedDocument")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ViewedDocumentFromBrowser, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ViewedDocument, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 if (purpose == "SendFileToOutlook")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SentFileToOutlook, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SendToOutlook, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 else if (purpose == "SendFileToMailRecipient")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SentFileToMailRecipient, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SendFileToMailRecipient, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 else if (purpose == "SendToClipboard")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SentFileToClipboard, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SendToClipboard, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 else if (purpose == "SendToMyDocuments")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SentFileToMyDocuments, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.SendToMyDocument, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 else if (purpose == "Checkout")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.CheckoutDocument, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.Checkout, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
                 else if (purpose == "DataExtraction")
-                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.DataExtraction, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.ComFolder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
+                    CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.DataExtraction, userId, userName, null, null, null, null, null, null, folder.Id, folder.Name, null, null, ObjectTypesEnum.Folder, null, folder.NamePath + '?' + folder.IdPath, null, document.Id, document.Name, null, null, null, null);
 
                 if (responseText == null)
                 {

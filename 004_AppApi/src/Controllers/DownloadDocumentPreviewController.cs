@@ -33,7 +33,7 @@ namespace AppApi.Controllers
             string dbName = null;
             using (var mdb = new MasterDbContext())
             {
-                dbName = mdb.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != RecordState.Deleted)?.Database;
+                dbName = mdb.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != (int)AppModel.CompanyRecordStatesEnum.Offline)?.Database;
                 if (dbName == null)
                 {
                     var errResp = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -58,7 +58,7 @@ namespace AppApi.Controllers
 
             var comDocument = documentVersion.ComDocument;
 
-            if (comDocument.ObjectState == ObjectState.Archived)
+            if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {
                 var arcLoc = comDocument.ComDocumentAttributes.First(p => p.ComAttribute.Name == "DOCUMENT ARCHIVE LOCATION");
                 var arcDb = new ArchiveDbContext();
@@ -118,7 +118,7 @@ namespace AppApi.Controllers
             }
             else
             {
-                if (comDocument.ObjectState == ObjectState.Archived
+                if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived
                     || lastVersionDocument.DocumentVersion > documentVersion.DocumentVersion)
                 {
                     if (string.Equals(document.ComDocumentExtension.Name.ToLower(), ".msg".ToLower(), StringComparison.OrdinalIgnoreCase) ||

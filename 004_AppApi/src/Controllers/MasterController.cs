@@ -70,7 +70,7 @@ namespace AppApi.Controllers
 
                 return new
                 {
-                    vlMstCompanies = _repository.MstCompanies.Where(p => p.RecordState != RecordStateEnum.Deleted),
+                    vlMstCompanies = _repository.MstCompanies.Where(p => p.RecordState != (int)CompanyRecordStatesEnum.Offline),
                     vlMstRoles = _repository.MstRoles,
                     vlMstUsers = _repository.MstUsers,
                     vlMstGroups = _repository.MstGroups
@@ -118,21 +118,21 @@ namespace AppApi.Controllers
 
                 if (user.IsBuiltIn)
                 {
-                    return UserKindsEnum.MainAdministratorAccount;
+                    return UserKindsEnum.BuiltIn;
                 }
                 
-                if (user.RecordState == RecordStateEnum.Deleted)
+                if (user.RecordState == (int)UserRecordStatesEnum.InActive)
                 {
-                    return UserKindsEnum.UserHasBeenDeleted;
+                    return UserKindsEnum.InActive;
                 }
 
-                var existsAsSystemAdmin = db.MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == RecordStateEnum.Active && p.MstUser.Sid == user.Sid && p.MstRole.Name == "SystemAdministrator");
+                var existsAsSystemAdmin = db.MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstUser.Sid == user.Sid && p.MstRole.Name == "SystemAdministrator");
                 if (existsAsSystemAdmin != null)
                 {
                     return UserKindsEnum.SystemAdministrator;
                 }
 
-                var existsAsCompanyAdmin = db.MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == RecordStateEnum.Active && p.MstUser.Sid == user.Sid && p.MstRole.Name == "CompanyAdministrator");
+                var existsAsCompanyAdmin = db.MstUserRoles.FirstOrDefault(p => p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstUser.Sid == user.Sid && p.MstRole.Name == "CompanyAdministrator");
                 if (existsAsCompanyAdmin != null)
                 {
                     return UserKindsEnum.CompanyAdministrator;
@@ -197,7 +197,7 @@ namespace AppApi.Controllers
                 var userKind = this.GetLoggedInUser_UserKind();
 
                 if (
-                    userKind == UserKindsEnum.MainAdministratorAccount ||
+                    userKind == UserKindsEnum.BuiltIn ||
                     userKind == UserKindsEnum.SystemAdministrator ||
                     userKind == UserKindsEnum.CompanyAdministrator
                     )
@@ -262,7 +262,7 @@ namespace AppApi.Controllers
         {
             try
             {        
-                int usedLicenses = _repository.Context.MstUsers.Where(p => p.IsBuiltIn == false && p.RecordState == RecordStateEnum.Active).Count();
+                int usedLicenses = _repository.Context.MstUsers.Where(p => p.IsBuiltIn == false && p.RecordState == (int)UserRecordStatesEnum.Active).Count();
 
                 string countAsString = usedLicenses.ToString();
 
@@ -283,7 +283,7 @@ namespace AppApi.Controllers
 
                 var query = _repository.MstSessions
                     .Include("MstUser")
-                    .Where(p => p.MstUser.RecordState == RecordStateEnum.Active && p.MstUser.UserName != "System")
+                    .Where(p => p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstUser.UserName != "System")
                     .Select(o => o);
 
                 return query;
@@ -329,7 +329,7 @@ namespace AppApi.Controllers
                 }
 
                 var eligibleLicenseCount = int.Parse(setting);
-                var usedLicenseCount = _repository.MstUsers.Count(p => p.RecordState == RecordStateEnum.Active && p.IsBuiltIn == false);
+                var usedLicenseCount = _repository.MstUsers.Count(p => p.RecordState == (int)UserRecordStatesEnum.Active && p.IsBuiltIn == false);
                 var unusedLicenseCount = eligibleLicenseCount - usedLicenseCount;
                 return new List<string>() { unusedLicenseCount.ToString() };
             }
@@ -365,7 +365,7 @@ namespace AppApi.Controllers
                     }
 
                     var mstCompanies = db.MstCompanies
-                        .Where(p => p.RecordState == RecordStateEnum.Active);
+                        .Where(p => p.RecordState == (int)CompanyRecordStatesEnum.Live);
 
                     var companies = mstCompanies.ToList();
 
@@ -456,7 +456,7 @@ namespace AppApi.Controllers
         {
             try
             {
-                return _repository.MstCompanies.Any(p => p.RecordState != RecordStateEnum.Deleted);
+                return _repository.MstCompanies.Any(p => p.RecordState != (int)CompanyRecordStatesEnum.Offline);
             }
             catch (Exception ex)
             {
@@ -482,7 +482,7 @@ namespace AppApi.Controllers
             {
                 var mst = 
                     _repository.MstCompanies
-                    .Where(p => p.RecordState != RecordStateEnum.Deleted)
+                    .Where(p => p.RecordState != (int)CompanyRecordStatesEnum.Offline)
                     .OrderBy(x=>x.Name)
                     .Select(o => o);
                 return mst;
@@ -542,7 +542,7 @@ namespace AppApi.Controllers
             try
             {
                 var companies = _repository.Context.MstCompanies.AsNoTracking()
-                    .Where(p => p.RecordState == RecordStateEnum.Active).ToList();
+                    .Where(p => p.RecordState == (int)CompanyRecordStatesEnum.Live).ToList();
                 foreach (var company in companies)
                 {
                     var companyRepository = new CompanyRepository();

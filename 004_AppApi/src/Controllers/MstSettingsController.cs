@@ -24,7 +24,7 @@ namespace AppApi.Controllers
 
 			using (var db = new MasterDbContext())
 			{
-				var policyName = MstSystemSettingsEnum.PasswordNBadAttempt.ToString();
+				var policyName = MstSystemSettingsEnum.ShowPasswordPolicy.ToString();
 				var policy = db.MstSystemSettings.First(p => p.Name == policyName).VariableValue;
 
 				showPasswordPolicy = System.Convert.ToInt32(policy);

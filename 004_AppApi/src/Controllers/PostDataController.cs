@@ -96,7 +96,7 @@ namespace AppApi.Controllers
                         if (!destinationTable.Rows[0].IsNull("targetdb") && !(destinationTable.Rows[0]["targetdb"].ToString() == ""))
                         {
                             string targetDatabase = destinationTable.Rows[0]["targetdb"].ToString();
-                            company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == targetDatabase & p.RecordState == (byte)RecordStateType.Live);
+                            company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Database == targetDatabase & p.RecordState == (byte)AppModel.CompanyRecordStatesEnum.Live);
 
                             // use the default company from the windowsfolder
                             if (company == null)
@@ -109,7 +109,7 @@ namespace AppApi.Controllers
                                     return result;
                                 }
 
-                                company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Id == defaultCompanyId & p.RecordState == (byte)RecordStateType.Live);
+                                company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Id == defaultCompanyId & p.RecordState == (byte)AppModel.CompanyRecordStatesEnum.Live);
                                 if (company == null)
                                 {
                                     result = "Error: The Company does not exist or is not live.";
@@ -128,7 +128,7 @@ namespace AppApi.Controllers
                                 return result;
                             }
 
-                            company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Id == defaultCompanyId & p.RecordState == (byte)RecordStateType.Live);
+                            company = masterDbContext.MstCompanies.FirstOrDefault(p => p.Id == defaultCompanyId & p.RecordState == (byte)AppModel.CompanyRecordStatesEnum.Live);
                             if (company == null)
                             {
                                 result = "Error: The Company does not exist or is not live.";
@@ -157,7 +157,7 @@ namespace AppApi.Controllers
                 MstCompany dbCompany;
                 using (MasterDbContext masterDbContext = new MasterDbContext())
                 {
-                    dbCompany = masterDbContext.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == _companyId && p.RecordState == (byte)RecordStateType.Live);
+                    dbCompany = masterDbContext.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == _companyId && p.RecordState == (byte)AppModel.CompanyRecordStatesEnum.Live);
                 }
                 if (dbCompany == null)
                 {

@@ -22,7 +22,6 @@ using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security.DataProtection;
-using AppApi.Results;
 using Microsoft.AspNet.Identity;
 using AppApi.Helpers;
 using System.IO;
@@ -47,7 +46,7 @@ namespace AppApi.Controllers
             //get the company database
             using (var ctx = new MasterDbContext())
             {
-                database = ctx.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == (int)RecordStatesEnum.Normal)?.Database;
+                database = ctx.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == (int)CompanyRecordStatesEnum.Live)?.Database;
                 if (database == null)
                 {
                     var errorResponse = this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -202,7 +201,7 @@ namespace AppApi.Controllers
 
                         if (!allowedOperationList.Contains(2))
                         {
-                            throw new Exception(ExceptionEnums.YouAreNotAllowedToModifyThisDocument.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
 
                         comDocumentOrFolderId = comDocumentLatestVersion.ComDocumentId;
@@ -212,11 +211,11 @@ namespace AppApi.Controllers
 
 
                         if (comDocumentAttributeLockedBy.StringValue != CompanyRepository.GetCleanValue(user.UserName)
-                            && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.Administrator
-                            && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.PowerUser
+                            && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.SystemAdministrator
+                            && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.CompanyAdministrator
                             && _repository.GetLoggedInUser_UserKind() != UserKindsEnum.User)
                         {
-                            throw new Exception(ExceptionEnums.YouAreNotAllowedCheckinThisDocument.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionReleaseLockFailedDocumentNotLockedByYou.ToString());
                         }
 
                         comDocumentAttributeLockedBy.StringValue = null;
@@ -259,10 +258,10 @@ namespace AppApi.Controllers
                             previewContent = DocumentHelper.GeneratePreview(fileNamePath, tempPath, listOfAttachments, listOfEmailIds);
                         }
 
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.DocumentUpdateLatestVersion, userSid, user.UserName
-                            , comDocumentFK: comDocument.Id
-                            , comDocumentName: comDocument.Name
-                            , comFolderFK: comDocument.ComFolderId);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ModifiedDocumentContent, userSid, user.UserName
+                            , auditObjectDocumentId: comDocument.Id
+                            , auditObjectDocumentName: comDocument.Name
+                            , auditObjectFolderId: comDocument.ComFolderId);
 
                         bool overwrite = false;
                         if (comDocumentClass.ActionOnModification == 2

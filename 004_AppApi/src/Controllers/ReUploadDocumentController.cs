@@ -14,12 +14,7 @@ using AppApi.Helpers;
 using AppApi.Models;
 using AppModel;
 using AppModel.Company;
-using AppModel.Company.ViewModels;
-using AppModel.Constants;
-using AppModel.Extensions;
-using AppModel.Properties;
 using AppUow.Company;
-using AppUow.Core;
 using AppUow.Helpers;
 using AppUow.Master;
 using Microsoft.AspNet.Identity;
@@ -40,7 +35,7 @@ namespace AppApi.Controllers
             string databseName;
             using (var masterContext = new MasterDbContext())
             {
-                databseName = masterContext.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == RecordStateEnum.Active)?.Database;
+                databseName = masterContext.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == (int)CompanyRecordStatesEnum.Live)?.Database;
                 if (databseName == null)
                 {
                     var resp = Request.CreateErrorResponse(HttpStatusCode.BadRequest, nameof(MessagesResource.SPECIFIED_COMPANY_IS_NOT_LIVE));
@@ -171,22 +166,22 @@ namespace AppApi.Controllers
 
                             //security checks -------->                
                             var allowedOperationList = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comDocument.ComFolderId, userSid);
-                            if (!allowedOperationList.Contains((long)ComFolderAllowableOperation.DocumentCheckin))
-                                throw new Exception(ExceptionEnums.AccessDenied.ToString());
+                            if (!allowedOperationList.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                                throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                             var maxVer = _repository.ComDocumentVersions.AsNoTracking().Where(q => q.ComDocumentId == comDocumentLatestVersion.ComDocumentId).Max(p => p.Id);
 
                             if (maxVer != other)
-                                throw new Exception(ExceptionEnums.DocumentOutOfDated.ToString());
+                                throw new Exception(ExceptionEnums.VeltevikExceptionUpdateDocumentFailedDocumentVersionNotLatest.ToString());
                             comDocumentOrFolderId = comDocumentLatestVersion.ComDocumentId;
                             //clear lock datas
                             var comDocumentAttributeLockedBy = _repository.ComDocumentAttributes
                                     .First(p => p.ComDocumentId == comDocumentOrFolderId &&
                                                 p.ComAttribute.Name == "DOCUMENT LOCKED BY");
                             if (comDocumentAttributeLockedBy.StringValue != CompanyRepository.GetCleanValue(userName) &&
-                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.PrivilagedUser &&
-                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.BusinessManager &&
-                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.SecurityAdmin)
-                                throw new Exception(ExceptionEnums.ErrorDocumentHasBeenLocked.ToString());
+                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.SystemAdministrator &&
+                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.CompanyAdministrator &&
+                                _repository.GetLoggedInUser_UserKind() != UserKindsEnum.BuiltIn)
+                                throw new Exception(ExceptionEnums.VeltevikExceptionReleaseLockFailedDocumentNotLockedByYou.ToString());
 
                             comDocumentAttributeLockedBy.StringValue = null;
                             comDocument.LockedBy = null;
@@ -236,17 +231,17 @@ namespace AppApi.Controllers
                             }
                             //Add Audit Entry
                             CompanyRepository.AddAuditEntry(_repository.Context.Database,
-                                                                            ComActivityTypesEnum.CheckInNewDocument,
+                                                                            ComActivityTypesEnum.ModifiedDocumentContent,
                                                                             userSid, userName,
-                                                                            folderId:                   comDocument.ComFolderId,
-                                                                            comDocumentId:              comDocument.Id,
-                                                                            comDocumentName:            comDocument.Name);
+                                                                            auditObjectFolderId:                   comDocument.ComFolderId,
+                                                                            auditObjectDocumentId:              comDocument.Id,
+                                                                            auditObjectDocumentName:            comDocument.Name);
 
 
 
                             //overwrite
                             bool overwrite = false;
-                            if ((comDocumentClass.ActionOnModification == (long)DocumentClassOnModificationEnum.DocumentClassOnModification_Overwrite ||
+                            if ((comDocumentClass.ActionOnModification == (long)ActionOnModificationEnum.OverwriteExistingDocument ||
                                 string.Equals(comDocumentExtension.Name, ".msg", StringComparison.InvariantCultureIgnoreCase)) ||
                                 string.Equals(comDocumentExtension.Name, ".eml", StringComparison.InvariantCultureIgnoreCase))
                             {
@@ -259,7 +254,7 @@ namespace AppApi.Controllers
                                         (string.Equals(comDocumentAttribute.StringValue, "email", StringComparison.InvariantCultureIgnoreCase) ||
                                             string.Equals(comDocumentAttribute.StringValue, "contact", StringComparison.InvariantCultureIgnoreCase))) overwrite = true;
                             }
-                            if (comDocumentClass.ActionOnModification == (long)DocumentClassOnModificationEnum.DocumentClassOnModification_Overwrite || overwrite)
+                            if (comDocumentClass.ActionOnModification == (long)ActionOnModificationEnum.OverwriteExistingDocument || overwrite)
                             {
                                 const string updateSql = @"UPDATE ComDocumentVersionBlob
                                     SET DocumentContent = @data, DocumentPreview = @previewContent

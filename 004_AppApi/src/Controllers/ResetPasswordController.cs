@@ -57,7 +57,7 @@ namespace AppApi.Controllers
 					db.Database.Connection.Open();
 
 					var passwordPolicy =
-						db.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordNBadAttempt.ToString()).VariableValue;
+						db.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.ShowPasswordPolicy.ToString()).VariableValue;
 
 					var passwordPolicyLength =
 								db.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLength.ToString()).VariableValue;

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using Microsoft.AspNet.Identity;
 using System.Data.Entity;
 using MsgReader;
-using AppModel.Data;
 using AppUow.Company;
 using AppUow.Helpers;
 using AppApi.Models;
@@ -25,7 +24,6 @@ using Newtonsoft.Json.Linq;
 using AppModel.Master;
 using AppUow.Master;
 using AppModel;
-using Health;
 using AppModel.Company;
 
 namespace AppApi.Controllers
@@ -45,7 +43,7 @@ namespace AppApi.Controllers
             using (var db = new MasterDbContext())
             {
                 database = db.MstCompanies.AsNoTracking().AsNoTracking()
-                    .FirstOrDefault(p => p.Id == companyId && p.RecordState == MstRecordState.Normal)?.Database;
+                    .FirstOrDefault(p => p.Id == companyId && p.RecordState == (int)CompanyRecordStatesEnum.Live)?.Database;
                 if (database == null)
                 {
                     var resp = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -195,7 +193,7 @@ namespace AppApi.Controllers
                                 throw new Exception("Folder does not exists or you do not have permissions to upload file!");
                             }
                             var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, o.comFolderId, userId);
-                            if (!allowedOperations.Contains((long)ComFolderOperations.CreateFile))
+                            if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                             {
                                 throw new Exception("Folder does not exists or you do not have permissions to upload file!");
                             }
@@ -272,7 +270,7 @@ namespace AppApi.Controllers
                             o.comDocument.Name = CompanyRepository.GetCleanFileName(fileNameTemp);
                             o.comDocument.ComFolderId = o.comFolder.Id;
                             o.comDocument.ComDocumentClassId = o.comDocumentClassId;
-                            o.comDocument.ObjectState = ObjectState.Added;
+                            o.comDocument.ObjectState = (int)ObjectStatesEnum.Live;
 
                             ///---------------------------------------Extention-----------------------------------
 
@@ -399,7 +397,7 @@ namespace AppApi.Controllers
                                     var docAtt = new ComDocumentAttribute();
                                     docAtt.ComDocumentId = o.comDocument.Id;
                                     docAtt.ComAttributeId = att.Id;
-                                    if (att.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.TextLine)
+                                    if (att.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.String)
                                     {
                                         docAtt.StringValue = CompanyRepository.GetCleanValue(myDictionary.value);
                                     }
@@ -501,7 +499,7 @@ namespace AppApi.Controllers
                             if (parentDocumentId != null)
                             {
                                 CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database,
-                                    ComActivityTypesEnum.CreateId,
+                                    ComActivityTypesEnum.CreatedDocument,
                                                                     userId,
                                                                     userName,
                                                                     o.parentComDocument.Id,
@@ -510,26 +508,12 @@ namespace AppApi.Controllers
                             }
 
                             CompanyRepository.AddAuditEntry(_repository.Context.Database,
-                                ComActivityTypesEnum.UploadDocumentNew,
+                                ComActivityTypesEnum.CreatedDocument,
                                                             userId,
                                                             userName,
-                                                            hostIpAddress: null,
-                                                            hostDeviceId: null,
-                                                            actionComFolderId: null,
-                                                            actionComJobId: null,
-                                                            actionComTaskId: null,
-                                                            subjectComFolderId: o.comFolder.Id,
-                                                            subjectComFolderName: o.comFolder.Name,
-                                                            subjectComJobId: null,
-                                                            subjectClaId: null,
-                                                            subjectObjectTypeId: ObjectTypesEnum.ComFolder,
-                                                            subjectObjectTypeName: null,
-                                                            subjectPath: o.comFolder.NamePath + '?' + o.comFolder.IdPath,
-                                                            subjectComDocumentId: o.comDocument.Id,
-                                                            subjectComDocumentName: o.comDocument.Name,
-                                                            subjectComTaskId: null,
-                                                            subjectComTaskName: null,
-                                                            subjectBatId: null);
+                                                            auditObjectFolderId: o.comFolder.Id, auditObjectFolderName: o.comFolder.Name, objecttype: ObjectTypesEnum.Folder,
+                                                            value: o.comFolder.NamePath + '?' + o.comFolder.IdPath,
+                                                            auditObjectDocumentId: o.comDocument.Id, auditObjectDocumentName: o.comDocument.Name);
 
                             DataHelper.AddComDocumentDefaultAttributes(_repository.Context,
                                                                             o.comDocument,

@@ -11,6 +11,7 @@ namespace AppApi.Controllers
     using System.Threading.Tasks;
     using System.Web;
     using System.Web.Http;
+using System.Web.Http.Controllers;
 
     using AppApi.Helpers;
     using AppApi.Models;
@@ -50,7 +51,7 @@ namespace AppApi.Controllers
             string companyDatabase = null;
             using (var masterDbContext = new MasterDbContext())
             {
-                companyDatabase = masterDbContext.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == RecordStateEnum.Live)?.Database;
+                companyDatabase = masterDbContext.MstCompanies.AsNoTracking().AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState == (int)CompanyRecordStatesEnum.Live)?.Database;
                 if (companyDatabase == null)
                 {
                     var responseMessage = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
@@ -262,9 +263,9 @@ namespace AppApi.Controllers
                                         folderId = parentDocument.ComFolderId;
                                     }
                                     var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(this._repository.Context, folderId, currentUserSid);
-                                    if (!allowedOperations.Contains((long)ComFolderOperationsEnum.CanAdd))
+                                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                                     {
-                                        throw new Exception(ExceptionEnums.YouHaveDoNotHaveAuthorityToExecuteThisOperation.ToString());
+                                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                                     }
 
                                     var upload_fileDescription = Uri.UnescapeDataString(fileUpload.Headers.ContentDisposition.Parameters.FirstOrDefault(p => p.Name == "FileDescription").Value);
@@ -340,7 +341,7 @@ namespace AppApi.Controllers
                                     {
                                         File.Delete(filePath);
                                         DocumentHelper.DeleteDirectory(extractFolder);
-                                        throw new Exception(ExceptionEnums.ParentFolderDoesNotExist.ToString());
+                                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
                                     }
 
                                     ComFolder comFolder = null;
@@ -360,11 +361,11 @@ namespace AppApi.Controllers
                                             comFolder.Name = pathPart;
                                             comFolder.ComFolderCategoryId = this._repository.ComFolderCategories.First(p => p.Name == "Unclassified").Id;
                                             comFolder.ParentFolderId = comFolderTmp.Id;
-                                            comFolder.FolderKind = (short)FolderKindEnum.UserFolder;
+                                            comFolder.FolderKind = (short)FolderKindsEnum.Folder;
                                             comFolder.ComExternalApplicationCd = comFolderTmp.ComExternalApplicationCd;
                                             comFolder.ComIconId = 1;
                                             comFolder.NamePath = comFolderTmp.NamePath + pathPart + "\\";
-                                            comFolder.ObjectState = ObjectStateEnum.Added;
+                                            comFolder.ObjectState = (int)ObjectStatesEnum.Live;
                                             comFolder.Depth = comFolderTmp.Depth + 1;
                                             comFolder.IdPath = Guid.NewGuid().ToString();
 
@@ -392,7 +393,7 @@ namespace AppApi.Controllers
                                             if (comFolder.Name.ToLower() != "virtual root"
                                                 && comFolder.Name.ToLower() != "nordetra") // do not audit the auto-created root
                                             {
-                                                CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.AddComFolder, currentUserSid, currentUserName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
+                                                CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.CreatedFolder, currentUserSid, currentUserName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
                                             }
 
                                             ComFolderHelper.PopulateComFolderAttributes(this._repository.Context, comFolder, DateTimeOffset.UtcNow, currentUserSid, currentUserName);
@@ -410,7 +411,7 @@ namespace AppApi.Controllers
                                     comDocument.ComFolderId = comFolderTmp.Id;
                                     comDocument.ParentDocumentId = parentDocumentId;
                                     comDocument.ComDocumentClassId = comDocumentClassIdParameter;
-                                    comDocument.ObjectState = ObjectStateEnum.Added;
+                                    comDocument.ObjectState = (int)ObjectStatesEnum.Live;
                                     var fileExt = Path.GetExtension(fileName);
 
                                     var comDocumentExtension = this._repository.ComDocumentExtensions.FirstOrDefault(p => p.Name == fileExt);
@@ -493,7 +494,7 @@ namespace AppApi.Controllers
                                                 comDocumentAttribute.IntegerValue = String.IsNullOrEmpty(myDictionary.value) ? (long?)null : Convert.ToInt64(myDictionary.value);
                                             }
 
-                                            if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.Date)
+                                            if (comAttribute.ComAtomicDataTypeId == (long)AtomicDataTypesEnum.DateTime)
                                             {
                                                 comDocumentAttribute.DateTimeValue = String.IsNullOrEmpty(myDictionary.value) ? (DateTimeOffset?)null : DateTimeOffset.ParseExact(myDictionary.value, "s", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
                                             }
@@ -552,10 +553,10 @@ namespace AppApi.Controllers
 
                                     if (parentDocumentId != null)
                                     {
-                                        CompanyRepository.AddTaskHistoryEntry(this._repository.Context.Database, ComActivityTypesEnum.TaskAddComDocument, currentUserSid, currentUserName, parentDocument.Id, comDocument.Name, null);
+                                        CompanyRepository.AddTaskHistoryEntry(this._repository.Context.Database, ComActivityTypesEnum.TaskFileCreation, currentUserSid, currentUserName, parentDocument.Id, comDocument.Name, null);
                                     }
 
-                                    CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.AddComDocument, currentUserSid, currentUserName, null, null, null, null, null, null, comFolderTmp.Id, comFolderTmp.Name, null, null, default(ObjectTypesEnum), null, comFolderTmp.NamePath + '?' + comFolderTmp.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                                    CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.CreatedDocument, currentUserSid, currentUserName, null, null, null, null, null, null, comFolderTmp.Id, comFolderTmp.Name, null, null, default(ObjectTypesEnum), null, comFolderTmp.NamePath + '?' + comFolderTmp.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                                     DataHelper.AddComDocumentDefaultAttributes(this._repository.Context, comDocument, upload_fileDescription, postDocumentType, fileInfo.Length, pvalue_creationDateTime, pvalue_modificationDateTime, currentUserSid, currentUserName, attachmentList, cidList, false);
 
@@ -620,7 +621,7 @@ namespace AppApi.Controllers
 
                                     if (comFolderTmp == null)
                                     {
-                                        throw new Exception(ExceptionEnums.ParentFolderDoesNotExist.ToString());
+                                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
                                     }
 
                                     ComFolder comFolder = null;
@@ -640,11 +641,11 @@ namespace AppApi.Controllers
                                             comFolder.Name = pathPart;
                                             comFolder.ComFolderCategoryId = this._repository.ComFolderCategories.First(p => p.Name == "Unclassified").Id;
                                             comFolder.ParentFolderId = comFolderTmp.Id;
-                                            comFolder.FolderKind = (short)FolderKindEnum.UserFolder;
+                                            comFolder.FolderKind = (short)FolderKindsEnum.Folder;
                                             comFolder.ComExternalApplicationCd = comFolderTmp.ComExternalApplicationCd;
                                             comFolder.ComIconId = 1;
                                             comFolder.NamePath = comFolderTmp.NamePath + pathPart + "\\";
-                                            comFolder.ObjectState = ObjectStateEnum.Added;
+                                            comFolder.ObjectState = (int)ObjectStatesEnum.Live;
                                             comFolder.Depth = comFolderTmp.Depth + 1;
                                             comFolder.IdPath = Guid.NewGuid().ToString();
 
@@ -672,7 +673,7 @@ namespace AppApi.Controllers
                                             if (comFolder.Name.ToLower() != "virtual root"
                                                 && comFolder.Name.ToLower() != "nordetra") // do not audit the auto-created root
                                             {
-                                                CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.AddComFolder, currentUserSid, currentUserName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
+                                                CompanyRepository.AddAuditEntry(this._repository.Context.Database, ComActivityTypesEnum.CreatedFolder, currentUserSid, currentUserName, null, null, null, null, null, null, comFolder.Id, null, null, null, default(ObjectTypesEnum), null, comFolder.NamePath + '?' + comFolder.IdPath, comFolder.ParentFolderId, null, null, null, null, null, null);
                                             }
 
                                             ComFolderHelper.PopulateComFolderAttributes(this._repository.Context, comFolder, DateTimeOffset.UtcNow, currentUserSid, currentUserName);

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Web.Http;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 
 using AppModel.Master;
 using AppUow.Master;

@@ -9,7 +9,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
-using System.Web.OData;
+using Microsoft.AspNet.OData;
 using AppApi.Helpers;
 using AppApi.Providers;
 using AppModel;
@@ -20,13 +20,11 @@ using AppUow.Helpers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using AppModel.ERP;
 using System.IO;
-using AppUow.ERP;
 using System.Web.Http.Routing;
 using System.Data;
-using Microsoft.OData.Core;
-using Microsoft.OData.Core.UriParser;
+using Microsoft.OData;
+using Microsoft.OData.UriParser;
 using Microsoft.OData.Edm;
 using Breeze.ContextProvider.EF6;
 using Breeze.ContextProvider;
@@ -180,16 +178,16 @@ namespace AppApi.Controllers
 
                     if (comFolder == null)
                     {
-                        throw new Exception(ExceptionEnums.NOT_FOUND_ER_009.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionFolderDoesNotExist.ToString());
                     }
 
                     List<long> lstAllowedUserOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, comUserSid);
 
-                    long activityTypeIdChecking = (long)ComUserOperationsEnum.CanCreateObject;
+                    long activityTypeIdChecking = (long)FolderOperationsEnum.ContentCreationAndModification;
 
                     if (!lstAllowedUserOperationIds.Contains(activityTypeIdChecking))
                     {
-                        throw new Exception(ExceptionEnums.ACCESS_CONTROL_ER_009.ToString());
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                     if (documentId == null)
@@ -198,7 +196,7 @@ namespace AppApi.Controllers
                         comDocument.Name = CompanyRepository.GetCleanFileName(documentName);
                         comDocument.ComFolderId = comFolder.Id;
                         comDocument.ComDocumentClassId = documentClassId;
-                        comDocument.ObjectState = (int)Enums.DocumentStatusEnum.CheckedInEditable;
+                        comDocument.ObjectState = (int)ObjectStatesEnum.Live;
 
                         string ext = Path.GetExtension(comDocument.Name);
 
@@ -346,28 +344,28 @@ namespace AppApi.Controllers
                         objAttributeDocumentName.StringValue = CompanyRepository.GetCleanValue(comDocument.Name);
                         _repository.Context.SaveChanges();
 
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCreate, comUserSid, currentUserName, comUserSid, currentUserName, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Document, null, comFolder.NamePath + "?" + comFolder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCreation, comUserSid, currentUserName, comUserSid, currentUserName, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Document, null, comFolder.NamePath + "?" + comFolder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                         //Audit the first attribute row:
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ObjectAttributeModification, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName.Name, objAttributeDocumentName.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName.Name, objAttributeDocumentName.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                         AppModel.Company.ComAttribute attributeDocumentName2 = _repository.Context.ComAttributes.First(q => q.Name == "DOCUMENT DESCRIPTION");
                         AppModel.Company.ComDocumentAttribute objAttributeDocumentName2 = comDocument.ComDocumentAttributes.First(p => p.ComAttributeId == attributeDocumentName2.Id);
 
                         //Audit the second attribute row:
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ObjectAttributeModification, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName2.Name, objAttributeDocumentName2.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName2.Name, objAttributeDocumentName2.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
                         AppModel.Company.ComAttribute attributeDocumentName3 = _repository.Context.ComAttributes.First(q => q.Name == "DOCUMENT CLASS");
                         AppModel.Company.ComDocumentAttribute objAttributeDocumentName3 = comDocument.ComDocumentAttributes.First(p => p.ComAttributeId == attributeDocumentName3.Id);
 
                         //Audit the third attribute row:
-                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.ObjectAttributeModification, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName3.Name, objAttributeDocumentName3.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
+                        CompanyRepository.AddAuditEntry(_repository.Context.Database, ComActivityTypesEnum.UpdatedDocumentAttribute, comUserSid, currentUserName, null, null, null, null, null, null, comDocument.ComFolderId, null, null, null, ObjectTypesEnum.Document, attributeDocumentName3.Name, objAttributeDocumentName3.StringValue, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCreate, comUserSid, currentUserName, comDocument.Id, documentDescription, null);
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskKindChange, comUserSid, currentUserName, comDocument.Id, taskKind == (int)TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskPriorityChange, comUserSid, currentUserName, comDocument.Id, isHighPriority == true ? TaskPrioritiesEnum.High.ToString() : TaskPrioritiesEnum.Normal.ToString(), null);
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskStartDateChange, comUserSid, currentUserName, comDocument.Id, System.Convert.ToString(startDate), null);
-                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskDueDateChange, comUserSid, currentUserName, comDocument.Id, System.Convert.ToString(dueDate), null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCreation, comUserSid, currentUserName, comDocument.Id, documentDescription, null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskKindChanged, comUserSid, currentUserName, comDocument.Id, taskKind == (int)TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskPriorityChanged, comUserSid, currentUserName, comDocument.Id, isHighPriority == true ? TaskPrioritiesEnum.High.ToString() : TaskPrioritiesEnum.Normal.ToString(), null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskStartDate, comUserSid, currentUserName, comDocument.Id, System.Convert.ToString(startDate), null);
+                        CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskDueDate, comUserSid, currentUserName, comDocument.Id, System.Convert.ToString(dueDate), null);
 
                         ComUser sysUser = _repository.Context.ComUsers.AsNoTracking().First(p => p.UserName == "System");
                         ComNotification comNotification = new ComNotification()
@@ -396,7 +394,7 @@ namespace AppApi.Controllers
                                 IsSupervisor = isSupervisor,
                                 IsSelfMadeSupervisor = false,
                                 IsOwner = isOwner,
-                                Status = (int)TaskCollaboratorStatusEnum.InvitationSent
+                                Status = (int)TaskStatusEnum.Open
                             };
                             _repository.Context.ComTaskParticipants.Add(comTaskParticipant);
 
@@ -415,15 +413,15 @@ namespace AppApi.Controllers
 
                             string comUserNameTmp = _repository.Context.ComUsers.First(p => p.Sid == comUserSidTmp).UserName;
 
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCollaboratorAdd, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ParticipantAdded, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
 
                             if (isOwner == true)
                             {
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskOwnerChange, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.OwnerDefined, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
                             }
                             if (isSupervisor == true)
                             {
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskSupervisorChange, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorDefined, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
                             }
                         }
 
@@ -483,7 +481,7 @@ namespace AppApi.Controllers
 
                         if (comDocument == null)
                         {
-                            throw new Exception(ExceptionEnums.ACCESS_CONTROL_ER_009.ToString());
+                            throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }
 
                         comDocument.Name = CompanyRepository.GetCleanFileName(documentName);
@@ -690,7 +688,7 @@ namespace AppApi.Controllers
                         objAttributeTaskPriority.StringValue = isHighPriority == true ? TaskPrioritiesEnum.High.ToString() : TaskPrioritiesEnum.Normal.ToString();
                         if (taskPriorityOldValue != objAttributeTaskPriority.StringValue)
                         {
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskPriorityChange, comUserSid, currentUserName, comDocument.Id, isHighPriority == true ? TaskPrioritiesEnum.High.ToString() : TaskPrioritiesEnum.Normal.ToString(), null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskPriorityChanged, comUserSid, currentUserName, comDocument.Id, isHighPriority == true ? TaskPrioritiesEnum.High.ToString() : TaskPrioritiesEnum.Normal.ToString(), null);
                         }
 
                         attributeId = _repository.Context.ComAttributes.First(q => q.Name == "TASK KIND").Id;
@@ -699,7 +697,7 @@ namespace AppApi.Controllers
                         objAttributeTaskKind.StringValue = taskKind == (int)TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString();
                         if (TaskKindOldValue != objAttributeTaskKind.StringValue)
                         {
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskKindChange, comUserSid, currentUserName, comDocument.Id, taskKind == (int)TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskKindChanged, comUserSid, currentUserName, comDocument.Id, taskKind == (int)TaskKindsEnum.Private ? TaskKindsEnum.Private.ToString() : TaskKindsEnum.Public.ToString(), null);
                         }
 
                         attributeId = _repository.Context.ComAttributes.First(q => q.Name == "TASK START DATE").Id;
@@ -712,10 +710,10 @@ namespace AppApi.Controllers
                         objAttributeTaskOwner.StringValue = taskOwner == null ? (string)null : CompanyRepository.GetCleanValue(taskOwner.UserName);
                         if (taskOwnerOldValue != objAttributeTaskOwner.StringValue)
                         {
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskOwnerChange, comUserSid, currentUserName, comDocument.Id, objAttributeTaskOwner.StringValue, null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.OwnerDefined, comUserSid, currentUserName, comDocument.Id, objAttributeTaskOwner.StringValue, null);
                             if (!string.IsNullOrEmpty(taskOwnerOldValue))
                             {
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskOwnerRemove, comUserSid, currentUserName, comDocument.Id, taskOwnerOldValue, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.OwnershipRevoked, comUserSid, currentUserName, comDocument.Id, taskOwnerOldValue, null);
                             }
                         }
 
@@ -725,10 +723,10 @@ namespace AppApi.Controllers
                         objAttributeTaskSupervisor.StringValue = taskSupervisor == null ? (string)null : CompanyRepository.GetCleanValue(taskSupervisor.UserName);
                         if (taskSupervisorOldValue != objAttributeTaskSupervisor.StringValue)
                         {
-                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskSupervisorChange, comUserSid, currentUserName, comDocument.Id, objAttributeTaskSupervisor.StringValue, null);
+                            CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorDefined, comUserSid, currentUserName, comDocument.Id, objAttributeTaskSupervisor.StringValue, null);
                             if (!string.IsNullOrEmpty(taskSupervisorOldValue))
                             {
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskSupervisorRemove, comUserSid, currentUserName, comDocument.Id, taskSupervisorOldValue, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.SupervisorshipRevoked, comUserSid, currentUserName, comDocument.Id, taskSupervisorOldValue, null);
                             }
                         }
 
@@ -769,7 +767,7 @@ namespace AppApi.Controllers
 
                                 _repository.Context.ComTaskParticipants.Remove(comTaskParticipant);
 
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCollaboratorRemove, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ParticipantDeletion, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
                             }
                             else if (actionTmp == 1)
                             {
@@ -780,7 +778,7 @@ namespace AppApi.Controllers
                                     IsSupervisor = isSupervisor,
                                     IsSelfMadeSupervisor = false,
                                     IsOwner = isOwner,
-                                    Status = (int)TaskCollaboratorStatusEnum.InvitationSent
+                                    Status = (int)TaskStatusEnum.Open
                                 };
                                 _repository.Context.ComTaskParticipants.Add(comTaskParticipant);
 
@@ -800,7 +798,7 @@ namespace AppApi.Controllers
                                     _repository.Context.ComReminders.Add(comReminder);
                                 }
 
-                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.TaskCollaboratorAdd, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
+                                CompanyRepository.AddTaskHistoryEntry(_repository.Context.Database, ComActivityTypesEnum.ParticipantAdded, comUserSid, currentUserName, comDocument.Id, comUserNameTmp, null);
                             }
                         }
 
@@ -808,7 +806,7 @@ namespace AppApi.Controllers
 
                         var baseAttributes = from y in _repository.Context.ComAttributes
                                              join x in _repository.Context.ComDocumentAttributes.Where(p => p.ComDocumentId == documentId) on y.Id equals x.ComAttributeId
-                                             where y.IsBuiltIn == true && y.ComExternalApplicationCd == null && (y.ApplicableObjectKind == null || y.ApplicableObjectKind == (long)Enums.ApplicableObjectKinds.ComDocument) && y.IsAvailableForManualAddition == false && y.Id != (long)Enums.SystemAttribute.ObjectExtension
+                                             where y.IsBuiltIn == true && y.ComExternalApplicationCd == null && (y.ApplicableObjectKind == null || y.ApplicableObjectKind == (long)ObjectKindsEnum.File) && y.IsAvailableForManualAddition == false && y.Name != "DOCUMENT EXTENSION"
                                              select x;
                         var baseDocAttributes = _repository.Context.ComDocumentAttributes.Where(p => p.ComDocumentId == documentId).Except(baseAttributes);
 

@@ -284,7 +284,7 @@ namespace AppApi.Helpers
                 throw new Exception("DOCUMENTVERSIONS_NOT_FOUND");
 
             //If document is archived, point it to the archive database
-            if (comDocument.ObjectState == (int)ObjectStateEnum.Archived)
+            if (comDocument.ObjectState == (int)ObjectStatesEnum.Archived)
             {
                 // Archived documents must carry a "DOCUMENT ARCHIVE LOCATION" attribute, or First
                 // throws.
@@ -318,7 +318,7 @@ namespace AppApi.Helpers
                 .First(p => p.Id == comDocumentId);
 
             //If document is archived, point it to the archive database
-            if (comDocument.ObjectState == (int)ObjectStateEnum.Archived)
+            if (comDocument.ObjectState == (int)ObjectStatesEnum.Archived)
             {
                 // The archive location only changes the blob connection; metadata and lock
                 // attributes are still written through repository.Context.
@@ -329,15 +329,15 @@ namespace AppApi.Helpers
             }
 
             //Validations
-            if ((comDocument.ObjectState == (int)ObjectStateEnum.Archived) || (comDocument.ObjectState == (int)ObjectStateEnum.Outdated))
+            if ((comDocument.ObjectState == (int)ObjectStatesEnum.Archived) || (comDocument.ObjectState == (int)ObjectStatesEnum.None))
             {
                 // Archived and outdated documents can only be opened, never locked.
-                if ((requiredAccessType != RequiredAccessTypesEnum.Open.ToString()))
+                if ((requiredAccessType != RequiredAccessTypesEnum.Readonly.ToString()))
                     throw new Exception("REQUIRED_ACCESS_CANNOT_BE_GRANTED");
             }
 
             //IF AN OPERATION IS MORE LIMITED THAN 'Open'
-            if (requiredAccessType != RequiredAccessTypesEnum.Open.ToString())
+            if (requiredAccessType != RequiredAccessTypesEnum.Readonly.ToString())
             {
                 //Only check for existent lock if the required access type is not 'Open'
                 var comDocumentAttributeLockType = comDocument.ComDocumentAttributes.First(p => p.ComAttribute.Name == "DOCUMENT LOCK TYPE");
@@ -350,7 +350,7 @@ namespace AppApi.Helpers
             //GET DOCUMENT VERSION
             var comDocumentVersion = comDocument.ComDocumentVersions.OrderByDescending(p => p.DocumentVersion).First();
 
-            if (requiredAccessType == RequiredAccessTypesEnum.Open.ToString())
+            if (requiredAccessType == RequiredAccessTypesEnum.Readonly.ToString())
             {
                 // As in the checkout path below, the bool result is ignored, so a missing blob row
                 // still returns true with file null.

@@ -14,7 +14,7 @@ namespace AppApi.Helpers
         /// Only the innermost exception's message is used, and newlines are removed because a
         /// reason phrase must be a single line.
         /// </summary>
-        public static HttpResponseException ThrowHttpResponseException(Exception exception)
+        public static HttpResponseException ThrowHttpResponseException(this Exception exception)
         {
             var internalException = exception;
 

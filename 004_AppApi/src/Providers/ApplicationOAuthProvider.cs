@@ -36,7 +36,7 @@ namespace AppApi.Providers
         public int GetUnusedLicenseCount(MasterDbContext masterDbContext )
         {
             string localSignature = ComputerSignature.Value();
-            MstSystemSetting licenseSetting = masterDbContext.MstSystemSettings.First(p=>p.Id == (long)MstSystemSettingsEnum.LicensesCount);
+            MstSystemSetting licenseSetting = masterDbContext.MstSystemSettings.First(p=>p.Id == (long)MstSystemSettingsEnum.LicenseKey);
             string licenseAssigned = "0";
             if (licenseSetting.VariableValue != null && licenseSetting.VariableValue != "")
             {
@@ -55,7 +55,7 @@ namespace AppApi.Providers
                 }
             }
             int licensesCount = int.Parse(licenseAssigned );
-            int unavailableUserCount = masterDbContext.MstUsers.Count(p => p.RecordState == (byte)RecordState.Active && p.IsBuiltIn == false);
+            int unavailableUserCount = masterDbContext.MstUsers.Count(p => p.RecordState == (byte)UserRecordStatesEnum.Active && p.IsBuiltIn == false);
             int availableCount = licensesCount - unavailableUserCount;
 
             return availableCount;
@@ -104,7 +104,7 @@ namespace AppApi.Providers
                     return;
                 }
             }
-            if (user.RecordState != (byte)RecordState.Active)
+            if (user.RecordState != (byte)UserRecordStatesEnum.Active)
             {
                 context.SetError("invalid_grant", "The user name or password is incorrect.");
                 return;
@@ -198,9 +198,9 @@ namespace AppApi.Providers
                             return;
                         }
                     }
-                    var passwordExpireEnable = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordPolicyExpiryEnable.ToString()).VariableValue;
-                    var _PasswordPolicyExpiryDays = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordPolicyExpiryDays.ToString()).VariableValue;
-                    var _PasswordPolicyMinLength = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordPolicyMinLength.ToString()).VariableValue;
+                    var passwordExpireEnable = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.ShowPasswordPolicy.ToString()).VariableValue;
+                    var _PasswordPolicyExpiryDays = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLifeInDays.ToString()).VariableValue;
+                    var _PasswordPolicyMinLength = _context.MstSystemSettings.First(p => p.Name == MstSystemSettingsEnum.PasswordLength.ToString()).VariableValue;
                     var __PasswordPolicyExpiryEnable = Convert.ToInt32 (_PasswordPolicyExpiryDays);
                     var _PasswordPolicyMinLengthconverted= Convert.ToInt32(_PasswordPolicyMinLength);
                     if (passwordExpireEnable !="-1")

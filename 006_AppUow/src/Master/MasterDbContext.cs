@@ -36,7 +36,8 @@ namespace AppUow.Master
             Configuration.LazyLoadingEnabled = false;
         }
 
-        public DbSet<ApplicationUser> ApplicationUsers { get; set; }
+        /// <summary>The Identity users (IdentityDbContext.Users); EF takes one set per type.</summary>
+        public System.Linq.IQueryable<ApplicationUser> ApplicationUsers => Users;
         public DbSet<MstClientApplication> MstClientApplications { get; set; }
         public DbSet<MstCompany> MstCompanies { get; set; }
         public DbSet<MstErrorMessage> MstErrorMessages { get; set; }
