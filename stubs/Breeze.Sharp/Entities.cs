@@ -32,7 +32,7 @@ namespace Breeze.Sharp
         public static bool IsAddedModifiedOrDeleted(this EntityState s) => (s & EntityState.AnyAddedModifiedOrDeleted) != 0;
     }
 
-    public interface IEntity
+    public interface IEntity : IEditableObject
     {
         EntityAspect EntityAspect { get; }
     }
@@ -62,7 +62,23 @@ namespace Breeze.Sharp
         internal EntityAspect(BaseEntity entity) { Entity = entity; }
 
         public IEntity Entity { get; }
-        public EntityState EntityState { get; internal set; } = EntityState.Detached;
+        EntityState _state = EntityState.Detached;
+
+        /// <summary>Setting the state changes the tracking: Detached detaches, Unchanged accepts the current values.</summary>
+        public EntityState EntityState
+        {
+            get => _state;
+            set
+            {
+                if (value == _state) return;
+                if (value == EntityState.Detached) { Detach(); return; }
+                if (value == EntityState.Unchanged) OriginalValuesMap.Clear();
+                if (_state == EntityState.Detached && value != EntityState.Detached && EntityManager == null && LastManager != null) { LastManager.AttachEntity(Entity, value); return; }
+                _state = value;
+            }
+        }
+
+        internal void SetState(EntityState state) => _state = state;
         public EntityManager EntityManager { get; internal set; }
         public EntityType EntityType => EntityType.For(Entity.GetType());
         public Dictionary<string, object> OriginalValuesMap { get; } = new Dictionary<string, object>();
@@ -96,12 +112,12 @@ namespace Breeze.Sharp
         public void Delete()
         {
             if (EntityState == EntityState.Added) Detach();
-            else if (EntityState != EntityState.Detached) EntityState = EntityState.Deleted;
+            else if (EntityState != EntityState.Detached) SetState(EntityState.Deleted);
         }
 
         public void SetModified()
         {
-            if (EntityState == EntityState.Unchanged) EntityState = EntityState.Modified;
+            if (EntityState == EntityState.Unchanged) SetState(EntityState.Modified);
         }
 
         /// <summary>Restores the original values; an added entity is detached.</summary>
@@ -110,7 +126,7 @@ namespace Breeze.Sharp
             if (EntityState == EntityState.Added) { Detach(); return; }
             foreach (var kv in OriginalValuesMap) Values[kv.Key] = kv.Value;
             OriginalValuesMap.Clear();
-            if (EntityState != EntityState.Detached) EntityState = EntityState.Unchanged;
+            if (EntityState != EntityState.Detached) SetState(EntityState.Unchanged);
             ((BaseEntity)Entity).RaiseAllChanged();
         }
 
@@ -118,7 +134,7 @@ namespace Breeze.Sharp
         {
             OriginalValuesMap.Clear();
             if (EntityState == EntityState.Deleted) EntityManager?.DetachEntity(Entity);
-            else if (EntityState != EntityState.Detached) EntityState = EntityState.Unchanged;
+            else if (EntityState != EntityState.Detached) SetState(EntityState.Unchanged);
         }
     }
 
@@ -130,6 +146,22 @@ namespace Breeze.Sharp
         public EntityAspect EntityAspect { get; }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        Dictionary<string, object> _editSnapshot;
+
+        /// <summary>Keeps the current values so that CancelEdit can restore them.</summary>
+        public void BeginEdit() => _editSnapshot = new Dictionary<string, object>(EntityAspect.Values);
+
+        public void EndEdit() => _editSnapshot = null;
+
+        public void CancelEdit()
+        {
+            if (_editSnapshot == null) return;
+            EntityAspect.Values.Clear();
+            foreach (var kv in _editSnapshot) EntityAspect.Values[kv.Key] = kv.Value;
+            _editSnapshot = null;
+            RaiseAllChanged();
+        }
 
         protected T GetValue<T>([CallerMemberName] string propertyName = null)
         {
@@ -153,7 +185,7 @@ namespace Breeze.Sharp
             if (isData && aspect.EntityState == EntityState.Unchanged || isData && aspect.EntityState == EntityState.Modified)
             {
                 if (!aspect.OriginalValuesMap.ContainsKey(propertyName)) aspect.OriginalValuesMap[propertyName] = old;
-                aspect.EntityState = EntityState.Modified;
+                aspect.SetState(EntityState.Modified);
             }
             aspect.Values[propertyName] = value;
             if (value is IEntity related && aspect.EntityManager != null)

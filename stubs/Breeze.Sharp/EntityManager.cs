@@ -183,7 +183,7 @@ namespace Breeze.Sharp
             }
             aspect.EntityManager = this;
             aspect.LastManager = this;
-            aspect.EntityState = state;
+            aspect.SetState(state);
             if (state == EntityState.Unchanged) aspect.OriginalValuesMap.Clear();
             Register(entity);
             HasChangesChanged?.Invoke(this, EventArgs.Empty);
@@ -198,7 +198,7 @@ namespace Breeze.Sharp
             if (key != null && _cache.TryGetValue(key, out var e) && ReferenceEquals(e, entity)) _cache.Remove(key);
             _unkeyed.Remove(entity);
             aspect.EntityManager = null;
-            aspect.EntityState = EntityState.Detached;
+            aspect.SetState(EntityState.Detached);
             HasChangesChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -217,7 +217,7 @@ namespace Breeze.Sharp
             foreach (var e in AllEntities())
             {
                 e.EntityAspect.EntityManager = null;
-                e.EntityAspect.EntityState = EntityState.Detached;
+                e.EntityAspect.SetState(EntityState.Detached);
             }
             _cache.Clear();
             _unkeyed.Clear();

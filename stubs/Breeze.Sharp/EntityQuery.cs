@@ -49,6 +49,11 @@ namespace Breeze.Sharp
             }
         }
 
+        /// <summary>A query of the named resource whose rows have the shape of the given prototype.</summary>
+        public static EntityQuery<T> From<T>(string resourceName, T prototype) => new EntityQuery<T>(resourceName);
+
+        public static EntityQuery<T> From<T>(string resourceName) => new EntityQuery<T>(resourceName);
+
         protected void CopyTo(EntityQuery q)
         {
             q.ResourceName = ResourceName;

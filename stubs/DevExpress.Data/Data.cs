@@ -5,6 +5,13 @@ namespace DevExpress.Data
     public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
 
     public enum ColumnSortOrder { None, Ascending, Descending }
+
+    /// <summary>A row of an instant-feedback source that is still being fetched.</summary>
+    public sealed class NotLoadedObject
+    {
+        public static readonly NotLoadedObject Instance = new NotLoadedObject();
+        NotLoadedObject() { }
+    }
 }
 
 namespace DevExpress.Data.Async.Helpers

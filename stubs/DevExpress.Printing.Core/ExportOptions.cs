@@ -8,6 +8,8 @@ namespace DevExpress.XtraPrinting
 
     public class CsvExportOptions : ExportOptionsBase
     {
+        public bool SkipEmptyColumns { get; set; } = true;
+        public bool SkipEmptyRows { get; set; } = true;
         public string Separator { get; set; } = ",";
         public TextExportMode TextExportMode { get; set; } = TextExportMode.Text;
     }
@@ -21,6 +23,8 @@ namespace DevExpress.XtraPrinting
     public class XlsxExportOptions : XlsExportOptions { }
 
     public class XlsxExportOptionsEx : XlsxExportOptions { }
+
+    public class XlsExportOptionsEx : XlsExportOptions { }
 
     public class PdfExportOptions : ExportOptionsBase { }
 }

@@ -27,7 +27,18 @@ namespace DevExpress.Xpf.Core
 
     public class TabControlStretchView : TabControlViewBase { }
 
-    public class DXTabItem : TabItem { }
+    public class DXTabItem : TabItem
+    {
+        /// <summary>Whether the tab shows a close (hide) button.</summary>
+        public DevExpress.Utils.DefaultBoolean AllowHide { get; set; } = DevExpress.Utils.DefaultBoolean.Default;
+
+        /// <summary>Removes the tab from its tab control (the control's TabRemoving may cancel).</summary>
+        public void Close()
+        {
+            if (ItemsControl.ItemsControlFromItemContainer(this) is DXTabControl tabs) tabs.RemoveTabItem(tabs.ItemContainerGenerator.IndexFromContainer(this) is int i && i >= 0 ? i : tabs.Items.IndexOf(this));
+            else if (Parent is ItemsControl parent) parent.Items.Remove(this);
+        }
+    }
 
     public class TabControlSelectionChangedEventArgs : RoutedEventArgs
     {
@@ -243,6 +254,25 @@ namespace DevExpress.Xpf.Core.Native
 
     public static class LayoutHelper
     {
+        /// <summary>The topmost visual or logical ancestor of element (the window, when it is in one).</summary>
+        public static FrameworkElement GetRoot(DependencyObject element)
+        {
+            var root = element;
+            for (var p = Parent(element); p != null; p = Parent(p)) root = p;
+            return root as FrameworkElement;
+        }
+
+        /// <summary>The nearest ancestor of type T (the element itself first when includeSelf).</summary>
+        public static T FindLayoutOrVisualParentObject<T>(DependencyObject element, bool includeSelf = false) where T : DependencyObject
+        {
+            for (var d = includeSelf ? element : Parent(element); d != null; d = Parent(d))
+                if (d is T t) return t;
+            return null;
+        }
+
+        static DependencyObject Parent(DependencyObject d) =>
+            d is Visual ? VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d);
+
         /// <summary>The first element below root (visual tree, then logical tree) whose Name is name.</summary>
         public static FrameworkElement FindElementByName(FrameworkElement root, string name)
         {

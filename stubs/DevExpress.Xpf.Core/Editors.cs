@@ -64,6 +64,23 @@ namespace DevExpress.Xpf.Editors
 
         public virtual string DisplayText => Convert.ToString(EditValue);
 
+        /// <summary>The text of the editor (its value as text); setting it sets the value.</summary>
+        public virtual string Text { get => Convert.ToString(EditValue); set => EditValue = value; }
+
+        /// <summary>The text shown while the value is empty.</summary>
+        public string NullText { get; set; } = "";
+
+        /// <summary>Empties the value.</summary>
+        public void Clear() => EditValue = null;
+
+        /// <summary>The editor that element belongs to: element itself or its nearest editor ancestor.</summary>
+        public static BaseEdit GetOwnerEdit(DependencyObject element)
+        {
+            for (var d = element; d != null; d = d is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d))
+                if (d is BaseEdit edit) return edit;
+            return null;
+        }
+
         public event EditValueChangedEventHandler EditValueChanged
         {
             add { AddHandler(EditValueChangedEvent, value); }
@@ -112,7 +129,7 @@ namespace DevExpress.Xpf.Editors
 
         public bool AcceptsReturn { get => TextBox.AcceptsReturn; set => TextBox.AcceptsReturn = value; }
         public TextWrapping TextWrapping { get => TextBox.TextWrapping; set => TextBox.TextWrapping = value; }
-        public string Text { get => TextBox.Text; set => EditValue = value; }
+        public override string Text { get => TextBox.Text; set => EditValue = value; }
         public int MaxLength { get => TextBox.MaxLength; set => TextBox.MaxLength = value; }
         public void SelectAll() => TextBox.SelectAll();
     }
@@ -236,6 +253,10 @@ namespace DevExpress.Xpf.Editors
         readonly ComboBox _combo = new ComboBox();
 
         public ComboBoxEdit() { ShowSelector(_combo); }
+
+        public bool IsPopupOpen { get => _combo.IsDropDownOpen; set => _combo.IsDropDownOpen = value; }
+
+        public override string Text { get => _combo.SelectedItem == null ? Convert.ToString(EditValue) : _combo.Text; set => EditValue = value; }
 
         /// <summary>Items given in XAML (used when ItemsSource is not set).</summary>
         public ItemCollection Items => _combo.Items;

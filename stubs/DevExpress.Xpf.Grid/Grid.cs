@@ -173,6 +173,23 @@ namespace DevExpress.Xpf.Grid
 
         public object GetRow(int rowHandle) => IsValidRowHandle(rowHandle) ? Rows[rowHandle] : null;
 
+        public System.Threading.Tasks.Task<object> GetRowAsync(int rowHandle) => System.Threading.Tasks.Task.FromResult(GetRow(rowHandle));
+
+        public object GetFocusedRow() => CurrentItem;
+
+        public object GetFocusedRowCellValue(string fieldName) => GetField(CurrentItem, fieldName);
+
+        public object GetFocusedRowCellValue(GridColumn column) => GetFocusedRowCellValue(column?.FieldName);
+
+        /// <summary>The column of the current cell.</summary>
+        public GridColumn CurrentColumn => DataGrid.CurrentColumn == null ? null : Columns.FirstOrDefault(c => Equals(c.Header ?? c.FieldName, DataGrid.CurrentColumn.Header));
+
+        public void UnselectItem(int rowHandle)
+        {
+            var row = GetRow(rowHandle);
+            if (row != null) DataGrid.SelectedItems.Remove(row);
+        }
+
         public int GetRowHandleByListIndex(int listIndex) => listIndex;
 
         public bool IsValidRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < Rows.Count;

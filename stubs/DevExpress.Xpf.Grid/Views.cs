@@ -83,6 +83,7 @@ namespace DevExpress.Xpf.Grid
     public class EditGridCellData : DependencyObject
     {
         public object Value { get; set; }
+        public DataViewBase View { get; set; }
         public RowData RowData { get; set; }
         public GridColumn Column { get; set; }
         public object Data => RowData?.Row;
@@ -114,6 +115,8 @@ namespace DevExpress.Xpf.Grid
             {
                 _grid = value;
                 value.DataGrid.IsReadOnly = !AllowEditing;
+                value.DataGrid.BeginningEdit += (s, e) => IsEditing = true;
+                value.DataGrid.CellEditEnding += (s, e) => IsEditing = false;
                 value.DataGrid.CellEditEnding += (s, e) =>
                 {
                     var column = value.Columns.FirstOrDefault(c => Equals(c.Header ?? c.FieldName, e.Column.Header));
@@ -162,7 +165,31 @@ namespace DevExpress.Xpf.Grid
             if (row != null) Grid?.DataGrid.ScrollIntoView(row);
         }
 
-        public void BestFitColumns() { }
+        public void BestFitColumns()
+        {
+            if (Grid == null || !AllowBestFit) return;
+            foreach (var c in Grid.DataGrid.Columns) c.Width = DataGridLength.Auto;
+        }
+
+        public void BestFitColumn(GridColumn column)
+        {
+            if (Grid == null || column == null || !AllowBestFit) return;
+            var c = Grid.DataGrid.Columns.FirstOrDefault(d => Equals(d.Header, column.Header ?? column.FieldName));
+            if (c != null) c.Width = DataGridLength.Auto;
+        }
+
+        public bool AllowBestFit { get; set; } = true;
+
+        /// <summary>True while a cell editor is open.</summary>
+        public bool IsEditing { get; internal set; }
+
+        /// <summary>Removes the row from the grid's source list (when the source is a list that allows it).</summary>
+        public void DeleteRow(int rowHandle)
+        {
+            var row = Grid?.GetRow(rowHandle);
+            if (row != null && Grid.ItemsSource is IList list && !list.IsReadOnly && !list.IsFixedSize) list.Remove(row);
+            Grid?.RefreshData();
+        }
 
         public void CommitEditing() => Grid?.DataGrid.CommitEdit();
 
@@ -352,6 +379,8 @@ namespace DevExpress.Xpf.Grid.DragDrop
     public class GridStartDragEventArgs : EventArgs
     {
         public GridStartDragEventArgs(IList rows) { DraggedRows = rows; }
+        /// <summary>The first dragged row.</summary>
+        public object Row => DraggedRows.Count > 0 ? DraggedRows[0] : null;
         public IList DraggedRows { get; }
         public bool CanDrag { get; set; } = true;
         public bool Handled { get; set; }

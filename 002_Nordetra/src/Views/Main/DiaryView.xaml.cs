@@ -20,6 +20,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+// Grid rows come from the OData service, so PseudoComNotice is the OData proxy class.
+using PseudoComNotice = AppModel.Company.PseudoComNotice;
 
 namespace Nordetra.Views.Main
 {

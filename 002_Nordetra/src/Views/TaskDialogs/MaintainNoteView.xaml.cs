@@ -27,6 +27,11 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Core.ServerMode;
 using DevExpress.Xpf.Bars;
 using System.ComponentModel;
+// Grid rows come from the OData service (PseudoComNotice is the OData proxy class); folders and documents come
+// from the Breeze repository.
+using PseudoComNotice = AppModel.Company.PseudoComNotice;
+using ComFolder = Nordetra.Models.Company.ComFolder;
+using ComDocument = Nordetra.Models.Company.ComDocument;
 
 namespace Nordetra.Views.TaskDialogs
 {

@@ -109,17 +109,12 @@ namespace Nordetra.Views.Main.Explorer
 
                 var msgReader = new Reader();
 
-                bool extractWithAttachments = true;
-                var dispositionToReplaceWithHtmlList = new List<string>();
-                var dispositionToReplaceWithRtfList = new List<string>();
                 var attachmentsBytes = new byte[0];
 
                 try
                 {
-                    var extractFileNamesCreated = msgReader.ExtractToFolder(fileNamePath, tempDirectory,
-                                               dispositionToReplaceWithHtmlList,
-                                               dispositionToReplaceWithRtfList,
-                                               extractWithAttachments);
+                    // MsgReader writes the body first and then the attachments.
+                    var extractFileNamesCreated = msgReader.ExtractToFolder(fileNamePath, tempDirectory);
                     // Only the first created file is read as the message body; an empty result
                     // throws here and is rethrown to the caller.
                     attachmentsBytes = File.ReadAllBytes(extractFileNamesCreated[0]);

@@ -276,10 +276,13 @@ namespace Nordetra.Views.Main.Explorer
                     // attempt to use MsgReader
                     using (var fs = new FileStream(FileNamePath, FileMode.Open))
                     {
-                        var w = new MsgReader.Reader();
                         string subject;
                         DateTimeOffset? date;
-                        w.GetSubjectLine(".msg", fs, out date, out subject);
+                        using (var message = new MsgReader.Outlook.Storage.Message(fs))
+                        {
+                            subject = message.Subject;
+                            date = message.SentOn;
+                        }
                         x.Description = subject;
                         if (date != null)
                         {
