@@ -41,25 +41,59 @@ namespace SqlServer
 
         readonly HashSet<string> tableVars = new HashSet<string>();
 
+        readonly NetworkStream stream;
+
         public Session(NetworkStream s)
         {
+            stream = s;
             tds = new TdsStream(s);
             ctx.Var = v => tableVars.Contains(v) ? Quote("tv_" + v.Substring(1)) : v;
         }
 
+        /// <summary>Serves the connection: PRELOGIN, then either plain TDS or MARS sessions (SMP).</summary>
         public void Run()
         {
             try
             {
-                while (true)
+                int type = tds.ReadMessage(out var p, out _);
+                if (type != 0x12) return;
+                bool mars = MarsRequested(p);
+                w = new TdsWriter();
+                PreLogin(mars);
+                tds.WriteMessage(4, w.Ms.ToArray());
+                if (!mars) { Serve(tds); return; }
+                // With MARS the login still travels plain; the client starts SMP once it is logged in.
+                if (!Serve(tds, 1)) return;
+                mux = new Smux(stream) { PacketSize = tds.PacketSize };
+                mux.Run(ch => Serve(ch));
+            }
+            catch (IOException) { }
+            finally { conn?.Dispose(); }
+        }
+
+        Smux mux;
+
+        static bool MarsRequested(byte[] p)
+        {
+            for (int i = 0; i + 5 <= p.Length && p[i] != 0xFF; i += 5)
+                if (p[i] == 4) return p[(p[i + 1] << 8) | p[i + 2]] == 1;
+            return false;
+        }
+
+        /// <summary>Answers one session's requests; MARS sessions share this connection's state one request at a time.</summary>
+        bool Serve(ITdsChannel ch, int count = int.MaxValue)
+        {
+            for (int n = 0; n < count; n++)
+            {
+                int type = ch.ReadMessage(out var p, out bool reset);
+                if (type < 0) return false;
+                byte[] reply;
+                lock (this)
                 {
-                    int type = tds.ReadMessage(out var p, out bool reset);
-                    if (type < 0) break;
                     if (reset && db != loginDb) { RollbackAll(); Use(loginDb); }
                     w = new TdsWriter();
                     switch (type)
                     {
-                        case 0x12: PreLogin(); tds.WriteMessage(4, w.Ms.ToArray()); continue;
                         case 0x10: Login(p); break;
                         case 0x01: Batch(p); break;
                         case 0x03: Rpc(p); break;
@@ -67,17 +101,17 @@ namespace SqlServer
                         case 0x06: w.Done(0xFD, 0x20, 0); break;
                         default: w.Error(0, 20, "Unsupported TDS packet type " + type); w.Done(0xFD, 2, 0); break;
                     }
-                    tds.WriteMessage(4, w.Ms.ToArray());
+                    reply = w.Ms.ToArray();
                 }
+                ch.WriteMessage(4, reply);
             }
-            catch (IOException) { }
-            finally { conn?.Dispose(); }
+            return true;
         }
 
-        void PreLogin()
+        void PreLogin(bool mars)
         {
-            // VERSION, ENCRYPTION (NOT_SUP), INSTOPT, THREADID, MARS (off), terminator.
-            var opts = new (int tok, byte[] data)[] { (0, new byte[] { 11, 0, 0x08, 0x34, 0, 0 }), (1, new byte[] { 2 }), (2, new byte[] { 0 }), (3, new byte[0]), (4, new byte[] { 0 }) };
+            // VERSION, ENCRYPTION (NOT_SUP), INSTOPT, THREADID, MARS, terminator.
+            var opts = new (int tok, byte[] data)[] { (0, new byte[] { 11, 0, 0x08, 0x34, 0, 0 }), (1, new byte[] { 2 }), (2, new byte[] { 0 }), (3, new byte[0]), (4, new byte[] { (byte)(mars ? 1 : 0) }) };
             int off = opts.Length * 5 + 1;
             foreach (var o in opts) { w.U8(o.tok); w.U8(off >> 8); w.U8(off); w.U8(o.data.Length >> 8); w.U8(o.data.Length); off += o.data.Length; }
             w.U8(0xFF);

@@ -18,11 +18,19 @@ namespace SqlServer
         public object Value;
     }
 
+    /// <summary>One TDS conversation: a plain connection, or one MARS session inside it.</summary>
+    public interface ITdsChannel
+    {
+        int ReadMessage(out byte[] payload, out bool reset);
+        void WriteMessage(byte type, byte[] data);
+    }
+
     /// <summary>Reads TDS messages (one or more packets) and writes responses split into packets.</summary>
-    public class TdsStream
+    public class TdsStream : ITdsChannel
     {
         readonly NetworkStream net;
-        public int PacketSize = 4096;
+        public static int PacketSizeDefault = 4096;
+        public int PacketSize = PacketSizeDefault;
         public TdsStream(NetworkStream s) { net = s; }
 
         void ReadFull(byte[] buf, int off, int len)
@@ -67,7 +75,13 @@ namespace SqlServer
 
         public void WriteMessage(byte type, byte[] data)
         {
-            int max = PacketSize - 8, off = 0;
+            foreach (var p in Packets(type, data, PacketSize)) net.Write(p, 0, p.Length);
+        }
+
+        /// <summary>Splits a message into TDS packets of at most size bytes.</summary>
+        public static IEnumerable<byte[]> Packets(byte type, byte[] data, int size)
+        {
+            int max = size - 8, off = 0;
             byte id = 1;
             do
             {
@@ -78,9 +92,150 @@ namespace SqlServer
                 p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8);
                 p[6] = id++;
                 Buffer.BlockCopy(data, off, p, 8, n);
-                net.Write(p, 0, p.Length);
+                yield return p;
                 off += n;
             } while (off < data.Length);
+        }
+    }
+
+    /// <summary>
+    /// MARS: the session multiplexing protocol (SMP) that carries several TDS sessions over one
+    /// connection. Each 16-byte header names the session, its flags (SYN, ACK, FIN, DATA), a
+    /// sequence number and the highest sequence number the sender will accept.
+    /// </summary>
+    public class Smux
+    {
+        readonly NetworkStream net;
+        readonly object sendLock = new object();
+        public int PacketSize = TdsStream.PacketSizeDefault;
+        readonly Dictionary<int, Channel> channels = new Dictionary<int, Channel>();
+
+        public Smux(NetworkStream s) { net = s; }
+
+        public class Channel : ITdsChannel
+        {
+            public Smux Mux;
+            public int Id;
+            public uint Received, SendSeq, SendWindow = 4;
+            public readonly System.Collections.Concurrent.BlockingCollection<(int type, byte[] payload, bool reset)> Inbox = new System.Collections.Concurrent.BlockingCollection<(int, byte[], bool)>();
+            public readonly Queue<byte[]> Outbox = new Queue<byte[]>();
+            public readonly MemoryStream Partial = new MemoryStream();
+            public readonly MemoryStream Message = new MemoryStream();
+            int msgType = -1;
+            bool msgReset;
+
+            public int ReadMessage(out byte[] payload, out bool reset)
+            {
+                payload = null; reset = false;
+                if (!Inbox.TryTake(out var m, -1) || m.type < 0) return -1;
+                payload = m.payload; reset = m.reset;
+                return m.type;
+            }
+
+            public void WriteMessage(byte type, byte[] data)
+            {
+                lock (Mux.sendLock)
+                {
+                    foreach (var p in TdsStream.Packets(type, data, Mux.PacketSize)) Outbox.Enqueue(p);
+                    Mux.Flush(this);
+                }
+            }
+
+            /// <summary>Collects TDS packets from DATA payloads; a packet with EOM completes a message.</summary>
+            public void Data(byte[] body)
+            {
+                Partial.Write(body, 0, body.Length);
+                var buf = Partial.ToArray();
+                int pos = 0;
+                while (buf.Length - pos >= 8)
+                {
+                    int len = (buf[pos + 2] << 8) | buf[pos + 3];
+                    if (buf.Length - pos < len) break;
+                    if (msgType < 0) { msgType = buf[pos]; msgReset = (buf[pos + 1] & 0x18) != 0; }
+                    Message.Write(buf, pos + 8, len - 8);
+                    if ((buf[pos + 1] & 1) != 0)
+                    {
+                        Inbox.Add((msgType, Message.ToArray(), msgReset));
+                        Message.SetLength(0);
+                        msgType = -1;
+                    }
+                    pos += len;
+                }
+                Partial.SetLength(0);
+                Partial.Write(buf, pos, buf.Length - pos);
+            }
+        }
+
+        void Header(int flags, Channel c, uint seq, int length)
+        {
+            var h = new byte[16];
+            h[0] = 0x53; h[1] = (byte)flags;
+            BitConverter.GetBytes((ushort)c.Id).CopyTo(h, 2);
+            BitConverter.GetBytes(16 + length).CopyTo(h, 4);
+            BitConverter.GetBytes(seq).CopyTo(h, 8);
+            BitConverter.GetBytes(c.Received + 4).CopyTo(h, 12);
+            net.Write(h, 0, 16);
+        }
+
+        /// <summary>Sends queued packets of a session as far as the client's window allows.</summary>
+        void Flush(Channel c)
+        {
+            while (c.Outbox.Count > 0 && c.SendSeq < c.SendWindow)
+            {
+                var p = c.Outbox.Dequeue();
+                Header(0x08, c, c.SendSeq++, p.Length);
+                net.Write(p, 0, p.Length);
+            }
+        }
+
+        /// <summary>Reads SMP packets until the connection closes, starting serve on a thread for each new session.</summary>
+        public void Run(Action<Channel> serve)
+        {
+            var head = new byte[16];
+            try
+            {
+                while (true)
+                {
+                    Read(head, 16);
+                    int flags = head[1], id = BitConverter.ToUInt16(head, 2);
+                    int len = BitConverter.ToInt32(head, 4);
+                    uint seq = BitConverter.ToUInt32(head, 8), window = BitConverter.ToUInt32(head, 12);
+                    var body = new byte[len - 16];
+                    Read(body, body.Length);
+                    Channel c;
+                    lock (sendLock)
+                    {
+                        if (!channels.TryGetValue(id, out c))
+                        {
+                            c = channels[id] = new Channel { Mux = this, Id = id };
+                            var ch = c;
+                            new System.Threading.Thread(() => serve(ch)) { IsBackground = true }.Start();
+                        }
+                        c.SendWindow = Math.Max(c.SendWindow, window);
+                        if ((flags & 0x08) != 0)
+                        {
+                            c.Received = seq + 1;
+                            c.Data(body);
+                            Header(0x02, c, c.SendSeq, 0);
+                        }
+                        if ((flags & 0x04) != 0) { c.Inbox.Add((-1, null, false)); channels.Remove(id); }
+                        Flush(c);
+                    }
+                }
+            }
+            catch (Exception e) when (e is IOException || e is EndOfStreamException || e is ObjectDisposedException) { }
+            finally { lock (sendLock) foreach (var c in channels.Values) c.Inbox.Add((-1, null, false)); }
+        }
+
+        void Read(byte[] buf, int len)
+        {
+            int off = 0;
+            while (off < len)
+            {
+                int n = net.Read(buf, off, len - off);
+                if (n <= 0) throw new EndOfStreamException();
+                off += n;
+            }
         }
     }
 
