@@ -191,7 +191,11 @@ namespace DevExpress.Xpf.Editors
 
         public CheckEdit() { Show(new CheckBox(), ToggleButton.IsCheckedProperty); }
 
-        public bool? IsChecked { get => EditValue as bool?; set => EditValue = value; }
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(
+            "IsChecked", typeof(bool?), typeof(CheckEdit),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((CheckEdit)d).EditValue = e.NewValue));
+
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
 
         public event RoutedEventHandler Checked { add { AddHandler(CheckedEvent, value); } remove { RemoveHandler(CheckedEvent, value); } }
 
@@ -200,6 +204,7 @@ namespace DevExpress.Xpf.Editors
         protected override void OnEditValueChanged(object oldValue, object newValue)
         {
             base.OnEditValueChanged(oldValue, newValue);
+            if (!Equals(IsChecked, newValue as bool?)) IsChecked = newValue as bool?;
             if (newValue is bool b) RaiseEvent(new RoutedEventArgs(b ? CheckedEvent : UncheckedEvent, this));
         }
     }
@@ -311,7 +316,10 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class LookUpEditSettingsBase : BaseEditSettings
     {
-        public object ItemsSource { get; set; }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(object), typeof(LookUpEditSettingsBase));
+
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public string DisplayMember { get; set; }
         public string ValueMember { get; set; }
         public bool IsTextEditable { get; set; } = true;

@@ -294,7 +294,39 @@ namespace DevExpress.Xpf.Grid
                 var binding = c.UnboundType == UnboundColumnType.Bound
                     ? new Binding(c.FieldName)
                     : new Binding { Converter = new UnboundConverter(this, c) };
-                DataGrid.Columns.Add(new DataGridTextColumn { Header = c.Header ?? c.FieldName, Binding = binding, Width = double.IsNaN(c.Width) ? DataGridLength.Auto : new DataGridLength(c.Width) });
+                DataGridColumn column;
+                if (c.CellTemplate != null)
+                {
+                    // A cell template sees the cell as EditGridCellData (Value, RowData.Row, Column, View).
+                    var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
+                    presenter.SetBinding(ContentPresenter.ContentProperty, new Binding { Converter = new CellDataConverter(this, c) });
+                    presenter.SetValue(ContentPresenter.ContentTemplateProperty, c.CellTemplate);
+                    column = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = presenter } };
+                }
+                else if (c.EditSettings is ImageEditSettings)
+                {
+                    var image = new FrameworkElementFactory(typeof(Image));
+                    image.SetBinding(Image.SourceProperty, binding);
+                    image.SetValue(FrameworkElement.MaxWidthProperty, ((ImageEditSettings)c.EditSettings).MaxWidth);
+                    column = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = image } };
+                }
+                else if (c.EditSettings is CheckEditSettings)
+                    column = new DataGridCheckBoxColumn { Binding = binding };
+                else if (c.EditSettings is LookUpEditSettingsBase lookup)
+                    column = new DataGridComboBoxColumn
+                    {
+                        ItemsSource = lookup.ItemsSource as IEnumerable,
+                        DisplayMemberPath = lookup.DisplayMember,
+                        SelectedValuePath = lookup.ValueMember,
+                        SelectedValueBinding = binding,
+                    };
+                else
+                    column = new DataGridTextColumn { Binding = binding };
+                column.Header = c.Header ?? c.FieldName;
+                column.Width = double.IsNaN(c.Width) ? DataGridLength.Auto : new DataGridLength(c.Width);
+                column.IsReadOnly = c.ReadOnly || !c.AllowEditing || c.UnboundType != UnboundColumnType.Bound && c.CellTemplate == null;
+                column.CanUserResize = c.AllowResizing;
+                DataGrid.Columns.Add(column);
             }
         }
 
@@ -303,6 +335,22 @@ namespace DevExpress.Xpf.Grid
             readonly GridControl _grid; readonly GridColumn _column;
             public UnboundConverter(GridControl grid, GridColumn column) { _grid = grid; _column = column; }
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => _grid.GetUnboundValue(_column, value);
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
+        }
+
+        sealed class CellDataConverter : IValueConverter
+        {
+            readonly GridControl _grid; readonly GridColumn _column;
+            public CellDataConverter(GridControl grid, GridColumn column) { _grid = grid; _column = column; }
+
+            public object Convert(object row, Type targetType, object parameter, CultureInfo culture) => new EditGridCellData
+            {
+                Value = _column.UnboundType == UnboundColumnType.Bound ? GetField(row, _column.FieldName) : _grid.GetUnboundValue(_column, row),
+                RowData = new RowData { Row = row, RowHandle = _grid.Rows.IndexOf(row) },
+                Column = _column,
+                View = _grid.View,
+            };
+
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
         }
 
