@@ -30,7 +30,7 @@ namespace SqlServer
         NpgsqlConnection conn;
         NpgsqlTransaction tx;
         long txId;
-        string db, loginDb;
+        string db, loginDb, dbName;
         TdsWriter w;
         string lastSql;
         bool inProc;
@@ -48,6 +48,7 @@ namespace SqlServer
             stream = s;
             tds = new TdsStream(s);
             ctx.Var = v => tableVars.Contains(v) ? Quote("tv_" + v.Substring(1)) : v;
+            ctx.Database = () => dbName;
         }
 
         /// <summary>Serves the connection: PRELOGIN, then either plain TDS or MARS sessions (SMP).</summary>
@@ -167,6 +168,8 @@ namespace SqlServer
             conn?.Dispose();
             conn = c;
             db = pg;
+            dbName = name;
+            LearnDatabase();
         }
 
         static string setup, setupHash;
@@ -672,6 +675,27 @@ namespace SqlServer
                     : "ALTER TABLE " + Quote(schema) + "." + Quote(old) + " RENAME TO " + Quote(a[1]);
             }
             Run(sql, new List<Tok>(), true);
+            if (kind == "COLUMN") Spell("COLUMN " + Quote(parts.Count > 2 ? parts[parts.Count - 3] : "dbo") + "." + Quote(parts[parts.Count - 2]) + "." + Quote(a[1]), a[1]);
+            else if (kind != "INDEX" && !sql.Contains("RENAME CONSTRAINT")) Spell("TABLE " + Quote(parts.Count > 1 ? parts[parts.Count - 2] : "dbo") + "." + Quote(a[1]), a[1]);
+            lock (spellings) spellings[Name(a[1])] = a[1];
+        }
+
+        /// <summary>Keeps a name's SQL Server spelling as the object's comment, for result column names after a restart.</summary>
+        void Spell(string target, string name)
+        {
+            Run("COMMENT ON " + target + " IS " + Lit(name), new List<Tok>(), true);
+        }
+
+        static readonly HashSet<string> learned = new HashSet<string>();
+
+        /// <summary>Learns the spellings kept in a database's comments, once per database and process.</summary>
+        void LearnDatabase()
+        {
+            lock (learned) if (!learned.Add(db)) return;
+            using (var cmd = new NpgsqlCommand("SELECT d.description FROM pg_description d JOIN pg_class c ON c.oid = d.objoid JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'dbo'", conn))
+            using (var r = cmd.ExecuteReader())
+                lock (spellings)
+                    while (r.Read()) { var n = r.GetString(0); if (!spellings.ContainsKey(Name(n))) spellings[Name(n)] = n; }
         }
 
         void FullText(List<Tok> t)
@@ -736,6 +760,8 @@ namespace SqlServer
                 if (rv != null) rvs.Add(rv);
             }
             Run("CREATE " + (table.StartsWith("#") ? "TEMP " : "") + "TABLE " + q + " (" + string.Join(", ", parts) + ")", t, true);
+            Spell("TABLE " + q, table);
+            foreach (var a in Args(t, i + 1, close)) if (!IsConstraint(t[a.Item1])) Spell("COLUMN " + q + "." + Quote(t[a.Item1].Text), t[a.Item1].Text);
             foreach (var rv in rvs) RowVersion(q, rv, t);
         }
 
@@ -754,6 +780,7 @@ namespace SqlServer
             var acts = new List<string>();
             var rvs = new List<string>();
             var after = new List<string>();
+            var spell = new List<string>();
             foreach (var a in items)
             {
                 int s = a.Item1;
@@ -765,7 +792,7 @@ namespace SqlServer
                         acts.Add("ALTER COLUMN " + Quote(t[a.Item2 - 1].Text) + " SET DEFAULT " + Expr(t, s + 3, f, ctx));
                     }
                     else if (IsConstraint(t[s])) acts.Add("ADD " + Constraint(t, s, a.Item2));
-                    else { acts.Add("ADD COLUMN " + ColumnDef(t, s, a.Item2, out var rv)); if (rv != null) rvs.Add(rv); }
+                    else { acts.Add("ADD COLUMN " + ColumnDef(t, s, a.Item2, out var rv)); if (rv != null) rvs.Add(rv); spell.Add(t[s].Text); }
                 }
                 else if (verb == "DROP")
                 {
@@ -788,6 +815,7 @@ namespace SqlServer
             }
             foreach (var x in after) Run(x, t, true);
             if (acts.Count > 0) Run("ALTER TABLE " + q + " " + string.Join(", ", acts), t, true);
+            foreach (var c in spell) Spell("COLUMN " + q + "." + Quote(c), c);
             foreach (var rv in rvs) RowVersion(q, rv, t);
         }
 

@@ -16,7 +16,7 @@ CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = pg_catalog
 
 -- rowversion: a database-wide counter, stored big-endian in 8 bytes, set on every insert and update.
 CREATE SEQUENCE IF NOT EXISTS public.rowversion_seq;
-DROP FUNCTION IF EXISTS sys.fts_query(text), sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
+DROP FUNCTION IF EXISTS sys.col_name(int, int), sys.fts_query(text), sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
 CREATE OR REPLACE FUNCTION sys.rowversion() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
   NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], '\x' || encode(int8send(nextval('public.rowversion_seq')), 'hex')));
@@ -69,6 +69,9 @@ CREATE VIEW sys.is_columns AS
   SELECT table_schema::text COLLATE sys.ci AS table_schema, table_name::text COLLATE sys.ci AS table_name,
          column_name::text COLLATE sys.ci AS column_name, ordinal_position::int AS ordinal_position
   FROM information_schema.columns WHERE table_schema NOT IN ('pg_catalog', 'information_schema', 'sys');
+
+CREATE OR REPLACE FUNCTION sys.col_name(t int, c int) RETURNS text LANGUAGE sql STABLE AS $$
+  SELECT attname::text FROM pg_attribute WHERE attrelid = t::oid AND attnum = c $$;
 
 CREATE OR REPLACE FUNCTION sys.db_id(p_name text) RETURNS int LANGUAGE sql STABLE AS $$
   SELECT oid::int FROM pg_database WHERE datname = lower(p_name) $$;

@@ -169,7 +169,7 @@ namespace SqlServer
                     bool starter = Starters.Contains(k.Text) && !prev.Is("ON") && !prev.Is("FOR");
                     if (starter && k.Is("SET") && ((first == "UPDATE" && !setSeen) || first == "ALTER")) { setSeen = true; starter = false; }
                     if (starter && k.Is("SELECT") && (prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || (first == "INSERT" && !selectSeen))) { selectSeen = true; starter = false; }
-                    if (starter && first == "ALTER" && (k.Is("ALTER") || k.Is("DROP"))) starter = false;
+                    if (starter && first == "ALTER" && (k.Is("ALTER") || k.Is("DROP")) && i + 1 < t.Count && (t[i + 1].Is("COLUMN") || t[i + 1].Is("CONSTRAINT") || t[i + 1].Kind == TK.Ident)) starter = false;
                     if (starter) break;
                 }
                 else if (k.Is(";") && d == 0) break;
@@ -267,6 +267,7 @@ namespace SqlServer
             public object Identity;
             /// <summary>What a @variable becomes (a parameter, a PL/pgSQL variable or a table variable's temp table).</summary>
             public Func<string, string> Var = v => v;
+            public Func<string> Database = () => null;
         }
 
         /// <summary>Rewrites the tokens from..to of an expression or query into PostgreSQL text.</summary>
@@ -360,10 +361,11 @@ namespace SqlServer
                                 case "count": o = "CAST(count"; suffix[depth + 1] = " AS integer)"; break;
                                 case "sum": o = "sys.tsum"; break;
                                 case "scope_identity": o = ctx.Identity == null ? "NULL" : Convert.ToString(ctx.Identity, CultureInfo.InvariantCulture); i = c; break;
-                                case "db_name": o = "current_database()"; i = c; break;
+                                case "db_name": o = ctx.Database() == null || args.Count > 0 ? "current_database()" : Lit(ctx.Database()); i = c; break;
                                 case "object_id": o = "sys.object_id"; break;
                                 case "serverproperty": o = ServerProperty(t[args[0].Item1].Text); i = c; break;
                                 case "db_id": o = "sys.db_id"; break;
+                                case "col_name": o = "sys.col_name"; break;
                                 case "suser_sname": case "user_name": case "suser_name": o = "current_user"; i = c; break;
                                 case "charindex": o = "strpos(" + A(1) + ", " + A(0) + ")"; i = c; break;
                                 case "cast": o = "CAST"; castDepth.Push(depth + 1); break;
