@@ -7,6 +7,7 @@ using Nordetra.Models.Company;
 using Nordetra.Models.Master;
 using Nordetra.Services;
 using Attribute = System.Attribute;
+using Nordetra.Helpers;
 
 namespace Nordetra.Repository
 {

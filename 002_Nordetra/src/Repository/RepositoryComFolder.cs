@@ -105,7 +105,7 @@ namespace Nordetra.Repository
         public static async Task<List<ComFolder>> GetChildFolders(ComFolder comFolder, long companyId, long id, int consolidatedObjectState, string groupUserSid = "", string userType = "")
         {
             var em = App.EntityManagerProvider.GetCompany(companyId);
-            var q = new EntityQuery<ComFolder>().From("GetChildFolders");
+            var q = new EntityQuery<ComFolder>().From("GetAllChildren");
             q = q.WithParameter("id", id);
             q = q.WithParameter("consolidatedObjectState", consolidatedObjectState);
             q = q.WithParameter("tmpUserGroupId", groupUserSid);

@@ -1,6 +1,7 @@
 using System;
 using Breeze.Sharp;
 using System.ComponentModel.DataAnnotations;
+using Nordetra.Models;
 
 namespace Nordetra.Models.Company
 {
@@ -32,6 +33,25 @@ namespace Nordetra.Models.Company
         public String Email
         {
             get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public UserKindsEnum UserKind
+        {
+            get { return GetValue<UserKindsEnum>(); }
+            set { SetValue(value); }
+        }
+
+        /// <summary>1 while the master user is active.</summary>
+        public Int32 isActiveInSystem
+        {
+            get { return GetValue<Int32>(); }
+            set { SetValue(value); }
+        }
+
+        public Boolean IsBuiltIn
+        {
+            get { return GetValue<Boolean>(); }
             set { SetValue(value); }
         }
 

@@ -40,6 +40,19 @@ namespace Nordetra.Models.Company
             set { SetValue(value); }
         }
 
+        /// <summary>The setting's name (ComUserSettingsEnum) and its value, as the client stores user settings.</summary>
+        public String Name
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
+        public String VariableValue
+        {
+            get { return GetValue<String>(); }
+            set { SetValue(value); }
+        }
+
         public Byte[] AutoTimeStamp
         {
             get { return GetValue<Byte[]>(); }

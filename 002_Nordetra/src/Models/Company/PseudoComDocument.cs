@@ -9,6 +9,9 @@ namespace Nordetra.Models.Company
     public class PseudoComDocument
     {
         public long Id { get; set; }
+        public string Name { get; set; }
+        public DateTime? DocumentDate { get; set; }
+        public bool DateExistsInPattern { get; set; }
         public long ComFolderId { get; set; }
         public long DocumentSize { get; set; }
         public string NamePath { get; set; }

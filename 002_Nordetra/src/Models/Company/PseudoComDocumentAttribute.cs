@@ -8,6 +8,7 @@ namespace Nordetra.Models.Company
     /// </summary>
     public class PseudoComDocumentAttribute
     {
+        public long Id { get; set; }
         public long CompanyId { get; set; }
         public long ComFolderId { get; set; }
         public long? ComDocumentClassId { get; set; }

@@ -14,5 +14,8 @@ namespace Nordetra.Models.Company
         public long? ComGroupId { get; set; }
         public string Name { get; set; }
         public bool IsAdded { get; set; }
+        public string UserName { get; set; }
+        public string GroupName { get; set; }
+        public string FolderNamePath { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Grid;
 using Nordetra.Repository;
+using Nordetra.Models.Company;
 using Nordetra.ViewModels;
 using Nordetra.Views.Main;
 using System;

@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Nordetra.Models;
 
 namespace Nordetra.Views.Admin
 {

@@ -14,6 +14,7 @@ using Nordetra.ViewModels;
 using Nordetra.Services;
 using Nordetra.Extensions;
 using System.Threading.Tasks;
+using Nordetra.Models;
 
 namespace Nordetra.Views.Admin
 {

@@ -195,10 +195,10 @@ namespace Nordetra.Views.Admin
                         _vm._preferences.ShowPasswordPolicy.ToString() != "1")
                     {
                         var pwLength = RepositoryLocal.GetMstSystemSetting_ById(
-                            (int)MstSystemSettingsEnumOld.PasswordLength);
+                            (int)MstSystemSettingsEnum.PasswordLength);
                         pwLength.VariableValue = _vm._preferences.PasswordLength.ToString();
                         var pwLifeInDays = RepositoryLocal.GetMstSystemSetting_ById(
-                            (int) MstSystemSettingsEnumOld.PasswordLifeInDays);
+                            (int) MstSystemSettingsEnum.PasswordLifeInDays);
                         pwLifeInDays.VariableValue = _vm._preferences.PasswordLifeInDays.ToString();
 
                     }

@@ -90,7 +90,7 @@ namespace Nordetra.Views.Admin
             Users = new ObservableCollection<ComUser>(RepositoryLocal.GetComUser_All(companyId));
         }
 
-        public ObservableCollection<ComUser> Users { get; }
+        public ObservableCollection<ComUser> Users { get; set; }
 
         public async Task<bool> SetCurrentUser(ComUser user)
         {

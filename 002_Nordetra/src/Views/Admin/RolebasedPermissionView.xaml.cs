@@ -34,6 +34,11 @@ namespace Nordetra.Views.Admin
             }
         }
 
+        public void ReleaseResources()
+        {
+            ElementOperations.ItemsSource = null;
+        }
+
         private void ButtonClose_OnClick(object sender, RoutedEventArgs e)
         {
             Close();

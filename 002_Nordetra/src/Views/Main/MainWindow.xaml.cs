@@ -298,7 +298,7 @@ namespace Nordetra.Views.Main
 
         private static string CompanyName(long companyId) => RepositoryLocal.GetMstCompany_ById(companyId)?.Name;
 
-        public void OpenExplorer(long companyId, long? comFolderId, long? comDocumentId, string quickFindSearchString, ObjectStatesEnum consolidatedObjectState, bool doFullMatch)
+        public void OpenExplorer(long companyId, long? comFolderId, long? comDocumentId, string quickFindSearchString, ObjectStatesEnum consolidatedObjectState, bool doFullMatch = false)
         {
             var explorer = new ExplorerView(companyId, comFolderId, comDocumentId, quickFindSearchString, consolidatedObjectState, doFullMatch);
             AddTab("Explorer - " + CompanyName(companyId), explorer);

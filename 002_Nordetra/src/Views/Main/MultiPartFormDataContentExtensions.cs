@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Linq;
 
 namespace Nordetra.Views.Main
 {
@@ -39,7 +40,7 @@ namespace Nordetra.Views.Main
                 FileNameStar = fileName
             };
 
-            var formValueDictionary = new RouteValueDictionary(formValues);
+            var formValueDictionary = formValues.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(formValues));
 
             foreach (var kvp in formValueDictionary)
             {

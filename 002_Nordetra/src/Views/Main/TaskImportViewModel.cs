@@ -17,6 +17,11 @@ namespace Nordetra.Views.Main
     {
         private string _databaseQualifierName;
 
+        public TaskImportViewModel(long companyId)
+        {
+            CompanyId = companyId;
+        }
+
         public long CompanyId { get; private set; }
         public MstUser LoggedInUser { get; set; }
         public string ExternalApplicationCd { get; set; }
