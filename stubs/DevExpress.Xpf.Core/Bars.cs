@@ -18,6 +18,9 @@ namespace DevExpress.Xpf.Bars
 
     public class BarButtonItem : Button
     {
+        /// <summary>Shows or hides the item.</summary>
+        public new bool IsVisible { get => Visibility == Visibility.Visible; set => Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+
         public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register(
             "Glyph", typeof(ImageSource), typeof(BarButtonItem));
 
@@ -51,7 +54,13 @@ namespace DevExpress.Xpf.Bars
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
             "EditValue", typeof(object), typeof(BarEditItem),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((BarEditItem)d).EditValueChanged?.Invoke(d, new EditValueChangedEventArgs(BaseEdit.EditValueChangedEvent, e.OldValue, e.NewValue))));
+                (d, e) => ((BarEditItem)d).RaiseEvent(new EditValueChangedEventArgs(EditValueChangedEvent, e.OldValue, e.NewValue))));
+
+        public static readonly RoutedEvent EditValueChangedEvent = EventManager.RegisterRoutedEvent(
+            "EditValueChanged", RoutingStrategy.Direct, typeof(EditValueChangedEventHandler), typeof(BarEditItem));
+
+        /// <summary>Shows or hides the item.</summary>
+        public new bool IsVisible { get => Visibility == Visibility.Visible; set => Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
 
         public object EditValue
         {
@@ -63,7 +72,11 @@ namespace DevExpress.Xpf.Bars
 
         public double EditWidth { get; set; }
 
-        public event EditValueChangedEventHandler EditValueChanged;
+        public event EditValueChangedEventHandler EditValueChanged
+        {
+            add { AddHandler(EditValueChangedEvent, value); }
+            remove { RemoveHandler(EditValueChangedEvent, value); }
+        }
     }
 
     public class ToolBarControl : ToolBar

@@ -274,7 +274,7 @@ namespace DevExpress.Xpf.Core.Native
             d is Visual ? VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d);
 
         /// <summary>The first element below root (visual tree, then logical tree) whose Name is name.</summary>
-        public static FrameworkElement FindElementByName(FrameworkElement root, string name)
+        public static FrameworkElement FindElementByName(this FrameworkElement root, string name)
         {
             if (root == null) return null;
             if (root.Name == name) return root;
