@@ -49,23 +49,4 @@ namespace AppApi.Helpers
         }
     }
 
-    /// <summary>Reader.ExtractToFolder as the controllers call it, over MsgReader 6.</summary>
-    public static class MsgReaderFolderExtensions
-    {
-        /// <summary>
-        /// Writes the mail's body and attachments to <paramref name="outputFolder"/> and returns their paths; attached
-        /// mails (.eml, .msg) are also listed in <paramref name="emlFiles"/> and <paramref name="msgFiles"/>.
-        /// </summary>
-        public static string[] ExtractToFolder(this Reader reader, string inputFile, string outputFolder, List<string> emlFiles, List<string> msgFiles, bool keepAttachments)
-        {
-            string[] files = reader.ExtractToFolder(inputFile, outputFolder);
-            foreach (var file in files.Skip(1))
-            {
-                string extension = Path.GetExtension(file).ToLowerInvariant();
-                if (extension == ".eml") emlFiles?.Add(file);
-                else if (extension == ".msg") msgFiles?.Add(file);
-            }
-            return files;
-        }
-    }
 }
