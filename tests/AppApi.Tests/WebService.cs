@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace AppApi.Tests
+{
+    /// <summary>
+    /// The web service as the README starts it: the SQL Server stand-in on free port (its databases on the local
+    /// PostgreSQL, named for these tests) and AspNetHost serving a copy of the built site (004_AppApi: Global.asax,
+    /// Web.config, bin/) whose connection strings point at that port. The master database is made by the code's own
+    /// migrations and seed on the first request.
+    /// </summary>
+    public sealed class WebService : IDisposable
+    {
+        public static readonly string RepoRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        public readonly string Site = Path.Combine(Path.GetTempPath(), "dms-appapi-" + Guid.NewGuid().ToString("N"));
+        public readonly HttpClient Client;
+        private readonly Process _sql, _host;
+
+        public WebService()
+        {
+            int sqlPort = FreePort(), webPort = FreePort();
+            CopySite(Path.Combine(RepoRoot, "004_AppApi"), sqlPort);
+            _sql = Start(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/net48/SqlServer.exe"), "--port " + sqlPort);
+            WaitForPort(sqlPort);
+            _host = Start(Path.Combine(Site, "bin/AspNetHost.exe"), "\"" + Site + "\" " + webPort);
+            WaitForPort(webPort);
+            Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + webPort + "/"), Timeout = TimeSpan.FromMinutes(10) };
+        }
+
+        public string AppSetting(string key) =>
+            (string)XDocument.Load(Path.Combine(Site, "Web.config")).Root.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == key).Attribute("value");
+
+        private void CopySite(string from, int sqlPort)
+        {
+            Directory.CreateDirectory(Path.Combine(Site, "bin"));
+            File.Copy(Path.Combine(from, "Global.asax"), Path.Combine(Site, "Global.asax"));
+            foreach (var file in Directory.GetFiles(Path.Combine(from, "bin")))
+                File.Copy(file, Path.Combine(Site, "bin", Path.GetFileName(file)));
+            var config = XDocument.Load(Path.Combine(from, "Web.config"));
+            foreach (var add in config.Root.Element("connectionStrings").Elements("add"))
+            {
+                var value = (string)add.Attribute("connectionString");
+                value = value.Replace("127.0.0.1,1433", "127.0.0.1," + sqlPort).Replace("Initial Catalog=Dms", "Initial Catalog=AppApiTests");
+                add.SetAttributeValue("connectionString", value);
+            }
+            config.Save(Path.Combine(Site, "Web.config"));
+        }
+
+        private static Process Start(string exe, string arguments)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            var process = Process.Start(psi);
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void WaitForPort(int port)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                try
+                {
+                    using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, port); return; }
+                }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new TimeoutException("Nothing listens on port " + port);
+        }
+
+        public void Dispose()
+        {
+            Client?.Dispose();
+            foreach (var process in new[] { _host, _sql })
+            {
+                try { if (process != null && !process.HasExited) { process.Kill(); process.WaitForExit(10000); } }
+                catch (InvalidOperationException) { }
+            }
+            try { Directory.Delete(Site, true); } catch (IOException) { }
+        }
+    }
+}
