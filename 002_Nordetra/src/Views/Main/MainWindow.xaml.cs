@@ -555,13 +555,26 @@ namespace Nordetra.Views.Main
             }
         }
 
-        private void FolderAccessButton_OnClick(object sender, RoutedEventArgs e)
+        /// <summary>The rights on the folder selected in the company's explorer.</summary>
+        private async void FolderAccessButton_OnClick(object sender, RoutedEventArgs e)
         {
             var companyId = SelectedCompanyId();
             if (!companyId.HasValue) return;
             var folderAccessView = new FolderAccessView();
             folderAccessView.SetCompany(companyId.Value);
             AddTab("Folder access - " + CompanyName(companyId.Value), folderAccessView);
+            var comFolderId = GetExplorer(companyId.Value)?.FolderHierarchyComFolderId;
+            if (comFolderId.HasValue)
+            {
+                try
+                {
+                    await folderAccessView.SetActiveFolder2(companyId.Value, comFolderId.Value);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ExceptionHelper.GetCustomMessage(ex), "Error");
+                }
+            }
         }
 
         private void DocumentClassesButton_OnClick(object sender, RoutedEventArgs e)
