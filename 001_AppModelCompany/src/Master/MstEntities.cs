@@ -175,7 +175,7 @@ namespace AppModel.Master
     /// </summary>
     public class MstSession
     {
-        [Key]
+        [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public Guid Sid { get; set; }
 
         [ForeignKey("MstUser")]
