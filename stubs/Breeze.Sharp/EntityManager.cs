@@ -316,7 +316,9 @@ namespace Breeze.Sharp
         {
             foreach (var m in mappings)
             {
-                var shortName = m.EntityTypeName?.Split('.', ':').LastOrDefault(s => s.Length > 0 && !s.StartsWith("#"));
+                // "AppModel.Company.ComFolder" or "ComFolder:#AppModel.Company"
+                var typeName = m.EntityTypeName ?? "";
+                var shortName = typeName.Contains(":#") ? typeName.Substring(0, typeName.IndexOf(":#", StringComparison.Ordinal)) : typeName.Split('.').Last();
                 var entity = saved.FirstOrDefault(e => e.GetType().Name == shortName && KeyValue(e) is object k && Equals(Convert.ToInt64(k), Convert.ToInt64(m.TempValue)));
                 if (entity == null) continue;
                 var type = MetadataStore.GetEntityType(entity.GetType());

@@ -115,7 +115,12 @@ namespace Breeze.Sharp
         /// <summary>Applies the filters, orderings, skip and take to rows already in memory.</summary>
         internal IEnumerable<T> ApplyTo(IEnumerable<T> rows)
         {
-            foreach (var f in Filters) rows = rows.Where(((Expression<Func<T, bool>>)f).Compile());
+            foreach (var f in Filters)
+            {
+                var predicate = ((Expression<Func<T, bool>>)f).Compile();
+                // As on the service, a path through a navigation that is not loaded (null) matches nothing.
+                rows = rows.Where(r => { try { return predicate(r); } catch (NullReferenceException) { return false; } });
+            }
             IOrderedEnumerable<T> ordered = null;
             foreach (var o in Orderings)
             {

@@ -65,6 +65,7 @@ namespace Breeze.Sharp
     {
         readonly Dictionary<string, JObject> _serverTypes = new Dictionary<string, JObject>();
         readonly Dictionary<string, string> _resourceNames = new Dictionary<string, string>();
+        readonly Dictionary<string, string> _clrNames = new Dictionary<string, string>();
         string _namespace;
 
         public bool IsLoaded { get; private set; }
@@ -85,6 +86,10 @@ namespace Breeze.Sharp
             _namespace = (string)schema["namespace"];
             foreach (var et in AsArray(schema["entityType"]))
                 _serverTypes[(string)et["name"]] = (JObject)et;
+            // cSpaceOSpaceMapping: pairs of conceptual and CLR full names; the CLR namespace is the one the service's save reads.
+            if (schema["cSpaceOSpaceMapping"] is JValue mapping && mapping.Type == JTokenType.String)
+                foreach (var pair in JArray.Parse((string)mapping))
+                    _clrNames[((string)pair[0]).Split('.').Last()] = (string)pair[1];
             foreach (var set in AsArray(schema["entityContainer"]?["entitySet"]))
             {
                 var typeName = ((string)set["entityType"])?.Split('.').Last();
@@ -95,7 +100,8 @@ namespace Breeze.Sharp
 
         internal void Apply(EntityType type)
         {
-            if (_namespace != null) type.Namespace = _namespace;
+            if (_clrNames.TryGetValue(type.Name, out var clrName)) type.Namespace = clrName.Substring(0, clrName.LastIndexOf('.'));
+            else if (_namespace != null) type.Namespace = _namespace;
             if (_resourceNames.TryGetValue(type.Name, out var resource)) type.DefaultResourceName = resource;
             if (_serverTypes.TryGetValue(type.Name, out var et))
             {
