@@ -15,7 +15,7 @@ namespace AspNetHost
     [Serializable]
     public class Req
     {
-        public string Method, Path, Query, Remote, Protocol;
+        public string Method, RawPath, Path, Query, Remote, Protocol;
         public int LocalPort;
         public string[][] Headers;
         public byte[] Body;
@@ -63,7 +63,8 @@ namespace AspNetHost
                 var req = new Req
                 {
                     Method = request.HttpMethod,
-                    Path = request.Url.AbsolutePath,
+                    RawPath = request.Url.AbsolutePath,
+                    Path = Uri.UnescapeDataString(request.Url.AbsolutePath),
                     Query = request.Url.Query.TrimStart('?'),
                     Remote = request.RemoteEndPoint.Address.ToString(),
                     Protocol = "HTTP/" + request.ProtocolVersion,
@@ -121,7 +122,7 @@ namespace AspNetHost
         private string Header(string name) => _req.Headers.FirstOrDefault(h => string.Equals(h[0], name, StringComparison.OrdinalIgnoreCase))?[1];
 
         public override string GetHttpVerbName() => _req.Method;
-        public override string GetRawUrl() => _req.Path + (_req.Query.Length > 0 ? "?" + _req.Query : "");
+        public override string GetRawUrl() => _req.RawPath + (_req.Query.Length > 0 ? "?" + _req.Query : "");
         public override string GetUriPath() => _req.Path;
         public override string GetQueryString() => _req.Query;
         public override string GetHttpVersion() => _req.Protocol;
