@@ -13,8 +13,46 @@ using System.Windows.Media.Imaging;
 
 namespace DevExpress.Xpf.Core
 {
+    /// <summary>A window that draws its own title bar (title and a close button named PART_CloseButton, which callers
+    /// may find with LayoutHelper.FindElementByName and hide) instead of the system's.</summary>
     public class DXWindow : Window
     {
+        public DXWindow()
+        {
+            WindowStyle = WindowStyle.None;
+            var root = new FrameworkElementFactory(typeof(DockPanel));
+            root.SetValue(Panel.BackgroundProperty, SystemColors.WindowBrush);
+
+            var bar = new FrameworkElementFactory(typeof(DockPanel));
+            bar.SetValue(DockPanel.DockProperty, Dock.Top);
+            bar.SetValue(Panel.BackgroundProperty, SystemColors.ActiveCaptionBrush);
+            bar.AddHandler(MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventHandler((s, e) =>
+            {
+                if (e.ButtonState == System.Windows.Input.MouseButtonState.Pressed) Window.GetWindow((DependencyObject)s)?.DragMove();
+            }));
+            var close = new FrameworkElementFactory(typeof(Button), ButtonParts.PART_CloseButton.ToString());
+            close.SetValue(DockPanel.DockProperty, Dock.Right);
+            close.SetValue(ContentControl.ContentProperty, "\u2715");
+            close.SetValue(FrameworkElement.WidthProperty, 28.0);
+            close.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) => Window.GetWindow((DependencyObject)s)?.Close()));
+            bar.AppendChild(close);
+            var title = new FrameworkElementFactory(typeof(TextBlock));
+            title.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 3, 6, 3));
+            title.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Title") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
+            bar.AppendChild(title);
+            root.AppendChild(bar);
+
+            var content = new FrameworkElementFactory(typeof(System.Windows.Documents.AdornerDecorator));
+            content.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            root.AppendChild(content);
+
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BorderBrushProperty, SystemColors.ActiveBorderBrush);
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            border.AppendChild(root);
+            Template = new ControlTemplate(typeof(DXWindow)) { VisualTree = border };
+        }
+
         /// <summary>Whether the title bar shows the window icon.</summary>
         public bool ShowIcon { get; set; } = true;
 
@@ -63,9 +101,36 @@ namespace DevExpress.Xpf.Core
 
     public delegate void TabControlTabRemovingEventHandler(object sender, TabControlTabRemovingEventArgs e);
 
-    /// <summary>A tab control whose selection events carry the old and new tab; built on ItemsControl with one tab shown.</summary>
+    /// <summary>A tab control whose selection events carry the old and new tab; built on ItemsControl: the tab headers
+    /// in a row, the selected tab's content below.</summary>
     public class DXTabControl : ItemsControl
     {
+        public static readonly DependencyProperty SelectedContentProperty = DependencyProperty.Register(
+            "SelectedContent", typeof(object), typeof(DXTabControl));
+
+        public DXTabControl()
+        {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            var headers = new FrameworkElementFactory(typeof(ItemsPresenter));
+            headers.SetValue(DockPanel.DockProperty, Dock.Top);
+            panel.AppendChild(headers);
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetBinding(ContentPresenter.ContentProperty, new System.Windows.Data.Binding("SelectedContent") { RelativeSource = System.Windows.Data.RelativeSource.TemplatedParent });
+            panel.AppendChild(content);
+            Template = new ControlTemplate(typeof(DXTabControl)) { VisualTree = panel };
+            var strip = new FrameworkElementFactory(typeof(StackPanel));
+            strip.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            ItemsPanel = new ItemsPanelTemplate(strip);
+            // A click on a tab header selects that tab.
+            AddHandler(Selector.SelectedEvent, new RoutedEventHandler((s, e) =>
+            {
+                int i = ItemContainerGenerator.IndexFromContainer(e.OriginalSource as DependencyObject);
+                if (i >= 0) SelectedIndex = i;
+            }));
+        }
+
+        public object SelectedContent => GetValue(SelectedContentProperty);
+
         public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
             "SelectionChanged", RoutingStrategy.Bubble, typeof(TabControlSelectionChangedEventHandler), typeof(DXTabControl));
 
@@ -134,12 +199,10 @@ namespace DevExpress.Xpf.Core
         {
             for (int i = 0; i < Items.Count; i++)
             {
-                if (Items[i] is TabItem tab)
-                {
-                    tab.IsSelected = i == SelectedIndex;
-                    tab.Visibility = i == SelectedIndex ? Visibility.Visible : Visibility.Collapsed;
-                }
+                if (ItemContainerGenerator.ContainerFromIndex(i) is TabItem tab || (tab = Items[i] as TabItem) != null) tab.IsSelected = i == SelectedIndex;
             }
+            var selected = SelectedItem;
+            SetValue(SelectedContentProperty, selected is HeaderedContentControl h ? h.Content : selected);
         }
     }
 
