@@ -8,7 +8,8 @@ using Xunit;
 namespace AppApi.Tests
 {
     /// <summary>Log in for a token (POST /Token, ApplicationOAuthProvider) and use it on an [Authorize] endpoint.</summary>
-    public class TokenTests : IClassFixture<WebService>
+    [Collection("WebService")]
+    public class TokenTests
     {
         private readonly WebService _service;
 

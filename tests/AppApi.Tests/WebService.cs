@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
+using Xunit;
 
 namespace AppApi.Tests
 {
@@ -95,5 +96,11 @@ namespace AppApi.Tests
             }
             try { Directory.Delete(Site, true); } catch (IOException) { }
         }
+    }
+
+    /// <summary>All test classes share one started service and its master database.</summary>
+    [CollectionDefinition("WebService")]
+    public class WebServiceCollection : ICollectionFixture<WebService>
+    {
     }
 }
