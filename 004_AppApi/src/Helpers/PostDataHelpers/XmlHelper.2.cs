@@ -210,10 +210,6 @@ namespace AppApi.Helpers.PostDataHelpers
           folder.Id, folder.Name, null, null, ObjectTypesEnum.Document,
           null, folder.NamePath + '?' + folder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
 
-        DataHelper.AddComDocumentDefaultAttributes(companyDbContext, comDocument, description, null, fileInfo.Length,
-          new DateTimeOffset(fileInfo.CreationTimeUtc), new DateTimeOffset(fileInfo.LastWriteTimeUtc),
-          sysUser.Sid, sysUser.UserName, new List<string>(), new List<string>(), false);
-
         documentVersion = 1;
       }
       else
@@ -222,16 +218,17 @@ namespace AppApi.Helpers.PostDataHelpers
         documentVersion = (companyDbContext.ComDocumentVersions.Where(p => p.ComDocumentId == documentId)
           .Max(p => (long?)p.DocumentVersion) ?? 0) + 1;
 
-        comDocument.DocumentSize = fileInfo.Length;
-        comDocument.ModifiedBy = sysUser.UserName;
-        comDocument.ModificationDateTime = now;
-
         CompanyRepository.AddAuditEntry(companyDbContext.Database, ComActivityTypesEnum.ModifiedDocumentContent,
           sysUser.Sid, sysUser.UserName,
           null, null, null, null, null, null,
           folder.Id, folder.Name, null, null, ObjectTypesEnum.Document,
           null, folder.NamePath + '?' + folder.IdPath, null, comDocument.Id, comDocument.Name, null, null, null, null);
       }
+
+      // The built-in DOCUMENT attributes and the columns that mirror them (size, dates, uploader).
+      DataHelper.AddComDocumentDefaultAttributes(companyDbContext, comDocument, description, null, fileInfo.Length,
+        new DateTimeOffset(fileInfo.CreationTimeUtc), new DateTimeOffset(fileInfo.LastWriteTimeUtc),
+        sysUser.Sid, sysUser.UserName, new List<string>(), new List<string>(), false);
 
       var comDocumentVersion = new ComDocumentVersion
       {
