@@ -212,7 +212,12 @@ namespace DevExpress.Xpf.Grid
 
         public void RefreshRow(int rowHandle) => _rows?.Refresh();
 
-        public void RefreshData() => _rows?.Refresh();
+        /// <summary>Shows the source again; a sequence that is not a list (a server-mode source) is read anew.</summary>
+        public void RefreshData()
+        {
+            if (ItemsSource is IList || ItemsSource is IListSource) _rows?.Refresh();
+            else Rebind();
+        }
 
         public void BeginSelection() { }
 
@@ -258,9 +263,9 @@ namespace DevExpress.Xpf.Grid
         void Rebind()
         {
             var source = ItemsSource as IEnumerable;
-            _rows = source == null ? null : CollectionViewSource.GetDefaultView(source is IListSource ls ? ls.GetList() : source);
-            if (_rows is ICollectionView v && !(source is IList) && !(source is IListSource))
-                _rows = new ListCollectionView(source.Cast<object>().ToList());
+            if (source is IListSource ls) source = ls.GetList();
+            // A list is shown live; any other sequence (e.g. a server-mode source) is read once.
+            _rows = source == null ? null : source is IList ? CollectionViewSource.GetDefaultView(source) : new ListCollectionView(source.Cast<object>().ToList());
             ApplyFilter();
             DataGrid.ItemsSource = _rows;
             RaiseEvent(new RoutedEventArgs(AsyncOperationCompletedEvent, this));

@@ -86,7 +86,7 @@ namespace DevExpress.Xpf.PropertyGrid
                 var label = new TextBlock { Text = p.DisplayName, Margin = new Thickness(2, 2, 8, 2) };
                 FrameworkElement editor;
                 if (def?.CellTemplate != null)
-                    editor = new ContentControl { Content = p.GetValue(obj), ContentTemplate = def.CellTemplate };
+                    editor = new ContentControl { Content = new PropertyRowData(this, obj, p), ContentTemplate = def.CellTemplate };
                 else
                 {
                     var box = new TextBox { IsReadOnly = ReadOnly || p.IsReadOnly || (def?.IsReadOnly ?? false), Margin = new Thickness(2) };
@@ -104,6 +104,39 @@ namespace DevExpress.Xpf.PropertyGrid
                 grid.Children.Add(editor);
             }
         }
+    }
+}
+
+namespace DevExpress.Xpf.PropertyGrid
+{
+    /// <summary>The data context of a property's cell template: its Value (read and written through the property).</summary>
+    public class PropertyRowData : INotifyPropertyChanged
+    {
+        readonly PropertyGridControl _grid;
+        readonly object _owner;
+        readonly PropertyDescriptor _property;
+
+        internal PropertyRowData(PropertyGridControl grid, object owner, PropertyDescriptor property)
+        {
+            _grid = grid; _owner = owner; _property = property;
+        }
+
+        public string Path => _property.Name;
+        public string Header => _property.DisplayName;
+
+        public object Value
+        {
+            get => _property.GetValue(_owner);
+            set
+            {
+                if (Equals(Value, value) || _property.IsReadOnly) return;
+                _property.SetValue(_owner, value);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
+                _grid.RaiseEvent(new CellValueChangedEventArgs(PropertyGridControl.CellValueChangedEvent, _property.Name, value));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }
 
