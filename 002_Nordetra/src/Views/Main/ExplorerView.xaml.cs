@@ -875,6 +875,12 @@ namespace Nordetra.Views.Main
                         barButton.Glyph = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("CopyModelDifferences_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                         barButton.ItemClick += copyFiles_ItemClick;
                     }
+                    if (!string.IsNullOrEmpty(clipboardData) && CompanyRecordState == 1)
+                    {
+                        barButton = new BarButtonItem { Content = "Paste" };
+                        e.Customizations.Add(barButton);
+                        barButton.ItemClick += pasteFiles_ItemClick;
+                    }
                 }
 
                 // -3 and -4 are the special folders (other locations and locked documents). Cut
@@ -900,6 +906,10 @@ namespace Nordetra.Views.Main
                             e.Customizations.Add(barButton);
                             barButton.Glyph = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("DeleteList2_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                             barButton.ItemClick += deleteFiles_ItemClick;
+
+                            barButton = new BarButtonItem { Content = "Archive File" };
+                            e.Customizations.Add(barButton);
+                            barButton.ItemClick += archiveFiles_ItemClick;
                         }
                     }
                 }
@@ -1483,8 +1493,30 @@ namespace Nordetra.Views.Main
             PlaceDocumentsOnClipBoard(FileSystemOperationsEnum.Cut);
         }
 
-        private void pasteFiles_ItemClick(object sender, ItemClickEventArgs e)
+        /// <summary>
+        /// Copies or moves the documents put on the clipboard by Copy or Cut into the current
+        /// folder (ProcessPasteOperation), then lists the folder again. A cut is pasted once.
+        /// </summary>
+        private async void pasteFiles_ItemClick(object sender, ItemClickEventArgs e)
         {
+            try
+            {
+                if (!_vm.ComFolderId.HasValue || _vm.ComFolderId.Value < 1) return;
+                var comFolderId = _vm.ComFolderId.Value;
+                var dataString = CommandHelper.GetDataString(comFolderId, clipboardData);
+                if (dataString == "") return;
+                await CommandHelper.PasteContentsFromClipboard(dataString, CompanyId);
+                if (clipboardData.StartsWith(FileSystemOperationsEnum.Cut.ToString()))
+                {
+                    clipboardData = "";
+                }
+                await SetActiveFolder(comFolderId, null);
+            }
+            catch (Exception exc)
+            {
+                var msg = ExceptionHelper.GetCustomMessage(exc);
+                MessageBox.Show(msg, "Error");
+            }
         }
 
         private void copyFiles_ItemClick(object sender, ItemClickEventArgs e)
