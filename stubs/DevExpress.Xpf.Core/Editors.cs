@@ -274,7 +274,13 @@ namespace DevExpress.Xpf.Editors
     {
         readonly ListBox _list = new ListBox();
 
-        public ListBoxEdit() { ShowSelector(_list); }
+        public ListBoxEdit()
+        {
+            ShowSelector(_list);
+            // The value of a ListBoxEditItem is its caption.
+            BindingOperations.ClearBinding(_list, Selector.SelectedValuePathProperty);
+            _list.SelectedValuePath = "Content";
+        }
 
         public ItemCollection Items => _list.Items;
 
