@@ -1,4 +1,8 @@
+using System;
 using System.Data.Entity.Migrations;
+using System.Globalization;
+using System.Linq;
+using AppModel;
 
 namespace AppUow.Archive.Migrations
 {
@@ -12,6 +16,27 @@ namespace AppUow.Archive.Migrations
         {
             AutomaticMigrationsEnabled = true;
             MigrationsDirectory = @"Archive\Migrations";
+        }
+
+        /// <summary>
+        /// Adds the archive's settings where they are missing: its own identifier and creation time,
+        /// and the closing time and company identifier that the company fills in later
+        /// (CompanyRepository.BeforeSaveArchiveDatabase).
+        /// </summary>
+        protected override void Seed(ArchiveDbContext context)
+        {
+            foreach (ArchiveSystemSettingsEnum setting in Enum.GetValues(typeof(ArchiveSystemSettingsEnum)))
+            {
+                if (context.ComSystemSettings.Any(p => p.Id == (int)setting)) continue;
+                context.ComSystemSettings.Add(new AppModel.Archive.ComSystemSetting
+                {
+                    Id = (int)setting,
+                    Name = setting.ToString(),
+                    VariableValue = setting == ArchiveSystemSettingsEnum.DatabaseIdentifier ? Guid.NewGuid().ToString()
+                        : setting == ArchiveSystemSettingsEnum.CreationDateTime ? DateTimeOffset.UtcNow.ToString("s", CultureInfo.InvariantCulture) : null
+                });
+            }
+            context.SaveChanges();
         }
     }
 }

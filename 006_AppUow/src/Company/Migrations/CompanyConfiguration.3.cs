@@ -223,6 +223,9 @@ namespace AppUow.Company.Migrations
             // renderer therefore has to fill {document} for this kind.
             activity = new ComActivityType { Id = 81, Name = ComActivityTypesEnum.PurgedTask.ToString(), FormatString = @"'{actor}' purged task '{document}'" };
             context.ComActivityTypes.AddOrUpdate(p => p.Id, activity);
+            // The folder link stays in the description; AddAuditEntry stores no folder id for this kind.
+            activity = new ComActivityType { Id = 82, Name = ComActivityTypesEnum.AddRemoveHideFolder.ToString(), FormatString = @"'{actor}' added or removed hidden folder '{folder}'" };
+            context.ComActivityTypes.AddOrUpdate(p => p.Id, activity);
             // A single SaveChanges call commits every upsert above. If it fails, none of the
             // catalogue changes from this run are saved. Until this line runs, AddOrUpdate has
             // only staged the rows in the context.

@@ -219,6 +219,30 @@ VALUES ({(long)folder.ObjectState},{folder.Id},@Name,@CreatedBy,0,{folder.Folder
             }
 
 
+            // The company's identifier, copied into its archive databases (CompanyRepository
+            // BeforeSaveArchiveDatabase); the master's identifier is filled in by the master when it
+            // creates the company (MasterRepository.BeforeSaveCompany).
+            if (context.ComSystemSettings.FirstOrDefault(p => p.Id == (int)AppModel.ComSystemSettingsEnum.DatabaseIdentifier) == null)
+            {
+                var a = new AppModel.Company.ComSystemSetting()
+                {
+                    Id = (int)AppModel.ComSystemSettingsEnum.DatabaseIdentifier,
+                    Name = AppModel.ComSystemSettingsEnum.DatabaseIdentifier.ToString(),
+                    VariableValue = Guid.NewGuid().ToString()
+                };
+                context.ComSystemSettings.AddOrUpdate(p => p.Name, a);
+            }
+            if (context.ComSystemSettings.FirstOrDefault(p => p.Id == (int)AppModel.ComSystemSettingsEnum.MasterIdentifier) == null)
+            {
+                var a = new AppModel.Company.ComSystemSetting()
+                {
+                    Id = (int)AppModel.ComSystemSettingsEnum.MasterIdentifier,
+                    Name = AppModel.ComSystemSettingsEnum.MasterIdentifier.ToString(),
+                    VariableValue = null
+                };
+                context.ComSystemSettings.AddOrUpdate(p => p.Name, a);
+            }
+
             if (context.ComSystemSettings.FirstOrDefault(p => p.Id == (int)AppModel.ComSystemSettingsEnum.DateFormat) == null)
             {
                 var a = new AppModel.Company.ComSystemSetting()

@@ -137,6 +137,10 @@ namespace AppUow.Company.Migrations
             // fails the rollback.
             this.DownExtension();
             
+            this.DropForeignKey("dbo.AspNetUserRoles", "UserId", "dbo.AspNetUsers");
+            this.DropForeignKey("dbo.AspNetUserLogins", "UserId", "dbo.AspNetUsers");
+            this.DropForeignKey("dbo.AspNetUserClaims", "UserId", "dbo.AspNetUsers");
+            this.DropForeignKey("dbo.AspNetUserRoles", "RoleId", "dbo.AspNetRoles");
             this.DropForeignKey("dbo.ComSolutionVersionComponent", "ComSolutionVersionId", "dbo.ComSolutionVersion");
             this.DropForeignKey("dbo.ComSolutionVersionComponent", "ComExecutableVersionId", "dbo.ComExecutableVersion");
             this.DropForeignKey("dbo.ComExecutableVersion", "ComExecutableId", "dbo.ComExecutable");
@@ -220,6 +224,12 @@ namespace AppUow.Company.Migrations
             this.DropForeignKey("dbo.ComDocumentClassAttribute", "ComAttributeId", "dbo.ComAttribute");
             this.DropForeignKey("dbo.ComAttribute", "ComAtomicDataTypeId", "dbo.ComAtomicDataType");
             this.DropForeignKey("dbo.ComDocumentArchived", "Id", "dbo.ComDocument");
+            this.DropIndex("dbo.AspNetUserLogins", new[] { "UserId" });
+            this.DropIndex("dbo.AspNetUserClaims", new[] { "UserId" });
+            this.DropIndex("dbo.AspNetUsers", "UserNameIndex");
+            this.DropIndex("dbo.AspNetUserRoles", new[] { "RoleId" });
+            this.DropIndex("dbo.AspNetUserRoles", new[] { "UserId" });
+            this.DropIndex("dbo.AspNetRoles", "RoleNameIndex");
             this.DropIndex("dbo.ComSystemSetting", "ISU_ComSystemSetting_00001");
             this.DropIndex("dbo.ComSolutionVersion", "IDX_ComSolutionVersion_1");
             // The column-array overload drops the index under its conventional name, "IX_" plus
@@ -332,6 +342,11 @@ namespace AppUow.Company.Migrations
             // No foreign key remains at this point, so these drops do not depend on one another's
             // order. A table added later with a new key needs its DropForeignKey above, or the
             // table it references fails to drop here.
+            this.DropTable("dbo.AspNetUserLogins");
+            this.DropTable("dbo.AspNetUserClaims");
+            this.DropTable("dbo.AspNetUsers");
+            this.DropTable("dbo.AspNetUserRoles");
+            this.DropTable("dbo.AspNetRoles");
             this.DropTable("dbo.ComSystemSetting");
             this.DropTable("dbo.ComSolutionVersion");
             this.DropTable("dbo.ComSolutionVersionComponent");

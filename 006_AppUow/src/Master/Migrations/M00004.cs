@@ -19,7 +19,7 @@ namespace AppUow.Master.Migrations
                 c => new
                     {
                         Id = c.Long(nullable: false),
-                        MstCompanyId = c.String(nullable: false, maxLength: 128),
+                        MstCompanyId = c.Long(nullable: false),
                         Name = c.String(nullable: false),
                         IsActive = c.Boolean(nullable: false),
                         RowVersion = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),

@@ -240,6 +240,71 @@ namespace AppUow.Master.Migrations
         {
             // The existence check is by Id, but the upsert below matches on Name. A row with this
             // Name under a different Id would be updated instead of a second row being added.
+            // Copied into each new company database as its master identifier (MasterRepository.BeforeSaveCompany).
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.DatabaseIdentifier) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.DatabaseIdentifier,
+                    Name = MstSystemSettingsEnum.DatabaseIdentifier.ToString(),
+                    VariableValue = Guid.NewGuid().ToString()
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+            // No licence is entered yet: the login counts no licences until an administrator stores a key.
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.LicenseKey) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.LicenseKey,
+                    Name = MstSystemSettingsEnum.LicenseKey.ToString(),
+                    VariableValue = null
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+            // The password policy settings that the login and the user maintenance read; -1 turns the policy off,
+            // 0 days never expires a password.
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.ShowPasswordPolicy) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.ShowPasswordPolicy,
+                    Name = MstSystemSettingsEnum.ShowPasswordPolicy.ToString(),
+                    VariableValue = "-1"
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.PasswordLifeInDays) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.PasswordLifeInDays,
+                    Name = MstSystemSettingsEnum.PasswordLifeInDays.ToString(),
+                    VariableValue = "0"
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.PasswordLength) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.PasswordLength,
+                    Name = MstSystemSettingsEnum.PasswordLength.ToString(),
+                    VariableValue = "8"
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+            if (context.MstSystemSettings.FirstOrDefault(p => p.Id == (long)MstSystemSettingsEnum.MaxLoginTriesId) == null)
+            {
+                var mstSystemSetting = new MstSystemSetting
+                {
+                    Id = (long)MstSystemSettingsEnum.MaxLoginTriesId,
+                    Name = MstSystemSettingsEnum.MaxLoginTriesId.ToString(),
+                    VariableValue = "0"
+                };
+                context.MstSystemSettings.AddOrUpdate(p => p.Name, mstSystemSetting);
+            }
+
             if (context.MstSystemSettings.FirstOrDefault(p =>p.Id == (long)MstSystemSettingsEnum.MasterDatbaseEncryptionKey) == null)
             {
                 var mstSystemSetting = new MstSystemSetting
