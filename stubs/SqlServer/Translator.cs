@@ -318,6 +318,10 @@ namespace SqlServer
                             i += 2;
                             break;
                         }
+                        // SQL Server compares text without regard to case: LIKE becomes ILIKE (PostgreSQL's
+                        // case-insensitive collation sys.ci, which the columns carry, cannot do patterns).
+                        if (w == "like") { o = "COLLATE \"default\" ILIKE"; break; }
+                        if (w == "not" && i + 1 < to && t[i + 1].Is("LIKE")) { o = "COLLATE \"default\" NOT ILIKE"; i++; break; }
                         if (w == "top")
                         {
                             int j = i + 1;
@@ -367,7 +371,8 @@ namespace SqlServer
                                 case "db_id": o = "sys.db_id"; break;
                                 case "col_name": o = "sys.col_name"; break;
                                 case "suser_sname": case "user_name": case "suser_name": o = "current_user"; i = c; break;
-                                case "charindex": o = "strpos(" + A(1) + ", " + A(0) + ")"; i = c; break;
+                                case "charindex": o = "strpos((" + A(1) + ") COLLATE \"default\", " + A(0) + ")"; i = c; break;
+                                case "replace": o = "replace((" + A(0) + ") COLLATE \"default\", " + A(1) + ", " + A(2) + ")"; i = c; break;
                                 case "cast": o = "CAST"; castDepth.Push(depth + 1); break;
                                 case "convert":
                                     {
