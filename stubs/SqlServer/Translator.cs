@@ -358,7 +358,7 @@ namespace SqlServer
                                 case "getdate": case "sysdatetime": o = "LOCALTIMESTAMP"; i = c; break;
                                 case "getutcdate": case "sysutcdatetime": o = "(now() AT TIME ZONE 'utc')"; i = c; break;
                                 case "sysdatetimeoffset": o = "now()"; i = c; break;
-                                case "newid": o = "gen_random_uuid"; break;
+                                case "newid": case "newsequentialid": o = "gen_random_uuid"; break;
                                 case "datalength": o = "CAST(octet_length"; suffix[depth + 1] = " AS bigint)"; break;
                                 case "len": o = "length"; break;
                                 case "count_big": o = "count"; break;
