@@ -1,0 +1,81 @@
+using System;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Linq;
+using System.Security.Claims;
+using System.Web;
+using AppModel;
+using AppUow.Archive;
+using AppUow.Company;
+using AppUow.Helpers;
+using AppUow.Master;
+using Xunit;
+
+namespace Database.Tests
+{
+    /// <summary>
+    /// Creates the master, a company and an archive database the way the web service does, on the
+    /// SQL Server stand-in.
+    /// </summary>
+    public class DatabaseCreationTests : IClassFixture<SqlServerFixture>
+    {
+        readonly SqlServerFixture fx;
+        public DatabaseCreationTests(SqlServerFixture fx) { this.fx = fx; }
+
+        [Fact]
+        public void MasterDatabaseIsMigratedAndSeeded()
+        {
+            fx.EnsureMaster();
+            using (var context = new MasterDbContext(fx.ConnectionString("Master")))
+            {
+                Assert.True(context.Database.CompatibleWithModel(true));
+                Assert.Contains(context.MstUsers.ToList(), u => u.UserName == "admin");
+            }
+            Assert.Empty(new DbMigrator(SqlServerFixture.MasterConfiguration(fx.ConnectionString("Master"))).GetPendingMigrations());
+        }
+
+        [Fact]
+        public void CompanyAndArchiveDatabasesAreCreatedSeededAndUsedByTheRepository()
+        {
+            // A company's seed copies the master's users and roles, so the master comes first.
+            fx.EnsureMaster();
+            // The web service creates a company inside the admin's request; the seed's audit entries read that user.
+            // (Mono's System.Web swaps in the web configuration system on first use; outside a web
+            // host the test keeps the application's own configuration.)
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            var ownConfig = configSystem.GetValue(null);
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null))
+            {
+                User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, "admin-sid"), new Claim(ClaimTypes.Name, "admin") }, "Bearer"))
+            };
+            configSystem.SetValue(null, ownConfig);
+            var catalog = "DmsCompany_" + fx.Run;
+            using (var context = new CompanyDbContext())
+            {
+                context.CreateDatabase(catalog, "", "", "", false, "CompanyConnectionString");
+                Assert.True(context.Database.CompatibleWithModel(true));
+                Assert.Contains(context.ComSystemSettings.ToList(), p => p.Id == (int)ComSystemSettingsEnum.DateFormat);
+            }
+
+            var archive = "DmsArchive_" + fx.Run;
+            using (var context = new ArchiveDbContext())
+            {
+                ConnectionTools.CreateDatabase(context, archive, "", "", "", false, "ArchiveConnectionString");
+                Assert.True(context.Database.CompatibleWithModel(true));
+            }
+
+            var repository = new CompanyRepository();
+            repository.SetDatabase(catalog);
+            var roots = repository.Context.ComFolders.Where(f => f.ParentFolderId == null || f.Id == 0).ToList();
+            Assert.NotEmpty(roots);
+            var before = repository.Context.Database.SqlQuery<int>("select count(*) from ComAuditEntry").Single();
+            var system = repository.Context.ComUsers.First(u => u.UserName == "System");
+            CompanyRepository.AddAuditEntry(repository.Context.Database, ComActivityTypesEnum.CreatedFolder, system.Sid, system.UserName,
+                auditObjectFolderId: roots[0].Id, auditObjectFolderName: roots[0].Name);
+            Assert.Equal(before + 1, repository.Context.Database.SqlQuery<int>("select count(*) from ComAuditEntry").Single());
+        }
+    }
+}
