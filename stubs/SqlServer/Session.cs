@@ -484,7 +484,7 @@ namespace SqlServer
                     if (b == "DATABASE") { CreateDatabase(t[2].Text.ToLowerInvariant()); Done(0); return; }
                     if (b == "FULLTEXT") { FullText(t); return; }
                     if (b == "TABLE") { CreateTable(t); return; }
-                    if (b == "FUNCTION") { Run(Function(t), t, true); return; }
+                    if (b == "FUNCTION" || b == "PROCEDURE" || b == "PROC") { Run(Function(t), t, true); return; }
                     if (b == "INDEX" || b == "UNIQUE" || b == "NONCLUSTERED" || b == "CLUSTERED") { CreateIndex(t); return; }
                     break;
                 case "DROP":
@@ -518,6 +518,7 @@ namespace SqlServer
                     i = 1;
                     if (t[i].Is("DISTINCT")) i++;
                     if (t.Count > i + 1 && t[i].Kind == TK.Var && t[i + 1].Text == "=") { SelectAssign(t); return; }
+                    t = SelectAliases(t, i);
                     break;
             }
             Run(Expr(t, 0, t.Count, ctx), t);
@@ -659,7 +660,15 @@ namespace SqlServer
                 return;
             }
             if (proc == "sp_rename") { Rename(args.Select(a => (string)Scalar("SELECT CAST(" + Expr(t, a.Item1, a.Item2, ctx) + " AS text)", t)).ToList()); return; }
-            Run("SELECT * FROM " + Quote(schema) + "." + Quote(proc) + "(" + string.Join(", ", args.Select(a => Expr(t, a.Item1, a.Item2, ctx))) + ")", t);
+            var call = Quote(schema) + "." + Quote(proc) + "(" + string.Join(", ", args.Select(a => Expr(t, a.Item1, a.Item2, ctx))) + ")";
+            if (Scalar("SELECT 1 FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace WHERE n.nspname = " + Lit(Name(schema)) + " AND p.proname = " + Lit(Name(proc)) + " AND p.prorettype = 'integer'::regtype AND NOT p.proretset", t) != null)
+            {
+                // A procedure: its DML row count, or none after SET NOCOUNT ON.
+                var rows = Convert.ToInt64(Scalar("SELECT " + call, t));
+                if (rows >= 0) Done(rows, new List<Tok> { new Tok(TK.Word, "DELETE") });
+                return;
+            }
+            Run("SELECT * FROM " + call, t);
         }
 
         static List<string> Parts(string name)
@@ -897,6 +906,30 @@ namespace SqlServer
             else Run(sql + " RETURNING " + Quote(id), t, identityColumn: id);
         }
 
+        /// <summary>SELECT [name] = expr becomes SELECT expr AS [name].</summary>
+        static List<Tok> SelectAliases(List<Tok> t, int start)
+        {
+            if (t[start].Is("TOP")) start += t[start + 1].Is("(") ? Close(t, start + 1) - start + 1 : 2;
+            int end = t.Count;
+            foreach (var kw in new[] { "FROM", "WHERE", "ORDER", "GROUP", "UNION", "INTO" }) { int f = Find(t, kw); if (f > 0 && f < end) end = f; }
+            var items = Args(t, start, end);
+            if (!items.Any(a => a.Item2 - a.Item1 > 2 && IsIdent(t[a.Item1]) && t[a.Item1 + 1].Is("="))) return t;
+            var r = t.Take(start).ToList();
+            foreach (var a in items)
+            {
+                if (r.Count > start) r.Add(new Tok(TK.Op, ","));
+                if (a.Item2 - a.Item1 > 2 && IsIdent(t[a.Item1]) && t[a.Item1 + 1].Is("="))
+                {
+                    r.AddRange(t.Skip(a.Item1 + 2).Take(a.Item2 - a.Item1 - 2));
+                    r.Add(new Tok(TK.Word, "AS"));
+                    r.Add(t[a.Item1].Kind == TK.Ident ? t[a.Item1] : new Tok(TK.Ident, t[a.Item1].Text));
+                }
+                else r.AddRange(t.Skip(a.Item1).Take(a.Item2 - a.Item1));
+            }
+            r.AddRange(t.Skip(end));
+            return r;
+        }
+
         /// <summary>UPDATE x SET x.c = y.v FROM x JOIN y ON cond WHERE w becomes UPDATE x SET c = y.v FROM y WHERE cond AND (w).</summary>
         static List<Tok> UpdateFrom(List<Tok> t)
         {
@@ -956,20 +989,29 @@ namespace SqlServer
             var pars = new List<string>();
             var locals = new List<string>();
             var tables = new HashSet<string>();
-            int close = Close(t, i);
-            foreach (var a in Args(t, i + 1, close))
+            bool proc = !t[1].Is("FUNCTION");
+            // A procedure's parameters may stand without parentheses; its body follows AS.
+            int close = proc && !t[i].Is("(") ? Find(t, "AS", i) : Close(t, i);
+            foreach (var a in Args(t, proc && !t[i].Is("(") ? i : i + 1, close))
             {
                 int j = a.Item1 + 1;
                 if (t[j].Is("AS")) j++;
                 var type = Type(t, ref j, out _);
                 pars.Add(Quote("_" + t[a.Item1].Text.Substring(1)) + " " + (type.StartsWith("varchar") ? "text" : type));
             }
-            i = close + 1; // RETURNS
-            i++;
             string returns, rtn = null;
             var body = new StringBuilder();
             var fctx = new Ctx { Var = v => tables.Contains(v) ? Quote("tv_" + v.Substring(1)) : Quote("_" + v.Substring(1)) };
-            if (t[i].Kind == TK.Var)
+            i = proc && !t[i].Is("(") ? close : close + 1;
+            if (proc)
+            {
+                // A procedure answers with the rows its statements touched, as ExecuteNonQuery reports them.
+                returns = "integer";
+                locals.Add("_rowcount integer := 0");
+                locals.Add("_rc integer");
+                fctx.Proc = true;
+            }
+            else if (t[++i].Kind == TK.Var)
             {
                 rtn = t[i].Text.ToLowerInvariant();
                 tables.Add(rtn);
@@ -983,6 +1025,7 @@ namespace SqlServer
             if (t[i].Is("AS")) i++;
             var stmts = Parse(t.Skip(i).ToList());
             foreach (var st in stmts) Pl(st, body, fctx, locals, tables, rtn);
+            if (proc) body.Append("RETURN _rowcount;\n");
             return "CREATE OR REPLACE FUNCTION " + Quote(schema) + "." + Quote(name) + "(" + string.Join(", ", pars) + ") RETURNS " + returns
                 + " LANGUAGE plpgsql SET search_path = dbo, public AS $fn$\n#variable_conflict use_column\n"
                 + (locals.Count > 0 ? "DECLARE\n" + string.Join("", locals.Select(l => l + ";\n")) : "")
@@ -1028,10 +1071,11 @@ namespace SqlServer
                 sb.Append(v + " := " + (t[2].Text.Length == 2 ? v + " " + t[2].Text[0] + " " : "") + "(" + e + ");\n");
                 return;
             }
+            if (a == "SET" && t.Count > 2 && t[1].Is("NOCOUNT")) { c.NoCount = t[2].Is("ON"); if (c.NoCount) sb.Append("_rowcount := -1;\n"); return; }
             if (a == "SET" || a == "PRINT") return;
             if (a == "RETURN")
             {
-                sb.Append(rtn != null ? "RETURN QUERY SELECT * FROM " + c.Var(rtn) + ";\nRETURN;\n" : "RETURN " + Expr(t, 1, t.Count, c) + ";\n");
+                sb.Append(c.Proc ? "RETURN _rowcount;\n" : rtn != null ? "RETURN QUERY SELECT * FROM " + c.Var(rtn) + ";\nRETURN;\n" : "RETURN " + Expr(t, 1, t.Count, c) + ";\n");
                 return;
             }
             if (a == "SELECT" && t.Count > 2 && t[1].Kind == TK.Var && t[2].Is("="))
@@ -1046,6 +1090,8 @@ namespace SqlServer
             if (a == "DELETE" && !t[1].Is("FROM")) t.Insert(1, new Tok(TK.Word, "FROM"));
             if (a == "UPDATE") t = UpdateFrom(t);
             sb.Append(Expr(t, 0, t.Count, c)).Append(";\n");
+            if (c.Proc && !c.NoCount && (a == "INSERT" || a == "UPDATE" || a == "DELETE"))
+                sb.Append("GET DIAGNOSTICS _rc = ROW_COUNT;\n_rowcount := _rowcount + _rc;\n");
         }
 
         // ---- results ----

@@ -3,7 +3,7 @@
 -- Runs in every database the stand-in opens whose sys schema does not carry this script's hash; it can run again.
 CREATE SCHEMA IF NOT EXISTS dbo;
 CREATE SCHEMA IF NOT EXISTS sys;
-DROP VIEW IF EXISTS sys.objects, sys.tables, sys.schemas, sys.columns, sys.indexes, sys.default_constraints, sys.databases,
+DROP VIEW IF EXISTS sys.database_files, sys.filegroups, sys.objects, sys.tables, sys.schemas, sys.columns, sys.indexes, sys.default_constraints, sys.databases,
   public.sysobjects, sys.is_tables, sys.is_columns CASCADE;
 CREATE COLLATION IF NOT EXISTS sys.ci (provider = icu, locale = 'und-u-ks-level2', deterministic = false);
 
@@ -16,7 +16,7 @@ CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = pg_catalog
 
 -- rowversion: a database-wide counter, stored big-endian in 8 bytes, set on every insert and update.
 CREATE SEQUENCE IF NOT EXISTS public.rowversion_seq;
-DROP FUNCTION IF EXISTS sys.col_name(int, int), sys.fts_query(text), sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
+DROP FUNCTION IF EXISTS sys.fileproperty(text, text), sys.col_name(int, int), sys.fts_query(text), sys.object_id(text, text), sys.pgname(text), sys.db_id(text), sys.datediff(text, timestamptz, timestamptz) CASCADE;
 CREATE OR REPLACE FUNCTION sys.rowversion() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
   NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], '\x' || encode(int8send(nextval('public.rowversion_seq')), 'hex')));
@@ -100,3 +100,13 @@ CREATE OR REPLACE FUNCTION sys.fts_query(q text) RETURNS tsquery LANGUAGE sql IM
     SELECT regexp_replace(w, '[^[:alnum:]_]', '', 'g') || CASE WHEN w LIKE '%*' THEN ':*' ELSE '' END
     FROM regexp_split_to_table(lower(regexp_replace(coalesce(q, ''), '["()]|\m(and|or|near|not)\M', ' ', 'gi')), '\s+') w
     WHERE regexp_replace(w, '[^[:alnum:]_]', '', 'g') <> ''), ' & '), '')) $$;
+
+-- The database's files as SQL Server lists them: one data file and one log, sizes in 8 KB pages.
+CREATE VIEW sys.database_files AS
+  SELECT 1 AS file_id, (current_database() || '_Data')::text COLLATE sys.ci AS name, 'ROWS'::text COLLATE sys.ci AS type_desc, 1 AS data_space_id,
+         (pg_database_size(current_database()) / 8192)::int AS size
+  UNION ALL
+  SELECT 2, (current_database() || '_Log')::text COLLATE sys.ci, 'LOG'::text COLLATE sys.ci, 0, 0;
+CREATE VIEW sys.filegroups AS SELECT 'PRIMARY'::text COLLATE sys.ci AS name, 1 AS data_space_id;
+CREATE OR REPLACE FUNCTION sys.fileproperty(f text, p text) RETURNS int LANGUAGE sql STABLE AS $$
+  SELECT CASE WHEN lower(p) = 'spaceused' THEN (SELECT size FROM sys.database_files WHERE name = f) END $$;

@@ -268,6 +268,7 @@ namespace SqlServer
             /// <summary>What a @variable becomes (a parameter, a PL/pgSQL variable or a table variable's temp table).</summary>
             public Func<string, string> Var = v => v;
             public Func<string> Database = () => null;
+            public bool Proc, NoCount;
         }
 
         /// <summary>Rewrites the tokens from..to of an expression or query into PostgreSQL text.</summary>
@@ -370,6 +371,7 @@ namespace SqlServer
                                 case "serverproperty": o = ServerProperty(t[args[0].Item1].Text); i = c; break;
                                 case "db_id": o = "sys.db_id"; break;
                                 case "col_name": o = "sys.col_name"; break;
+                                case "fileproperty": o = "sys.fileproperty"; break;
                                 case "suser_sname": case "user_name": case "suser_name": o = "current_user"; i = c; break;
                                 case "charindex": o = "strpos((" + A(1) + ") COLLATE \"default\", " + A(0) + ")"; i = c; break;
                                 case "replace": o = "replace((" + A(0) + ") COLLATE \"default\", " + A(1) + ", " + A(2) + ")"; i = c; break;
@@ -415,8 +417,8 @@ namespace SqlServer
         {
             switch (p.ToLowerInvariant())
             {
-                case "edition": return "'Standard Edition (64-bit)'";
-                case "engineedition": return "2";
+                case "edition": return "'Express Edition (64-bit)'";
+                case "engineedition": return "4";
                 case "productversion": return "'11.0.2100.60'";
                 case "productlevel": return "'RTM'";
                 case "servername": case "machinename": return "'127.0.0.1'";
