@@ -279,6 +279,7 @@ namespace SqlServer
             int depth = 0;
             var castDepth = new Stack<int>();
             var suffix = new Dictionary<int, string>();
+            var after = new SortedDictionary<int, string>();
             for (int i = from; i < to; i++)
             {
                 var k = t[i];
@@ -321,8 +322,9 @@ namespace SqlServer
                         }
                         // SQL Server compares text without regard to case: LIKE becomes ILIKE (PostgreSQL's
                         // case-insensitive collation sys.ci, which the columns carry, cannot do patterns).
-                        if (w == "like") { o = "COLLATE \"default\" ILIKE"; break; }
-                        if (w == "not" && i + 1 < to && t[i + 1].Is("LIKE")) { o = "COLLATE \"default\" NOT ILIKE"; i++; break; }
+                        // A backslash is no escape character in T-SQL's LIKE, as it is in PostgreSQL's.
+                        if (w == "like") { o = "COLLATE \"default\" ILIKE"; NoEscape(t, i + 1, to, after); break; }
+                        if (w == "not" && i + 1 < to && t[i + 1].Is("LIKE")) { o = "COLLATE \"default\" NOT ILIKE"; i++; NoEscape(t, i + 1, to, after); break; }
                         if (w == "top")
                         {
                             int j = i + 1;
@@ -405,9 +407,27 @@ namespace SqlServer
                 }
                 if (sb.Length > 0 && o != "." && sb[sb.Length - 1] != '.') sb.Append(' ');
                 sb.Append(o);
+                while (after.Count > 0 && after.Keys.First() <= i) { sb.Append(after.Values.First()); after.Remove(after.Keys.First()); }
             }
             foreach (var l in limits) sb.Append(" LIMIT ").Append(l.n);
             return sb.ToString();
+        }
+
+        static readonly HashSet<string> PatternEnd = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
+            "AND", "OR", "THEN", "WHEN", "ELSE", "END", "ESCAPE", "ORDER", "GROUP", "UNION", "FROM", "WHERE", "IS", "COLLATE", "HAVING", "ON", "JOIN", "INNER", "LEFT" };
+
+        /// <summary>Marks the end of the LIKE pattern starting at i for ESCAPE '' unless it names its own ESCAPE.</summary>
+        static void NoEscape(List<Tok> t, int i, int to, SortedDictionary<int, string> after)
+        {
+            int d = 0, j = i;
+            for (; j < to; j++)
+            {
+                if (t[j].Is("(")) d++;
+                else if (t[j].Is(")")) { if (d == 0) break; d--; }
+                else if (d == 0 && (t[j].Is(",") || t[j].Is(";") || t[j].Is("=") || t[j].Is("<") || t[j].Is(">") || t[j].Is("<>") || (t[j].Kind == TK.Word && PatternEnd.Contains(t[j].Text)))) break;
+            }
+            if (j < to && t[j].Is("ESCAPE")) return;
+            after[j - 1] = " ESCAPE ''";
         }
 
         static string FullText(string column, string search)
