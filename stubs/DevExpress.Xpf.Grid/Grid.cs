@@ -359,6 +359,32 @@ namespace DevExpress.Xpf.Grid
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
         }
 
+        /// <summary>Writes the shown rows and columns to a worksheet (header row first, values with their types).</summary>
+        internal void WriteXlsx(string path, string sheetName)
+        {
+            var columns = Columns.Where(c => c.Visible).ToList();
+            using (var book = new ClosedXML.Excel.XLWorkbook())
+            {
+                var sheet = book.AddWorksheet(string.IsNullOrEmpty(sheetName) ? "Sheet" : sheetName);
+                for (int c = 0; c < columns.Count; c++)
+                {
+                    sheet.Cell(1, c + 1).Value = Convert.ToString(columns[c].Header ?? columns[c].FieldName);
+                    sheet.Cell(1, c + 1).Style.Font.Bold = true;
+                }
+                var rows = Rows;
+                for (int r = 0; r < rows.Count; r++)
+                    for (int c = 0; c < columns.Count; c++)
+                    {
+                        var value = columns[c].UnboundType == UnboundColumnType.Bound ? GetField(rows[r], columns[c].FieldName) : GetUnboundValue(columns[c], rows[r]);
+                        if (value is DateTimeOffset o) value = o.LocalDateTime;
+                        if (value is System.Windows.Media.ImageSource) value = null;
+                        sheet.Cell(r + 2, c + 1).Value = value is Enum ? value.ToString() : value;
+                    }
+                sheet.Columns().AdjustToContents();
+                book.SaveAs(path);
+            }
+        }
+
         /// <summary>Writes the shown rows and columns as CSV (header row first).</summary>
         internal void WriteCsv(Stream stream, string separator)
         {

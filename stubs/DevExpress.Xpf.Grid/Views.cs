@@ -202,10 +202,10 @@ namespace DevExpress.Xpf.Grid
             using (var f = File.Create(path)) Grid.WriteCsv(f, options?.Separator ?? ",");
         }
 
-        /// <summary>Spreadsheet and PDF output need the vendor's document engine, which the stand-in does not have.</summary>
-        public void ExportToXlsx(string path, XlsxExportOptions options = null) => throw new NotSupportedException("Export to XLSX is not available; export to CSV instead.");
+        public void ExportToXlsx(string path, XlsxExportOptions options = null) => Grid.WriteXlsx(path, options?.SheetName);
 
-        public void ExportToXls(string path, XlsExportOptions options = null) => throw new NotSupportedException("Export to XLS is not available; export to CSV instead.");
+        /// <summary>The old binary XLS and PDF output need the vendor's document engine, which the stand-in does not have.</summary>
+        public void ExportToXls(string path, XlsExportOptions options = null) => throw new NotSupportedException("Export to XLS is not available; export to XLSX or CSV instead.");
 
         public void ExportToPdf(string path, PdfExportOptions options = null) => throw new NotSupportedException("Export to PDF is not available; export to CSV instead.");
 
