@@ -896,8 +896,13 @@ namespace SqlServer
                 while (end < t.Count && !t[end].Is("VALUES") && !t[end].Is("SELECT") && !t[end].Is("DEFAULT") && !t[end].Is("INTO")) end++;
                 var cleaned = new List<Tok>();
                 for (int k = output + 1; k < end; k++) { if (t[k].Is("INSERTED") && t[k + 1].Is(".")) { k++; continue; } cleaned.Add(t[k]); }
+                // OUTPUT ... INTO @table (EF's insert of a store-generated key) fills the table variable instead of answering rows.
+                List<Tok> into = null;
+                if (end < t.Count && t[end].Is("INTO")) { into = t.Skip(end + 1).Take(1).ToList(); end += 2; }
                 var body = t.Take(output).Concat(t.Skip(end)).ToList();
-                Run(Expr(body, 0, body.Count, ctx) + " RETURNING " + Expr(cleaned, 0, cleaned.Count, ctx), t);
+                string returning = Expr(body, 0, body.Count, ctx) + " RETURNING " + Expr(cleaned, 0, cleaned.Count, ctx);
+                if (into == null) Run(returning, t);
+                else Run("WITH \"inserted_rows\" AS (" + returning + ") INSERT INTO " + Expr(into, 0, 1, ctx) + " SELECT * FROM \"inserted_rows\"", t);
                 return;
             }
             var id = table.StartsWith("#") ? null : IdentityColumn(schema, table);
@@ -997,7 +1002,8 @@ namespace SqlServer
                 int j = a.Item1 + 1;
                 if (t[j].Is("AS")) j++;
                 var type = Type(t, ref j, out _);
-                pars.Add(Quote("_" + t[a.Item1].Text.Substring(1)) + " " + (type.StartsWith("varchar") ? "text" : type));
+                // SQL Server converts arguments to the parameter types; PostgreSQL picks functions by them, so take the widest.
+                pars.Add(Quote("_" + t[a.Item1].Text.Substring(1)) + " " + (type.StartsWith("varchar") ? "text" : type == "integer" || type == "smallint" ? "bigint" : type));
             }
             string returns, rtn = null;
             var body = new StringBuilder();
