@@ -32,7 +32,7 @@ namespace SqlServer
         NpgsqlConnection conn;
         NpgsqlTransaction tx;
         long txId;
-        string db, loginDb, dbName;
+        string db, loginDb, dbName, loginDbName;
         TdsWriter w;
         string lastSql;
         long lastRows;
@@ -94,7 +94,7 @@ namespace SqlServer
                 byte[] reply;
                 lock (this)
                 {
-                    if (reset && db != loginDb) { RollbackAll(); Use(loginDb); }
+                    if (reset) { RollbackAll(); if (db != loginDb) Use(loginDbName); }
                     w = new TdsWriter();
                     switch (type)
                     {
@@ -136,6 +136,7 @@ namespace SqlServer
                 return;
             }
             loginDb = db;
+            loginDbName = dbName;
             w.EnvChange(1, name, "master");
             w.EnvChangeBytes(7, Collation, new byte[0]);
             w.EnvChange(2, "us_english", "");
@@ -456,7 +457,7 @@ namespace SqlServer
             int i;
             switch (a)
             {
-                case "USE": Use(t[1].Text); w.EnvChange(1, t[1].Text, db); return;
+                case "USE": { var old = dbName; Use(t[1].Text); w.EnvChange(1, t[1].Text, old); return; }
                 case "PRINT": case "GRANT": case "DBCC": case "RAISERROR": return;
                 case "RETURN": return;
                 case "BEGIN": if (tx == null) tx = conn.BeginTransaction(); return;
