@@ -391,7 +391,7 @@ namespace SqlServer
                 return true;
             }
             catch (SqlError e) { w.Error(e.Number, 16, e.Message); }
-            catch (PostgresException e) { Console.Error.WriteLine("-- " + e.SqlState + " " + e.MessageText + "\n" + lastSql); Error(e); }
+            catch (PostgresException e) { Console.Error.WriteLine("-- " + e.SqlState + " " + e.MessageText + "\n" + (lastSql?.Length > 2000 ? lastSql.Substring(0, 2000) + "..." : lastSql)); Error(e); }
             catch (NpgsqlException e) { w.Error(50000, 16, e.Message); }
             catch (NotSupportedException e) { w.Error(102, 15, e.Message); }
             catch (Exception e) when (!(e is IOException)) { Console.Error.WriteLine(e + "\n" + sql); w.Error(50000, 16, "Stand-in failure: " + e.Message); }
