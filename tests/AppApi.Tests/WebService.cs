@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,21 +13,23 @@ using Xunit;
 namespace AppApi.Tests
 {
     /// <summary>
-    /// The web service as the README starts it: the SQL Server stand-in on free port (its databases on the local
-    /// PostgreSQL, named for these tests) and AspNetHost serving a copy of the built site (004_AppApi: Global.asax,
-    /// Web.config, bin/) whose connection strings point at that port. The master database is made by the code's own
-    /// migrations and seed on the first request.
+    /// The web service as the README starts it: the SQL Server stand-in on a free port (its databases on the local
+    /// PostgreSQL) and AspNetHost serving a copy of the built site (004_AppApi: Global.asax, Web.config, bin/) whose
+    /// connection strings point at that port and at databases named for this run (Prefix + Master, Company, Archive),
+    /// dropped at the end. The master database is made by the code's own migrations and seed on the first request.
     /// </summary>
     public sealed class WebService : IDisposable
     {
         public static readonly string RepoRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         public readonly string Site = Path.Combine(Path.GetTempPath(), "dms-appapi-" + Guid.NewGuid().ToString("N"));
+        public readonly string Prefix = "AppApiTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
         public readonly HttpClient Client;
         private readonly Process _sql, _host;
+        private readonly int _sqlPort;
 
         public WebService()
         {
-            int sqlPort = FreePort(), webPort = FreePort();
+            int sqlPort = _sqlPort = FreePort(), webPort = FreePort();
             CopySite(Path.Combine(RepoRoot, "004_AppApi"), sqlPort);
             _sql = Start(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/net48/SqlServer.exe"), "--port " + sqlPort);
             WaitForPort(sqlPort);
@@ -48,7 +51,7 @@ namespace AppApi.Tests
             foreach (var add in config.Root.Element("connectionStrings").Elements("add"))
             {
                 var value = (string)add.Attribute("connectionString");
-                value = value.Replace("127.0.0.1,1433", "127.0.0.1," + sqlPort).Replace("Initial Catalog=Dms", "Initial Catalog=AppApiTests");
+                value = value.Replace("127.0.0.1,1433", "127.0.0.1," + sqlPort).Replace("Initial Catalog=Dms", "Initial Catalog=" + Prefix);
                 add.SetAttributeValue("connectionString", value);
             }
             config.Save(Path.Combine(Site, "Web.config"));
@@ -89,6 +92,17 @@ namespace AppApi.Tests
         public void Dispose()
         {
             Client?.Dispose();
+            try
+            {
+                using (var connection = new SqlConnection("Data Source=127.0.0.1," + _sqlPort + ";Initial Catalog=master;User ID=sa;Password=dms"))
+                {
+                    connection.Open();
+                    foreach (var name in new[] { "Master", "Company", "Archive" })
+                        using (var command = new SqlCommand("IF DB_ID('" + Prefix + name + "') IS NOT NULL DROP DATABASE [" + Prefix + name + "]", connection))
+                            command.ExecuteNonQuery();
+                }
+            }
+            catch (SqlException) { }
             foreach (var process in new[] { _host, _sql })
             {
                 try { if (process != null && !process.HasExited) { process.Kill(); process.WaitForExit(10000); } }
