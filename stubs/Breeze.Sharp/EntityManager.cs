@@ -319,28 +319,31 @@ namespace Breeze.Sharp
                 // "AppModel.Company.ComFolder" or "ComFolder:#AppModel.Company"
                 var typeName = m.EntityTypeName ?? "";
                 var shortName = typeName.Contains(":#") ? typeName.Substring(0, typeName.IndexOf(":#", StringComparison.Ordinal)) : typeName.Split('.').Last();
-                var entity = saved.FirstOrDefault(e => e.GetType().Name == shortName && KeyValue(e) is object k && Equals(Convert.ToInt64(k), Convert.ToInt64(m.TempValue)));
+                var temp = Text(m.TempValue);
+                var entity = saved.FirstOrDefault(e => e.GetType().Name == shortName && Text(KeyValue(e)) == temp);
                 if (entity == null) continue;
                 var type = MetadataStore.GetEntityType(entity.GetType());
                 var keyName = type.KeyProperties[0];
                 var oldKey = KeyOf(entity);
                 if (oldKey != null) _cache.Remove(oldKey);
                 var keyProp = entity.GetType().GetProperty(keyName);
-                var targetType = Nullable.GetUnderlyingType(keyProp.PropertyType) ?? keyProp.PropertyType;
-                keyProp.SetValue(entity, Convert.ChangeType(m.RealValue, targetType, CultureInfo.InvariantCulture));
+                keyProp.SetValue(entity, To(m.RealValue, keyProp.PropertyType));
                 Register(entity);
                 foreach (var other in AllEntities())
                 {
-                    foreach (var fk in other.GetType().GetProperties().Where(p => p.Name.EndsWith(keyName) && IsNumeric(p.PropertyType) && p.CanWrite))
+                    foreach (var fk in other.GetType().GetProperties().Where(p => p.Name.EndsWith(keyName) && p.CanWrite && EntityType.IsData(p.PropertyType)))
                     {
-                        if (!ReferencesType(other.GetType(), fk.Name, keyName, type.Name)) continue;
-                        var v = fk.GetValue(other);
-                        if (v != null && Convert.ToInt64(v) == Convert.ToInt64(m.TempValue))
-                            fk.SetValue(other, Convert.ChangeType(m.RealValue, Nullable.GetUnderlyingType(fk.PropertyType) ?? fk.PropertyType, CultureInfo.InvariantCulture));
+                        if (ReferencesType(other.GetType(), fk.Name, keyName, type.Name) && Text(fk.GetValue(other)) == temp)
+                            fk.SetValue(other, To(m.RealValue, fk.PropertyType));
                     }
                 }
             }
         }
+
+        static string Text(object value) => Convert.ToString(value, CultureInfo.InvariantCulture);
+
+        static object To(object value, Type type) =>
+            value == null ? null : Convert.ChangeType(value, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
 
         /// <summary>True where property fkName of type owner holds the key of entity type typeName (its navigation is of that type, or its name is the type name plus the key name).</summary>
         static bool ReferencesType(Type owner, string fkName, string keyName, string typeName)
