@@ -492,6 +492,7 @@ namespace SqlServer
                     if (b == "DATABASE") { DropDatabase(t[2].Text); Done(0); return; }
                     if (b == "FULLTEXT") { FullText(t); return; }
                     if (b == "INDEX") { DropIndex(t); return; }
+                    if (b == "PROCEDURE" || b == "PROC") t[1] = new Tok(TK.Word, "FUNCTION");
                     break;
                 case "ALTER":
                     if (b == "TABLE") { AlterTable(t); return; }
