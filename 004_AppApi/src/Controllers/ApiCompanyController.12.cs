@@ -179,12 +179,13 @@ namespace AppApi.Controllers
                         var connStr = _repository.Context.Database.Connection.ConnectionString;
                         if (_repository.Context.Database.Connection.State == ConnectionState.Closed)
                         {
+                            // The database initialiser runs first: once open, the connection's string (without its password) looks like another database's.
+                            _repository.Context.Database.Initialize(false);
                             _repository.Context.Database.Connection.Open();
                         }
                         input = (string) property.Value;
                         var details = input.Split(new[] { "\t\t\t" }, StringSplitOptions.None).ToList();
                         var parameterDetails = details[2].Split(new[] { "\t\t" }, StringSplitOptions.None).ToList();
-                        connStr = ConfigurationManager.ConnectionStrings["CompanyConnectionString"].ConnectionString;
                         using (var sqlConnection = new SqlConnection(connStr))
                         {
                             sqlConnection.Open();

@@ -39,7 +39,7 @@ namespace AppApi.Controllers
                 ComFolder folder = null;
                 // First throws when no matching folder exists; the catch below turns that into an
                 // HTTP error response.
-                folder = _repository.ComFolders.AsNoTracking().First(p => p.FolderKind == (int)FolderKindsEnum.Nordetra  && p.Name == "nordetra");
+                folder = _repository.ComFolders.AsNoTracking().First(p => p.FolderKind == (int)FolderKindsEnum.Site && p.Name == "nordetra");
 
                 string idPath = folder.IdPath;
                 long id = folder.Id;

@@ -115,8 +115,12 @@ namespace AppApi.Controllers
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
+                // The database initialiser runs before the scope, and the connection is opened in the scope and
+                // left open until it ends, so the commit still finds it.
+                _repository.Context.Database.Initialize(false);
                 using (TransactionScope ts = new TransactionScope())
                 {
+                    _repository.Context.Database.Connection.Open();
                     long comFolderId = inputValues["comFolderId"].Value<long>();
 
                     IQueryable<ComFolder> qComFolders = _repository.Context.ComFoldersDeleted.AsNoTracking().Join(
@@ -154,8 +158,12 @@ namespace AppApi.Controllers
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
+                // The database initialiser runs before the scope, and the connection is opened in the scope and
+                // left open until it ends, so the commit still finds it.
+                _repository.Context.Database.Initialize(false);
                 using (TransactionScope ts = new TransactionScope())
                 {
+                    _repository.Context.Database.Connection.Open();
                     long comFolderId = inputValues["comFolderId"].Value<long>();
                     long newComFolderParentId = inputValues["newComFolderParentId"].Value<long>();
 

@@ -173,15 +173,18 @@ namespace AppApi.Controllers
                 }
 
                 var connectionString = _repository.Context.Database.Connection.ConnectionString;
-                _repository.Context.Database.Connection.Open();
                 var dataString = inputValues["dataString"].Value<string>();
                 var dataArray = dataString.Split(new[] { "\t\t\t" }, StringSplitOptions.None).ToList();
                 var pathsToOperate = dataArray[2].Split(new[] { "\t\t" }, StringSplitOptions.None).ToList();
                 using (var connection = new SqlConnection(connectionString))
                 {
                     connection.Open();
+                    // The database initialiser runs before the scope, and the connection is opened in the scope and
+                    // left open until it ends, so the commit still finds it.
+                    _repository.Context.Database.Initialize(false);
                     using (var ratransaction = new TransactionScope(TransactionScopeOption.RequiresNew))
                     {
+                        _repository.Context.Database.Connection.Open();
                         foreach (var pathTuple in pathsToOperate)
                         {
                             var parsedPathTuple = pathTuple.Split(new[] { "\t" }, StringSplitOptions.None).ToList();

@@ -65,8 +65,8 @@ namespace AppApi.Helpers
                 if (notification == null) return null;
             }
             notification.MemoText = values.Value<string>("MemoText");
-            notification.EventStartDate = values.Value<DateTimeOffset?>("EventStartDate");
-            notification.EventEndDate = values.Value<DateTimeOffset?>("EventEndDate");
+            notification.EventStartDate = (DateTimeOffset?)values["EventStartDate"];
+            notification.EventEndDate = (DateTimeOffset?)values["EventEndDate"];
             context.SaveChanges();
 
             var participants = values.SelectToken("Participants");
@@ -100,9 +100,9 @@ namespace AppApi.Helpers
                 if (reminder == null) return null;
             }
             reminder.MemoText = values.Value<string>("MemoText");
-            reminder.EventStartDate = values.Value<DateTimeOffset?>("EventStartDate");
-            reminder.EventEndDate = values.Value<DateTimeOffset?>("EventEndDate");
-            reminder.RemindOn = values.Value<DateTimeOffset?>("RemindOn");
+            reminder.EventStartDate = (DateTimeOffset?)values["EventStartDate"];
+            reminder.EventEndDate = (DateTimeOffset?)values["EventEndDate"];
+            reminder.RemindOn = (DateTimeOffset?)values["RemindOn"];
             reminder.IsDismissed = values.Value<bool?>("IsDismissed") ?? false;
             context.SaveChanges();
             return reminder;
