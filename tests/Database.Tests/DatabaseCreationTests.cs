@@ -1,10 +1,8 @@
-using System;
-using System.Data.Entity.Infrastructure;
-using System.Data.Entity.Migrations;
 using System.Configuration;
+using System.Data.Entity.Migrations;
 using System.IO;
-using System.Reflection;
 using System.Linq;
+using System.Reflection;
 using System.Security.Claims;
 using System.Web;
 using AppModel;
@@ -69,13 +67,16 @@ namespace Database.Tests
 
             var repository = new CompanyRepository();
             repository.SetDatabase(catalog);
-            var roots = repository.Context.ComFolders.Where(f => f.ParentFolderId == null || f.Id == 0).ToList();
-            Assert.NotEmpty(roots);
-            var before = repository.Context.Database.SqlQuery<int>("select count(*) from ComAuditEntry").Single();
+            var roots = repository.Context.ComFolders.Where(f => f.ParentFolderId == null || f.ParentFolderId == 0).OrderBy(f => f.Id).ToList();
+            Assert.Equal(new[] { 0L, 1L }, roots.Select(f => f.Id));
             var system = repository.Context.ComUsers.First(u => u.UserName == "System");
             CompanyRepository.AddAuditEntry(repository.Context.Database, ComActivityTypesEnum.CreatedFolder, system.Sid, system.UserName,
-                auditObjectFolderId: roots[0].Id, auditObjectFolderName: roots[0].Name);
-            Assert.Equal(before + 1, repository.Context.Database.SqlQuery<int>("select count(*) from ComAuditEntry").Single());
+                auditObjectFolderId: roots[1].Id, auditObjectFolderName: roots[1].Name, value: "Reports");
+            var entry = repository.Context.ComAuditEntries.OrderByDescending(e => e.Id).First();
+            Assert.Equal((long)ComActivityTypesEnum.CreatedFolder, entry.ComActivityTypeId);
+            Assert.Equal(roots[1].Id, entry.AuditObjectFolderId);
+            Assert.Equal("'{veltevik-hyperlink/user/" + system.Sid + "/System}' created folder Reports", entry.Description);
+            HttpContext.Current = null;
         }
     }
 }
