@@ -204,11 +204,17 @@ namespace AppUow.Master
                         var mstUserRoles = Context.MstUserRoles.ToList();
 
                         // Create the database for the new company
-                        using (var transaction = new TransactionScope(TransactionScopeOption.RequiresNew))
+                        // The context outlives the transaction and keeps its connection open until the commit,
+                        // which runs on that connection.
+                        using (var compContext = new CompanyDbContext())
                         {
-                            using (var compContext = new CompanyDbContext())
+                            using (var transaction = new TransactionScope(TransactionScopeOption.RequiresNew))
                             {
                                 compContext.ChangeDatabase(company.Database, "", "", "", false, "CompanyConnectionString", false);
+                                // The context's first use migrates the configured company database; that runs before the
+                                // connection opens, so the scope never holds two connections.
+                                compContext.Database.Initialize(false);
+                                compContext.Database.Connection.Open();
 
                                 // Create system user
                                 foreach (var user in mstUsers)
@@ -294,8 +300,8 @@ namespace AppUow.Master
                                     compContext.Database.CommandTimeout = 0;
                                     compContext.Database.ExecuteSqlCommand(sqlCommand);
                                 }
+                                transaction.Complete();
                             }
-                            transaction.Complete();
                         }
                     }
                 }

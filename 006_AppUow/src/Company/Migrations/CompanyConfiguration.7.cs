@@ -333,8 +333,22 @@ VALUES ({(long)folder.ObjectState},{folder.Id},@Name,@CreatedBy,0,{folder.Folder
             };
             context.ComAtomicDataTypes.AddOrUpdate(p =>p.Name, a);
 
+            // The date and yes/no attributes seeded below (SeedAttirbutes) are of these types.
+            a = new AppModel.Company.ComAtomicDataType()
+            {
+                Id = (long)AppModel.AtomicDataTypesEnum.DateTime,
+                Name = AppModel.AtomicDataTypesEnum.DateTime.ToString()
+            };
+            context.ComAtomicDataTypes.AddOrUpdate(p => p.Name, a);
 
-            // One SaveChanges writes all four types together.
+            a = new AppModel.Company.ComAtomicDataType()
+            {
+                Id = (long)AppModel.AtomicDataTypesEnum.Boolean,
+                Name = AppModel.AtomicDataTypesEnum.Boolean.ToString()
+            };
+            context.ComAtomicDataTypes.AddOrUpdate(p => p.Name, a);
+
+            // One SaveChanges writes all the types together.
             context.SaveChanges();
         }
 

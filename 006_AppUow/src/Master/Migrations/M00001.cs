@@ -17,209 +17,117 @@ namespace AppUow.Master.Migrations
         /// </summary>
         public override void Up()
         {
-            this.CreateTable(
-                "dbo.MstClientApplication",
-                c => new
-                    {
-                        Id = c.String(nullable: false, maxLength: 128),
-                        Secret = c.String(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 100),
-                        ApplicationType = c.Int(nullable: false),
-                        Active = c.Boolean(nullable: false),
-                        RefreshTokenLifeTime = c.Int(nullable: false),
-                        AllowedOrigin = c.String(maxLength: 100),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
+            this.CreateTable("dbo.MstClientApplication", c => new
+                {
+                    Id = c.String(nullable: false, maxLength: 128), Secret = c.String(nullable: false),
+                    Name = c.String(nullable: false, maxLength: 100), ApplicationType = c.Int(nullable: false), Active = c.Boolean(nullable: false),
+                    RefreshTokenLifeTime = c.Int(nullable: false), AllowedOrigin = c.String(maxLength: 100),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
                 .PrimaryKey(t => t.Id);
-            this.CreateTable(
-                "dbo.MstRefreshToken",
-                c => new
-                    {
-                        Id = c.String(nullable: false, maxLength: 128),
-                        Subject = c.String(nullable: false, maxLength: 50),
-                        MstClientApplicationId = c.String(maxLength: 128),
-                        IssuedUtc = c.DateTimeOffset(nullable: false, precision: 7),
-                        ExpiresUtc = c.DateTimeOffset(nullable: false, precision: 7),
-                        ProtectedTicket = c.String(nullable: false),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Id)
-                .ForeignKey("dbo.MstClientApplication", t => t.MstClientApplicationId)
-                .Index(t => t.MstClientApplicationId);
-            this.CreateTable(
-                "dbo.MstSession",
-                c => new
-                    {
-                        Sid = c.Guid(nullable: false, identity: true),
-                        MstUserSid = c.String(maxLength: 128),
-                        CreationDateTime = c.DateTimeOffset(nullable: false, precision: 7),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Sid)
-                .ForeignKey("dbo.MstUser", t => t.MstUserSid)
+            this.CreateTable("dbo.MstRefreshToken", c => new
+                {
+                    Id = c.String(nullable: false, maxLength: 128), Subject = c.String(nullable: false, maxLength: 50),
+                    MstClientApplicationId = c.String(maxLength: 128), IssuedUtc = c.DateTimeOffset(nullable: false, precision: 7),
+                    ExpiresUtc = c.DateTimeOffset(nullable: false, precision: 7), ProtectedTicket = c.String(nullable: false),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Id).ForeignKey("dbo.MstClientApplication", t => t.MstClientApplicationId).Index(t => t.MstClientApplicationId);
+            this.CreateTable("dbo.MstSession", c => new
+                {
+                    Sid = c.Guid(nullable: false, identity: true), MstUserSid = c.String(maxLength: 128),
+                    CreationDateTime = c.DateTimeOffset(nullable: false, precision: 7),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Sid).ForeignKey("dbo.MstUser", t => t.MstUserSid)
                 .Index(t => t.MstUserSid, unique: true, name: "ISU_MstSession_00001");
-            this.CreateTable(
-                "dbo.MstUser",
-                c => new
-                    {
-                        Sid = c.String(nullable: false, maxLength: 128),
-                        UserName = c.String(),
-                        Email = c.String(maxLength: 256),
-                        FullName = c.String(maxLength: 100),
-                        RecordState = c.Int(nullable: false),
-                        IsBuiltIn = c.Boolean(nullable: false),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Sid)
-                .ForeignKey("dbo.AspNetUsers", t => t.Sid)
-                .Index(t => t.Sid);
-            this.CreateTable(
-                "dbo.AspNetUsers",
-                c => new
-                    {
-                        Id = c.String(nullable: false, maxLength: 128),
-                        FullName = c.String(nullable: false),
-                        LoginAttemptCount = c.Int(nullable: false),
-                        CreationDate = c.DateTimeOffset(nullable: false, precision: 7),
-                        RecordState = c.Int(nullable: false),
-                        IsBuiltIn = c.Boolean(nullable: false),
-                        UserName = c.String(nullable: false, maxLength: 256),
-                        Email = c.String(maxLength: 256),
-                        EmailConfirmed = c.Boolean(nullable: false),
-                        PasswordHash = c.String(),
-                        SecurityStamp = c.String(),
-                        PhoneNumber = c.String(),
-                        PhoneNumberConfirmed = c.Boolean(nullable: false),
-                        TwoFactorEnabled = c.Boolean(nullable: false),
-                        LockoutEndDateUtc = c.DateTime(),
-                        LockoutEnabled = c.Boolean(nullable: false),
-                        AccessFailedCount = c.Int(nullable: false),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.UserName, unique: true, name: "UserNameIndex");
-            this.CreateTable(
-                "dbo.AspNetUserClaims",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        UserId = c.String(nullable: false, maxLength: 128),
-                        ClaimType = c.String(),
-                        ClaimValue = c.String(),
-                    })
-                .PrimaryKey(t => t.Id)
-                .ForeignKey("dbo.AspNetUsers", t => t.UserId)
-                .Index(t => t.UserId);
-            this.CreateTable(
-                "dbo.AspNetUserLogins",
-                c => new
-                    {
-                        LoginProvider = c.String(nullable: false, maxLength: 128),
-                        ProviderKey = c.String(nullable: false, maxLength: 128),
-                        UserId = c.String(nullable: false, maxLength: 128),
-                    })
-                .PrimaryKey(t => new { t.LoginProvider, t.ProviderKey, t.UserId })
-                .ForeignKey("dbo.AspNetUsers", t => t.UserId)
-                .Index(t => t.UserId);
-            this.CreateTable(
-                "dbo.AspNetUserRoles",
-                c => new
-                    {
-                        UserId = c.String(nullable: false, maxLength: 128),
-                        RoleId = c.String(nullable: false, maxLength: 128),
-                    })
-                .PrimaryKey(t => new { t.UserId, t.RoleId })
-                .ForeignKey("dbo.AspNetUsers", t => t.UserId)
-                .ForeignKey("dbo.AspNetRoles", t => t.RoleId)
-                .Index(t => t.UserId)
-                .Index(t => t.RoleId);
-            this.CreateTable(
-                "dbo.MstUserRole",
-                c => new
-                    {
-                        Id = c.Long(nullable: false, identity: true),
-                        MstUserSid = c.String(maxLength: 128),
-                        MstRoleSid = c.String(maxLength: 128),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Id)
-                .ForeignKey("dbo.MstRole", t => t.MstRoleSid)
-                .ForeignKey("dbo.MstUser", t => t.MstUserSid)
-                .Index(t => t.MstUserSid)
-                .Index(t => t.MstRoleSid);
-            this.CreateTable(
-                "dbo.MstRole",
-                c => new
-                    {
-                        Sid = c.String(nullable: false, maxLength: 128),
-                        Name = c.String(maxLength: 50),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Sid)
-                .ForeignKey("dbo.AspNetRoles", t => t.Sid)
-                .Index(t => t.Sid);
-            this.CreateTable(
-                "dbo.AspNetRoles",
-                c => new
-                    {
-                        Id = c.String(nullable: false, maxLength: 128),
-                        Name = c.String(nullable: false, maxLength: 256),
-                        IsBuiltIn = c.Boolean(),
-                        Discriminator = c.String(nullable: false, maxLength: 128),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true, name: "RoleNameIndex");
-            this.CreateTable(
-                "dbo.MstCompany",
-                c => new
-                    {
-                        Id = c.Long(nullable: false, identity: true),
-                        Name = c.String(nullable: false, maxLength: 255),
-                        Abbreviation = c.String(nullable: false, maxLength: 50),
-                        Database = c.String(nullable: false, maxLength: 50),
-                        RecordState = c.Int(nullable: false),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
+            this.CreateTable("dbo.MstUser", c => new
+                {
+                    Sid = c.String(nullable: false, maxLength: 128), UserName = c.String(), Email = c.String(maxLength: 256),
+                    FullName = c.String(maxLength: 100), RecordState = c.Int(nullable: false), IsBuiltIn = c.Boolean(nullable: false),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Sid).ForeignKey("dbo.AspNetUsers", t => t.Sid).Index(t => t.Sid);
+            this.CreateTable("dbo.AspNetUsers", c => new
+                {
+                    Id = c.String(nullable: false, maxLength: 128), FullName = c.String(nullable: false), LoginAttemptCount = c.Int(nullable: false),
+                    CreationDate = c.DateTimeOffset(nullable: false, precision: 7), RecordState = c.Int(nullable: false),
+                    IsBuiltIn = c.Boolean(nullable: false), UserName = c.String(nullable: false, maxLength: 256), Email = c.String(maxLength: 256),
+                    EmailConfirmed = c.Boolean(nullable: false), PasswordHash = c.String(), SecurityStamp = c.String(), PhoneNumber = c.String(),
+                    PhoneNumberConfirmed = c.Boolean(nullable: false), TwoFactorEnabled = c.Boolean(nullable: false),
+                    LockoutEndDateUtc = c.DateTime(), LockoutEnabled = c.Boolean(nullable: false), AccessFailedCount = c.Int(nullable: false),
+                })
+                .PrimaryKey(t => t.Id).Index(t => t.UserName, unique: true, name: "UserNameIndex");
+            this.CreateTable("dbo.AspNetUserClaims", c => new
+                {
+                    Id = c.Int(nullable: false, identity: true), UserId = c.String(nullable: false, maxLength: 128), ClaimType = c.String(),
+                    ClaimValue = c.String(),
+                })
+                .PrimaryKey(t => t.Id).ForeignKey("dbo.AspNetUsers", t => t.UserId).Index(t => t.UserId);
+            this.CreateTable("dbo.AspNetUserLogins", c => new
+                {
+                    LoginProvider = c.String(nullable: false, maxLength: 128), ProviderKey = c.String(nullable: false, maxLength: 128),
+                    UserId = c.String(nullable: false, maxLength: 128),
+                })
+                .PrimaryKey(t => new { t.LoginProvider, t.ProviderKey, t.UserId }).ForeignKey("dbo.AspNetUsers", t => t.UserId).Index(t => t.UserId);
+            this.CreateTable("dbo.AspNetUserRoles", c => new
+                {
+                    UserId = c.String(nullable: false, maxLength: 128), RoleId = c.String(nullable: false, maxLength: 128),
+                })
+                .PrimaryKey(t => new { t.UserId, t.RoleId }).ForeignKey("dbo.AspNetUsers", t => t.UserId).ForeignKey("dbo.AspNetRoles", t => t.RoleId)
+                .Index(t => t.UserId).Index(t => t.RoleId);
+            this.CreateTable("dbo.MstUserRole", c => new
+                {
+                    Id = c.Long(nullable: false, identity: true), MstUserSid = c.String(maxLength: 128), MstRoleSid = c.String(maxLength: 128),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Id).ForeignKey("dbo.MstRole", t => t.MstRoleSid).ForeignKey("dbo.MstUser", t => t.MstUserSid)
+                .Index(t => t.MstUserSid).Index(t => t.MstRoleSid);
+            this.CreateTable("dbo.MstRole", c => new
+                {
+                    Sid = c.String(nullable: false, maxLength: 128), Name = c.String(maxLength: 50),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Sid).ForeignKey("dbo.AspNetRoles", t => t.Sid).Index(t => t.Sid);
+            this.CreateTable("dbo.AspNetRoles", c => new
+                {
+                    Id = c.String(nullable: false, maxLength: 128), Name = c.String(nullable: false, maxLength: 256), IsBuiltIn = c.Boolean(),
+                    Discriminator = c.String(nullable: false, maxLength: 128),
+                })
+                .PrimaryKey(t => t.Id).Index(t => t.Name, unique: true, name: "RoleNameIndex");
+            this.CreateTable("dbo.MstCompany", c => new
+                {
+                    Id = c.Long(nullable: false, identity: true), Name = c.String(nullable: false, maxLength: 255),
+                    Abbreviation = c.String(nullable: false, maxLength: 50), Database = c.String(nullable: false, maxLength: 50),
+                    RecordState = c.Int(nullable: false),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
                 .PrimaryKey(t => t.Id);
-            this.CreateTable(
-                "dbo.MstErrorMessage",
-                c => new
-                    {
-                        Id = c.Long(nullable: false),
-                        ErrorMessage = c.String(),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
+            this.CreateTable("dbo.MstErrorMessage", c => new
+                {
+                    Id = c.Long(nullable: false), ErrorMessage = c.String(),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
                 .PrimaryKey(t => t.Id);
-            this.CreateTable(
-                "dbo.MstExtenalApplicationWindowsFolder",
-                c => new
-                    {
-                        Id = c.Long(nullable: false, identity: true),
-                        DatabaseQualifier = c.String(),
-                        ExternalApplicationCd = c.String(maxLength: 20),
-                        WindowsFolder = c.String(),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
+            this.CreateTable("dbo.MstExtenalApplicationWindowsFolder", c => new
+                {
+                    Id = c.Long(nullable: false, identity: true), DatabaseQualifier = c.String(), ExternalApplicationCd = c.String(maxLength: 20),
+                    WindowsFolder = c.String(),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
                 .PrimaryKey(t => t.Id);
-            this.CreateTable(
-                "dbo.MstGroup",
-                c => new
-                    {
-                        Id = c.Long(nullable: false, identity: true),
-                        Name = c.String(nullable: false, maxLength: 50),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
+            this.CreateTable("dbo.MstGroup", c => new
+                {
+                    Id = c.Long(nullable: false, identity: true), Name = c.String(nullable: false, maxLength: 50),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
                 .PrimaryKey(t => t.Id);
-            this.CreateTable(
-                "dbo.MstSystemSetting",
-                c => new
-                    {
-                        Id = c.Long(nullable: false),
-                        Name = c.String(maxLength: 50),
-                        VariableValue = c.String(maxLength: 255),
-                        AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true, name: "ISU_MstSystemSetting_00001");
+            this.CreateTable("dbo.MstSystemSetting", c => new
+                {
+                    Id = c.Long(nullable: false), Name = c.String(maxLength: 50), VariableValue = c.String(maxLength: 255),
+                    AutoTimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
+                })
+                .PrimaryKey(t => t.Id).Index(t => t.Name, unique: true, name: "ISU_MstSystemSetting_00001");
         }
 
         public override void Down()
