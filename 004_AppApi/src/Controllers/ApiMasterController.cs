@@ -63,7 +63,7 @@ namespace AppApi.Controllers
                         }
                     }
                 }
-                companies = companies.OrderBy(c => c.Name);
+                companies3 = companies3.OrderBy(c => c.Name).ToList();
                 var result = new { r = companies3 };
                 return Ok(result);
             }

@@ -432,7 +432,8 @@ namespace AppApi.Controllers
         {
             var ts = new TransactionSettings
             {
-                TransactionType = TransactionType.TransactionScope
+                TransactionType = TransactionType.TransactionScope,
+                Timeout = TimeSpan.FromHours(1)
             };
 
             try

@@ -310,6 +310,7 @@ namespace AppApi.Providers
             {
                 context.SetError("invalid_clientId", string.Format("Client is not registered in the system."));
                 context.Rejected();
+                return Task.FromResult<object>(null);
             }
             using (AuthRepository _repo = new AuthRepository())
             {
