@@ -18,7 +18,8 @@ namespace Database.Tests
     /// Creates the master, a company and an archive database the way the web service does, on the
     /// SQL Server stand-in.
     /// </summary>
-    public class DatabaseCreationTests : IClassFixture<SqlServerFixture>
+    [Collection("SqlServer")]
+    public class DatabaseCreationTests
     {
         readonly SqlServerFixture fx;
         public DatabaseCreationTests(SqlServerFixture fx) { this.fx = fx; }
