@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security;
 using System.Threading;
 using System.Xml.Linq;
 using Xunit;
@@ -33,7 +34,7 @@ namespace AppApi.Tests
             CopySite(Path.Combine(RepoRoot, "004_AppApi"), sqlPort);
             _sql = Start(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/net48/SqlServer.exe"), "--port " + sqlPort);
             WaitForPort(sqlPort);
-            _host = Start(Path.Combine(Site, "bin/AspNetHost.exe"), "\"" + Site + "\" " + webPort);
+            _host = Start(Path.Combine(Site, "bin/AspNetHost.exe"), "\"" + Site + "\" " + webPort, MachineRegistry());
             WaitForPort(webPort);
             Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + webPort + "/"), Timeout = TimeSpan.FromMinutes(10) };
         }
@@ -57,10 +58,26 @@ namespace AppApi.Tests
             config.Save(Path.Combine(Site, "Web.config"));
         }
 
-        private static Process Start(string exe, string arguments)
+        /// <summary>
+        /// HKEY_LOCAL_MACHINE of the service (Mono keeps it under MONO_REGISTRY_PATH) with the setting the installer
+        /// writes: SOFTWARE\nordetra ServerWorkingFolder, the folder uploads and previews are worked in.
+        /// </summary>
+        private string MachineRegistry()
+        {
+            var registry = Path.Combine(Site, "registry");
+            var key = Path.Combine(registry, "LocalMachine", "software", "nordetra");
+            Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"),
+                "<values>\n<value name=\"ServerWorkingFolder\"\ntype=\"string\">" + SecurityElement.Escape(Path.Combine(Site, "work")) + "</value>\n</values>");
+            return registry;
+        }
+
+        private static Process Start(string exe, string arguments, string registry = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (registry != null)
+                psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             var process = Process.Start(psi);
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();

@@ -212,6 +212,10 @@ namespace AppApi.Controllers
                 }
                 using (TransactionScope ts = new TransactionScope())
                 {
+                    // Opened in the scope and left open until it ends, so the commit still finds the connection; the
+                    // database is marked initialised first, as the opened connection's string no longer names it.
+                    _repository.Context.Database.Initialize(false);
+                    _repository.Context.Database.Connection.Open();
                     long comDocumentId = inputValues["comDocumentId"].Value<long>();
 
                     var qDocuments = _repository.Context.ComDocumentsDeleted.AsNoTracking().Join(

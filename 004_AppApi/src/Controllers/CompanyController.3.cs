@@ -57,6 +57,10 @@ namespace AppApi.Controllers
 
                 using (var ratransaction = new TransactionScope())
                 {
+                    // Opened in the scope and left open until it ends, so the commit still finds the connection; the
+                    // database is marked initialised first, as the opened connection's string no longer names it.
+                    _repository.Context.Database.Initialize(false);
+                    _repository.Context.Database.Connection.Open();
                     var comDocumentId = inputValues["comDocumentId"].Value<long>();
                     var newComFolderParentId = inputValues["newComFolderParentId"].Value<long>();
                     var comDocumentsDeleted =
@@ -83,7 +87,7 @@ namespace AppApi.Controllers
                             _repository.Context.ComDocumentClasses.FirstOrDefault(
                                 q => q.Id == comDocumentDeleted.ComDocumentClassId);
 
-                        if (comDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.GenerateNewVersionNumber) //it is a workflow document
+                        if (comDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.Task) //it is a workflow document
                         {
                             var childDocumentsDeleted =
                                 _repository.Context.ComDocumentsDeleted.AsNoTracking().Join(

@@ -94,6 +94,7 @@ namespace AppApi.Controllers
                     };
 
                     ApplicationUserManager applicationUserManager = Request.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                    applicationUserManager.UserTokenProvider = tokenProvider;
                     sessionId = applicationUserManager.GenerateUserToken("BrowserOpenDocument", userId);
 
                     sessionId = companyId.ToString() + '>' + sessionId;   // Prepend company id to overcome the limitation that we cannot send headers to Word like Outlook does 

@@ -88,11 +88,13 @@ namespace AppApi.Controllers
             {
                 // Create and execute command.
                 SqlCommand cmd = new SqlCommand(
-                  @"SELECT top 1 'aaa',
-                    DATALENGTH (DocumentContent) as content_length,
-                 DocumentContent
+                  @"SELECT top 1 ComDocument.Name,
+                    DATALENGTH (ComDocumentVersionBlob.DocumentContent) as content_length,
+                 ComDocumentVersionBlob.DocumentContent
                 FROM ComDocumentVersion
-                WHERE comDocumentId = @id ORDER BY DocumentVersion Desc;", conn);
+                JOIN ComDocumentVersionBlob ON ComDocumentVersionBlob.Id = ComDocumentVersion.Id
+                JOIN ComDocument ON ComDocument.Id = ComDocumentVersion.ComDocumentId
+                WHERE ComDocumentVersion.ComDocumentId = @id ORDER BY ComDocumentVersion.DocumentVersion Desc;", conn);
                 SqlParameter param = new SqlParameter("id", SqlDbType.BigInt);
                 param.Value = id;
                 cmd.Parameters.Add(param);
@@ -143,6 +145,7 @@ namespace AppApi.Controllers
                 };
 
                 var userManager = Request.GetOwinContext().GetUserManager<ApplicationUserManager>();
+                userManager.UserTokenProvider = tokenProvider;
                 code = Uri.UnescapeDataString(code);
                 var result = userManager.VerifyUserToken(userSid, "BrowserOpenDocument", code);
                 if (!result)
@@ -176,7 +179,10 @@ namespace AppApi.Controllers
                 var streamProvider = new MultipartFormDataStreamProvider(root);
 
                 // Read the MIME multipart content using the stream provider we just created.
+                // The request's context is carried over the await (ASP.NET on IIS restores it there, Mono's does not).
+                var httpContext = HttpContext.Current;
                 await Request.Content.ReadAsMultipartAsync(streamProvider);
+                HttpContext.Current = httpContext;
                 foreach (var item in streamProvider.Contents)
                 {
                     long comDocumentOrFolderId = 0;

@@ -72,11 +72,13 @@ namespace AppApi.Controllers
                 con = new System.Data.SqlClient.SqlConnection(_repository.Context.Database.Connection.ConnectionString);
                 con.Open();
 
-                cmd = new System.Data.SqlClient.SqlCommand(@"SELECT top 1 'aaa',
-                    DATALENGTH (DocumentContent) as content_length,
-                 DocumentContent
+                cmd = new System.Data.SqlClient.SqlCommand(@"SELECT top 1 ComDocument.Name,
+                    DATALENGTH (ComDocumentVersionBlob.DocumentContent) as content_length,
+                 ComDocumentVersionBlob.DocumentContent
                 FROM ComDocumentVersion
-                WHERE comDocumentId = @id ORDER BY DocumentVersion Desc;", con);
+                JOIN ComDocumentVersionBlob ON ComDocumentVersionBlob.Id = ComDocumentVersion.Id
+                JOIN ComDocument ON ComDocument.Id = ComDocumentVersion.ComDocumentId
+                WHERE ComDocumentVersion.ComDocumentId = @id ORDER BY ComDocumentVersion.DocumentVersion Desc;", con);
                 var param = new System.Data.SqlClient.SqlParameter("id", System.Data.SqlDbType.BigInt);
                 param.Value = id;
                 cmd.Parameters.Add(param);
@@ -104,7 +106,7 @@ namespace AppApi.Controllers
                 file = new FileDownloadModel { FileName = filename, ContentLength = contentLength, Content = stream };
                 return true;
             }
-            finally
+            catch
             {
                 if (stream != null)
                 {
@@ -130,6 +132,7 @@ namespace AppApi.Controllers
                         con.Close();
                     con.Dispose();
                 }
+                throw;
             }
         }
         public async Task<FileDescription> Post(long other)
@@ -146,7 +149,10 @@ namespace AppApi.Controllers
                         Directory.CreateDirectory(root);
 
                     var streamProvider = new MultipartFormDataStreamProvider(root);
+                    // The request's context is carried over the await (ASP.NET on IIS restores it there, Mono's does not).
+                    var httpContext = HttpContext.Current;
                     await Request.Content.ReadAsMultipartAsync(streamProvider);
+                    HttpContext.Current = httpContext;
                     foreach (var content in streamProvider.Contents)
                     {
                         long comDocumentOrFolderId = 0;
@@ -330,7 +336,7 @@ namespace AppApi.Controllers
 
 
 
-                        var param = content.Headers.ContentDisposition.Parameters.FirstOrDefault(p => p.Name.Equals("FullNamePath"));
+                        var param = content.Headers.ContentDisposition.Parameters.FirstOrDefault(p => p.Name.Equals("FullNamePath", StringComparison.OrdinalIgnoreCase));
                         var fileDescription = new FileDescription
                         (
                         "File",

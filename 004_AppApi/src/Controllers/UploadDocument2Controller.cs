@@ -79,11 +79,13 @@ namespace AppApi.Controllers
             connection.Open();
             try
             {
-                const string sql = @"SELECT top 1 'aaa',
-                    DATALENGTH (DocumentContent) as content_length,
-                 DocumentContent
+                const string sql = @"SELECT top 1 ComDocument.Name,
+                    DATALENGTH (ComDocumentVersionBlob.DocumentContent) as content_length,
+                 ComDocumentVersionBlob.DocumentContent
                 FROM ComDocumentVersion
-                WHERE comDocumentId = @id ORDER BY DocumentVersion Desc;";
+                JOIN ComDocumentVersionBlob ON ComDocumentVersionBlob.Id = ComDocumentVersion.Id
+                JOIN ComDocument ON ComDocument.Id = ComDocumentVersion.ComDocumentId
+                WHERE ComDocumentVersion.ComDocumentId = @id ORDER BY ComDocumentVersion.DocumentVersion Desc;";
 
 
 
@@ -143,7 +145,10 @@ namespace AppApi.Controllers
                         System.IO.Directory.CreateDirectory(serverWorkingPath);
                     }
                     var streamProvider = new MultipartFormDataStreamProvider(serverWorkingPath);
+                    // The request's context is carried over the await (ASP.NET on IIS restores it there, Mono's does not).
+                    var httpContext = HttpContext.Current;
                     await Request.Content.ReadAsMultipartAsync(streamProvider);
+                    HttpContext.Current = httpContext;
 
                     foreach (var file in streamProvider.Contents)
                     {

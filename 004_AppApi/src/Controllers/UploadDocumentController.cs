@@ -94,11 +94,13 @@ using System.Web.Http.Controllers;
             {
                 cn = new SqlConnection(this._repository.Context.Database.Connection.ConnectionString);
                 cn.Open();
-                cmd = new SqlCommand(@"SELECT top 1 'aaa',
-                    DATALENGTH (DocumentContent) as content_length,
-                 DocumentContent
+                cmd = new SqlCommand(@"SELECT top 1 ComDocument.Name,
+                    DATALENGTH (ComDocumentVersionBlob.DocumentContent) as content_length,
+                 ComDocumentVersionBlob.DocumentContent
                 FROM ComDocumentVersion
-                WHERE comDocumentId = @id ORDER BY DocumentVersion Desc;",
+                JOIN ComDocumentVersionBlob ON ComDocumentVersionBlob.Id = ComDocumentVersion.Id
+                JOIN ComDocument ON ComDocument.Id = ComDocumentVersion.ComDocumentId
+                WHERE ComDocumentVersion.ComDocumentId = @id ORDER BY ComDocumentVersion.DocumentVersion Desc;",
                 cn);
                 var param = new SqlParameter("id", System.Data.SqlDbType.BigInt) { Value = id };
                 cmd.Parameters.Add(param);
@@ -127,7 +129,7 @@ using System.Web.Http.Controllers;
                     return true;
                 }
             }
-            finally
+            catch
             {
                 if (stream != null)
                 {
@@ -163,6 +165,8 @@ using System.Web.Http.Controllers;
                     cn.Dispose();
                     cn = null;
                 }
+
+                throw;
             }
         }
 
@@ -193,7 +197,10 @@ using System.Web.Http.Controllers;
 
                     var provider = new MultipartFormDataStreamProvider(root);
 
+                    // The request's context is carried over the await (ASP.NET on IIS restores it there, Mono's does not).
+                    var httpContext = HttpContext.Current;
                     await Request.Content.ReadAsMultipartAsync(provider);
+                    HttpContext.Current = httpContext;
 
                     foreach (var file in provider.Contents)
                     {
