@@ -56,6 +56,8 @@ namespace AppApi
             // OData entity sets under the company: {companyId}/ComFolders, {companyId}/ComAuditEntries, ...
             config.Count().Filter().OrderBy().Expand().Select().MaxTop(null);
             config.MapODataServiceRoute("odata", "{companyId}", GetEdmModel());
+            // OData controllers also answer on the api routes (api/ComReminders/{companyId}/DeleteOverdueSent).
+            config.EnableDependencyInjection();
 
             config.Formatters.Remove(config.Formatters.XmlFormatter);
         }

@@ -45,6 +45,37 @@ namespace AppApi.Controllers
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// The signed-in user's reminders of a document or folder (ComDocumentId or ComFolderId; both empty: all), the
+        /// dismissed ones only with includeAll, as the client's notice grids and diary read them.
+        /// </summary>
+        [EnableQuery]
+        public IQueryable<PseudoComNotice> Get(long? comDocumentId = null, long? comFolderId = null, bool includeAll = false)
+        {
+            var userSid = Microsoft.AspNet.Identity.IdentityExtensions.GetUserId(User.Identity);
+            return _repository.ComReminders.AsNoTracking()
+                .Where(p => p.ComUserSid == userSid && (includeAll || !p.IsDismissed)
+                    && (comDocumentId == null || p.ComDocumentId == comDocumentId) && (comFolderId == null || p.ComFolderId == comFolderId))
+                .Select(p => new PseudoComNotice
+                {
+                    Id = p.Id,
+                    NoticeType = (int)AppModel.NoticeTypeEnum.Reminder,
+                    ObjectKind = p.ComDocumentId != null ? 1 : 2,
+                    ObjectId = p.ComDocumentId ?? p.ComFolderId ?? 0,
+                    ObjectName = p.ComDocumentId != null ? p.ComDocument.Name : p.ComFolder.Name,
+                    ObjectNamePath = p.ComDocumentId != null ? p.ComDocument.ComFolder.NamePath : p.ComFolder.NamePath,
+                    ComIconId = p.ComDocumentId != null ? (long?)null : p.ComFolder.ComIconId,
+                    ComDocumentClassId = p.ComDocumentId != null ? (long?)p.ComDocument.ComDocumentClassId : null,
+                    MemoText = p.MemoText,
+                    TriggerDateTime = p.RemindOn,
+                    ComUserSid = p.ComUserSid,
+                    ComUserName = p.ComUser.UserName,
+                    Status = p.IsDismissed ? "Dismissed" : "Active",
+                    ComReminderId = p.Id,
+                    ComNotificationId = p.ComNotificationId
+                });
+        }
+
         #region Posting task commands
         [AcceptVerbs("POST")][HttpPost]
         public IHttpActionResult DeleteOverdueSent(int companyId)
@@ -60,7 +91,8 @@ namespace AppApi.Controllers
 
                     var returnValue = cmd.ExecuteNonQuery();
                     
-                    return Ok(new { Message = "TASKS REMINDERS SMART OVERDUE CLEANUP COMPLETED", DeletedItemsCount = returnValue });
+                    // Written as plain JSON: the OData formatters of this controller write only the model's types.
+                    return Json(new { Message = "TASKS REMINDERS SMART OVERDUE CLEANUP COMPLETED", DeletedItemsCount = returnValue });
                 }
                 finally
                 {

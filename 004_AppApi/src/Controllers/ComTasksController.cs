@@ -44,10 +44,36 @@ namespace AppApi.Controllers
             base.Dispose(disposing);
         }
 
-        public IHttpActionResult Get(ODataQueryOptions<ComTask> options)
+        /// <summary>
+        /// The tasks of a folder (ComFolderId) or the task document itself (ComDocumentId), both empty: all; with
+        /// ComUserSid those the user takes part in; the closed ones only with includeAll. Rows of the model's
+        /// ComTasks set (PseudoComNotice), newest first.
+        /// </summary>
+        [EnableQuery]
+        public IQueryable<PseudoComNotice> Get(long? comDocumentId = null, long? comFolderId = null, bool includeAll = false, string comUserSid = null)
         {
-            IQueryable<ComTask> entities = _repository.ComTasks.OrderByDescending(q => q.Id);
-            return Ok(entities);
+            var participants = _repository.ComTaskParticipants;
+            IQueryable<ComTask> entities = _repository.ComTasks.AsNoTracking()
+                .Where(q => (comDocumentId == null || q.Id == comDocumentId) && (comFolderId == null || q.ComDocument.ComFolderId == comFolderId)
+                    && (includeAll || q.TaskStatus == (int)AppModel.TaskStatusEnum.Open)
+                    && (string.IsNullOrEmpty(comUserSid) || participants.Any(p => p.ComDocumentId == q.Id && p.ComUserSid == comUserSid)))
+                .OrderByDescending(q => q.Id);
+            return entities.Select(q => new PseudoComNotice
+            {
+                Id = q.Id,
+                NoticeType = (int)AppModel.NoticeTypeEnum.Task,
+                ObjectKind = 1,
+                ObjectId = q.Id,
+                ObjectName = q.ComDocument.Name,
+                ObjectNamePath = q.ComDocument.ComFolder.NamePath,
+                ComDocumentClassId = q.ComDocument.ComDocumentClassId,
+                ComDocumentClassName = q.ComDocument.ComDocumentClass.Name,
+                ComUserName = q.TaskOwner,
+                ComUserNameSupervisor = q.TaskSupervisor,
+                Status = q.TaskStatus == (int)AppModel.TaskStatusEnum.Open ? "Open" : q.TaskStatus == (int)AppModel.TaskStatusEnum.Completed ? "Completed" : "Aborted",
+                TaskKind = q.TaskKind == (int)AppModel.TaskKindsEnum.Public ? "Public" : "Private",
+                IsHighPriority = q.IsHighPriority
+            });
         }
     }
 }

@@ -39,8 +39,12 @@ namespace AppApi.Controllers
                     if (mstCompany == null)
                         throw new Exception("Operation failed because company is not live!");
                 }
+                // The database initialiser runs before the scope, and the connection is opened in the scope and
+                // left open until it ends, so the commit still finds it.
+                _repository.Context.Database.Initialize(false);
                 using (TransactionScope ts = new TransactionScope())
                 {
+                    _repository.Context.Database.Connection.Open();
                     long comDocumentId = inputValues["comDocumentId"].Value<long>();
 
                     ComDocument comDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == comDocumentId);

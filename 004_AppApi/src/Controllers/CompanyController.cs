@@ -223,8 +223,12 @@ namespace AppApi.Controllers
 
                 #endregion
 
+                // The database initialiser runs before the scope, and the connection is opened in the scope and
+                // left open until it ends, so the commit still finds it.
+                _repository.Context.Database.Initialize(false);
                 using (var ts = new TransactionScope())
                 {
+                    _repository.Context.Database.Connection.Open();
                     long comDocumentId = inputValues["comDocumentId"].Value<long>();
                     var isSupervisor = inputValues["isSupervisor"].Value<long>();
                     var comDocument = _repository.Context.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == comDocumentId);

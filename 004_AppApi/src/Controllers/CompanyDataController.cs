@@ -59,6 +59,76 @@ namespace AppApi.Controllers
             base.Dispose(disposing);
         }
 
+        /// <summary>The notes of a document or folder (ComDocumentId or ComFolderId; both empty: all), as the client's notice grids read them.</summary>
+        [EnableQuery]
+        public IQueryable<PseudoComNotice> Get(long? comDocumentId = null, long? comFolderId = null)
+        {
+            return _repository.ComNotes.AsNoTracking()
+                .Where(p => (comDocumentId == null || p.ComDocumentId == comDocumentId) && (comFolderId == null || p.ComFolderId == comFolderId))
+                .Select(p => new PseudoComNotice
+                {
+                    Id = p.Id,
+                    NoticeType = (int)AppModel.NoticeTypeEnum.Note,
+                    ObjectKind = p.ComDocumentId != null ? 1 : 2,
+                    ObjectId = p.ComDocumentId ?? p.ComFolderId ?? 0,
+                    ObjectName = p.ComDocumentId != null ? p.ComDocument.Name : p.ComFolder.Name,
+                    ObjectNamePath = p.ComDocumentId != null ? p.ComDocument.ComFolder.NamePath : p.ComFolder.NamePath,
+                    ComIconId = p.ComDocumentId != null ? (long?)null : p.ComFolder.ComIconId,
+                    ComDocumentClassId = p.ComDocumentId != null ? (long?)p.ComDocument.ComDocumentClassId : null,
+                    MemoText = p.MemoText,
+                    TriggerDateTime = p.CreatedDateTime,
+                    ComUserSid = p.CreatedByComUserSid,
+                    ComUserName = p.CreatedByComUser.UserName,
+                    ComNoteId = p.Id
+                });
+        }
+    }
+
+    /// <summary>The notifications of a document or folder, as the client's notice grids read them (OData set ComNotifications).</summary>
+    [Authorize]
+    public class ComNotificationsController : ODataController
+    {
+        private readonly CompanyRepository _repository = new CompanyRepository();
+
+        protected override void Initialize(System.Web.Http.Controllers.HttpControllerContext controllerContext)
+        {
+            base.Initialize(controllerContext);
+            var companyId = Convert.ToInt64(RequestContext.RouteData.Values["companyId"]);
+            string database = null;
+            using (var ctx = new MasterDbContext())
+            {
+                database = ctx.MstCompanies.AsNoTracking().FirstOrDefault(p => p.Id == companyId && p.RecordState != 0)?.Database;
+                if (database == null)
+                {
+                    var message = Request.CreateErrorResponse(HttpStatusCode.BadRequest, "SPECIFIED_COMPANY_IS_NOT_LIVE");
+                    throw new HttpResponseException(message);
+                }
+            }
+            _repository.SetDatabase(database);
+        }
+
+        [EnableQuery]
+        public IQueryable<PseudoComNotice> Get(long? comDocumentId = null, long? comFolderId = null)
+        {
+            return _repository.ComNotifications.AsNoTracking()
+                .Where(p => (comDocumentId == null || p.ComDocumentId == comDocumentId) && (comFolderId == null || p.ComFolderId == comFolderId))
+                .Select(p => new PseudoComNotice
+                {
+                    Id = p.Id,
+                    NoticeType = (int)AppModel.NoticeTypeEnum.Notification,
+                    ObjectKind = p.ComDocumentId != null ? 1 : 2,
+                    ObjectId = p.ComDocumentId ?? p.ComFolderId ?? 0,
+                    ObjectName = p.ComDocumentId != null ? p.ComDocument.Name : p.ComFolder.Name,
+                    ObjectNamePath = p.ComDocumentId != null ? p.ComDocument.ComFolder.NamePath : p.ComFolder.NamePath,
+                    ComIconId = p.ComDocumentId != null ? (long?)null : p.ComFolder.ComIconId,
+                    ComDocumentClassId = p.ComDocumentId != null ? (long?)p.ComDocument.ComDocumentClassId : null,
+                    MemoText = p.MemoText,
+                    TriggerDateTime = p.EventStartDate,
+                    ComUserSid = p.ComUserSid,
+                    ComUserName = p.ComUser.UserName,
+                    ComNotificationId = p.Id
+                });
+        }
     }
 
 
@@ -90,7 +160,7 @@ namespace AppApi.Controllers
         }
 
         [EnableQuery]
-        public IQueryable<ComUser> Get(ODataQueryOptions<ComAuditEntry> options)
+        public IQueryable<ComUser> Get(ODataQueryOptions<ComUser> options)
         {
             var filteredScan = _repository.ComUsers.Select(cu => cu);
             return filteredScan;
@@ -133,7 +203,7 @@ namespace AppApi.Controllers
         }
 
         [EnableQuery]
-        public IQueryable<PseduoComAuditEntry> Get(ODataQueryOptions<ComAuditEntry> options)
+        public IQueryable<PseduoComAuditEntry> Get(ODataQueryOptions<PseduoComAuditEntry> options)
         {
           
             var q = _repository.ComAuditEntries.AsNoTracking().Select(aud => new PseduoComAuditEntry()
