@@ -119,7 +119,9 @@ namespace AspNetHost
 
         public Worker(Req req) : base(req.Path.TrimStart('/'), req.Query, TextWriter.Null) { _req = req; }
 
-        private string Header(string name) => _req.Headers.FirstOrDefault(h => string.Equals(h[0], name, StringComparison.OrdinalIgnoreCase))?[1];
+        // A chunked body (HttpClient's JSON posts) comes without Content-Length, which ASP.NET reads the body by.
+        private string Header(string name) => _req.Headers.FirstOrDefault(h => string.Equals(h[0], name, StringComparison.OrdinalIgnoreCase))?[1]
+            ?? (string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase) && _req.Body.Length > 0 ? _req.Body.Length.ToString() : null);
 
         public override string GetHttpVerbName() => _req.Method;
         public override string GetRawUrl() => _req.RawPath + (_req.Query.Length > 0 ? "?" + _req.Query : "");
