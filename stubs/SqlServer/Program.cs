@@ -1,6 +1,7 @@
 // Stands for the SQL Server service: listens for TDS clients on 127.0.0.1 and serves each on its own thread.
 using System;
 using System.Configuration;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -19,6 +20,9 @@ namespace SqlServer
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 else if (args[i] == "--pg") Session.PgConnectionString = args[i + 1];
             }
+            // SQLSERVER_LOG=file appends what goes to stderr (failed statements, SQLSERVER_TRACE) to that file.
+            var log = Environment.GetEnvironmentVariable("SQLSERVER_LOG");
+            if (!string.IsNullOrEmpty(log)) Console.SetError(TextWriter.Synchronized(new StreamWriter(log, true) { AutoFlush = true }));
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("SqlServer stand-in listening on 127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);

@@ -31,6 +31,11 @@ namespace SqlServer
         readonly TdsStream tds;
         NpgsqlConnection conn;
         NpgsqlTransaction tx;
+        /// <summary>The session's connection to each database it has used, and, inside a transaction, the
+        /// transaction on each: SQL Server's one transaction spans the databases a session switches between.</summary>
+        readonly Dictionary<string, NpgsqlConnection> conns = new Dictionary<string, NpgsqlConnection>();
+        readonly Dictionary<string, NpgsqlTransaction> txs = new Dictionary<string, NpgsqlTransaction>();
+        bool inTx;
         long txId;
         string db, loginDb, dbName, loginDbName;
         TdsWriter w;
@@ -72,7 +77,7 @@ namespace SqlServer
                 mux.Run(ch => Serve(ch));
             }
             catch (IOException) { }
-            finally { conn?.Dispose(); }
+            finally { foreach (var c in conns.Values) c.Dispose(); }
         }
 
         Smux mux;
@@ -89,12 +94,16 @@ namespace SqlServer
         {
             for (int n = 0; n < count; n++)
             {
-                int type = ch.ReadMessage(out var p, out bool reset);
+                int type = ch.ReadMessage(out var p, out int reset);
                 if (type < 0) return false;
                 byte[] reply;
                 lock (this)
                 {
-                    if (reset) { RollbackAll(); if (db != loginDb) Use(loginDbName); }
+                    // A pooled connection handed out again: back to the login database; a full reset also ends
+                    // the transaction, while a reset within a transaction scope (0x10) keeps it.
+                    if ((reset & 0x08) != 0) RollbackAll();
+                    if (db != null && conn == null) conn = conns[db] = Open(db);
+                    if (reset != 0 && db != loginDb) Use(loginDbName);
                     w = new TdsWriter();
                     switch (type)
                     {
@@ -106,6 +115,7 @@ namespace SqlServer
                         default: w.Error(0, 20, "Unsupported TDS packet type " + type); w.Done(0xFD, 2, 0); break;
                     }
                     reply = w.Ms.ToArray();
+                    if (!inTx) { foreach (var c in conns.Values) c.Dispose(); conns.Clear(); conn = null; }
                 }
                 ch.WriteMessage(4, reply);
             }
@@ -151,7 +161,9 @@ namespace SqlServer
 
         NpgsqlConnection Open(string database)
         {
-            var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = database, SearchPath = "dbo,public" }.ConnectionString);
+            // A session holds its PostgreSQL connections only while a request or a transaction runs; idle ones
+            // leave the pool after a few seconds, so the many databases of a run do not use up PostgreSQL's connections.
+            var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgConnectionString) { Database = database, SearchPath = "dbo,public", ConnectionIdleLifetime = 10, ConnectionPruningInterval = 2 }.ConnectionString);
             c.Open();
             return c;
         }
@@ -166,21 +178,27 @@ namespace SqlServer
                 if (pg != "master") throw new SqlError(911, "Database '" + name + "' does not exist. Make sure that the name is entered correctly.");
                 CreateDatabase(pg);
             }
-            RollbackAll();
-            var c = Open(pg);
-            Prepare(c);
-            conn?.Dispose();
+            if (!conns.TryGetValue(pg, out var c))
+            {
+                c = conns[pg] = Open(pg);
+                Prepare(c);
+            }
             conn = c;
             db = pg;
+            if (inTx && !txs.TryGetValue(pg, out tx)) tx = txs[pg] = conn.BeginTransaction();
+            if (!inTx) { tx = null; CloseOthers(); }
             dbName = name;
             LearnDatabase();
         }
 
         static string setup, setupHash;
 
+        static readonly HashSet<string> prepared = new HashSet<string>();
+
         /// <summary>Runs Setup.sql in a database that lacks this version of it.</summary>
         static void Prepare(NpgsqlConnection c)
         {
+            lock (prepared) if (prepared.Contains(c.Database)) return;
             if (setup == null)
             {
                 using (var r = new StreamReader(typeof(Session).Assembly.GetManifestResourceStream("Setup.sql")))
@@ -197,6 +215,7 @@ namespace SqlServer
                     t.Commit();
                 }
             }
+            lock (prepared) prepared.Add(c.Database);
         }
 
         static bool DatabaseExists(string pg)
@@ -246,6 +265,9 @@ namespace SqlServer
         {
             string pg = name.ToLowerInvariant();
             if (pg == db) throw new SqlError(3702, "Cannot drop database \"" + name + "\" because it is currently in use.");
+            if (conns.TryGetValue(pg, out var mine)) { txs.Remove(pg); mine.Dispose(); conns.Remove(pg); }
+            lock (prepared) prepared.Remove(pg);
+            lock (learned) learned.Remove(pg);
             NpgsqlConnection.ClearAllPools();
             using (var c = Open("postgres"))
                 new NpgsqlCommand("DROP DATABASE " + Quote(pg) + " WITH (FORCE)", c).ExecuteNonQuery();
@@ -255,7 +277,39 @@ namespace SqlServer
 
         void RollbackAll()
         {
-            if (tx != null) { try { tx.Rollback(); } catch (Exception) { } tx = null; }
+            foreach (var t in txs.Values) { try { t.Rollback(); } catch (Exception) { } }
+            txs.Clear();
+            tx = null;
+            inTx = false;
+        }
+
+        /// <summary>Outside a transaction only the current database's connection stays open.</summary>
+        void CloseOthers()
+        {
+            foreach (var k in conns.Keys.Where(k => k != db).ToList()) { conns[k].Dispose(); conns.Remove(k); }
+        }
+
+        void Begin()
+        {
+            if (inTx) return;
+            inTx = true;
+            tx = txs[db] = conn.BeginTransaction();
+        }
+
+        /// <summary>Commits (or rolls back) the transaction on every database it touched.</summary>
+        void End(bool commit)
+        {
+            try
+            {
+                foreach (var t in txs.Values) if (commit) t.Commit(); else t.Rollback();
+            }
+            finally
+            {
+                txs.Clear();
+                tx = null;
+                inTx = false;
+                CloseOthers();
+            }
         }
 
         void TxRequest(byte[] p)
@@ -266,7 +320,7 @@ namespace SqlServer
             var id = BitConverter.GetBytes(txId);
             if (kind == 5)
             {
-                if (tx == null) tx = conn.BeginTransaction();
+                Begin();
                 txId = DateTime.UtcNow.Ticks;
                 w.EnvChangeBytes(8, BitConverter.GetBytes(txId), new byte[0]);
             }
@@ -274,10 +328,9 @@ namespace SqlServer
             {
                 try
                 {
-                    if (tx != null) { if (kind == 7) tx.Commit(); else tx.Rollback(); }
+                    End(kind == 7);
                 }
-                catch (PostgresException e) { tx = null; Error(e); w.Done(0xFD, 2, 0); return; }
-                tx = null;
+                catch (PostgresException e) { Error(e); w.Done(0xFD, 2, 0); return; }
                 w.EnvChangeBytes(kind == 7 ? 10 : 9, new byte[0], id);
             }
             else if (kind == 9) { }
@@ -460,9 +513,9 @@ namespace SqlServer
                 case "USE": { var old = dbName; Use(t[1].Text); w.EnvChange(1, t[1].Text, old); return; }
                 case "PRINT": case "GRANT": case "DBCC": case "RAISERROR": return;
                 case "RETURN": return;
-                case "BEGIN": if (tx == null) tx = conn.BeginTransaction(); return;
-                case "COMMIT": tx?.Commit(); tx = null; return;
-                case "ROLLBACK": tx?.Rollback(); tx = null; return;
+                case "BEGIN": Begin(); return;
+                case "COMMIT": End(true); return;
+                case "ROLLBACK": End(false); return;
                 case "SET":
                     if (t[1].Kind == TK.Var)
                     {

@@ -21,7 +21,8 @@ namespace SqlServer
     /// <summary>One TDS conversation: a plain connection, or one MARS session inside it.</summary>
     public interface ITdsChannel
     {
-        int ReadMessage(out byte[] payload, out bool reset);
+        /// <summary>reset: the packet status bits 0x08 (reset the connection) and 0x10 (reset it but keep the transaction).</summary>
+        int ReadMessage(out byte[] payload, out int reset);
         void WriteMessage(byte type, byte[] data);
     }
 
@@ -44,9 +45,9 @@ namespace SqlServer
         }
 
         /// <summary>Reads a whole message; returns its packet type, or -1 when the client has gone.</summary>
-        public int ReadMessage(out byte[] payload, out bool reset)
+        public int ReadMessage(out byte[] payload, out int reset)
         {
-            reset = false;
+            reset = 0;
             var ms = new MemoryStream();
             var head = new byte[8];
             int type;
@@ -56,7 +57,7 @@ namespace SqlServer
                 {
                     ReadFull(head, 0, 8);
                     type = head[0];
-                    if ((head[1] & 0x18) != 0) reset = true;
+                    reset |= head[1] & 0x18;
                     int len = (head[2] << 8) | head[3];
                     var body = new byte[len - 8];
                     ReadFull(body, 0, body.Length);
@@ -117,16 +118,16 @@ namespace SqlServer
             public Smux Mux;
             public int Id;
             public uint Received, SendSeq, SendWindow = 4;
-            public readonly System.Collections.Concurrent.BlockingCollection<(int type, byte[] payload, bool reset)> Inbox = new System.Collections.Concurrent.BlockingCollection<(int, byte[], bool)>();
+            public readonly System.Collections.Concurrent.BlockingCollection<(int type, byte[] payload, int reset)> Inbox = new System.Collections.Concurrent.BlockingCollection<(int, byte[], int)>();
             public readonly Queue<byte[]> Outbox = new Queue<byte[]>();
             public readonly MemoryStream Partial = new MemoryStream();
             public readonly MemoryStream Message = new MemoryStream();
             int msgType = -1;
-            bool msgReset;
+            int msgReset;
 
-            public int ReadMessage(out byte[] payload, out bool reset)
+            public int ReadMessage(out byte[] payload, out int reset)
             {
-                payload = null; reset = false;
+                payload = null; reset = 0;
                 if (!Inbox.TryTake(out var m, -1) || m.type < 0) return -1;
                 payload = m.payload; reset = m.reset;
                 return m.type;
@@ -151,7 +152,7 @@ namespace SqlServer
                 {
                     int len = (buf[pos + 2] << 8) | buf[pos + 3];
                     if (buf.Length - pos < len) break;
-                    if (msgType < 0) { msgType = buf[pos]; msgReset = (buf[pos + 1] & 0x18) != 0; }
+                    if (msgType < 0) { msgType = buf[pos]; msgReset = buf[pos + 1] & 0x18; }
                     Message.Write(buf, pos + 8, len - 8);
                     if ((buf[pos + 1] & 1) != 0)
                     {
@@ -218,13 +219,13 @@ namespace SqlServer
                             c.Data(body);
                             Header(0x02, c, c.SendSeq, 0);
                         }
-                        if ((flags & 0x04) != 0) { c.Inbox.Add((-1, null, false)); channels.Remove(id); }
+                        if ((flags & 0x04) != 0) { c.Inbox.Add((-1, null, 0)); channels.Remove(id); }
                         Flush(c);
                     }
                 }
             }
             catch (Exception e) when (e is IOException || e is EndOfStreamException || e is ObjectDisposedException) { }
-            finally { lock (sendLock) foreach (var c in channels.Values) c.Inbox.Add((-1, null, false)); }
+            finally { lock (sendLock) foreach (var c in channels.Values) c.Inbox.Add((-1, null, 0)); }
         }
 
         void Read(byte[] buf, int len)

@@ -325,6 +325,21 @@ namespace SqlServer
                         // A backslash is no escape character in T-SQL's LIKE, as it is in PostgreSQL's.
                         if (w == "like") { o = "COLLATE \"default\" ILIKE"; NoEscape(t, i + 1, to, after); break; }
                         if (w == "not" && i + 1 < to && t[i + 1].Is("LIKE")) { o = "COLLATE \"default\" NOT ILIKE"; i++; NoEscape(t, i + 1, to, after); break; }
+                        // APPLY is PostgreSQL's LATERAL join; OUTER APPLY keeps the rows without a match.
+                        if ((w == "cross" || w == "outer") && i + 1 < to && t[i + 1].Is("APPLY"))
+                        {
+                            o = w == "cross" ? "CROSS JOIN LATERAL" : "LEFT JOIN LATERAL";
+                            if (w == "outer")
+                            {
+                                int c = i + 2 < to && t[i + 2].Is("(") ? Close(t, i + 2) : i + 2;
+                                if (c + 1 < to && t[c + 1].Is("(")) c = Close(t, c + 1);
+                                if (c + 1 < to && t[c + 1].Is("AS")) c += 2;
+                                else if (c + 1 < to && t[c + 1].Kind == TK.Ident) c++;
+                                after[c] = " ON true";
+                            }
+                            i++;
+                            break;
+                        }
                         if (w == "top")
                         {
                             int j = i + 1;
