@@ -88,7 +88,18 @@ namespace AppApi.Tests
             var admin = Api.Admin(_service);
             var a = NewFolder(admin, company, Site, Api.Unique("Browse"));
             var b = NewFolder(admin, company, a, "Inner");
+            var adminSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
+            var who = "&tmpUserGroupId=" + adminSid + "&tmpUserType=User";
+            string Operations(JToken folder) => string.Join(",", ((string)folder["AllowedOperations"]).Split(',').OrderBy(o => o));
 
+            var root = Get(C(company, "GetComFolderRoots"), admin).Single();
+            Assert.Equal(Site, (long)root["Id"]);
+            Assert.Equal("1,2,3,4", Operations(root));
+            Assert.Equal(Site, (long)Get(C(company, "GetSpecialFolder?folderKind=1" + who), admin).Single()["Id"]);
+            var folder = Get(C(company, "GetFolder?comFolderId=" + a + who), admin).Single();
+            Assert.True((bool)folder["HasFolders"]);
+            Assert.Equal("1,2,3,4", Operations(folder));
+            Assert.Equal(new[] { Site, a, b }, Get(C(company, "GetComFolderHierarchy?comFolderId=" + b + who), admin).Select(f => (long)f["Id"]).OrderBy(i => i));
             Assert.Equal(new[] { a, b }, Get(C(company, "GetAllChildren?id=" + a + "&consolidatedObjectState=1"), admin).Select(f => (long)f["Id"]).OrderBy(i => i));
             Assert.True((bool)Get(C(company, "GetHasFolders?comFolderId=" + a), admin)["hasFolders"]);
             Assert.False((bool)Get(C(company, "GetHasFolders?comFolderId=" + b), admin)["hasFolders"]);
@@ -97,7 +108,6 @@ namespace AppApi.Tests
             Assert.Empty(Get(C(company, "GetArchivedComFolder?parentFolderId=" + a + "&folderName=Inner"), admin));
 
             // A favourite (bookmark) saved through the company's Breeze save.
-            var adminSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
             Api.Json(Api.Save(_service, admin, "company/" + company, Api.Entity("ComFavourite:#AppModel.Company", "Added",
                 new Dictionary<string, object> { ["Id"] = -1, ["ComUserSid"] = adminSid, ["ComFolderId"] = a }, "Id")));
             Assert.Contains(Get(C(company, "GetFavorites"), admin), f => (long)f["Id"] == a);
