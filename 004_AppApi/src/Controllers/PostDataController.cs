@@ -142,10 +142,12 @@ namespace AppApi.Controllers
                     using (companyDbContextTrx)
                     {
                         ConnectionTools.ChangeDatabase(_companyDbContext, company.Database, "", "", "", false, "CompanyConnectionString", false);
+                        _companyDbContext.Database.Initialize(false);
 
-                        // use a transaction
+                        // use a transaction, on one connection kept open until it completes
                         using (TransactionScope transactionScope = new TransactionScope())
                         {
+                            _companyDbContext.Database.Connection.Open();
                             NaHelper.ProcessXmlChunk(xmlChunkModel, _companyDbContext, company.Id);
                             transactionScope.Complete();
                         }
@@ -170,10 +172,12 @@ namespace AppApi.Controllers
                 using (companyDbContextTrx)
                 {
                     ConnectionTools.ChangeDatabase(_companyDbContext, dbCompany.Database, "", "", "", false, "CompanyConnectionString", false);
+                    _companyDbContext.Database.Initialize(false);
 
-                    // use a transaction
+                    // use a transaction, on one connection kept open until it completes
                     using (TransactionScope transactionScope = new TransactionScope())
                     {
+                        _companyDbContext.Database.Connection.Open();
                         string comExternalApplicationCd = GetComExternalApplication();
                         if (comExternalApplicationCd == "WB")
                         {
