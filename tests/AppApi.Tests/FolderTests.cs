@@ -13,8 +13,8 @@ namespace AppApi.Tests
     /// Folder jobs of a company made through the master save: browsing (breeze/company and breeze/apicompany getters,
     /// favourites, OData ComFolders), statistics, create/edit with attributes, note,
     /// notification and reminder (SaveFolder) and colour, delete/restore/archive/unarchive/delink/purge with their audit
-    /// entries, copy and cut paste of folders and documents. Each test makes its own folders under the company's site
-    /// folder (Id 1).
+    /// entries, copy and cut paste of folders and documents, and a refusal by the folder rights. Each test makes its own
+    /// folders under the company's site folder (Id 1).
     /// </summary>
     [Collection("WebService")]
     public class FolderTests
@@ -269,6 +269,36 @@ namespace AppApi.Tests
             Paste(d, "File\t" + document);
             Assert.Equal(d, Convert.ToInt64(Scalar(company, "SELECT ComFolderId FROM ComDocument WHERE Id = @d", ("@d", document))));
             Assert.Equal(1, Count(company, "SELECT COUNT(*) FROM ComAuditEntry a JOIN ComActivityType t ON t.Id = a.ComActivityTypeId WHERE t.Name = 'CutPasteContentToDifferentLocation' AND a.AuditObjectDocumentId = @d", ("@d", document)));
+        }
+
+        [Fact]
+        public void AViewerMayBrowseButNotCreateFolders()
+        {
+            // A company of its own whose built-in System user (it needs no licence to sign in) keeps only a viewer role.
+            Api.Company(_service);
+            var admin = Api.Admin(_service);
+            var company = Api.NewCompany(_service, admin, Api.Unique("Rights")).id;
+            var a = NewFolder(admin, company, Site, Api.Unique("Viewed"));
+            var b = NewFolder(admin, company, a, "Inner");
+            var system = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'System'");
+            using (var db = Api.Open(_service, Database(company)))
+            {
+                Api.Scalar(db, "DELETE FROM ComUserFolderRole WHERE ComUserSid = @s", ("@s", system));
+                Api.Scalar(db, "INSERT INTO ComUserFolderRole (ComUserSid, ComFolderId, ComFolderRoleId) VALUES (@s, @a, 1)", ("@s", system), ("@a", a));
+            }
+            var viewer = Api.AccessToken(_service, Api.Form("System", _service.AppSetting("SystemUserInitialPassword")));
+
+            Assert.Equal("1", (string)Get(C(company, "GetAllowedOperations?comFolderId=" + b), viewer)["allowedOperations"]);
+            Assert.Equal("", (string)Get(C(company, "GetAllowedOperations?comFolderId=" + Site), viewer)["allowedOperations"]);
+
+            var refused = Api.Post(_service, AC(company, "SaveFolder?comFolderId=" + a), viewer, new
+            {
+                folderInformation = new { parentFolderId = a, folderId = "", folderIconId = "1", folderName = "New", folderCategoryId = Category(company, "Unclassified"), folderAttributeList = new object[0] },
+                noteInformation = new { }, notificationInformation = new { }, reminderInformation = new { }
+            });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", refused.ReasonPhrase);
+            Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE ParentFolderId = @a AND Name = 'New'", ("@a", a)));
         }
     }
 }
