@@ -34,8 +34,9 @@ namespace AppApi.Tests
         public void ServiceFilesADroppedNativeFolderFileInItsCompanyAndMovesItToSuccess()
         {
             var admin = Api.Admin(_service);
-            _database = _service.Prefix + Api.Unique("Mon");
-            var (company, _) = Api.NewCompany(_service, admin, _database);
+            long company;
+            (company, _database) = Api.Company(_service);
+            var acmeName = Api.Unique("Acme");
 
             // A native folder as the master records it (MstNativeWindowsFolder; no endpoint saves one).
             var folder = Path.Combine(_root, "watched");
@@ -73,7 +74,7 @@ namespace AppApi.Tests
                     Assert.True(WaitFor(() => Log().Contains("Process Started")), Log());
                     File.WriteAllText(Path.Combine(folder, "letter.pdf"), "%PDF-1.4 letter");
                     File.WriteAllText(Path.Combine(folder, "drop.tmp"), "<listoffiles><file><destination><targetdb>" + _database +
-                        @"</targetdb><folder>Clients\Acme</folder></destination><name>letter.pdf</name><description>Scanned letter</description></file></listoffiles>");
+                        @"</targetdb><folder>Clients\" + acmeName + "</folder></destination><name>letter.pdf</name><description>Scanned letter</description></file></listoffiles>");
                     File.Move(Path.Combine(folder, "drop.tmp"), Path.Combine(folder, "drop.xml"));
 
                     var success = Path.Combine(folder, "success");
@@ -90,7 +91,7 @@ namespace AppApi.Tests
             string C(string action) => "breeze/company/" + company + "/" + action;
             JToken Get(string url) => Api.Json(Api.Get(_service, url, admin));
             var root = (long)Get(C("GetComFolderRoots")).Single()["Id"];
-            var acme = Get(C("GetAllChildren?id=" + root + "&consolidatedObjectState=1")).Single(f => (string)f["Name"] == "Acme");
+            var acme = Get(C("GetAllChildren?id=" + root + "&consolidatedObjectState=1")).Single(f => (string)f["Name"] == acmeName);
             var documents = Get(C("GetComDocuments_By_FolderId?comFolderId=" + (long)acme["Id"] + "&comTaskId=-1&consolidatedObjectState=1"));
             Assert.Equal("letter.pdf", (string)documents.Single()["Name"]);
         }
@@ -111,9 +112,8 @@ namespace AppApi.Tests
 
         public void Dispose()
         {
-            if (_database != null)
-                using (var master = Api.Open(_service, "master"))
-                    Api.Scalar(master, "IF DB_ID('" + _database + "') IS NOT NULL DROP DATABASE [" + _database + "]");
+            // The shared company stays; its watched folder, gone with the temporary folder, is made inactive.
+            Api.MasterScalar(_service, "UPDATE MstNativeWindowsFolder SET IsActive = 0 WHERE Name = @name", ("@name", Path.Combine(_root, "watched")));
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
     }
