@@ -33,9 +33,9 @@ namespace AppApi.Tests
         [Fact]
         public void ServiceFilesADroppedNativeFolderFileInItsCompanyAndMovesItToSuccess()
         {
-            var admin = Api.Admin(_service);
             long company;
             (company, _database) = Api.Company(_service);
+            var admin = Api.Admin(_service);
             var acmeName = Api.Unique("Acme");
 
             // A native folder as the master records it (MstNativeWindowsFolder; no endpoint saves one).
