@@ -1967,7 +1967,7 @@ namespace Nordetra.Views.Main
                         FolderSelectorView dlg1 = new FolderSelectorView(_vm.CompanyId, ObjectStatesEnum.Live);
                         if (dlg1.ShowDialog() == true)
                         {
-                            var restoreData = new { comDocumentId = comDocument.Id, comFolderId = dlg1.SelectedFolderId };
+                            var restoreData = new { comDocumentId = comDocument.Id, newComFolderParentId = dlg1.SelectedFolderId };
                             stringToJson = JsonConvert.SerializeObject(restoreData);
                             content = new StringContent(stringToJson, Encoding.UTF8, "application/json");
                             response = await em.DataService.HttpClient.PostAsync("RestoreComDocumentTo", content);

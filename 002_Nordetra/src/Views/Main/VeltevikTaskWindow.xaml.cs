@@ -433,7 +433,7 @@ namespace Nordetra.Views.Main
                     {
                         var em = App.EntityManagerProvider.GetCompany(_vm.CompanyId);
 
-                        var data = new { ComDocumentId = comDocument.Id };
+                        var data = new { comDocumentId = comDocument.Id };
                         string str = JsonConvert.SerializeObject(data);
                         var content = new StringContent(str,
                             Encoding.UTF8, "application/json");
@@ -476,7 +476,7 @@ namespace Nordetra.Views.Main
                     {
                         var em = App.EntityManagerProvider.GetCompany(_vm.CompanyId);
 
-                        string str = JsonConvert.SerializeObject(new { ComDocumentId = comDocument.Id, Participant = args.Data.Link.StartsWith("#MakeMeSupervisor") ? (int)TaskParticipantTypesEnum.Supervisor : (int)TaskParticipantTypesEnum.Participant });
+                        string str = JsonConvert.SerializeObject(new { comDocumentId = comDocument.Id, isSupervisor = args.Data.Link.StartsWith("#MakeMeSupervisor") ? (int)TaskParticipantTypesEnum.Supervisor : (int)TaskParticipantTypesEnum.Participant });
                         var content = new StringContent(str,
                             Encoding.UTF8, "application/json");
 

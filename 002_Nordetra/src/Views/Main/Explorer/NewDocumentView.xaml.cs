@@ -376,16 +376,16 @@ namespace Nordetra.Views.Main.Explorer
                 // server has to unescape all of them, including the JSON attribute list.
                 var formValues = new
                 {
-                    FullNamePath = Uri.EscapeDataString(fileName),
-                    comDocumentClassId = _vm.PseudoComDocument.ComDocumentClassId,
-                    comFolderId = _vm.PseudoComDocument.ComFolderId,
-                    description = Uri.EscapeDataString(_vm.PseudoComDocument.Description),
-                    name = Uri.EscapeDataString(_vm.PseudoComDocument.Name),
-                    namePath = Uri.EscapeDataString(_vm.PseudoComDocument.NamePath),
-                    ocrStatusId = Uri.EscapeDataString("File"),
-                    creationDateTime = Uri.EscapeDataString(creationDateTime),
-                    modificationDateTime = Uri.EscapeDataString(modificationDateTime),
-                    attributeValues = Uri.EscapeDataString(tmp)
+                    SelectedNodePath = Uri.EscapeDataString(fileName),
+                    ComDocumentClassId = _vm.PseudoComDocument.ComDocumentClassId,
+                    ComFolderId = _vm.PseudoComDocument.ComFolderId,
+                    FileDescription = Uri.EscapeDataString(_vm.PseudoComDocument.Description),
+                    DocumentName = Uri.EscapeDataString(_vm.PseudoComDocument.Name),
+                    FullNamePath = Uri.EscapeDataString(_vm.PseudoComDocument.NamePath),
+                    ObjectKind = Uri.EscapeDataString("File"),
+                    CreationDateTime = Uri.EscapeDataString(creationDateTime),
+                    ModificationDateTime = Uri.EscapeDataString(modificationDateTime),
+                    Tags = Uri.EscapeDataString(tmp)
                 };
                 content.Add(new StreamContent(filestream), "file", fileName, formValues);
 
