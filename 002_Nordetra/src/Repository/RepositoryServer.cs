@@ -334,15 +334,25 @@ namespace Nordetra.Repository
 
             return ununsedLicenseCount;
         }
+        /// <summary>
+        /// The signed-in user's reminders that are due, from each accessible company's OData ComReminders (its
+        /// active reminders; the master service has no list across companies).
+        /// </summary>
         public static async Task<List<ReminderNotification>> GetMyNotifications()
         {
-            var emMaster = App.EntityManagerProvider.GetMaster();
-            var q = new EntityQuery<ReminderNotification>()
-
-                .From("GetMyNotifications");
-            var result = await emMaster.ExecuteQuery(q);
-
-            return result.ToList();
+            var result = new List<ReminderNotification>();
+            foreach (var company in App.AccessibleCompanies)
+            {
+                var context = new global::Default.Container(new Uri(Branding.ApiBaseUri + company.Id));
+                context.BuildingRequest += (s, e) => e.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
+                var reminders = await context.ComReminders.ExecuteAsync();
+                result.AddRange(reminders.Where(p => p.TriggerDateTime <= DateTimeOffset.Now).Select(p => new ReminderNotification
+                {
+                    Id = p.Id, CompanyId = company.Id, ObjectKind = p.ObjectKind, ObjectId = p.ObjectId,
+                    ObjectName = p.ObjectName, MemoText = p.MemoText, TriggerDateTime = p.TriggerDateTime
+                }));
+            }
+            return result;
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Nordetra.Models.Master
 {
     /// <summary>
-    /// A reminder of the signed-in user that is due, as the master service lists it (GetMyNotifications).
+    /// A reminder of the signed-in user that is due, as RepositoryServer.GetMyNotifications lists it from a company's ComReminders.
     /// </summary>
     public class ReminderNotification
     {
