@@ -5,7 +5,8 @@ using System.ComponentModel.DataAnnotations;
 namespace Nordetra.Models.Company
 {
     /// <summary>
-    /// Client entity of the company service's ComUserSetting (same members as the server's).
+    /// Client entity of the company service's ComUserSetting. Name and VariableValue have no column on the
+    /// server, whose row holds only BackgroundImageData and BackgroundImagePath.
     /// </summary>
     public class ComUserSetting : BaseEntity
     {
