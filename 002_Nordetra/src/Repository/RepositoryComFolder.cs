@@ -130,25 +130,26 @@ namespace Nordetra.Repository
 
 
 
+        /// <summary>
+        /// The company service's folder search by name (OData ComFolderSearch, simple search: the live folders below
+        /// startLocation that the user may see); with doFullMatch only a folder of exactly that name counts.
+        /// </summary>
         public static async Task<ComFolder> QuickFindComFolder(long companyId, long startLocation, string searchString, int consolidatedObjectState, bool doFullMatch, string groupUserSid, string userType)
         {
-            var em = App.EntityManagerProvider.GetCompany(companyId);
-            var q = new EntityQuery<ComFolder>().From("QuickFindComFolder");
-            q = q.WithParameter("startLocation", startLocation);
-            q = q.WithParameter("searchString", searchString);
-            q = q.WithParameter("consolidatedObjectState", consolidatedObjectState);
-            q = q.WithParameter("tmpUserGroupId", groupUserSid);
-            q = q.WithParameter("tmpUserType", userType);
-            q = q.WithParameter("doFullMatch", doFullMatch);
-            var folders = await em.ExecuteQuery(q);
-            var foldersList = folders.ToList<ComFolder>();
-            // Returns null for an empty result. Otherwise it keeps the match with the greatest
-            // Depth, the deepest folder. When Depths are equal, the first one after ordering is
+            var context = new global::Default.Container(new Uri(Nordetra.Services.Branding.ApiBaseUri + companyId));
+            context.BuildingRequest += (s, e) => e.Headers.Add("Authorization", "Bearer " + Nordetra.Services.AuthenticationToken.AccessToken);
+            var folders = await context.ComFolderSearch.AddQueryOption("searchLocation", startLocation).AddQueryOption("comFolderCategoryId", "''")
+                .AddQueryOption("attributeName", "''").AddQueryOption("attributeValue", "'" + searchString.Replace("'", "''") + "'")
+                .AddQueryOption("attributeValue2", "''").AddQueryOption("objectState", consolidatedObjectState).AddQueryOption("searchOption", "")
+                .AddQueryOption("searchType", 0).AddQueryOption("searchByKeywordOrName", 1).ExecuteAsync();
+            var foldersList = folders.Where(p => !doFullMatch || string.Equals(p.Name, searchString, StringComparison.OrdinalIgnoreCase)).ToList();
+            // Returns null for an empty result. Otherwise it keeps the deepest match (the most
+            // levels in its name path). When depths are equal, the first one after ordering is
             // kept.
             if (foldersList.Count > 0)
             {
-                var fldr = foldersList.OrderByDescending(p => p.Depth).FirstOrDefault();
-                return fldr;
+                var fldr = foldersList.OrderByDescending(p => p.NamePath.Count(c => c == '\\')).First();
+                return await FetchFolder(companyId, fldr.Id);
             }
             return null;
         }
