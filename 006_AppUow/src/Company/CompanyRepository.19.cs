@@ -319,7 +319,8 @@ namespace AppUow.Company
 
         /// <summary>
         /// The scheduled archiving of this company: every live document older than its class's
-        /// LifeSpan (in days, counted from the upload) is archived in the System user's name.
+        /// LifeSpan (in minutes, as the document class screen stores it, counted from the upload)
+        /// is archived in the System user's name.
         /// Classes with no LifeSpan keep their documents live.
         /// </summary>
         public void StartArchiving()
@@ -331,7 +332,7 @@ namespace AppUow.Company
             foreach (var comDocumentClass in comDocumentClasses)
             {
                 var classId = comDocumentClass.Id;
-                var limit = now.AddDays(-comDocumentClass.LifeSpan);
+                var limit = now.AddMinutes(-comDocumentClass.LifeSpan);
                 var comDocuments = Context.ComDocumentsLive.AsNoTracking().Join(
                     Context.ComDocuments.AsNoTracking().Where(p => p.ComDocumentClassId == classId && p.UploadedDatetime < limit),
                     x => x.Id, y => y.Id, (x, y) => x);
