@@ -13,7 +13,9 @@ namespace AppApi.Tests
     /// <summary>
     /// The monitoring service (007) started with mono-service against the real web service: it logs in as the System
     /// user, reads the watched folders (breeze/master/0/GetWindowsFolderList), posts the records of an XML file dropped
-    /// in a native folder (api/postdata/{companyId}/ProcessXmlChunk) and moves the file to success.
+    /// in a native folder (api/postdata/{companyId}/ProcessXmlChunk) and of one dropped in an external application's
+    /// folder after applying that application's xsl, moves each file to success, and starts archiving (StartArchiving2)
+    /// at its set time, which has passed when it starts.
     /// </summary>
     [Collection("WebService")]
     public class MonitoringServiceTests : IDisposable
@@ -31,18 +33,30 @@ namespace AppApi.Tests
         }
 
         [Fact]
-        public void ServiceFilesADroppedNativeFolderFileInItsCompanyAndMovesItToSuccess()
+        public void ServiceFilesDroppedNativeAndExternalApplicationFilesAndStartsArchiving()
         {
             long company;
             (company, _database) = Api.Company(_service);
             var admin = Api.Admin(_service);
             var acmeName = Api.Unique("Acme");
+            var (_, due, content) = ArchivingTests.Document(_service, admin, TimeSpan.FromHours(1));
 
             // A native folder as the master records it (MstNativeWindowsFolder; no endpoint saves one).
             var folder = Path.Combine(_root, "watched");
             Directory.CreateDirectory(folder);
             Api.MasterScalar(_service, "INSERT INTO MstNativeWindowsFolder (Id, MstCompanyId, Name, IsActive) VALUES (@id, @company, @name, 1)",
                 ("@id", (long)Math.Abs(Guid.NewGuid().GetHashCode())), ("@company", company), ("@name", folder));
+
+            // A WinBEAT folder of the company (ComExternalApplicationWindowsFolder), its clients filed below a root folder set later.
+            var winbeat = Path.Combine(_root, "winbeat");
+            Directory.CreateDirectory(winbeat);
+            long winbeatId;
+            using (var db = Api.Open(_service, _database))
+            {
+                Api.Scalar(db, "UPDATE ComExternalApplication SET IsEnabled = 1 WHERE Cd = 'WB'");
+                Api.Scalar(db, "INSERT INTO ComExternalApplicationWindowsFolder (WindowsFolder, IsActive, ComExternalApplicationCd) VALUES (@w, 1, 'WB')", ("@w", winbeat));
+                winbeatId = Convert.ToInt64(Api.Scalar(db, "SELECT Id FROM ComExternalApplicationWindowsFolder WHERE WindowsFolder = @w", ("@w", winbeat)));
+            }
 
             var bin = Path.Combine(_root, "bin");
             var built = Path.Combine(WebService.RepoRoot, "007_MonitoringService/bin/Debug/net48");
@@ -55,12 +69,18 @@ namespace AppApi.Tests
             var config = XDocument.Load(Path.Combine(built, "MonitoringService.exe.config"));
             var settings = new Dictionary<string, string>
             {
-                ["WebUrl"] = _service.Client.BaseAddress.ToString(), ["ServerWorkingFolder"] = Path.Combine(_root, "work"), ["AutoArchive"] = "0",
+                ["WebUrl"] = _service.Client.BaseAddress.ToString(), ["ServerWorkingFolder"] = Path.Combine(_root, "work"), ["AutoArchive"] = "1", ["ArchiveOn"] = "00:00:00",
                 ["Password"] = _service.AppSetting("SystemUserInitialPassword"), ["ClientId"] = Api.Desktop, ["ClientSecret"] = "<desktop-client-secret>"
             };
             foreach (var add in config.Root.Element("appSettings").Elements("add"))
                 if (settings.TryGetValue((string)add.Attribute("key"), out var value)) add.SetAttributeValue("value", value);
             config.Save(Path.Combine(bin, "MonitoringService.exe.config"));
+            // WinBEAT's xsl (the one shipped passes records through) made to turn the application's own export into records.
+            File.WriteAllText(Path.Combine(bin, "xsl", "WinBEAT.xsl"), @"<xsl:stylesheet version=""1.0"" xmlns:xsl=""http://www.w3.org/1999/XSL/Transform"">
+  <xsl:template match=""/export""><VELTEVIK><xsl:for-each select=""client""><data><application><id>WB</id><database>WBDB</database></application>
+    <entity><type>WB-Client</type><action>CreatedOrModified</action></entity><attribute><id>WB-ClientCode</id><value><xsl:value-of select=""@code"" /></value></attribute>
+    <attribute><id>WB-ClientUniqueID</id><value><xsl:value-of select=""@id"" /></value></attribute></data></xsl:for-each></VELTEVIK></xsl:template>
+</xsl:stylesheet>");
 
             var psi = new ProcessStartInfo("mono-service", "--no-daemon -d:" + bin + " -l:" + Path.Combine(_root, "svc.lock") + " MonitoringService.exe")
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -80,6 +100,14 @@ namespace AppApi.Tests
                     var success = Path.Combine(folder, "success");
                     Assert.True(WaitFor(() => Directory.Exists(success) && Directory.GetFiles(success, "drop - *.xml", SearchOption.AllDirectories).Any()), Log());
                     Assert.False(File.Exists(Path.Combine(folder, "drop.xml")));
+
+                    // Its company's clients go below the folder the native list made.
+                    using (var db = Api.Open(_service, _database))
+                        Api.Scalar(db, "INSERT INTO ComExternalApplicationRootFolder (ComExternalApplicationWindowsFolderId, ComFolderId, DatabaseQualifier) SELECT @w, Id, 'WBDB' FROM ComFolder WHERE Name = @n",
+                            ("@w", winbeatId), ("@n", acmeName));
+                    File.WriteAllText(Path.Combine(winbeat, "clients.xml"), "<export><client code=\"" + acmeName + "W\" id=\"77\" /></export>");
+                    Assert.True(WaitFor(() => Directory.Exists(Path.Combine(winbeat, "success")) && Directory.GetFiles(Path.Combine(winbeat, "success"), "clients - *.xml", SearchOption.AllDirectories).Any()), Log());
+                    Assert.True(WaitFor(() => ArchivingTests.Archived(_service, due)), Log());
                 }
                 finally
                 {
@@ -94,6 +122,10 @@ namespace AppApi.Tests
             var acme = Get(C("GetAllChildren?id=" + root + "&consolidatedObjectState=1")).Single(f => (string)f["Name"] == acmeName);
             var documents = Get(C("GetComDocuments_By_FolderId?comFolderId=" + (long)acme["Id"] + "&comTaskId=-1&consolidatedObjectState=1"));
             Assert.Equal("letter.pdf", (string)documents.Single()["Name"]);
+            using (var db = Api.Open(_service, _database))
+                Assert.Equal("77-VELTEVIK-" + winbeatId + "-WBDB", Api.Scalar(db, "SELECT a.StringValue FROM ComFolderAttribute a JOIN ComAttribute n ON n.Id = a.ComAttributeId " +
+                    "JOIN ComFolder f ON f.Id = a.ComFolderId WHERE n.Name = 'WB-ClientUniqueHandle' AND f.Name = @n", ("@n", acmeName + "W")));
+            Assert.Equal(content, ArchivingTests.Download(_service, company, due));
         }
 
         private string Log()
@@ -112,8 +144,11 @@ namespace AppApi.Tests
 
         public void Dispose()
         {
-            // The shared company stays; its watched folder, gone with the temporary folder, is made inactive.
+            // The shared company stays; its watched folders, gone with the temporary folder, are made inactive.
             Api.MasterScalar(_service, "UPDATE MstNativeWindowsFolder SET IsActive = 0 WHERE Name = @name", ("@name", Path.Combine(_root, "watched")));
+            if (_database != null)
+                using (var db = Api.Open(_service, _database))
+                    Api.Scalar(db, "UPDATE ComExternalApplicationWindowsFolder SET IsActive = 0 WHERE WindowsFolder = @w", ("@w", Path.Combine(_root, "winbeat")));
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
     }
