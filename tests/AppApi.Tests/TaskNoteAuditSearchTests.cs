@@ -24,8 +24,9 @@ namespace AppApi.Tests
         public TaskNoteAuditSearchTests(WebService service)
         {
             _service = service;
-            _admin = Api.Admin(service);
+            // The shared company first: making it takes an admin token, which ends the session of an earlier one.
             _company = Api.Company(service).id;
+            _admin = Api.Admin(service);
             _adminSid = (string)Api.MasterScalar(service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
         }
 
@@ -125,8 +126,10 @@ namespace AppApi.Tests
             NoContent("RevokeSupervisior", new { comDocumentId = task }, workerToken);
             Assert.False((bool)Scalar("SELECT IsSupervisor FROM ComTaskParticipant WHERE ComDocumentId = @t AND ComUserSid = @s", ("@t", task), ("@s", workerSid)));
 
-            // The admin hands the task over and changes its kind and priority.
+            // The admin hands the task over to the participant, takes part again and is made supervisor, and changes its kind and priority.
             NoContent("ChangeTaskOwner", new { comDocumentId = task.ToString(), ComuserSid = workerSid });
+            Assert.Equal(new[] { (workerSid, true) }, Get(AC("GetTaskParticipantList?comDocumentId=" + task))["value"].Select(p => ((string)p["ComUserSid"], (bool)p["IsOwner"])));
+            NoContent("AddAsParticipant", new { comDocumentId = task.ToString(), ComuserSid = _adminSid });
             NoContent("ChangeTaskSupervisor", new { comDocumentId = task.ToString(), ComuserSid = _adminSid });
             NoContent("ChangeTaskKind", new { comDocumentId = task.ToString(), taskKind = "0" });
             NoContent("ChangeTaskPriority", new { comDocumentId = task.ToString(), taskPriority = "1" });

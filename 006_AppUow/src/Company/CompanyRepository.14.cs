@@ -74,9 +74,10 @@ namespace AppUow.Company
                 var comReminder = Context.ComReminders.FirstOrDefault(p => p.ComNotificationId == comNotification.Id && p.ComUserSid == comNewTaskOwner.Sid);
 
 
-                if (comReminder != null) // if reminder exists we simply activate it
+                if (comReminder != null) // if reminder exists the user takes part: we activate it and make him owner
                    {
                    comReminder.IsDismissed = false;
+                   Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskOwner.Sid).IsOwner = true;
                    // The memo uses the document name up to its last dot. For "Budget review.task"
                    // that gives "Budget review". The name must contain a dot, because LastIndexOf
                    // returns -1 without one and Substring then throws.
@@ -214,6 +215,7 @@ namespace AppUow.Company
                 if (comReminder != null)
                     {
                     comReminder.IsDismissed = false;
+                    Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskSuperVisor.Sid).IsSupervisor = true;
                     // The document name must contain a dot, as in ChangeTaskOwner, or Substring
                     // throws.
                     var newMemoText = "You are supervisor of the Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\". Ensure its closure.";
