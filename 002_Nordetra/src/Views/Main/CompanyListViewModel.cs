@@ -37,7 +37,8 @@ namespace Nordetra.Views.Main
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public ICommand<MstCompany> ShowCompanyDetailview { get; set; }
+        private ICommand<MstCompany> _showCompanyDetailview;
+        public ICommand<MstCompany> ShowCompanyDetailview { get { return _showCompanyDetailview; } set { _showCompanyDetailview = value; RaisePropertyChanged("ShowCompanyDetailview"); } }
         //==================================================================================
         protected void RaisePropertyChanged(string propertyName)
         {
