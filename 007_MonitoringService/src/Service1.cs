@@ -211,7 +211,7 @@ namespace MonitoringService
 					// chunk failed. Deadlocks that are still there after the retries count as "q".
 					if (resultContent.ToLower().Contains("was deadlocked on lock resources with another process and has been chosen as the deadlock victim. Rerun the transaction.".ToLower()))
 						return "q";
-					else if (String.Equals(resultContent, "Error: The Local Security Authority cannot be contacted", StringComparison.CurrentCultureIgnoreCase))
+					else if (String.Equals(resultContent, "\"Error: The Local Security Authority cannot be contacted\"", StringComparison.CurrentCultureIgnoreCase))
 						return "q";
 					else if (String.Equals(resultContent, "\"Error: Specified File in XML does not exist.\"", StringComparison.CurrentCultureIgnoreCase))
 						return "r";

@@ -64,7 +64,8 @@ namespace MonitoringService.Tests
                 {
                     // As PostDataController does: a JSON string, "Success: <guid>" or "Error: <message>".
                     var chunk = (string)Newtonsoft.Json.Linq.JObject.Parse(request.Body)["XmlChunk"];
-                    reply = JsonConvert.SerializeObject(chunk.Contains("Rejected") ? "Error: Unknown Application Id: XX" : "Success: " + Guid.NewGuid());
+                    reply = JsonConvert.SerializeObject(chunk.Contains("Rejected") ? "Error: Unknown Application Id: XX" : chunk.Contains("Missing") ? "Error: Specified File in XML does not exist."
+                        : chunk.Contains("Lsa") ? "Error: The Local Security Authority cannot be contacted" : "Success: " + Guid.NewGuid());
                 }
                 if (reply == null)
                     context.Response.StatusCode = 204;

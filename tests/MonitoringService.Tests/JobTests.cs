@@ -86,6 +86,32 @@ namespace MonitoringService.Tests
         }
 
         [Fact]
+        public void ARecordWhoseFileIsMissingWaitsInAFileOfItsOwnAndAFailedLogonOnTheServerIsRetried()
+        {
+            using (var web = new FakeWebService())
+            using (var run = new ServiceRun(web.Url))
+            {
+                var bais = run.Folder("bais");
+                var retried = run.Folder("retried");
+                web.Folders = new[] { Folder(5, "BA", "BAIS", bais), Folder(8, "BA", "BAIS", retried) };
+                File.WriteAllText(Path.Combine(bais, "waiting.xml"), string.Format(Records, "Missing", string.Format(Records, "104", "").Replace("<VELTEVIK>", "").Replace("</VELTEVIK>", "")));
+                File.WriteAllText(Path.Combine(retried, "lsa.xml"), string.Format(Records, "Lsa", ""));
+                run.Start();
+
+                // The list is done; its record that names a missing file is kept back as .oitxml and posted again.
+                var success = Path.Combine(bais, "success", DateTime.UtcNow.ToString("yyyyMM"));
+                Assert.True(ServiceRun.WaitFor(() => Directory.Exists(success) && Directory.GetFiles(success, "waiting - *.xml").Length == 1), run.Log);
+                Assert.True(ServiceRun.WaitFor(() => web.Requests.Count(r => r.Body != null && r.Body.Contains("Missing")) >= 2), run.Log);
+                var waiting = Directory.GetFiles(bais, "*.oitxml").Single();
+                Assert.Equal("Missing", (string)System.Xml.Linq.XElement.Parse(File.ReadAllText(waiting)).Element("attribute").Element("value"));
+                // A failed logon on the server ("Local Security Authority") leaves the file in place to be posted again.
+                Assert.True(ServiceRun.WaitFor(() => web.Requests.Count(r => r.Body != null && r.Body.Contains("Lsa")) >= 2), run.Log);
+                Assert.True(File.Exists(Path.Combine(retried, "lsa.xml")));
+                Assert.False(Directory.Exists(Path.Combine(retried, "errors")));
+            }
+        }
+
+        [Fact]
         public void StartsArchivingAtTheSetTime()
         {
             using (var web = new FakeWebService())

@@ -134,7 +134,8 @@ namespace AppApi.Helpers.PostDataHelpers
     }
 
     /// <summary>
-    /// The full path of a file named in a chunk: a relative name is taken from the watched folder.
+    /// The full path of a file named in a chunk: a relative name is taken from the watched folder. A missing file is
+    /// answered with the message on which the monitoring service keeps the record back until its file arrives.
     /// </summary>
     public static string GetFilePath(string windowsFolder, string fileName)
     {
@@ -143,7 +144,7 @@ namespace AppApi.Helpers.PostDataHelpers
         filePath = Path.Combine(windowsFolder, filePath);
 
       if (!File.Exists(filePath))
-        throw new FileNotFoundException("File not found: " + fileName, fileName);
+        throw new FileNotFoundException("Specified File in XML does not exist.", fileName);
 
       return filePath;
     }
