@@ -128,7 +128,7 @@ namespace Nordetra.Views.Login
 						// Loops until a token is issued. Only a "session_exists" reply comes round
 						// again, with forceLogin set so the server ends the other session. Every
 						// other outcome returns, breaks or rethrows.
-						var resultJson = await Task.Run(() => vm.GetApiToken("CLIENT_ID_PLACEHOLDER", "CLIENT_SECRET_PLACEHOLDER", forceLogin));
+						var resultJson = await Task.Run(() => vm.GetApiToken(System.Configuration.ConfigurationManager.AppSettings["ClientId"], System.Configuration.ConfigurationManager.AppSettings["ClientSecret"], forceLogin));
 						var result2 = JsonConvert.DeserializeObject<AuthenticationToken>(resultJson);
 						entityManager.DataService.HttpClient.DefaultRequestHeaders.Add("Authorization",
 							"Bearer " + AuthenticationToken.AccessToken);
