@@ -62,8 +62,12 @@ namespace AppApi.Tests
             return (string)JObject.Parse(body)["access_token"];
         }
 
-        public static string Admin(WebService service, string client = Desktop) =>
-            AccessToken(service, Form("admin", service.AppSetting("AdminInitialPassword"), client));
+        /// <summary>The shared company is made first: making it signs the admin in again, which ends an earlier admin session.</summary>
+        public static string Admin(WebService service, string client = Desktop)
+        {
+            Company(service);
+            return AccessToken(service, Form("admin", service.AppSetting("AdminInitialPassword"), client));
+        }
 
         public static HttpResponseMessage Get(WebService service, string url, string token)
         {
@@ -133,7 +137,7 @@ namespace AppApi.Tests
             lock (CompanyLock)
             {
                 if (_company == null)
-                    _company = NewCompany(service, Admin(service), Unique("Zeta"));
+                    _company = NewCompany(service, AccessToken(service, Form("admin", service.AppSetting("AdminInitialPassword"))), Unique("Zeta"));
                 return _company.Value;
             }
         }
