@@ -9,6 +9,10 @@ using System.Net.Sockets;
 using System.Security;
 using System.Threading;
 using System.Xml.Linq;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 
 namespace AppApi.Tests
@@ -17,7 +21,8 @@ namespace AppApi.Tests
     /// The web service as the README starts it: the SQL Server stand-in on a free port (its databases on the local
     /// PostgreSQL) and AspNetHost serving a copy of the built site (004_AppApi: Global.asax, Web.config, bin/) whose
     /// connection strings point at that port and at databases named for this run (Prefix + Master, Company, Archive),
-    /// dropped at the end. The master database is made by the code's own migrations and seed on the first request.
+    /// dropped at the end with every company database the master lists. The master database is made by the code's own
+    /// migrations and seed on the first request. The site's WinbeatPublic setting holds the public half of WinbeatKey.
     /// </summary>
     public sealed class WebService : IDisposable
     {
@@ -25,6 +30,7 @@ namespace AppApi.Tests
         public readonly string Site = Path.Combine(Path.GetTempPath(), "dms-appapi-" + Guid.NewGuid().ToString("N"));
         public readonly string Prefix = "AppApiTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
         public readonly HttpClient Client;
+        public readonly AsymmetricCipherKeyPair WinbeatKey = NewKeyPair();
         private readonly Process _sql, _host;
         private readonly int _sqlPort;
 
@@ -42,6 +48,13 @@ namespace AppApi.Tests
         public string AppSetting(string key) =>
             (string)XDocument.Load(Path.Combine(Site, "Web.config")).Root.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == key).Attribute("value");
 
+        public static AsymmetricCipherKeyPair NewKeyPair()
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            return generator.GenerateKeyPair();
+        }
+
         private void CopySite(string from, int sqlPort)
         {
             Directory.CreateDirectory(Path.Combine(Site, "bin"));
@@ -55,6 +68,8 @@ namespace AppApi.Tests
                 value = value.Replace("127.0.0.1,1433", "127.0.0.1," + sqlPort).Replace("Initial Catalog=Dms", "Initial Catalog=" + Prefix);
                 add.SetAttributeValue("connectionString", value);
             }
+            config.Root.Element("appSettings").Elements("add").Single(a => (string)a.Attribute("key") == "WinbeatPublic")
+                .SetAttributeValue("value", Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(WinbeatKey.Public).GetDerEncoded()));
             config.Save(Path.Combine(Site, "Web.config"));
         }
 
@@ -109,13 +124,26 @@ namespace AppApi.Tests
         public void Dispose()
         {
             Client?.Dispose();
+            var databases = new[] { "Master", "Company", "Archive" }.Select(name => Prefix + name).ToList();
+            try
+            {
+                using (var connection = new SqlConnection("Data Source=127.0.0.1," + _sqlPort + ";Initial Catalog=" + Prefix + "Master;User ID=sa;Password=dms"))
+                using (var command = new SqlCommand("SELECT [Database] FROM MstCompany", connection))
+                {
+                    connection.Open();
+                    using (var reader = command.ExecuteReader())
+                        while (reader.Read())
+                            databases.Add(reader.GetString(0));
+                }
+            }
+            catch (SqlException) { }
             try
             {
                 using (var connection = new SqlConnection("Data Source=127.0.0.1," + _sqlPort + ";Initial Catalog=master;User ID=sa;Password=dms"))
                 {
                     connection.Open();
-                    foreach (var name in new[] { "Master", "Company", "Archive" })
-                        using (var command = new SqlCommand("IF DB_ID('" + Prefix + name + "') IS NOT NULL DROP DATABASE [" + Prefix + name + "]", connection))
+                    foreach (var name in databases)
+                        using (var command = new SqlCommand("IF DB_ID('" + name + "') IS NOT NULL DROP DATABASE [" + name + "]", connection))
                             command.ExecuteNonQuery();
                 }
             }

@@ -43,7 +43,7 @@ namespace AppApi.Helpers.PostDataHelpers
 
             if (!comExternalApplication.IsEnabled)
             {
-                throw new Exception("Support for Application: IN is not enabled.");
+                throw new Exception("Support for Application: SF is not enabled.");
             }
 
             return databaseQualifier;
@@ -129,7 +129,7 @@ namespace AppApi.Helpers.PostDataHelpers
         public static ComFolder GetChildComFolder(CompanyDbContext companyDbContext, long parentFolderId, string attributeValue)
         {
             var query = from x in companyDbContext.ComFolders.AsNoTracking()
-                        from y in companyDbContext.ComFoldersLive.AsNoTracking()
+                        from y in companyDbContext.ComFoldersLive
                         where x.Id == y.Id
                               && x.ParentFolderId == parentFolderId
                               && x.Name == attributeValue
@@ -703,7 +703,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         // live table. A root that is missing there is treated as absent and
                         // throws.
                         var query = from x in companyDbContext.ComFolders.AsNoTracking()
-                                    from y in companyDbContext.ComFoldersLive.AsNoTracking()
+                                    from y in companyDbContext.ComFoldersLive
                                     where x.Id == y.Id && x.Id == rootComExternalApplicationRootFolder.ComFolderId
                                     select x;
 
@@ -729,7 +729,7 @@ namespace AppApi.Helpers.PostDataHelpers
                         {
 
                             var query2 = from x in companyDbContext.ComFolders.AsNoTracking()
-                                         from y in companyDbContext.ComFoldersLive.AsNoTracking()
+                                         from y in companyDbContext.ComFoldersLive
                                          where x.Id == y.Id && x.ParentFolderId == pushFolder.Id && x.Name == folderName.Substring(0, 1)
                                          select x;
 

@@ -69,7 +69,7 @@ namespace AppApi.Helpers.PostDataHelpers
             {
               // Inside const(...) commas do not split arguments; text before a comma is dropped,
               // so only the text after the last comma reaches const.
-              if (currentnode.Value.ToLower() != "const")
+              if (currentnode.Value?.ToLower() != "const")
               {
                 var newnode = new ExpressionNode
                 {
