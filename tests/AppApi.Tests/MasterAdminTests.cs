@@ -63,7 +63,8 @@ namespace AppApi.Tests
                 Assert.Equal(1, Convert.ToInt32(Api.Scalar(db, "SELECT COUNT(*) FROM ComGroup WHERE Name = @g", ("@g", group))));
                 Assert.Equal(Convert.ToInt32(Api.MasterScalar(_service, "SELECT COUNT(*) FROM MstRole")), Convert.ToInt32(Api.Scalar(db, "SELECT COUNT(*) FROM ComRole")));
                 Assert.Equal(1, Convert.ToInt32(Api.Scalar(db, "SELECT COUNT(*) FROM ComUserFolderRole WHERE ComUserSid = @s AND ComFolderId = 1 AND ComFolderRoleId = 4", ("@s", adminSid))));
-                Assert.Equal(1, Convert.ToInt32(Api.Scalar(db, "SELECT COUNT(*) FROM ComAuditEntry WHERE ComActivityTypeId = 19 AND ActorSid = @s", ("@s", adminSid))));
+                // The company's creation is audited as activity 19 (CreatedArchiveDatabase) naming no archive database; one added later names its own.
+                Assert.Equal(1, Convert.ToInt32(Api.Scalar(db, "SELECT COUNT(*) FROM ComAuditEntry WHERE ComActivityTypeId = 19 AND ActorSid = @s AND AuditObjectArchiveDatabaseId IS NULL", ("@s", adminSid))));
             }
 
             // The company's own endpoints: metadata (anonymous), lookups, and a generic save (admin joins the group).
