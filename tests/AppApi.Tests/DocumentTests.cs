@@ -9,6 +9,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OpenMcdf;
 using Xunit;
 
 namespace AppApi.Tests
@@ -17,8 +18,8 @@ namespace AppApi.Tests
     /// Document jobs of a company made through the master save, each from its endpoint on files made here: upload
     /// (the desktop client's multipart form with its Content-Disposition parameters, and the web form), lists, check-out
     /// with its lock and audit, check-in of a new version (also with the browser-open user token), downloads, mail
-    /// previews and attachments, and the lifecycle (delete, restore, restore to another folder, class and attributes). A download
-    /// returns exactly the bytes that were uploaded.
+    /// previews and attachments (.eml and .msg), and the lifecycle (delete, restore, restore to another folder, archive,
+    /// purge, class and attributes). A download returns exactly the bytes that were uploaded.
     /// </summary>
     [Collection("WebService")]
     public class DocumentTests
@@ -52,7 +53,8 @@ namespace AppApi.Tests
                 ("@n", name), ("@d", documentId)) as string;
 
         // Activity types (ComActivityTypesEnum) of the audit entries checked here.
-        private const int CreatedDocument = 29, UpdatedDocumentAttribute = 30, DeletedDocument = 32, ModifiedDocumentContent = 33, ViewedDocument = 34, Checkout = 67;
+        private const int CreatedDocument = 29, UpdatedDocumentAttribute = 30, DeletedDocument = 32, ModifiedDocumentContent = 33, ViewedDocument = 34, Checkout = 67,
+            ArchivedDocument = 31, PurgedDocument = 79;
 
         private int Audits(long documentId, int activity) =>
             Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ComAuditEntry WHERE ComActivityTypeId = @t AND AuditObjectDocumentId = @d", ("@t", activity), ("@d", documentId)));
@@ -356,6 +358,53 @@ namespace AppApi.Tests
             Assert.Equal(attachment, Bytes(Api.Get(_service, "api/downloademailattachment/" + _company + "/" + version + "/figures.csv", _admin)));
         }
 
+        /// <summary>
+        /// The same mail as Outlook saves it (.msg): an OLE compound file with the message's properties as streams
+        /// (text as UTF-16) and the attachment in a storage of its own, its attach method (1, by value) in a property stream.
+        /// </summary>
+        private static byte[] OutlookMail(byte[] attachment)
+        {
+            void Write(Storage storage, string name, byte[] data) { using (var stream = storage.CreateStream(name)) stream.Write(data, 0, data.Length); }
+            void Text(Storage storage, string tag, string value) => Write(storage, "__substg1.0_" + tag, Encoding.Unicode.GetBytes(value));
+            var mail = new MemoryStream();
+            using (var root = RootStorage.Create(mail, OpenMcdf.Version.V3, StorageModeFlags.LeaveOpen))
+            {
+                var header = new byte[32];
+                header[12] = header[20] = 1; // next attachment id and attachment count
+                Write(root, "__properties_version1.0", header);
+                Text(root, "001A001F", "IPM.Note");
+                Text(root, "0037001F", "Quarterly figures");
+                Text(root, "1000001F", "Please find the figures attached.");
+                Text(root, "0C1A001F", "Alice");
+                Text(root, "1035001F", "<q1-figures@example.org>");
+                var names = root.CreateStorage("__nameid_version1.0");
+                foreach (var stream in new[] { "00020102", "00030102", "00040102" })
+                    Write(names, "__substg1.0_" + stream, new byte[0]);
+                var attached = root.CreateStorage("__attach_version1.0_#00000000");
+                Write(attached, "__properties_version1.0", new byte[8].Concat(BitConverter.GetBytes(0x37050003)).Concat(BitConverter.GetBytes(6)).Concat(BitConverter.GetBytes(1L)).ToArray());
+                Write(attached, "__substg1.0_37010102", attachment);
+                Text(attached, "3707001F", "figures.csv");
+            }
+            return mail.ToArray();
+        }
+
+        [Fact]
+        public void OutlookMailUploadKeepsItsPreviewAndAttachments()
+        {
+            var attachment = Encoding.UTF8.GetBytes("quarter;figure\r\nQ1;100\r\n");
+            var mail = OutlookMail(attachment);
+            var (id, _) = Upload(Api.Unique("Msg") + @"\figures.msg", mail);
+            var version = LatestVersion(id);
+
+            Assert.Equal("email", Attribute(id, "DOCUMENT TYPE"));
+            Assert.Equal("figures.csv", Attribute(id, "EmailAttachment"));
+            Assert.Equal(mail, Bytes(Latest(id, "Readonly", "ViewedDocument")));
+            var preview = Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentlatestpreview/" + _company + "/" + id, null)));
+            Assert.Contains("Please find the figures attached.", preview);
+            Assert.Contains("Quarterly figures", preview);
+            Assert.Equal(attachment, Bytes(Api.Get(_service, "api/downloademailattachment/" + _company + "/" + version + "/figures.csv", _admin)));
+        }
+
         [Fact]
         public void DeletedDocumentsAreRestoredInPlaceOrToAnotherFolder()
         {
@@ -399,6 +448,52 @@ namespace AppApi.Tests
             Assert.Equal("Signed form", Attribute(id, "DOCUMENT DESCRIPTION"));
             Assert.Equal("signed.txt", Attribute(id, "DOCUMENT NAME"));
             Assert.Equal(3, Audits(id, UpdatedDocumentAttribute));
+        }
+
+        [Fact]
+        public void PurgedDocumentIsGoneWithItsDependentRows()
+        {
+            var (id, _) = Upload(Api.Unique("Purge") + @"\old.txt", Encoding.UTF8.GetBytes("old"));
+            Bytes(Latest(id, "Checkedout", "Checkout"));
+            Api.Json(CheckIn(LatestVersion(id), "old.txt", Encoding.UTF8.GetBytes("older")));
+            var target = "comFolderId=&comDocumentId=" + id;
+            Api.Json(Api.Post(_service, AC("SaveNote?" + target), _admin, new { noteInformation = new { MemoText = "note" } }));
+            Api.Json(Api.Post(_service, AC("SaveNotification?" + target), _admin, new
+            {
+                notificationInformation = new { MemoText = "notification", EventStartDate = DateTimeOffset.UtcNow, Participants = new[] { (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'") } }
+            }));
+            Api.Json(Api.Post(_service, AC("SaveReminder?" + target), _admin, new { reminderInformation = new { MemoText = "reminder", RemindOn = DateTimeOffset.UtcNow.AddDays(1) } }));
+            NoContent(PostC("DeleteComDocuments", new { comDocumentIds = id.ToString() }));
+
+            NoContent(PostC("PurgeDocument", new { comDocumentId = id.ToString() }));
+            foreach (var rows in new[] { "ComDocument WHERE Id", "ComDocumentDeleted WHERE Id", "ComDocumentVersion WHERE ComDocumentId", "ComDocumentAttribute WHERE ComDocumentId",
+                "ComDocumentDeletionPoint WHERE ComDocumentId", "ComNote WHERE ComDocumentId", "ComNotification WHERE ComDocumentId", "ComReminder WHERE ComDocumentId" })
+                Assert.True(0 == Convert.ToInt32(Scalar("SELECT COUNT(*) FROM " + rows + " = @d", ("@d", id))), rows);
+            Assert.Equal(1, Audits(id, PurgedDocument));
+        }
+
+        [Fact]
+        public void ArchivedDocumentMovesItsContentToTheArchiveDatabase()
+        {
+            // The company's archive database, made as the admin screen makes one (a Breeze save that creates it).
+            Api.Json(Api.Save(_service, _admin, "company/" + _company, Api.Entity("ComArchiveDatabase:#AppModel.Company", "Added", new Dictionary<string, object>
+            {
+                ["Id"] = -1, ["Database"] = "-", ["CreationDateTime"] = DateTimeOffset.UtcNow, ["RecordState"] = 1
+            }, "Id")));
+            var content = Random(6000);
+            var (id, _) = Upload(Api.Unique("Archive") + @"\ledger.bin", content);
+            var version = LatestVersion(id);
+
+            NoContent(PostC("ArchiveComDocuments", new { comDocumentIds = id.ToString() }));
+            Assert.Equal(2, ObjectState(id));
+            Assert.Equal(1, InState("ComDocumentArchived", id));
+            Assert.Equal(0, InState("ComDocumentLive", id));
+            Assert.Equal(0, InState("ComDocumentVersionBlob", version));
+            Assert.Equal("ARCHIVED", Attribute(id, "DOCUMENT STATUS"));
+            Assert.Equal(Scalar("SELECT Database FROM ComArchiveDatabase WHERE RecordState = 1"), Attribute(id, "DOCUMENT ARCHIVE LOCATION"));
+            Assert.Equal(1, Audits(id, ArchivedDocument));
+            // The content now comes from the archive database.
+            Assert.Equal(content, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + version + "?timespanoffset=0", null)));
         }
     }
 }

@@ -289,6 +289,9 @@ namespace AppApi.Controllers
                         throw new Exception("Operation failed because company is not live!");
                 }
 
+                // Initialised before the scope: the initialiser's own connection would otherwise be a second one in it,
+                // which makes the transaction distributed.
+                _repository.Context.Database.Initialize(false);
                 _repository.Context.Database.Connection.Open();
                 var comDocumentIdsParam = inputValues["comDocumentIds"].Value<string>(); //it's a string but it contains only 1 id!
                 var comDocumentId = Convert.ToInt64(comDocumentIdsParam);

@@ -198,8 +198,7 @@ namespace AppApi.Helpers
                 }
 
                 var fileSize = sqlReader.GetInt64(0); //Store the file size in a variable
-                // code is handed to the stream so its output can differ from the raw blob, so
-                // ContentLength holds the blob size rather than the bytes delivered.
+                // The stream delivers the code's ASCII bytes before the blob, and ContentLength counts both.
                 stream = new SqlStreamDownload(sqlReader, 1, code);
                 var creationDateTime = comDocument.CreatedDatetime;
                 var modificationDateTime = comDocument.ModificationDateTime;
@@ -207,7 +206,7 @@ namespace AppApi.Helpers
                 file = new FileDownloadModel
                 {
                     FileName = "",
-                    ContentLength = fileSize,
+                    ContentLength = fileSize + (code?.Length ?? 0),
                     Content = stream,
                     CreationDateTime = creationDateTime.Value,
                     ModificationDateTime = modificationDateTime.Value,

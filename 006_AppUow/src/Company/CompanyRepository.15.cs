@@ -336,12 +336,48 @@ namespace AppUow.Company
             }
         }
         /// <summary>
-        /// Removes only the ComDocuments row with this Id. Returns false on any exception.
+        /// Permanently removes the document and every row keyed to it, dependent rows before the
+        /// rows they point to and the document row last, as purgeFolder does. Returns false on any
+        /// exception.
         /// </summary>
         public async Task<bool> purgeDocumentInformation(ComDocument comDocument)
         {
             try
             {
+                var xComDocumentVersionBlob = Context.ComDocumentVersionBlobs.Join(Context.ComDocumentVersions.Where(q => q.ComDocumentId == comDocument.Id), x => x.Id, y => y.Id, (x, y) => x);
+                Context.BulkDelete(xComDocumentVersionBlob);
+
+                var xComDocumentVersion = Context.ComDocumentVersions.Where(q => q.ComDocumentId == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComDocumentVersion);
+
+                var xComDocumentAttribute = Context.ComDocumentAttributes.Where(q => q.ComDocumentId == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComDocumentAttribute);
+
+                var xComDocumentDeletionPoint = Context.ComDocumentDeletionPoints.Where(q => q.ComDocumentId == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComDocumentDeletionPoint);
+
+                var xComNotificationParticipant = Context.ComNotificationParticipants.Join(Context.ComNotifications.Where(q => q.ComDocumentId.Value == comDocument.Id), x => x.ComNotificationId, y => y.Id, (x, y) => x);
+                Context.BulkDelete(xComNotificationParticipant);
+
+                var xComReminder = Context.ComReminders.Join(Context.ComNotifications.Where(q => q.ComDocumentId.Value == comDocument.Id), x => x.ComNotificationId, y => y.Id, (x, y) => x);
+                Context.BulkDelete(xComReminder);
+
+                xComReminder = Context.ComReminders.Where(q => q.ComDocumentId.Value == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComReminder);
+
+                var xComNotification = Context.ComNotifications.Where(q => q.ComDocumentId.Value == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComNotification);
+
+                var xComNote = Context.ComNotes.Where(q => q.ComDocumentId.Value == comDocument.Id).Select(x => x);
+                Context.BulkDelete(xComNote);
+
+                // The state and kind rows share the document's Id.
+                Context.BulkDelete(Context.ComDocumentsLive.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComDocumentsArchived.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComDocumentsDeleted.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComSimpleDocuments.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComTaskDocuments.Where(q => q.Id == comDocument.Id));
+
                 var xComDocument = Context.ComDocuments.Where(q => q.Id == comDocument.Id).Select(x => x);
 
                 Context.BulkDelete(xComDocument);
@@ -356,7 +392,7 @@ namespace AppUow.Company
 
 
         /// <summary>
-        /// Matches purgeDocumentInformation and removes only the ComDocuments row with this Id.
+        /// Removes only the ComDocuments row with this Id, which the task rows keyed to it still block.
         /// </summary>
         public async Task<bool> purgeTaskInformation(ComDocument comDocument)
         {
