@@ -475,25 +475,18 @@ namespace AppApi.Tests
         [Fact]
         public void ArchivedDocumentMovesItsContentToTheArchiveDatabase()
         {
-            // The company's archive database, made as the admin screen makes one (a Breeze save that creates it).
-            Api.Json(Api.Save(_service, _admin, "company/" + _company, Api.Entity("ComArchiveDatabase:#AppModel.Company", "Added", new Dictionary<string, object>
-            {
-                ["Id"] = -1, ["Database"] = "-", ["CreationDateTime"] = DateTimeOffset.UtcNow, ["RecordState"] = 1
-            }, "Id")));
+            // The company's open archive database, made as the admin screen makes one when there is none yet.
+            if (Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ComArchiveDatabase WHERE RecordState = 1")) == 0)
+                Api.Json(Api.Save(_service, _admin, "company/" + _company, Api.Entity("ComArchiveDatabase:#AppModel.Company", "Added",
+                    new Dictionary<string, object> { ["Id"] = -1, ["RecordState"] = 1, ["CreationDateTime"] = DateTimeOffset.UtcNow }, "Id")));
             var content = Random(6000);
             var (id, _) = Upload(Api.Unique("Archive") + @"\ledger.bin", content);
-            var version = LatestVersion(id);
 
             NoContent(PostC("ArchiveComDocuments", new { comDocumentIds = id.ToString() }));
-            Assert.Equal(2, ObjectState(id));
-            Assert.Equal(1, InState("ComDocumentArchived", id));
-            Assert.Equal(0, InState("ComDocumentLive", id));
-            Assert.Equal(0, InState("ComDocumentVersionBlob", version));
+            Assert.True(ArchivingTests.Archived(_service, id));
             Assert.Equal("ARCHIVED", Attribute(id, "DOCUMENT STATUS"));
-            Assert.Equal(Scalar("SELECT Database FROM ComArchiveDatabase WHERE RecordState = 1"), Attribute(id, "DOCUMENT ARCHIVE LOCATION"));
             Assert.Equal(1, Audits(id, ArchivedDocument));
-            // The content now comes from the archive database.
-            Assert.Equal(content, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + version + "?timespanoffset=0", null)));
+            Assert.Equal(content, ArchivingTests.Download(_service, _company, id));
         }
     }
 }

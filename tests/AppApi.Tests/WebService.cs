@@ -137,6 +137,20 @@ namespace AppApi.Tests
                 }
             }
             catch (SqlException) { }
+            // A company's archive databases (ComArchiveDatabase) go with it.
+            foreach (var company in databases.Skip(3).ToList())
+                try
+                {
+                    using (var connection = new SqlConnection("Data Source=127.0.0.1," + _sqlPort + ";Initial Catalog=" + company + ";User ID=sa;Password=dms"))
+                    using (var command = new SqlCommand("SELECT [Database] FROM ComArchiveDatabase", connection))
+                    {
+                        connection.Open();
+                        using (var reader = command.ExecuteReader())
+                            while (reader.Read())
+                                databases.Add(reader.GetString(0));
+                    }
+                }
+                catch (SqlException) { }
             try
             {
                 using (var connection = new SqlConnection("Data Source=127.0.0.1," + _sqlPort + ";Initial Catalog=master;User ID=sa;Password=dms"))
