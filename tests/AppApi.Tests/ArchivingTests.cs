@@ -91,7 +91,6 @@ namespace AppApi.Tests
         [Fact]
         public void StartArchiving2MovesDueDocumentsIntoTheArchiveDatabaseWhereTheyStillDownload()
         {
-            Api.Company(_service);
             var admin = Api.Admin(_service);
             var (company, due, content) = Document(_service, admin, TimeSpan.FromHours(1));
             var (_, young, _) = Document(_service, admin, TimeSpan.FromMinutes(10));
