@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -84,7 +86,7 @@ namespace AppApi.Tests
             {
                 taskInformation = new
                 {
-                    documentId = "", documentClassId = Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'"), documentDescription = "Call the supplier",
+                    documentId = "", documentClassId = Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Task'"), documentDescription = "Call the supplier",
                     documentName = name, taskOwnerSid = ownerSid, taskSupervisorSid = supervisorSid, taskKind = 1, isHighPriority = false,
                     startDate = DateTime.UtcNow, dueDate = DateTime.UtcNow.AddDays(10), remindBefore = 2
                 },
@@ -126,6 +128,10 @@ namespace AppApi.Tests
             NoContent("RevokeSupervisior", new { comDocumentId = task }, workerToken);
             Assert.False((bool)Scalar("SELECT IsSupervisor FROM ComTaskParticipant WHERE ComDocumentId = @t AND ComUserSid = @s", ("@t", task), ("@s", workerSid)));
 
+            // The admin's own reminder is over and goes with the overdue clean-up; he can still hand the task over.
+            NoContent("UpdateComReminder", new { ReminderId1 = Id("SELECT Id FROM ComReminder WHERE ComDocumentId = @t AND ComUserSid = @s", ("@t", task), ("@s", _adminSid)).ToString(),
+                EventStartDate1 = "", EventEndDate1 = Uri.EscapeDataString("2020-01-02T03:04:05"), RemindOn1 = Uri.EscapeDataString("2020-01-01T03:04:05"), MemoText1 = "over", IsDismiss = false });
+            Post("api/ComReminders/" + _company + "/DeleteOverdueSent", new { });
             // The admin hands the task over to the participant, takes part again and is made supervisor, and changes its kind and priority.
             NoContent("ChangeTaskOwner", new { comDocumentId = task.ToString(), ComuserSid = workerSid });
             Assert.Equal(new[] { (workerSid, true) }, Get(AC("GetTaskParticipantList?comDocumentId=" + task))["value"].Select(p => ((string)p["ComUserSid"], (bool)p["IsOwner"])));
@@ -151,6 +157,31 @@ namespace AppApi.Tests
             Assert.Contains(Get(_company + "/ComTaskAuditEntries?comTaskId=" + task)["value"], e => (string)e["ComActivityTypeName"] == "TaskCreation");
         }
     
+        [Fact]
+        public void PurgedTaskIsGoneWithItsDependentRows()
+        {
+            var folder = NewFolder(Api.Unique("Purge"));
+            var task = NewTask(folder, "Purged.task", _adminSid, null, (_adminSid, true, false));
+            var note = (long)Post(AC("CreateTaskNoteMemo?taskId=" + task), new { details = new { memoText = "memo" } });
+            // A document attached to the task note, as the web client uploads one.
+            var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 1 }), "file", "minutes.txt" } };
+            foreach (var field in new[] { ("ComDocumentClassId", Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'").ToString()), ("ComFolderId", folder.ToString()),
+                ("FileDescription", "minutes"), ("DocumentName", "minutes.txt"), ("FullNamePath", "minutes.txt"), ("CreationDateTime", "2024-01-02T03:04:05Z"),
+                ("ModificationDateTime", "2024-01-02T03:04:05Z"), ("ParentDocumentId", task.ToString()), ("TaskNoteId", note.ToString()) })
+                form.Add(new StringContent(field.Item2), field.Item1);
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument2/" + _company) { Content = form };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _admin);
+            var child = (long)Api.Json(_service.Client.SendAsync(request).Result).Single()["ComDocument"]["Id"];
+            NoContent("DeleteComDocuments", new { comDocumentIds = task.ToString() });
+
+            NoContent("PurgeDocument", new { comDocumentId = task.ToString() });
+            foreach (var rows in new[] { "ComDocument WHERE Id", "ComTask WHERE Id", "ComTaskHistoryEntry WHERE ComTaskId",
+                "ComTaskParticipant WHERE ComDocumentId", "ComTaskNote WHERE ComDocumentId", "ComNotification WHERE ComDocumentId", "ComReminder WHERE ComDocumentId" })
+                Assert.True(0 == Count("SELECT COUNT(*) FROM " + rows + " = @d", ("@d", task)), rows);
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM ComDocument WHERE Id = @c", ("@c", child)));
+            Assert.Equal(1, Audits("PurgedTask", documentId: task));
+        }
+
         [Fact]
         public void NotesNotificationsAndRemindersOfFoldersAndDocumentsAreSavedAndListed()
         {

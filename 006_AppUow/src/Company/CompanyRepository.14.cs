@@ -136,11 +136,12 @@ namespace AppUow.Company
                     // The old owner is found by UserName because the task stores names rather than
                     // Sids.
                     string taskOwnerSid = Context.ComUsers.AsNoTracking().Where(q => q.UserName == comTask.TaskOwner).FirstOrDefault().Sid;
-                    // The old owner's reminder and participant row are removed outright rather
+                    // The old owner's reminder (when he still has one) and participant row are removed outright rather
                     // than marked inactive. Both are staged and only take effect at the final
                     // SaveChanges.
                     ComReminder comReminderOwnerToBeRemoved = Context.ComReminders.Where(p => p.ComNotificationId == comNotification.Id && p.ComUserSid == taskOwnerSid).FirstOrDefault();
-                    Context.ComReminders.Remove(comReminderOwnerToBeRemoved);
+                    if (comReminderOwnerToBeRemoved != null)
+                        Context.ComReminders.Remove(comReminderOwnerToBeRemoved);
 
                     ComTaskParticipant comTaskParticipant = Context.ComTaskParticipants.Where(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == taskOwnerSid).FirstOrDefault();
                     Context.ComTaskParticipants.Remove(comTaskParticipant);
@@ -274,7 +275,8 @@ namespace AppUow.Company
                     // their reminder and participant row can be found.
                     string taskSuperVisorSid = Context.ComUsers.AsNoTracking().Where(q => q.UserName == comTask.TaskSupervisor).FirstOrDefault().Sid;
                     ComReminder reminderSupervisorToBeRemoved = Context.ComReminders.Where(p => p.ComNotificationId == comNotification.Id && p.ComUserSid == taskSuperVisorSid).FirstOrDefault();
-                    Context.ComReminders.Remove(reminderSupervisorToBeRemoved);
+                    if (reminderSupervisorToBeRemoved != null)
+                        Context.ComReminders.Remove(reminderSupervisorToBeRemoved);
 
                     ComTaskParticipant comTaskSupervisor = Context.ComTaskParticipants.Where(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == taskSuperVisorSid).FirstOrDefault();
                     Context.ComTaskParticipants.Remove(comTaskSupervisor);

@@ -392,15 +392,32 @@ namespace AppUow.Company
 
 
         /// <summary>
-        /// Removes only the ComDocuments row with this Id, which the task rows keyed to it still block.
+        /// Permanently removes the task's own rows keyed to the document, dependent rows first: its task notes with
+        /// their memos and document links, its child documents (through purgeDocumentInformation), history,
+        /// participants and the task with its state and kind rows. The document's own rows and the document row
+        /// itself are left to purgeDocumentInformation, which the caller runs next. Returns false on any exception.
         /// </summary>
         public async Task<bool> purgeTaskInformation(ComDocument comDocument)
         {
             try
             {
-                var xComDocument = Context.ComDocuments.Where(q => q.Id == comDocument.Id).Select(x => x);
+                var xComTaskNote = Context.ComTaskNotes.Where(q => q.ComDocumentId.Value == comDocument.Id);
+                Context.BulkDelete(Context.ComTaskNoteDocuments.Join(xComTaskNote, x => x.ComTaskNoteId, y => y.Id, (x, y) => x));
+                Context.BulkDelete(Context.ComTaskNoteMemos.Join(xComTaskNote, x => x.ComTaskNoteId, y => y.Id, (x, y) => x));
+                Context.BulkDelete(xComTaskNote);
 
-                Context.BulkDelete(xComDocument);
+                foreach (var childDocument in Context.ComDocuments.AsNoTracking().Where(q => q.ParentDocumentId == comDocument.Id).ToList())
+                    await purgeDocumentInformation(childDocument);
+
+                Context.BulkDelete(Context.ComTaskHistoryEntries.Where(q => q.ComTaskId == comDocument.Id));
+                Context.BulkDelete(Context.ComTaskParticipants.Where(q => q.ComDocumentId == comDocument.Id));
+
+                // The state and kind rows share the task's Id.
+                Context.BulkDelete(Context.ComTasksOpen.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComTasksClosed.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComTasksPublic.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComTasksPrivate.Where(q => q.Id == comDocument.Id));
+                Context.BulkDelete(Context.ComTasks.Where(q => q.Id == comDocument.Id));
 
                 return true;
             }
