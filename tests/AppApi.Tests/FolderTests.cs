@@ -226,11 +226,24 @@ namespace AppApi.Tests
             Assert.Equal("Delinked", Scalar(company, "SELECT StringValue FROM ComFolderAttribute WHERE ComFolderId = @f AND ComAttributeId = @l", ("@f", other), ("@l", linkStatus)));
             Assert.Equal(1, Audits(company, "DelinkedFolder", other));
 
-            // Purging a deleted folder removes it with the folder below it; the audit keeps its name.
+            // Purging a deleted folder removes it with the folder below it and the task in it; the audit keeps its name.
             var otherName = (string)Scalar(company, "SELECT Name FROM ComFolder WHERE Id = @f", ("@f", other));
+            var adminSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
+            var task = (long)Api.Json(Api.Post(_service, AC(company, "SaveTask?comFolderId=" + b), admin, new
+            {
+                taskInformation = new
+                {
+                    documentId = "", documentClassId = Scalar(company, "SELECT Id FROM ComDocumentClass WHERE Name = 'Task'"), documentDescription = "Inner task", documentName = "Inner.task",
+                    taskOwnerSid = adminSid, taskSupervisorSid = (string)null, taskKind = 1, isHighPriority = false,
+                    startDate = DateTime.UtcNow, dueDate = DateTime.UtcNow.AddDays(10), remindBefore = 2
+                },
+                documentAttributeList = new object[0],
+                taskParticipantList = new[] { new { ComUserSid = adminSid, IsOwner = true, IsSupervisor = false } }
+            }))["ComDocument"]["Id"];
             Post(admin, company, "DeleteComFolder", new { comFolderId = other });
             Post(admin, company, "PurgeFolder", new { comFolderId = other.ToString() });
             Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE Id IN (@f, @b)", ("@f", other), ("@b", b)));
+            Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComDocument WHERE Id = @t", ("@t", task)));
             Assert.Equal(1, Count(company, "SELECT COUNT(*) FROM ComAuditEntry a JOIN ComActivityType t ON t.Id = a.ComActivityTypeId WHERE t.Name = 'PurgedFolder' AND a.Description LIKE @p",
                 ("@p", "%" + otherName + "%")));
         }

@@ -356,7 +356,12 @@ namespace AppUow.Company
 
             var documents = Context.ComDocuments.AsNoTracking().Where(p => folderIds.Contains(p.ComFolderId)).ToList();
             foreach (var comDocument in documents)
+            {
+                // A task's own rows go first, as PurgeDocument does for a task class.
+                if (Context.ComDocumentClasses.Any(p => p.Id == comDocument.ComDocumentClassId && p.ActionOnModification == 3))
+                    purgeTaskInformation(comDocument);
                 purgeDocumentInformation(comDocument);
+            }
 
             foreach (var folder in folders)
                 purgeFolder(folder);
