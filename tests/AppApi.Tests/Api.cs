@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -140,6 +141,65 @@ namespace AppApi.Tests
                     _company = NewCompany(service, AccessToken(service, Form("admin", service.AppSetting("AdminInitialPassword"))), Unique("Zeta"));
                 return _company.Value;
             }
+        }
+
+        /// <summary>
+        /// A file of the shared company uploaded as the desktop client sends it (FolderHierarchyView: api/uploaddocument/{companyId}, one part
+        /// "file" whose Content-Disposition carries the form values, escaped); SelectedNodePath "folder\name" files it
+        /// in a folder of that name below <paramref name="folderId"/>, made when missing.
+        /// </summary>
+        public static (long id, long folderId) Upload(WebService service, string token, string path, byte[] content, long folderId = 1, string description = "A file")
+        {
+            var (company, database) = Company(service);
+            long classId;
+            using (var db = Open(service, database))
+                classId = Convert.ToInt64(Scalar(db, "SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'"));
+            var name = path.Split('\\').Last();
+            var part = new ByteArrayContent(content);
+            var disposition = new ContentDispositionHeaderValue("form-data") { Name = "file", FileName = name, FileNameStar = name };
+            var form = new Dictionary<string, object>
+            {
+                ["ObjectKind"] = "File",
+                ["SelectedNodePath"] = Uri.EscapeDataString(path),
+                ["ComDocumentClassId"] = classId,
+                ["ComFolderId"] = folderId,
+                ["FileDescription"] = Uri.EscapeDataString(description),
+                ["DocumentName"] = Uri.EscapeDataString(name),
+                ["FullNamePath"] = Uri.EscapeDataString(@"C:\Users\me\" + name),
+                ["CreationDateTime"] = Uri.EscapeDataString(new DateTime(2024, 1, 2, 3, 4, 5).ToString("s", CultureInfo.InvariantCulture)),
+                ["ModificationDateTime"] = Uri.EscapeDataString(new DateTime(2024, 2, 3, 4, 5, 6).ToString("s", CultureInfo.InvariantCulture)),
+            };
+            foreach (var value in form)
+                disposition.Parameters.Add(new NameValueHeaderValue(value.Key, value.Value.ToString()));
+            part.Headers.ContentDisposition = disposition;
+            var multipart = new MultipartFormDataContent { part };
+
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument/" + company) { Content = multipart };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var answer = Json(service.Client.SendAsync(request).Result);
+            Assert.Equal("File", (string)answer["objectKind"]);
+            return ((long)answer["id"], (long)answer["parentFolderId"]);
+        }
+
+        /// <summary>A task in a folder of the shared company as the web client saves one (SaveTask): the task fields and its participants.</summary>
+        public static long NewTask(WebService service, string token, long folderId, string name, string ownerSid, string supervisorSid, params (string sid, bool owner, bool supervisor)[] participants)
+        {
+            var (company, database) = Company(service);
+            long classId;
+            using (var db = Open(service, database))
+                classId = Convert.ToInt64(Scalar(db, "SELECT Id FROM ComDocumentClass WHERE Name = 'Task'"));
+            var body = new
+            {
+                taskInformation = new
+                {
+                    documentId = "", documentClassId = classId, documentDescription = "Call the supplier",
+                    documentName = name, taskOwnerSid = ownerSid, taskSupervisorSid = supervisorSid, taskKind = 1, isHighPriority = false,
+                    startDate = DateTime.UtcNow, dueDate = DateTime.UtcNow.AddDays(10), remindBefore = 2
+                },
+                documentAttributeList = new JArray(),
+                taskParticipantList = participants.Select(p => new { ComUserSid = p.sid, IsOwner = p.owner, IsSupervisor = p.supervisor })
+            };
+            return (long)Json(Post(service, "breeze/apicompany/" + company + "/SaveTask?comFolderId=" + folderId, token, body))["ComDocument"]["Id"];
         }
 
         public static (long id, string database) NewCompany(WebService service, string token, string name, string database = null)

@@ -64,40 +64,6 @@ namespace AppApi.Tests
 
         private long ClassId(string name) => Convert.ToInt64(Scalar("SELECT Id FROM ComDocumentClass WHERE Name = @n", ("@n", name)));
 
-        /// <summary>
-        /// A file uploaded as the desktop client sends it (FolderHierarchyView: api/uploaddocument/{companyId}, one part
-        /// "file" whose Content-Disposition carries the form values, escaped); SelectedNodePath "folder\name" files it
-        /// in a folder of that name below <paramref name="folderId"/>, made when missing.
-        /// </summary>
-        private (long id, long folderId) Upload(string path, byte[] content, long folderId = Site, string description = "A file")
-        {
-            var name = path.Split('\\').Last();
-            var part = new ByteArrayContent(content);
-            var disposition = new ContentDispositionHeaderValue("form-data") { Name = "file", FileName = name, FileNameStar = name };
-            var form = new Dictionary<string, object>
-            {
-                ["ObjectKind"] = "File",
-                ["SelectedNodePath"] = Uri.EscapeDataString(path),
-                ["ComDocumentClassId"] = ClassId("Unclassified"),
-                ["ComFolderId"] = folderId,
-                ["FileDescription"] = Uri.EscapeDataString(description),
-                ["DocumentName"] = Uri.EscapeDataString(name),
-                ["FullNamePath"] = Uri.EscapeDataString(@"C:\Users\me\" + name),
-                ["CreationDateTime"] = Uri.EscapeDataString(new DateTime(2024, 1, 2, 3, 4, 5).ToString("s", CultureInfo.InvariantCulture)),
-                ["ModificationDateTime"] = Uri.EscapeDataString(new DateTime(2024, 2, 3, 4, 5, 6).ToString("s", CultureInfo.InvariantCulture)),
-            };
-            foreach (var value in form)
-                disposition.Parameters.Add(new NameValueHeaderValue(value.Key, value.Value.ToString()));
-            part.Headers.ContentDisposition = disposition;
-            var multipart = new MultipartFormDataContent { part };
-
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument/" + _company) { Content = multipart };
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _admin);
-            var answer = Api.Json(_service.Client.SendAsync(request).Result);
-            Assert.Equal("File", (string)answer["objectKind"]);
-            return ((long)answer["id"], (long)answer["parentFolderId"]);
-        }
-
         private byte[] Bytes(HttpResponseMessage response)
         {
             Assert.True(response.IsSuccessStatusCode, response.StatusCode + " " + response.ReasonPhrase + ": " + response.Content.ReadAsStringAsync().Result);
@@ -148,7 +114,7 @@ namespace AppApi.Tests
         {
             var folder = Api.Unique("Upload");
             var content = Random(100000);
-            var (id, folderId) = Upload(folder + @"\report.bin", content);
+            var (id, folderId) = Api.Upload(_service, _admin, folder + @"\report.bin", content);
 
             Assert.Equal(folder, (string)Scalar("SELECT Name FROM ComFolder WHERE Id = @f", ("@f", folderId)));
             Assert.Equal("report.bin", (string)Scalar("SELECT Name FROM ComDocument WHERE Id = @d", ("@d", id)));
@@ -169,8 +135,8 @@ namespace AppApi.Tests
         public void ListsShowTheFoldersDocumentsTheDocumentItsVersionsAndAttributes()
         {
             var folder = Api.Unique("List");
-            var (a, folderId) = Upload(folder + @"\a.txt", Encoding.UTF8.GetBytes("first"));
-            var (b, _) = Upload(folder + @"\b.txt", Encoding.UTF8.GetBytes("second"), description: "Second file");
+            var (a, folderId) = Api.Upload(_service, _admin, folder + @"\a.txt", Encoding.UTF8.GetBytes("first"));
+            var (b, _) = Api.Upload(_service, _admin, folder + @"\b.txt", Encoding.UTF8.GetBytes("second"), description: "Second file");
 
             var list = Get(C("GetComDocuments_By_FolderId?comFolderId=" + folderId + "&comTaskId=-1&consolidatedObjectState=1"));
             Assert.Equal(new[] { "a.txt", "b.txt" }, list.Select(d => (string)d["Name"]).OrderBy(n => n));
@@ -196,7 +162,7 @@ namespace AppApi.Tests
         public void CheckOutLocksAndAuditsTheDocumentAndReleaseUnlocksIt()
         {
             var content = Random(5000);
-            var (id, _) = Upload(Api.Unique("Lock") + @"\contract.docx", content);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Lock") + @"\contract.docx", content);
 
             Assert.Equal(content, Bytes(Latest(id, "Checkedout", "Checkout")));
             Assert.Equal("Checkedout", Attribute(id, "DOCUMENT LOCK TYPE"));
@@ -222,7 +188,7 @@ namespace AppApi.Tests
         {
             var first = Encoding.UTF8.GetBytes("version one");
             var second = Random(70000);
-            var (id, _) = Upload(Api.Unique("CheckIn") + @"\plan.txt", first);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("CheckIn") + @"\plan.txt", first);
             var v1 = LatestVersion(id);
             Bytes(Latest(id, "Checkedout", "Checkout"));
 
@@ -249,7 +215,7 @@ namespace AppApi.Tests
         public void BrowserOpenHandsOutAUserTokenThatChecksInTheNextVersion()
         {
             var content = Random(3000);
-            var (id, _) = Upload(Api.Unique("Browser") + @"\letter.docx", content);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Browser") + @"\letter.docx", content);
             var v1 = LatestVersion(id);
 
             // The content comes after a length-prefixed code: >user>document>version>extension>created>modified>company>token.
@@ -284,7 +250,7 @@ namespace AppApi.Tests
         [Fact]
         public void WebFormUploadStoresTheFileInTheFolder()
         {
-            var (_, folderId) = Upload(Api.Unique("Web") + @"\first.txt", Encoding.UTF8.GetBytes("first"));
+            var (_, folderId) = Api.Upload(_service, _admin, Api.Unique("Web") + @"\first.txt", Encoding.UTF8.GetBytes("first"));
             var content = Random(20000);
             var form = new MultipartFormDataContent();
             foreach (var field in new Dictionary<string, string>
@@ -338,7 +304,7 @@ namespace AppApi.Tests
         {
             var attachment = Encoding.UTF8.GetBytes("quarter;figure\r\nQ1;100\r\n");
             var mail = Mail(attachment);
-            var (id, _) = Upload(Api.Unique("Mail") + @"\figures.eml", mail);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Mail") + @"\figures.eml", mail);
             var version = LatestVersion(id);
 
             Assert.Equal("email", Attribute(id, "DOCUMENT TYPE"));
@@ -393,7 +359,7 @@ namespace AppApi.Tests
         {
             var attachment = Encoding.UTF8.GetBytes("quarter;figure\r\nQ1;100\r\n");
             var mail = OutlookMail(attachment);
-            var (id, _) = Upload(Api.Unique("Msg") + @"\figures.msg", mail);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Msg") + @"\figures.msg", mail);
             var version = LatestVersion(id);
 
             Assert.Equal("email", Attribute(id, "DOCUMENT TYPE"));
@@ -408,8 +374,8 @@ namespace AppApi.Tests
         [Fact]
         public void DeletedDocumentsAreRestoredInPlaceOrToAnotherFolder()
         {
-            var (id, folderId) = Upload(Api.Unique("Delete") + @"\memo.txt", Encoding.UTF8.GetBytes("memo"));
-            var (_, otherFolderId) = Upload(Api.Unique("Other") + @"\other.txt", Encoding.UTF8.GetBytes("other"));
+            var (id, folderId) = Api.Upload(_service, _admin, Api.Unique("Delete") + @"\memo.txt", Encoding.UTF8.GetBytes("memo"));
+            var (_, otherFolderId) = Api.Upload(_service, _admin, Api.Unique("Other") + @"\other.txt", Encoding.UTF8.GetBytes("other"));
 
             NoContent(PostC("DeleteComDocuments", new { comDocumentIds = id.ToString() }));
             Assert.Equal(4, ObjectState(id));
@@ -434,7 +400,7 @@ namespace AppApi.Tests
         [Fact]
         public void ClassAndAttributesOfADocumentAreUpdated()
         {
-            var (id, _) = Upload(Api.Unique("Class") + @"\form.txt", Encoding.UTF8.GetBytes("form"));
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Class") + @"\form.txt", Encoding.UTF8.GetBytes("form"));
 
             NoContent(PostC("UpdateDocumentClass", new { comDocumentId = id.ToString(), comDocumentClassId = ClassId("TEMPLATE DOCUMENT").ToString() }));
             Assert.Equal(ClassId("TEMPLATE DOCUMENT"), Convert.ToInt64(Scalar("SELECT ComDocumentClassId FROM ComDocument WHERE Id = @d", ("@d", id))));
@@ -453,7 +419,7 @@ namespace AppApi.Tests
         [Fact]
         public void PurgedDocumentIsGoneWithItsDependentRows()
         {
-            var (id, _) = Upload(Api.Unique("Purge") + @"\old.txt", Encoding.UTF8.GetBytes("old"));
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Purge") + @"\old.txt", Encoding.UTF8.GetBytes("old"));
             Bytes(Latest(id, "Checkedout", "Checkout"));
             Api.Json(CheckIn(LatestVersion(id), "old.txt", Encoding.UTF8.GetBytes("older")));
             var target = "comFolderId=&comDocumentId=" + id;
@@ -480,7 +446,7 @@ namespace AppApi.Tests
                 Api.Json(Api.Save(_service, _admin, "company/" + _company, Api.Entity("ComArchiveDatabase:#AppModel.Company", "Added",
                     new Dictionary<string, object> { ["Id"] = -1, ["RecordState"] = 1, ["CreationDateTime"] = DateTimeOffset.UtcNow }, "Id")));
             var content = Random(6000);
-            var (id, _) = Upload(Api.Unique("Archive") + @"\ledger.bin", content);
+            var (id, _) = Api.Upload(_service, _admin, Api.Unique("Archive") + @"\ledger.bin", content);
 
             NoContent(PostC("ArchiveComDocuments", new { comDocumentIds = id.ToString() }));
             Assert.True(ArchivingTests.Archived(_service, id));

@@ -45,24 +45,6 @@ namespace AppApi.Tests
             return (long)Api.Json(Api.Post(_service, AC(company, "SaveFolder?comFolderId=" + parentId), token, body))["folder"]["Id"];
         }
 
-        /// <summary>A file uploaded into a folder as the desktop client sends it (api/uploaddocument, the form values in the part's Content-Disposition).</summary>
-        private long Upload(string token, long company, long folderId, string name, byte[] content)
-        {
-            var part = new ByteArrayContent(content);
-            var disposition = new ContentDispositionHeaderValue("form-data") { Name = "file", FileName = name, FileNameStar = name };
-            foreach (var value in new Dictionary<string, object>
-            {
-                ["ObjectKind"] = "File", ["SelectedNodePath"] = name, ["ComFolderId"] = folderId, ["DocumentName"] = name, ["FileDescription"] = "A%20file",
-                ["ComDocumentClassId"] = Scalar(company, "SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'"), ["FullNamePath"] = "C%3A%5C" + name,
-                ["CreationDateTime"] = "2024-01-02T03%3A04%3A05", ["ModificationDateTime"] = "2024-02-03T04%3A05%3A06",
-            })
-                disposition.Parameters.Add(new NameValueHeaderValue(value.Key, value.Value.ToString()));
-            part.Headers.ContentDisposition = disposition;
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument/" + company) { Content = new MultipartFormDataContent { part } };
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            return (long)Api.Json(_service.Client.SendAsync(request).Result)["id"];
-        }
-
         private long Category(long company, string name) => Convert.ToInt64(Scalar(company, "SELECT Id FROM ComFolderCategory WHERE Name = @n", ("@n", name)));
 
         private object Scalar(long company, string sql, params (string, object)[] parameters)
@@ -128,7 +110,7 @@ namespace AppApi.Tests
             var admin = Api.Admin(_service);
             var a = NewFolder(admin, company, Site, Api.Unique("Stats"));
             var c = NewFolder(admin, company, NewFolder(admin, company, a, "One"), "Two");
-            Upload(admin, company, c, "five.txt", new byte[] { 1, 2, 3, 4, 5 });
+            Api.Upload(_service, admin, "five.txt", new byte[] { 1, 2, 3, 4, 5 }, c);
 
             Assert.Equal(3, (long)Get(C(company, "GetFolderCount?searchLocation=" + a + "&objectState=1"), admin));
             Assert.Equal(0, (long)Get(C(company, "GetFolderCount?searchLocation=" + a + "&objectState=4"), admin));
@@ -229,17 +211,7 @@ namespace AppApi.Tests
             // Purging a deleted folder removes it with the folder below it and the task in it; the audit keeps its name.
             var otherName = (string)Scalar(company, "SELECT Name FROM ComFolder WHERE Id = @f", ("@f", other));
             var adminSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
-            var task = (long)Api.Json(Api.Post(_service, AC(company, "SaveTask?comFolderId=" + b), admin, new
-            {
-                taskInformation = new
-                {
-                    documentId = "", documentClassId = Scalar(company, "SELECT Id FROM ComDocumentClass WHERE Name = 'Task'"), documentDescription = "Inner task", documentName = "Inner.task",
-                    taskOwnerSid = adminSid, taskSupervisorSid = (string)null, taskKind = 1, isHighPriority = false,
-                    startDate = DateTime.UtcNow, dueDate = DateTime.UtcNow.AddDays(10), remindBefore = 2
-                },
-                documentAttributeList = new object[0],
-                taskParticipantList = new[] { new { ComUserSid = adminSid, IsOwner = true, IsSupervisor = false } }
-            }))["ComDocument"]["Id"];
+            var task = Api.NewTask(_service, admin, b, "Inner.task", adminSid, null, (adminSid, true, false));
             Post(admin, company, "DeleteComFolder", new { comFolderId = other });
             Post(admin, company, "PurgeFolder", new { comFolderId = other.ToString() });
             Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE Id IN (@f, @b)", ("@f", other), ("@b", b)));
@@ -257,7 +229,7 @@ namespace AppApi.Tests
             var to = NewFolder(admin, company, Site, Api.Unique("To"));
             var b = NewFolder(admin, company, from, Api.Unique("B"));
             var c = NewFolder(admin, company, b, "C");
-            var document = Upload(admin, company, c, "paste.txt", new byte[] { 7, 8, 9 });
+            var document = Api.Upload(_service, admin, "paste.txt", new byte[] { 7, 8, 9 }, c).id;
 
             // Desktop client: "<target>\t\t\tCopy\t\t\tFolder\t<id>"; the copy takes the folder with its subfolders.
             Post(admin, company, "ProcessPasteOperation", new { dataString = to + "\t\t\tCopy\t\t\tFolder\t" + b });

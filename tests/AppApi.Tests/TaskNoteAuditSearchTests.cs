@@ -79,23 +79,6 @@ namespace AppApi.Tests
             return (long)Post(AC("SaveFolder?comFolderId=" + parentId), body)["folder"]["Id"];
         }
 
-        /// <summary>A task as the web client saves one (SaveTask): the task fields and its participants.</summary>
-        private long NewTask(long folderId, string name, string ownerSid, string supervisorSid, params (string sid, bool owner, bool supervisor)[] participants)
-        {
-            var body = new
-            {
-                taskInformation = new
-                {
-                    documentId = "", documentClassId = Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Task'"), documentDescription = "Call the supplier",
-                    documentName = name, taskOwnerSid = ownerSid, taskSupervisorSid = supervisorSid, taskKind = 1, isHighPriority = false,
-                    startDate = DateTime.UtcNow, dueDate = DateTime.UtcNow.AddDays(10), remindBefore = 2
-                },
-                documentAttributeList = new JArray(),
-                taskParticipantList = participants.Select(p => new { ComUserSid = p.sid, IsOwner = p.owner, IsSupervisor = p.supervisor })
-            };
-            return (long)Post(AC("SaveTask?comFolderId=" + folderId), body)["ComDocument"]["Id"];
-        }
-
         private void NoContent(string action, object body, string token = null)
         {
             var response = Api.Post(_service, C(action), token ?? _admin, body);
@@ -110,7 +93,7 @@ namespace AppApi.Tests
             var workerSid = (string)Scalar("SELECT Sid FROM ComUser WHERE UserName = 'System'");
             var workerToken = Api.AccessToken(_service, Api.Form("System", _service.AppSetting("SystemUserInitialPassword")));
             var folder = NewFolder(Api.Unique("Tasks"));
-            var task = NewTask(folder, "Supplier call.task", _adminSid, null, (_adminSid, true, false));
+            var task = Api.NewTask(_service, _admin, folder, "Supplier call.task", _adminSid, null, (_adminSid, true, false));
 
             Assert.Equal(1, (int)Get(AC("GetTask?taskId=" + task))["value"]["TaskKind"]);
             Assert.Equal(new[] { _adminSid }, Get(AC("GetTaskParticipantList?comDocumentId=" + task))["value"].Select(p => (string)p["ComUserSid"]));
@@ -161,7 +144,7 @@ namespace AppApi.Tests
         public void PurgedTaskIsGoneWithItsDependentRows()
         {
             var folder = NewFolder(Api.Unique("Purge"));
-            var task = NewTask(folder, "Purged.task", _adminSid, null, (_adminSid, true, false));
+            var task = Api.NewTask(_service, _admin, folder, "Purged.task", _adminSid, null, (_adminSid, true, false));
             var note = (long)Post(AC("CreateTaskNoteMemo?taskId=" + task), new { details = new { memoText = "memo" } });
             // A document attached to the task note, as the web client uploads one.
             var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 1 }), "file", "minutes.txt" } };
@@ -186,7 +169,7 @@ namespace AppApi.Tests
         public void NotesNotificationsAndRemindersOfFoldersAndDocumentsAreSavedAndListed()
         {
             var folder = NewFolder(Api.Unique("Notes"));
-            var document = NewTask(folder, "Notice holder.task", _adminSid, null, (_adminSid, true, false));
+            var document = Api.NewTask(_service, _admin, folder, "Notice holder.task", _adminSid, null, (_adminSid, true, false));
             string Target(string kind, long id) => kind == "Folder" ? "comFolderId=" + id + "&comDocumentId=" : "comFolderId=&comDocumentId=" + id;
 
             foreach (var (kind, id) in new[] { ("Folder", folder), ("Document", document) })
@@ -276,7 +259,7 @@ namespace AppApi.Tests
         public void AuditLogShowsTheEntriesOfEarlierJobs()
         {
             var folder = NewFolder(Api.Unique("Audited"));
-            var task = NewTask(folder, "Audited.task", _adminSid, null, (_adminSid, true, false));
+            var task = Api.NewTask(_service, _admin, folder, "Audited.task", _adminSid, null, (_adminSid, true, false));
 
             var entries = Get(_company + "/ComAuditEntries?$filter=AuditObjectFolderId eq " + folder)["value"];
             Assert.Contains(entries, e => (string)e["ComActivityTypeName"] == "CreatedFolder" && (string)e["ActorUserName"] == "admin");
@@ -297,7 +280,7 @@ namespace AppApi.Tests
         {
             var word = new string(Guid.NewGuid().ToString("N").Select(c => (char)('a' + c % 26)).ToArray()).Substring(0, 10);
             var folder = NewFolder("Search " + word + " folder");
-            var task = NewTask(folder, word + " plan.task", _adminSid, null, (_adminSid, true, false));
+            var task = Api.NewTask(_service, _admin, folder, word + " plan.task", _adminSid, null, (_adminSid, true, false));
             var prefix = word.Substring(0, 7);
             string Options(string term) => "?searchLocation=" + Site + "&attributeName=''&attributeValue='" + term + "'&attributeValue2=''&objectState=1&searchOption=&searchType=0&searchByKeywordOrName=1";
 
