@@ -181,6 +181,25 @@ namespace AppApi.Tests
             return ((long)answer["id"], (long)answer["parentFolderId"]);
         }
 
+        /// <summary>
+        /// A file uploaded into a folder of the shared company through the web form (api/uploaddocument2/{companyId}: the
+        /// form values as escaped fields, then the file), with any further fields; the answer's one entry.
+        /// </summary>
+        public static JToken WebUpload(WebService service, string token, long classId, long folderId, string name, string description, byte[] content, params (string name, string value)[] more)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var (field, value) in new[]
+            {
+                ("ComDocumentClassId", classId.ToString()), ("ComFolderId", folderId.ToString()), ("FileDescription", description), ("DocumentName", name),
+                ("FullNamePath", name), ("CreationDateTime", "2024-01-02T03:04:05Z"), ("ModificationDateTime", "2024-01-02T03:04:05Z"),
+            }.Concat(more))
+                form.Add(new StringContent(Uri.EscapeDataString(value)), field);
+            form.Add(new ByteArrayContent(content), "file", name);
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument2/" + Company(service).id) { Content = form };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return Json(service.Client.SendAsync(request).Result).Single();
+        }
+
         /// <summary>A task in a folder of the shared company as the web client saves one (SaveTask): the task fields and its participants.</summary>
         public static long NewTask(WebService service, string token, long folderId, string name, string ownerSid, string supervisorSid, params (string sid, bool owner, bool supervisor)[] participants)
         {

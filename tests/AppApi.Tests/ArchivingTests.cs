@@ -37,18 +37,8 @@ namespace AppApi.Tests
 
                 var name = Api.Unique("due") + ".txt";
                 var content = Guid.NewGuid().ToByteArray();
-                var form = new MultipartFormDataContent();
-                foreach (var field in new Dictionary<string, string>
-                {
-                    ["ComDocumentClassId"] = Api.Scalar(db, "SELECT Id FROM ComDocumentClass WHERE Name = 'Short-lived'").ToString(), ["ComFolderId"] = "1",
-                    ["FileDescription"] = "due", ["DocumentName"] = name, ["FullNamePath"] = name,
-                    ["CreationDateTime"] = "2024-01-02T03%3A04%3A05Z", ["ModificationDateTime"] = "2024-01-02T03%3A04%3A05Z",
-                })
-                    form.Add(new StringContent(field.Value), field.Key);
-                form.Add(new ByteArrayContent(content), "file", name);
-                var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument2/" + company) { Content = form };
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", admin);
-                var id = (long)Api.Json(service.Client.SendAsync(request).Result).Single()["ComDocument"]["Id"];
+                var classId = Convert.ToInt64(Api.Scalar(db, "SELECT Id FROM ComDocumentClass WHERE Name = 'Short-lived'"));
+                var id = (long)Api.WebUpload(service, admin, classId, 1, name, "due", content)["ComDocument"]["Id"];
                 Api.Scalar(db, "UPDATE ComDocument SET UploadedDatetime = @at WHERE Id = @id", ("@at", DateTimeOffset.UtcNow - age), ("@id", id));
                 return (company, id, content);
             }

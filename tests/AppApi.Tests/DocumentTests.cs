@@ -252,22 +252,7 @@ namespace AppApi.Tests
         {
             var (_, folderId) = Api.Upload(_service, _admin, Api.Unique("Web") + @"\first.txt", Encoding.UTF8.GetBytes("first"));
             var content = Random(20000);
-            var form = new MultipartFormDataContent();
-            foreach (var field in new Dictionary<string, string>
-            {
-                ["ComDocumentClassId"] = ClassId("Unclassified").ToString(),
-                ["ComFolderId"] = folderId.ToString(),
-                ["FileDescription"] = Uri.EscapeDataString("From the browser"),
-                ["DocumentName"] = Uri.EscapeDataString("scan.pdf"),
-                ["FullNamePath"] = Uri.EscapeDataString("scan.pdf"),
-                ["CreationDateTime"] = Uri.EscapeDataString("2024-01-02T03:04:05Z"),
-                ["ModificationDateTime"] = Uri.EscapeDataString("2024-01-02T03:04:05Z"),
-            })
-                form.Add(new StringContent(field.Value), field.Key);
-            form.Add(new ByteArrayContent(content), "file", "scan.pdf");
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument2/" + _company) { Content = form };
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _admin);
-            var answer = Api.Json(_service.Client.SendAsync(request).Result).Single();
+            var answer = Api.WebUpload(_service, _admin, ClassId("Unclassified"), folderId, "scan.pdf", "From the browser", content);
 
             var id = (long)answer["ComDocument"]["Id"];
             Assert.Equal("scan.pdf", (string)answer["ComDocument"]["Name"]);

@@ -147,14 +147,8 @@ namespace AppApi.Tests
             var task = Api.NewTask(_service, _admin, folder, "Purged.task", _adminSid, null, (_adminSid, true, false));
             var note = (long)Post(AC("CreateTaskNoteMemo?taskId=" + task), new { details = new { memoText = "memo" } });
             // A document attached to the task note, as the web client uploads one.
-            var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 1 }), "file", "minutes.txt" } };
-            foreach (var field in new[] { ("ComDocumentClassId", Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'").ToString()), ("ComFolderId", folder.ToString()),
-                ("FileDescription", "minutes"), ("DocumentName", "minutes.txt"), ("FullNamePath", "minutes.txt"), ("CreationDateTime", "2024-01-02T03:04:05Z"),
-                ("ModificationDateTime", "2024-01-02T03:04:05Z"), ("ParentDocumentId", task.ToString()), ("TaskNoteId", note.ToString()) })
-                form.Add(new StringContent(field.Item2), field.Item1);
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument2/" + _company) { Content = form };
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _admin);
-            var child = (long)Api.Json(_service.Client.SendAsync(request).Result).Single()["ComDocument"]["Id"];
+            var child = (long)Api.WebUpload(_service, _admin, Id("SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'"), folder, "minutes.txt", "minutes", new byte[] { 1 },
+                ("ParentDocumentId", task.ToString()), ("TaskNoteId", note.ToString()))["ComDocument"]["Id"];
             NoContent("DeleteComDocuments", new { comDocumentIds = task.ToString() });
 
             NoContent("PurgeDocument", new { comDocumentId = task.ToString() });
