@@ -57,6 +57,7 @@ namespace Database.Tests
                 context.CreateDatabase(catalog, "", "", "", false, "CompanyConnectionString");
                 Assert.True(context.Database.CompatibleWithModel(true));
                 Assert.Contains(context.ComSystemSettings.ToList(), p => p.Id == (int)ComSystemSettingsEnum.DateFormat);
+                Assert.Contains(context.ComSystemSettings.ToList(), p => p.Id == (int)ComSystemSettingsEnum.OptimizeFolderDocument);
             }
 
             var archive = "DmsArchive_" + fx.Run;

@@ -266,6 +266,18 @@ VALUES ({(long)folder.ObjectState},{folder.Id},@Name,@CreatedBy,0,{folder.Folder
                 context.ComSystemSettings.AddOrUpdate(p => p.Name, a);
             }
 
+            // The client's login stops for a company without this row; nothing reads its value.
+            if (context.ComSystemSettings.FirstOrDefault(p => p.Id == (int)AppModel.ComSystemSettingsEnum.OptimizeFolderDocument) == null)
+            {
+                var a = new AppModel.Company.ComSystemSetting()
+                {
+                    Id = (int)AppModel.ComSystemSettingsEnum.OptimizeFolderDocument,
+                    Name = AppModel.ComSystemSettingsEnum.OptimizeFolderDocument.ToString(),
+                    VariableValue = null
+                };
+                context.ComSystemSettings.AddOrUpdate(p => p.Name, a);
+            }
+
 
 
             // Culture is seeded with no value; readers of this setting must handle null.
