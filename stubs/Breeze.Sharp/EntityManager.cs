@@ -141,7 +141,7 @@ namespace Breeze.Sharp
             var json = await DataService.GetAsync(resource + (qs.Length > 0 ? "?" + qs : "")).ConfigureAwait(false);
             var token = string.IsNullOrWhiteSpace(json) ? JValue.CreateNull() : ParseJson(json);
             if (token is JObject o && o["Results"] is JArray results) token = results;
-            var rows = token is JArray a ? a.ToList() : token.Type == JTokenType.Null ? new List<JToken>() : new List<JToken> { token };
+            var rows = token is JArray a ? a.ToList() : new List<JToken> { token };
             var refs = new Dictionary<string, object>();
             var list = rows.Select(r => (T)Materialize(r, typeof(T), refs)).ToList();
             FixUpNavigations(refs.Values.OfType<IEntity>());
