@@ -111,6 +111,16 @@ namespace Nordetra.Views.Main
             }
         }
 
+        /// <summary>
+        /// X hides the window to the tray, where Show brings it back; the tray's Exit shuts the
+        /// application down, which closes the window whatever this handler answers.
+        /// </summary>
+        private void MainWindow_OnClosing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = true;
+            Hide();
+        }
+
         private ObjectStatesEnum ConsolidatedObjectState =>
             ObjectStatesEnum.Live
             | (_vm.IncludeArchivedItems ? ObjectStatesEnum.Archived : ObjectStatesEnum.None)
