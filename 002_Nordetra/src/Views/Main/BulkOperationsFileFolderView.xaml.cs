@@ -31,7 +31,7 @@ namespace Nordetra.Views.Main
         /// <summary>
         /// Setup failures are shown in a message box rather than thrown out of the constructor.
         /// </summary>
-        public BulkOperationsFileFolderView(long companyId)
+        public BulkOperationsFileFolderView(long companyId, int selectedResultSet)
         {
             try
             {
@@ -40,6 +40,7 @@ namespace Nordetra.Views.Main
                 // DataContext is set before Init, so the combo box bindings already point at this
                 // view model when Init fills its lists and raises change events.
                 DataContext = _vm;
+                _vm.SelectedResultSet = selectedResultSet;
                 this.Init(companyId);
                 Loaded += Form_Loaded;
             }
@@ -277,7 +278,7 @@ namespace Nordetra.Views.Main
                     MessageBox.Show("Task supervisor will be changed only for Open Task!", "Task Supervisor Change Confirmation", MessageBoxButton.OK
                         , MessageBoxImage.Information);
                 }
-                else if (op == "Add As Participant")
+                else if (op == "Add Participant")
                 {
                     MessageBox.Show("Participant will only be added for Open Task!", "Task Supervisor Change Confirmation", MessageBoxButton.OK
                        , MessageBoxImage.Information);

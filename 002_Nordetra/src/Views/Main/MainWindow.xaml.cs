@@ -601,18 +601,80 @@ namespace Nordetra.Views.Main
                 new MaintainFolderCategoryAttributesView(companyId.Value, null) { Owner = this }.ShowDialog();
         }
 
-        private void BulkOperationsButton_OnClick(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Carries the chosen operation out on the explorer's selected documents (tasks when all are of a task class),
+        /// else on the folder selected in its tree. Most actions read one id, so documents are posted one by one.
+        /// </summary>
+        private async void BulkOperationsButton_OnClick(object sender, RoutedEventArgs e)
         {
             var companyId = SelectedCompanyId();
-            if (companyId.HasValue)
-                new BulkOperationsFileFolderView(companyId.Value) { Owner = this }.ShowDialog();
+            var explorer = companyId.HasValue ? GetExplorer(companyId.Value) : null;
+            if (explorer == null) return;
+            var documents = explorer.ElementDocuments.SelectedItems.Cast<PseudoComDocument2>().ToList();
+            var comFolderId = explorer.FolderHierarchyComFolderId;
+            var view = new BulkOperationsFileFolderView(companyId.Value, documents.Count == 0 ? 2
+                : documents.All(d => d.ActionOnModification == (int)ActionOnModificationEnum.Task) ? 1 : 0) { Owner = this };
+            if (view.ShowDialog() != true) return;
+            var vm = view._vm;
+            var op = vm.PerformOperation;
+            try
+            {
+                if (op == "Change Folder Color") await PostToCompany(companyId.Value, "UpdateFolderColor", new { comFolderId = comFolderId.ToString(), comIconId = vm.ComIconId.ToString() });
+                else if (op == "Archive Folders") await PostToCompany(companyId.Value, "ArchiveComFolder", new { comFolderId });
+                else if (op == "Delete Folders") await PostToCompany(companyId.Value, "DeleteComFolder", new { comFolderId });
+                else if (op == "Delink Folders") await PostToCompany(companyId.Value, "DelinkFolders", new { comFolderId = comFolderId.ToString() });
+                foreach (var comDocumentId in documents.Select(d => d.Id.ToString()))
+                {
+                    if (op == "Change Document Class") await PostToCompany(companyId.Value, "UpdateDocumentClass", new { comDocumentId, comDocumentClassId = vm.ComDocumentClassId.ToString() });
+                    else if (op == "Archive Documents" || op == "Archive Tasks") await PostToCompany(companyId.Value, "ArchiveComDocuments", new { comDocumentIds = comDocumentId });
+                    else if (op == "Delete Documents") await PostToCompany(companyId.Value, "DeleteComDocuments", new { comDocumentIds = comDocumentId });
+                    else if (op == "Change Task Owner") await PostToCompany(companyId.Value, "ChangeTaskOwner", new { comDocumentId, ComuserSid = vm.UserSid });
+                    else if (op == "Change Task Supervisor") await PostToCompany(companyId.Value, "ChangeTaskSupervisor", new { comDocumentId, ComuserSid = vm.UserSid });
+                    else if (op == "Add Participant") await PostToCompany(companyId.Value, "AddAsParticipant", new { comDocumentId, ComuserSid = vm.UserSid });
+                    else if (op == "Change Task Kind") await PostToCompany(companyId.Value, "ChangeTaskKind", new { comDocumentId, taskKind = vm.TaskKindVal.ToString() });
+                    else if (op == "Change Task Priority") await PostToCompany(companyId.Value, "ChangeTaskPriority", new { comDocumentId, taskPriority = vm.TaskPriorityVal.ToString() });
+                }
+                explorer.ReloadNode(explorer.ConsolidatedObjectState);
+                if (comFolderId.HasValue) await explorer.SetActiveFolder(comFolderId.Value, null);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ExceptionHelper.GetCustomMessage(ex), "Error");
+            }
         }
 
-        private void PurgeButton_OnClick(object sender, RoutedEventArgs e)
+        /// <summary>Purges the explorer's selected documents, else the folder selected in its tree; the service purges only deleted ones.</summary>
+        private async void PurgeButton_OnClick(object sender, RoutedEventArgs e)
         {
             var companyId = SelectedCompanyId();
-            if (companyId.HasValue)
-                new PurgeFileFolderView(companyId.Value) { Owner = this }.ShowDialog();
+            var explorer = companyId.HasValue ? GetExplorer(companyId.Value) : null;
+            if (explorer == null) return;
+            var documents = explorer.ElementDocuments.SelectedItems.Cast<PseudoComDocument2>().ToList();
+            var comFolderId = explorer.FolderHierarchyComFolderId;
+            if (new PurgeFileFolderView(companyId.Value) { Owner = this }.ShowDialog() != true) return;
+            try
+            {
+                if (documents.Count > 0)
+                    await PostToCompany(companyId.Value, "PurgeDocument", new { comDocumentId = string.Join(",", documents.Select(d => d.Id)) });
+                else
+                    await PostToCompany(companyId.Value, "PurgeFolder", new { comFolderId = comFolderId.ToString() });
+                explorer.ReloadNode(explorer.ConsolidatedObjectState);
+                if (comFolderId.HasValue) await explorer.SetActiveFolder(comFolderId.Value, null);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ExceptionHelper.GetCustomMessage(ex), "Error");
+            }
+        }
+
+        /// <summary>Posts the body as JSON to the company service's action, as the explorer's archive and delete do.</summary>
+        private static async Task PostToCompany(long companyId, string action, object body)
+        {
+            var em = App.EntityManagerProvider.GetCompany(companyId);
+            var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
+            var response = await em.DataService.HttpClient.PostAsync(action, content);
+            if (!response.IsSuccessStatusCode)
+                throw new Exception(response.ReasonPhrase);
         }
 
         private void TaskImportButton_OnClick(object sender, RoutedEventArgs e)
