@@ -949,5 +949,19 @@ namespace AppApi.Controllers
                 }
             }
         }
+
+        /// <summary>
+        /// SaveTask for another controller's action (the company controller's CreateTask): a controller of its own on
+        /// that company database (set up as Initialize sets it up), under the caller's request user.
+        /// </summary>
+        internal static IHttpActionResult SaveTask(string database, long comFolderId, JObject inputValues)
+        {
+            using (var controller = new ApiCompanyController())
+            {
+                controller._repository.SetDatabase(database);
+                AppUow.Helpers.CodeFirstStoredFunc.InitializeTableFunctions(controller._repository.Context);
+                return controller.SaveTask(comFolderId, inputValues);
+            }
+        }
     }
 }
