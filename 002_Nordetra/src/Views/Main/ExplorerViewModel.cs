@@ -268,7 +268,7 @@ namespace Nordetra.Views.Main
             }
             else
             {
-                // We need CurrentFolder also in case the FolderKind is not Document or Order.
+                // We need CurrentFolder also in case the FolderKind holds no documents.
                 // In that case we don't need to read the documents.
                 CurrentFolder = await RepositoryComFolder.FetchFolder(CompanyId, folderId, "", "");
 
@@ -283,8 +283,8 @@ namespace Nordetra.Views.Main
                 // read NamePath.
                 ComFolderId = CurrentFolder.Id;
 
-                // If FolderKind is Document, Order, PlanningLink or ProjectLink...
-                if (CurrentFolder.FolderKind == (long)ComFolderKindsEnum.Document || CurrentFolder.FolderKind == (long)ComFolderKindsEnum.Order || CurrentFolder.FolderKind == (long)ComFolderKindsEnum.PlanningLink || CurrentFolder.FolderKind == (long)ComFolderKindsEnum.ProjectLink)
+                // If FolderKind is one that holds documents (Folder, Entity, EntityGroupHead or TemplateFolder)...
+                if (CurrentFolder.FolderKind == (long)FolderKindsEnum.Folder || CurrentFolder.FolderKind == (long)FolderKindsEnum.Entity || CurrentFolder.FolderKind == (long)FolderKindsEnum.EntityGroupHead || CurrentFolder.FolderKind == (long)FolderKindsEnum.TemplateFolder)
                 {
                     var tmp = await RepositoryServer.GetComDocuments_By_FolderId(CompanyId, CurrentFolder.Id, comTaskId, (int)ConsolidatedObjectState);
                     var tmpList = tmp.ToList();
@@ -317,9 +317,9 @@ namespace Nordetra.Views.Main
                     }
                     else if (ComFolderId > 0)
                     {
-                        // Normal, TimeStamp and Inbox folders never show documents, whatever their
-                        // permissions.
-                        if (CurrentFolder.FolderKind == (long)ComFolderKindsEnum.Normal || CurrentFolder.FolderKind == (long)ComFolderKindsEnum.TimeStamp || CurrentFolder.FolderKind == (long)ComFolderKindsEnum.Inbox)
+                        // The structural Nordetra, Site and Cabinet folders never show documents,
+                        // whatever their permissions.
+                        if (CurrentFolder.FolderKind == (long)FolderKindsEnum.Nordetra || CurrentFolder.FolderKind == (long)FolderKindsEnum.Site || CurrentFolder.FolderKind == (long)FolderKindsEnum.Cabinet)
                         {
                             return false;
                         }
