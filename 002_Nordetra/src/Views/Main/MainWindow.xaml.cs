@@ -243,7 +243,10 @@ namespace Nordetra.Views.Main
             }
         }
 
-        /// <summary>Opens the upload dialog for the file, into the folder selected in the explorer.</summary>
+        /// <summary>
+        /// Opens the upload dialog for the file, on the folder selected in the explorer; without one (0) the folder
+        /// is chosen in the dialog's own tree.
+        /// </summary>
         private void AddFile(string fileNamePath, string flags)
         {
             if (!_companyId.HasValue)
@@ -251,18 +254,8 @@ namespace Nordetra.Views.Main
                 MessageBox.Show("Select a company first.");
                 return;
             }
-            var explorer = GetExplorer(_companyId.Value);
-            var comFolderId = explorer?.FolderHierarchyComFolderId;
-            if (comFolderId == null)
-            {
-                if (explorer == null)
-                {
-                    OpenExplorer(_companyId.Value, null, null, null, ConsolidatedObjectState, false);
-                }
-                MessageBox.Show("Select the folder for " + Path.GetFileName(fileNamePath) + " in the explorer, then file it again.");
-                return;
-            }
-            var newDocumentView = new NewDocumentView(_companyId.Value, comFolderId.Value, fileNamePath, flags, false);
+            var comFolderId = GetExplorer(_companyId.Value)?.FolderHierarchyComFolderId ?? 0;
+            var newDocumentView = new NewDocumentView(_companyId.Value, comFolderId, fileNamePath, flags, false);
             newDocumentView.Show();
         }
 
