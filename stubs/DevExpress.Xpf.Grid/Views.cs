@@ -311,11 +311,11 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        /// <summary>The node whose content is the grid row with this handle.</summary>
+        /// <summary>The node whose content is the grid row with this handle; null for a handle of no row (-1).</summary>
         public TreeListNode GetNodeByRowHandle(int rowHandle)
         {
             var row = Grid?.GetRow(rowHandle);
-            return AllNodes().FirstOrDefault(n => n.RowHandle == rowHandle || (row != null && ReferenceEquals(n.Content, row)));
+            return AllNodes().FirstOrDefault(n => (rowHandle >= 0 && n.RowHandle == rowHandle) || (row != null && ReferenceEquals(n.Content, row)));
         }
 
         public TreeListNode GetNodeByContent(object content) => AllNodes().FirstOrDefault(n => Equals(n.Content, content));

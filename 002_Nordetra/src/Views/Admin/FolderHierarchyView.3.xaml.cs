@@ -68,6 +68,7 @@ namespace Nordetra.Views.Admin
             _helper = new FileSystemHelper(companyId, loggedInUser);
             _nodeChangedTimer.Tick += NodeChangedTimerTick;
             ElementFolderToolBar.Visibility = caller == "ExplorerView" ? Visibility.Visible : Visibility.Collapsed;
+            treeList.AllowDrop = caller == "ExplorerView";
         }
 
         public long CompanyId => _vm.CompanyId;

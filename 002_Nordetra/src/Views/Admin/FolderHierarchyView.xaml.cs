@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -36,6 +37,24 @@ namespace Nordetra.Views.Admin
     {
         #region "Methods"  
         #region "Methods-DragAndDrop"  
+        /// <summary>
+        /// Files and folders dropped from Windows on a folder of the explorer's tree are uploaded into it, a
+        /// dropped folder with everything in it (SelectedNodePath: the path below the drop, which the server
+        /// makes into subfolders).
+        /// </summary>
+        private void TreeList_OnDrop(object sender, DragEventArgs e)
+        {
+            var item = TreeListView.GetNodeByRowHandle(TreeListView.CalcHitInfo(e.OriginalSource as DependencyObject).RowHandle)?.Content as MyFileSystemItem;
+            if (item == null || item.Id < 1 || !e.Data.GetDataPresent(DataFormats.FileDrop)) return;
+            var windowsObjects = new List<Views.Main.WindowsObject>();
+            foreach (var path in (string[])e.Data.GetData(DataFormats.FileDrop))
+            {
+                var parentLength = Path.GetDirectoryName(path).Length;
+                foreach (var p in Directory.Exists(path) ? Directory.GetFileSystemEntries(path, "*", SearchOption.AllDirectories).Prepend(path) : new[] { path })
+                    windowsObjects.Add(new Views.Main.WindowsObject { Name = Path.GetFileName(p), NamePath = p, ObjectKind = Directory.Exists(p) ? "Folder" : "File", SelectedNodePath = p.Substring(parentLength).TrimStart('\\') });
+            }
+            LayoutTreeHelper.GetVisualParents(this).OfType<ExplorerView>().FirstOrDefault()?.UploadFiles(item.Id, windowsObjects.ToArray());
+        }
         #endregion
 
         #region "Methods-RibbonAndContextMenu-Executers" 
