@@ -352,6 +352,18 @@ namespace Nordetra.Views.Main
             return true;
         }
 
+        public async Task<bool> GotoFolder(long companyId, long comFolderId)
+        {
+            var explorer = GetExplorer(companyId);
+            if (explorer == null)
+            {
+                OpenExplorer(companyId, comFolderId, null, null, ConsolidatedObjectState, false);
+                return true;
+            }
+            SelectTab(explorer);
+            return await explorer.GotoFolder(comFolderId, null, ConsolidatedObjectState);
+        }
+
         public async Task<bool> AddComDocumentAndGoto(long companyId, long comFolderId, long comDocumentId)
         {
             var explorer = GetExplorer(companyId);
@@ -565,6 +577,19 @@ namespace Nordetra.Views.Main
             if (!companyId.HasValue) return;
             var folderAccessView = new FolderAccessView();
             folderAccessView.SetCompany(companyId.Value);
+            folderAccessView.NewMessage += async (s, args) =>
+            {
+                // A folder link of the tab ("GotoNode", folder id) goes to the folder in the company's explorer.
+                if (args.Message != "GotoNode") return;
+                try
+                {
+                    await GotoFolder(companyId.Value, Convert.ToInt64(args.Params[0]));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ExceptionHelper.GetCustomMessage(ex), "Error");
+                }
+            };
             AddTab("Folder access - " + CompanyName(companyId.Value), folderAccessView);
             var comFolderId = GetExplorer(companyId.Value)?.FolderHierarchyComFolderId;
             if (comFolderId.HasValue)
