@@ -157,7 +157,7 @@ namespace Nordetra.Views.Main
             var em = App.EntityManagerProvider.GetMaster();
             // The post is not awaited; the method returns before the server responds, and its
             // outcome is not observed here.
-            var xxx = em.DataService.HttpClient.PostAsync("StartArchiving", null);
+            var xxx = em.DataService.HttpClient.PostAsync("StartArchiving2", null);
         }
     }
 }
