@@ -110,7 +110,11 @@ namespace Nordetra.Views.Admin
             return node;
         }
 
-        /// <summary>Shows the root folders the user may see.</summary>
+        /// <summary>
+        /// Shows the root folders the user may see and, in the explorer's tree, after them the static folders
+        /// (ComStaticFoldersEnum ids, IconsEnum icons of the same name): the bookmarked folders, the recent and the
+        /// locked documents, which the explorer lists for these ids.
+        /// </summary>
         public async void InitRootFolders()
         {
             try
@@ -120,6 +124,19 @@ namespace Nordetra.Views.Admin
                 foreach (var folder in await _helper.GetRootFolders())
                 {
                     TreeListView.Nodes.Add(NewNode(folder));
+                }
+                if (_vm.Caller != "ExplorerView")
+                    return;
+                foreach (var id in new[] { ComStaticFoldersEnum.Favourites, ComStaticFoldersEnum.RecentDocuments, ComStaticFoldersEnum.LockedDocuments })
+                {
+                    var icon = (long)(IconsEnum)Enum.Parse(typeof(IconsEnum), id.ToString());
+                    TreeListView.Nodes.Add(new TreeListNode
+                    {
+                        Content = new MyFileSystemItem((long)id, null, icon, null, id.ToString(), 0, (int)ObjectStatesEnum.Live, false, null),
+                        Image = RepositoryLocal.GetComIconById(CompanyId, icon)?.Bitmap,
+                        IsCheckBoxEnabled = false,
+                        IsExpandButtonVisible = id == ComStaticFoldersEnum.Favourites ? DefaultBoolean.True : DefaultBoolean.False
+                    });
                 }
             }
             catch (Exception ex)
@@ -132,13 +149,17 @@ namespace Nordetra.Views.Admin
             }
         }
 
-        /// <summary>Loads the subfolders of the node again (in the chosen object states) and expands it.</summary>
+        /// <summary>
+        /// Loads the subfolders of the node again (in the chosen object states) and expands it; the favourites node
+        /// loads the bookmarked folders, the other static folders have none.
+        /// </summary>
         public async Task<bool> RefreshNode(TreeListNode node)
         {
             var item = node?.Content as MyFileSystemItem;
             if (item == null)
                 return false;
-            var children = await _helper.GetDirectories(item.ComFolder, item.Id, ConsolidatedObjectState, GroupUserSid, UserType);
+            var children = item.Id == (long)ComStaticFoldersEnum.Favourites ? (await RepositoryComFolder.GetFavourites(CompanyId)).ToArray()
+                : item.Id < 0 ? new ComFolder[0] : await _helper.GetDirectories(item.ComFolder, item.Id, ConsolidatedObjectState, GroupUserSid, UserType);
             node.Nodes.Clear();
             foreach (var child in children.Where(p => p.Id != item.Id).OrderBy(p => p.Name))
             {
@@ -214,7 +235,7 @@ namespace Nordetra.Views.Admin
             try
             {
                 _vm.IsWaitIndicatorVisible = true;
-                var start = CurrentFolderId ?? (TreeListView.Nodes.FirstOrDefault()?.Content as MyFileSystemItem)?.Id ?? 1;
+                var start = CurrentItem?.ComFolder?.Id ?? (TreeListView.Nodes.FirstOrDefault()?.Content as MyFileSystemItem)?.Id ?? 1;
                 var found = await RepositoryComFolder.QuickFindComFolder(CompanyId, start, searchString, (int)ConsolidatedObjectState, doFullMatch, GroupUserSid, UserType);
                 if (found == null)
                 {
