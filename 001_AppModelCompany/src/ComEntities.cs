@@ -657,7 +657,8 @@ namespace AppModel.Company
     }
 
     /// <summary>
-    /// One row of settings per user (M00049).
+    /// One row of settings per user (M00049): a setting's name (ComUserSettingsEnum) and its value (M00062), as the
+    /// client's preferences save the task-reminder choice.
     /// </summary>
     public partial class ComUserSetting
     {
@@ -671,14 +672,17 @@ namespace AppModel.Company
         public ComUser ComUser { get; set; }
 
         [Required]
-        [StringLength(255)]
-        public string BackgroundImageData { get; set; }
+        [StringLength(50)]
+        public string Name { get; set; }
 
         [StringLength(255)]
-        public string BackgroundImagePath { get; set; }
+        public string VariableValue { get; set; }
 
         [Timestamp, Column("RowVersion")]
         public byte[] AutoTimeStamp { get; set; }
+
+        [NotMapped]
+        public int ToBeDeleted { get; set; }
     }
 
     public partial class ComExternalApplication

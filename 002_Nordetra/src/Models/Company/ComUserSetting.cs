@@ -5,8 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace Nordetra.Models.Company
 {
     /// <summary>
-    /// Client entity of the company service's ComUserSetting. Name and VariableValue have no column on the
-    /// server, whose row holds only BackgroundImageData and BackgroundImagePath.
+    /// Client entity of the company service's ComUserSetting (same members as the server's).
     /// </summary>
     public class ComUserSetting : BaseEntity
     {
@@ -26,18 +25,6 @@ namespace Nordetra.Models.Company
         public ComUser ComUser
         {
             get { return GetValue<ComUser>(); }
-            set { SetValue(value); }
-        }
-
-        public String BackgroundImageData
-        {
-            get { return GetValue<String>(); }
-            set { SetValue(value); }
-        }
-
-        public String BackgroundImagePath
-        {
-            get { return GetValue<String>(); }
             set { SetValue(value); }
         }
 

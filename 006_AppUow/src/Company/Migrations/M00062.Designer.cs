@@ -1,0 +1,28 @@
+namespace AppUow.Company.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class M00062 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(M00062));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202612132144132_M00062"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
