@@ -193,6 +193,14 @@ namespace Nordetra
                         "Ghostscript failed.\nExit code: " + code + "\nInput used: " + inSourceFile + "\nOutput expected: " + outPdf +
                         "\n\nSTDERR:\n" + stderrText + "\n\nSTDOUT:\n" + stdoutText,
                         "Error converting File to PDF.", MessageBoxButton.OK, MessageBoxImage.Error);
+                    try
+                    {
+                        if (File.Exists(clientId))
+                        {
+                            File.Delete(clientId);
+                        }
+                    }
+                    catch { /* ignore cleanup errors */ }
                 }
             }
             catch (Exception exception)
@@ -243,7 +251,7 @@ namespace Nordetra
 
                     while (File.Exists(args[0]))
                     {
-
+                        Thread.Sleep(1000);
                     }
 
                     pipeClient = null;
