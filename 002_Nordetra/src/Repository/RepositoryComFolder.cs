@@ -62,10 +62,10 @@ namespace Nordetra.Repository
 
             var query = new EntityQuery<ComFolder>().From("GetFolder");
             query = query.WithParameter("comFolderId", comFolderId);
-            // The server call always sends empty user, group and type values. The groupUserSid and
-            // userType arguments are not passed on by this method.
-            query = query.WithParameter("tmpUserGroupId", "");
-            query = query.WithParameter("tmpUserType", "");
+            // The server call sends the groupUserSid and userType arguments as the user, group and
+            // type values.
+            query = query.WithParameter("tmpUserGroupId", groupUserSid);
+            query = query.WithParameter("tmpUserType", userType);
 
             var folders = await em.ExecuteQuery(query);
             // Returns null when the server finds no folder with that id.
@@ -149,7 +149,7 @@ namespace Nordetra.Repository
             if (foldersList.Count > 0)
             {
                 var fldr = foldersList.OrderByDescending(p => p.NamePath.Count(c => c == '\\')).First();
-                return await FetchFolder(companyId, fldr.Id);
+                return await FetchFolder(companyId, fldr.Id, groupUserSid, userType);
             }
             return null;
         }
