@@ -66,6 +66,8 @@ namespace Nordetra.Repository
             var lstItems = lst.ToList();
             return lstItems;
         }     
+        private static readonly HashSet<long> s_cachedComUserCompanies = new HashSet<long>();
+
         /// <summary>
         /// Unlike GetComUser_All, this may go to the server once to fill the cache before returning
         /// the sorted users.
@@ -77,15 +79,18 @@ namespace Nordetra.Repository
             var query = new EntityQuery<ComUser>();
             var lst = em.ExecuteQueryLocally<ComUser>(query);
 
-            // The cache flag is global, not per company, so after the first company is fetched
-            // from the server, calls for another company read only that company's local cache.
+            // The global cache flag is tracked per company, so each company is fetched from the
+            // server once; clearing the global flag makes every company fetch again.
             if (!App.CachedComUser)
+                s_cachedComUserCompanies.Clear();
+            if (!s_cachedComUserCompanies.Contains(companyId))
             {
                 // The server result replaces the local result, so the local query above is
                 // discarded on the first call. App.CachedComUser is set only after the await
                 // completes, so a failed fetch leaves it false and the next call retries the
                 // server.
                 lst = await RepositoryServer.GetComUser_All(companyId);
+                s_cachedComUserCompanies.Add(companyId);
                 App.CachedComUser = true;
             }
 
