@@ -286,8 +286,16 @@ namespace Nordetra.Views.Admin
                 {
 
                     long childFolderId = frm.comFolderId;
-                    var childFolder = await Repository.RepositoryComFolder.FetchFolder(this.CompanyId, childFolderId);
-                    AddChildFolderNode(treeListNode,childFolder);
+                    try
+                    {
+                        var childFolder = await Repository.RepositoryComFolder.FetchFolder(this.CompanyId, childFolderId);
+                        AddChildFolderNode(treeListNode,childFolder);
+                    }
+                    catch (Exception ex)
+                    {
+                        string msg = ex.GetCustomMessage();
+                        MessageBox.Show(msg, "Error");
+                    }
                 }
             }
         }
