@@ -155,11 +155,11 @@ namespace Nordetra.Views.Admin
                         // parent and all of its ancestors are cleared.
                         if (SelectedNodes.Count == 0)
                         {
-                            do
+                            while (parentNode != null)
                             {
                                 parentNode.IsChecked = false;
                                 parentNode = parentNode.ParentNode;
-                            } while (parentNode != null);
+                            }
                         }
                         else
                         {
