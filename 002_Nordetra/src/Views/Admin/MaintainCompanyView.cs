@@ -1027,6 +1027,8 @@ namespace Nordetra.Views.Admin
 
         private async void MyTabs_OnSelectionChanged(object sender, DevExpress.Xpf.Core.TabControlSelectionChangedEventArgs e)
         {
+            try
+            {
             // Each tab loads its data lazily, on first visit only, when its collection is still
             // empty. An empty result is reloaded on every later visit.
             if (e.NewSelectedIndex == ElementArchiveTab.TabIndex)
@@ -1075,8 +1077,13 @@ namespace Nordetra.Views.Admin
                 if (_vm.MstCompany == null)
                     return;
                 // A new FolderHierarchyView is built and added to GridFolderSelector each time
-                // this tab is selected. Any earlier instances stay in Children, and the field
-                // keeps only the latest one for IsAdded_Click and for release on close.
+                // this tab is selected. The earlier instance is removed from Children and released
+                // first, and the field keeps the latest one for IsAdded_Click and for release on close.
+                if (folderHierarchyView != null)
+                {
+                    GridFolderSelector.Children.Remove(folderHierarchyView);
+                    folderHierarchyView.ReleaseResources();
+                }
                 folderHierarchyView = new FolderHierarchyView(_vm.MstCompany.Id, "Permissions", ObjectStatesEnum.Live);
                 GridFolderSelector.Children.Add(folderHierarchyView);
 
@@ -1105,18 +1112,16 @@ namespace Nordetra.Views.Admin
                     int rowHandle = ElementUsersGrid1.FindRowByValue(nameof(UserGroupInfo.Id), previousSelection.Id);
                     if (ElementUsersGrid1.IsValidRowHandle(rowHandle))
                     {
-                        // FindRowByValue returns a grid row handle, and that handle is used here
-                        // as an index into UserGroupInfo. The two only agree while the grid is
-                        // unsorted and unfiltered.
-                        ElementUsersGrid1.CurrentItem = _vm.UserGroupInfo[rowHandle];
+                        // FindRowByValue returns a grid row handle, and the row for that handle
+                        // is read back from the grid.
+                        ElementUsersGrid1.CurrentItem = ElementUsersGrid1.GetRow(rowHandle);
                         ElementUsersGrid1.Focus();
                     }
                     else
                     {
-                        // This branch reads UserGroupInfo[0] without checking the count, so an
-                        // empty list throws here.
-                        previousSelection = _vm.UserGroupInfo[0];
-                        ElementUsersGrid1.CurrentItem = _vm.UserGroupInfo[0];
+                        // This branch selects the first entry, or nothing when the list is empty.
+                        previousSelection = _vm.UserGroupInfo.FirstOrDefault();
+                        ElementUsersGrid1.CurrentItem = previousSelection;
                     }
                 }
 
@@ -1132,6 +1137,12 @@ namespace Nordetra.Views.Admin
                         await _vm.SetCurrentGroupPermission(previousSelection, 1);
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                string msg = ExceptionHelper.GetCustomMessage(ex);
+                System.Windows.MessageBox.Show(msg, "Error");
             }
         }
 
@@ -1445,14 +1456,30 @@ namespace Nordetra.Views.Admin
            
             // Sessions are killed one at a time, each awaited in turn. The list is reloaded once
             // at the end.
+            try
+            {
             foreach (int rowHandler in ElementActiveUserSessionGrid.GetSelectedRowHandles())
             {
+                try
+                {
                 object row = await ElementActiveUserSessionGrid.GetRowAsync(rowHandler);
                 MstSession activeUser = (MstSession)row;
                 var flg = await _vm.KillActiveUserSession(activeUser);
+                }
+                catch (Exception ex)
+                {
+                    string msg = ExceptionHelper.GetCustomMessage(ex);
+                    MessageBox.Show(msg, "Error");
+                }
 
              }
             await _vm.InitAllActiveUserSessions();
+            }
+            catch (Exception ex)
+            {
+                string msg = ExceptionHelper.GetCustomMessage(ex);
+                MessageBox.Show(msg, "Error");
+            }
         }
         
        
