@@ -13,8 +13,8 @@ namespace DevExpress.Xpf.Bars
 {
     public class ItemClickEventArgs : RoutedEventArgs
     {
-        public ItemClickEventArgs(object item) { Item = item; }
-        public object Item { get; }
+        public ItemClickEventArgs(BarButtonItem item) { Item = item; }
+        public BarButtonItem Item { get; }
     }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);

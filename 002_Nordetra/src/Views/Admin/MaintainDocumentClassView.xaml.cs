@@ -352,6 +352,7 @@ namespace Nordetra.Views.Admin
                 var item = new BarButtonItem();
 
                 item.Content = "Delete class attribute";
+                item.Tag = _comDocClassAtt;
                 e.Customizations.Add(item);
                 item.Glyph = new DXImageExtension
                 {
@@ -373,9 +374,9 @@ namespace Nordetra.Views.Admin
                IsEnabled = false;
                _vm.IsWaitIndicatorVisible = true;
 
-               // The delete acts on the grid's selected row, not necessarily the row that was
-               // right-clicked, so the built-in check is repeated here.
-               var currentSelectedAttribute = (ComDocumentClassAttribute)gvDocumnetClassAttribute.SelectedItem;
+               // The delete acts on the row whose context menu was used, falling back to the
+               // grid's selected row, so the built-in check is repeated here.
+               var currentSelectedAttribute = (e.Item.Tag as ComDocumentClassAttribute) ?? (ComDocumentClassAttribute)gvDocumnetClassAttribute.SelectedItem;
                if (currentSelectedAttribute == null)
                {
                    return;
