@@ -184,9 +184,9 @@ namespace Nordetra.Views.Admin
 
             if (comDocumentClassId == null)
             {
-                // Sets the field directly, so no ComDocumentClass change is raised here. The Title
+                // Assigned through the property so bindings see the new entity. The Title
                 // notification at the end covers both branches.
-                _comDocumentClass = RepositoryCreator.NewComDocumentClass(companyId);
+                ComDocumentClass = RepositoryCreator.NewComDocumentClass(companyId);
                 PrimaryModeOfOperation = "New";
                 SelectedItem = "Years";
             }
