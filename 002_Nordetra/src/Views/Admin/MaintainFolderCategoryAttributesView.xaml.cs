@@ -326,6 +326,7 @@ namespace Nordetra.Views.Admin
 
                 // Create a new BarButtonItem object and set its Content and Glyph properties. 
                 var item = new BarButtonItem { Content = "Delete class attribute" };
+                item.Tag = documnetClassAttribute;
                 e.Customizations.Add(item);
                 item.Glyph = new DXImageExtension()
                 {
@@ -346,9 +347,9 @@ namespace Nordetra.Views.Admin
         {
             try
             {
-                // This acts on the grid's SelectedItem, which can differ from the row the context
-                // menu was opened on.
-                var fca = (ComFolderCategoryAttribute)gvDocumnetClassAttribute.SelectedItem;
+                // This acts on the row the context menu was opened on, and falls back to the
+                // grid's SelectedItem when the menu item carries no row.
+                var fca = (e.Item.Tag as ComFolderCategoryAttribute) ?? (ComFolderCategoryAttribute)gvDocumnetClassAttribute.SelectedItem;
 
                 if (fca == null)
                 {
