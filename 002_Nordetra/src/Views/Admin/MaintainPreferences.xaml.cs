@@ -189,10 +189,10 @@ namespace Nordetra.Views.Admin
                     var auditlog = RepositoryLocal.GetMstSystemSetting_ById( (int)MstSystemSettingsEnum.ShowAuditLogToUsers);
                     auditlog.VariableValue = _vm._preferences.ShowAuditLogToUsers.ToString();
 
-                    // This uses the same ShowPasswordPolicy test as Init, so the password settings
-                    // are written only in the case where Init hid their fields.
-                    if (!string.IsNullOrEmpty(Convert.ToString(_vm._preferences.ShowPasswordPolicy)) && 
-                        _vm._preferences.ShowPasswordPolicy.ToString() != "1")
+                    // This is the inverse of the ShowPasswordPolicy test in Init, so the password
+                    // settings are written only in the case where Init left their fields visible.
+                    if (string.IsNullOrEmpty(Convert.ToString(_vm._preferences.ShowPasswordPolicy)) || 
+                        _vm._preferences.ShowPasswordPolicy.ToString() == "1")
                     {
                         var pwLength = RepositoryLocal.GetMstSystemSetting_ById(
                             (int)MstSystemSettingsEnum.PasswordLength);
