@@ -67,9 +67,12 @@ namespace Nordetra.Views.Admin
 
       private void ButtonCancel_OnClick(object sender, RoutedEventArgs e)
       {
-         // Detaching removes the folder from the entity manager, so a new folder is not sent by a
-         // later save.
-         _vm.ComTemplateFolder.EntityAspect.EntityState = EntityState.Detached; 
+         // Detaching removes a new folder from the entity manager, so it is not sent by a later
+         // save; an existing folder has its edits rejected instead.
+         if (_vm.ComTemplateFolder.EntityAspect.EntityState == EntityState.Added)
+            _vm.ComTemplateFolder.EntityAspect.EntityState = EntityState.Detached;
+         else
+            _vm.ComTemplateFolder.EntityAspect.RejectChanges();
          this.DialogResult = false;
       }
    }
