@@ -327,6 +327,7 @@ namespace Nordetra.Views.Main
         /// </summary>
         void CmbOwner_EditValueChanged(object sender, EditValueChangedEventArgs e)
         {
+            if (cmbOwner.SelectedItem == null) return;
             _vm.UserSid = ((ComUser)cmbOwner.SelectedItem).Sid;
         }
 
@@ -335,7 +336,7 @@ namespace Nordetra.Views.Main
             // The kind is 1 unless the selected text equals the Private enum name, ignoring case.
             // For example, "Public" gives 1 and "Private" gives 0.
             _vm.TaskKindVal = 1;
-            if (string.Equals(cmbTaskKind.SelectedItem.ToString(), TaskKindsEnum.Private.ToString(),
+            if (string.Equals(Convert.ToString(cmbTaskKind.SelectedItem), TaskKindsEnum.Private.ToString(),
                 StringComparison.CurrentCultureIgnoreCase))
             {
                 _vm.TaskKindVal = 0;
@@ -347,7 +348,7 @@ namespace Nordetra.Views.Main
             // The priority is 0 unless the selected text equals the High enum name, ignoring case.
             // For example, "Normal" gives 0 and "High" gives 1.
             _vm.TaskPriorityVal = 0;
-            if (string.Equals(cmbTaskPriority.SelectedItem.ToString(), TaskPrioritiesEnum.High.ToString(),
+            if (string.Equals(Convert.ToString(cmbTaskPriority.SelectedItem), TaskPrioritiesEnum.High.ToString(),
                 StringComparison.CurrentCultureIgnoreCase))
             {
                 _vm.TaskPriorityVal = 1;
