@@ -546,7 +546,7 @@ namespace Nordetra.Views.Main
                         options.SkipEmptyColumns = true;
                         tableDiary.ExportToCsv(saveFile.FileName, options);
                     }
-                    else if (Path.GetExtension(saveFile.FileName).Contains(".xls"))
+                    else if (Path.GetExtension(saveFile.FileName).Contains(".xls") && !Path.GetExtension(saveFile.FileName).Contains(".xlsx"))
                     {
                         XlsExportOptionsEx options = new XlsExportOptionsEx();
                         tableDiary.ExportToXls(saveFile.FileName, options);
@@ -810,7 +810,7 @@ namespace Nordetra.Views.Main
         /// </summary>
         private async void PART_Editor_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var pseudoComNotice = ((ReadonlyThreadSafeProxyForObjectFromAnotherThread)GridControlNotes.CurrentItem).OriginalRow;
+            var pseudoComNotice = ((ReadonlyThreadSafeProxyForObjectFromAnotherThread)(((sender as FrameworkElement)?.DataContext as DevExpress.Xpf.Grid.EditGridCellData)?.RowData?.Row ?? GridControlNotes.CurrentItem)).OriginalRow;
             if (pseudoComNotice == null)
                 return;
 
@@ -824,6 +824,11 @@ namespace Nordetra.Views.Main
             {
                 long comDocumentId = notesDetail.ObjectId;
                 var comDocument = await RepositoryServer.GetComDocument_ById(_vm.CompanyId, comDocumentId);
+                if (comDocument == null)
+                {
+                    MessageBox.Show("Operation denied because of insufficient privileges.", "Access denied");
+                    return;
+                }
                 // The explorer is opened in the document's current object state as returned by the
                 // server.
                 mainWindow.OpenExplorer(_vm.CompanyId, default(long?), comDocumentId, null, (ObjectStatesEnum)comDocument.ObjectState, false);
@@ -832,6 +837,11 @@ namespace Nordetra.Views.Main
             {
                 long comFolderId = notesDetail.ObjectId;
                 var comFolder = await RepositoryComFolder.FetchFolder(_vm.CompanyId, comFolderId, "","");
+                if (comFolder == null)
+                {
+                    MessageBox.Show("Operation denied because of insufficient privileges.", "Access denied");
+                    return;
+                }
                 mainWindow.OpenExplorer(_vm.CompanyId, comFolderId, default(long?), null, (ObjectStatesEnum)comFolder.ObjectState, false);
             }
         }
