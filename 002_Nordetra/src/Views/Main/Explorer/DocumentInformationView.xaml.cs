@@ -140,6 +140,11 @@ namespace Nordetra.Views.Main.Explorer
                         dv.SetDocument(_vm.ComDocument.Name, fn, _vm.ComDocument.ComDocumentExtension.Name);
                     }
                 }
+                catch (Exception ex)
+                {
+                    string msg = ExceptionHelper.GetCustomMessage(ex);
+                    MessageBox.Show(msg, "Error");
+                }
                 finally
                 {
                     StopBusy();
@@ -176,6 +181,7 @@ namespace Nordetra.Views.Main.Explorer
                             fs.Close();
                         }
                     }
+                    response.Close();
                 }
             }
             finally
@@ -476,6 +482,11 @@ namespace Nordetra.Views.Main.Explorer
                     }
                     System.Diagnostics.Process.Start(fn);
                 
+            }
+            catch (Exception ex)
+            {
+                string msg = ExceptionHelper.GetCustomMessage(ex);
+                MessageBox.Show(msg, "Error");
             }
             finally
             {
