@@ -2181,7 +2181,7 @@ namespace Nordetra.Views.Main
 
         private void DocumentLocation_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var comDocument = ElementDocuments.CurrentItem as PseudoComDocument2;
+            var comDocument = (((sender as FrameworkElement)?.DataContext as DevExpress.Xpf.Grid.EditGridCellData)?.RowData?.Row ?? ElementDocuments.CurrentItem) as PseudoComDocument2;
             if (comDocument == null)
             {
                 return;

@@ -172,8 +172,8 @@ namespace Nordetra.Views.Main.Explorer
 
         /// <summary>
         /// Uses PreviewMouseDown so the jump happens before the hyperlink editor handles the click.
-        /// The jump uses CurrentItem, which may still be the previously focused row and not the row
-        /// under the mouse. The host is expected to handle "GotoNode" by navigating to the folder
+        /// The jump uses the row of the clicked cell, falling back to CurrentItem when that row is
+        /// not available. The host is expected to handle "GotoNode" by navigating to the folder
         /// id.
         /// </summary>
         private void PART_Editor_User_NamePath_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -183,7 +183,7 @@ namespace Nordetra.Views.Main.Explorer
                 IsEnabled = false;
                 _vm.IsWaitIndicatorVisible = true;
 
-                var item = ElementUsers.CurrentItem as ComUserFolderRole;
+                var item = (((sender as FrameworkElement)?.DataContext as EditGridCellData)?.RowData?.Row ?? ElementUsers.CurrentItem) as ComUserFolderRole;
                 
                 if (item != null)
                     NewMessage?.Invoke(this, new MessageEventArgs("GotoNode", item.ComFolderId));
@@ -202,7 +202,7 @@ namespace Nordetra.Views.Main.Explorer
         }
 
         /// <summary>
-        /// Same as the user handler, but reads the current row of the groups grid.
+        /// Same as the user handler, but reads the clicked row of the groups grid.
         /// </summary>
         private void PART_Editor_Group_NamePath_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
@@ -211,7 +211,7 @@ namespace Nordetra.Views.Main.Explorer
                 IsEnabled = false;
                 _vm.IsWaitIndicatorVisible = true;
 
-                var item = ElementGroups.CurrentItem as ComGroupFolderRole;
+                var item = (((sender as FrameworkElement)?.DataContext as EditGridCellData)?.RowData?.Row ?? ElementGroups.CurrentItem) as ComGroupFolderRole;
 
                 if (item != null)
                     NewMessage?.Invoke(this, new MessageEventArgs("GotoNode", item.ComFolderId));
