@@ -60,6 +60,7 @@ namespace Nordetra.Views.Main.Explorer
                 using (var fs = File.OpenRead(fileNamePath))
                 {
                     fs.CopyTo(ms);
+                    ms.Position = 0;
                     // The trial converts only page 1 to PDF on a separate thread and must signal
                     // within 3000 ms. Otherwise the thread is aborted and false is returned, so
                     // the viewer never loads the file.
