@@ -131,6 +131,7 @@ namespace Nordetra.Views.Main
         public void ReleaseResources()
         {
             // After this call the tree view is gone, and members that use it will throw.
+            _documentItemChangedTimer.Stop();
             _documentItemChangedTimer = null;
             folderHierarchyView.ReleaseResources();
             folderHierarchyView = null;
@@ -559,7 +560,7 @@ namespace Nordetra.Views.Main
                         // missing there too, the cell stays empty.
                         if (comDocumentClass == null)
                         {
-                            comDocumentClass = await RepositoryServer.GetComDocumentClass_ById(_vm.CompanyId, comDocumentClassId);
+                            comDocumentClass = Task.Run(() => RepositoryServer.GetComDocumentClass_ById(_vm.CompanyId, comDocumentClassId)).Result;
                             if (comDocumentClass == null) return;
                             e.Value = comDocumentClass.Name;
                         }
@@ -572,7 +573,7 @@ namespace Nordetra.Views.Main
                         var comDocumentClass = RepositoryLocal.GetComDocumentClass_ById(_vm.CompanyId, comDocumentClassId);
                         // Classes with ActionOnModification 3 always show the task icon, whatever
                         // their attachments.
-                        if (comDocumentClass.ActionOnModification == 3)
+                        if (comDocumentClass != null && comDocumentClass.ActionOnModification == 3)
                         {
                             e.Value = new DXImageExtension { Image = new DXImageConverter().ConvertFrom("BOTask_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                             return;
@@ -1239,7 +1240,7 @@ namespace Nordetra.Views.Main
                     {
                         try
                         {
-                            Dispatcher.Invoke(new Action(async () =>
+                            await Dispatcher.Invoke(new Func<Task>(async () =>
                             {
                                 // Getting the largest comDocumentVersion Id for the supplied comDocumentId
                                 ComDocument comDocumentTmp = await RepositoryServer.GetComDocument_ById(CompanyId, comDocument.Id);
@@ -1438,6 +1439,7 @@ namespace Nordetra.Views.Main
                 var uri = new Uri(uriString);
                 var request = WebRequest.CreateHttp(uri);
                 request.Method = "POST";
+                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
 
                 using ( StreamWriter streamWriter = new StreamWriter(request.GetRequestStream()) )
                 {
@@ -1448,7 +1450,6 @@ namespace Nordetra.Views.Main
                     streamWriter.Close();
                 }
 
-                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
                 var response = await request.GetResponseAsync();
 
                 string fn = Path.Combine(tempPath, FileOperationHelper.GetCleanFileName(comDocument.Name));

@@ -398,11 +398,11 @@ namespace Nordetra.Views.Main
                                   + "?timespanoffset=" + DateTimeOffset.Now.Offset.TotalMilliseconds + "&purpose=" + (purpose ?? "ViewedDocument"));
                 var request = WebRequest.CreateHttp(uri);
                 request.Method = "POST";
+                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
                 {
                     streamWriter.Write(Environment.MachineName + "," + tempPath);
                 }
-                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
                 var response = await request.GetResponseAsync();
 
                 var fn = Path.Combine(tempPath, FileOperationHelper.GetCleanFileName(pseudoComDocument.Name));

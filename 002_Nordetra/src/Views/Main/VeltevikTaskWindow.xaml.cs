@@ -49,6 +49,7 @@ namespace Nordetra.Views.Main
                 // prepare the web page we will be asking for
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(myUri);
                 request.Method = "POST";
+                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
 
                 // write to the request body
                 string tempPath = RegistryHelper.GetSettingValue(SettingNamesEnum.TempFolderPath);
@@ -59,7 +60,6 @@ namespace Nordetra.Views.Main
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
-                request.Headers.Add("Authorization", "Bearer " + AuthenticationToken.AccessToken);
 
                 // execute the request
                 WebResponse response = await request.GetResponseAsync();
