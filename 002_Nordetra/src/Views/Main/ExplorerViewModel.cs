@@ -113,6 +113,7 @@ namespace Nordetra.Views.Main
         /// Lock object taken around every AddRange on ComDocuments in SetActiveFolder.
         /// </summary>
         public object obj = new object();
+        private int _setActiveFolderVersion = 0;
         public ExplorerViewModel(long companyId, ObjectStatesEnum consolidatedObjectState) : base()
         {
             CompanyId = companyId;
@@ -233,6 +234,7 @@ namespace Nordetra.Views.Main
         {
             // The list is cleared before any fetch. A missing folder, or a static folder other
             // than Recent or Locked, therefore ends with an empty list.
+            int version = ++_setActiveFolderVersion;
             ComDocuments.Clear();
 
             if (folderId < 1)
@@ -244,6 +246,7 @@ namespace Nordetra.Views.Main
                 if (folderId == (long)ComStaticFoldersEnum.RecentDocuments)
                 {
                     var tmp = await RepositoryServer.GetComRecentDocuments(CompanyId);
+                    if (version != _setActiveFolderVersion) return true;
                     // The result is materialised before the lock, so the lock only covers adding
                     // to the collection.
                     var tmpList = tmp.ToList();
@@ -258,6 +261,7 @@ namespace Nordetra.Views.Main
                 {
 
                     var tmp = await RepositoryServer.GetComLockedDocuments(CompanyId);
+                    if (version != _setActiveFolderVersion) return true;
                     var tmpList = tmp.ToList();
 
                     lock (obj)
@@ -270,7 +274,9 @@ namespace Nordetra.Views.Main
             {
                 // We need CurrentFolder also in case the FolderKind holds no documents.
                 // In that case we don't need to read the documents.
-                CurrentFolder = await RepositoryComFolder.FetchFolder(CompanyId, folderId, "", "");
+                var fetchedFolder = await RepositoryComFolder.FetchFolder(CompanyId, folderId, "", "");
+                if (version != _setActiveFolderVersion) return true;
+                CurrentFolder = fetchedFolder;
 
                 if (CurrentFolder == null)
                 {
@@ -287,6 +293,7 @@ namespace Nordetra.Views.Main
                 if (CurrentFolder.FolderKind == (long)FolderKindsEnum.Folder || CurrentFolder.FolderKind == (long)FolderKindsEnum.Entity || CurrentFolder.FolderKind == (long)FolderKindsEnum.EntityGroupHead || CurrentFolder.FolderKind == (long)FolderKindsEnum.TemplateFolder)
                 {
                     var tmp = await RepositoryServer.GetComDocuments_By_FolderId(CompanyId, CurrentFolder.Id, comTaskId, (int)ConsolidatedObjectState);
+                    if (version != _setActiveFolderVersion) return true;
                     var tmpList = tmp.ToList();
 
                     lock (obj)
