@@ -307,9 +307,17 @@ namespace Nordetra.Views.Main
                 worksheet.Range["K:L"].NumberFormat = "dd-mm-yyyy";
                 worksheet.Range["A:J"].NumberFormat = "@";
 
-                workbook.SaveDocument(sfd.FileName);
-                releaseObject(workbook);
-                System.Diagnostics.Process.Start(sfd.FileName);
+                try
+                {
+                    workbook.SaveDocument(sfd.FileName);
+                    releaseObject(workbook);
+                    System.Diagnostics.Process.Start(sfd.FileName);
+                }
+                catch (Exception ex)
+                {
+                    var msg = Helpers.ExceptionHelper.GetCustomMessage(ex);
+                    MessageBox.Show(msg, "Error");
+                }
             }
         }
         /// <summary>
@@ -418,7 +426,16 @@ namespace Nordetra.Views.Main
 
                 //Open the selected file on DevExpress.Spreadsheet object
                 Workbook workbook = new Workbook();
-                workbook.LoadDocument(dlg.FileName);
+                try
+                {
+                    workbook.LoadDocument(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    var msg = Helpers.ExceptionHelper.GetCustomMessage(ex);
+                    MessageBox.Show(msg, "Error");
+                    return;
+                }
                 WorksheetCollection worksheets = workbook.Worksheets;
 
 
@@ -675,10 +692,18 @@ namespace Nordetra.Views.Main
 
                 // The results are written into the user's own file, replacing its previous
                 // contents.
-                workbook.SaveDocument(dlg.FileName);
-                releaseObject(workbook);
+                try
+                {
+                    workbook.SaveDocument(dlg.FileName);
+                    releaseObject(workbook);
 
-                System.Diagnostics.Process.Start(dlg.FileName);
+                    System.Diagnostics.Process.Start(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    var msg = Helpers.ExceptionHelper.GetCustomMessage(ex);
+                    MessageBox.Show(msg, "Error");
+                }
             }
         }
     }
