@@ -25,6 +25,7 @@ namespace Nordetra.Views.Main.TreeViewHelpers
             HasNotes = comFolder?.HasNotes ?? false;
             HasReminders = comFolder?.HasReminders ?? false;
             FolderKind = folderKind;
+            IsFullyLoaded = isFullyLoaded;
             ComFolder = comFolder;
         }
 
