@@ -690,8 +690,16 @@ namespace Nordetra.Views.TaskDialogs
                     {
                         ComTaskParticipant objScopeParticipant = this.ElementUsers.CurrentItem as ComTaskParticipant;
 
+                        if (_vm.SupervisorOfTask == _vm.LoggedInUser.UserName && objScopeParticipant.IsSupervisor) return;
+                        if (objScopeParticipant.IsOwner)
+                        {
+                            MessageBox.Show("Owner of the task can not be deleted!", null, MessageBoxButton.OK, MessageBoxImage.Information);
+                            return;
+                        }
                         objScopeParticipant.EntityAspect.Delete();
                         tblUserList.DeleteRow(tblUserList.FocusedRowHandle);
+                        _vm.Users.Add(objScopeParticipant.ComUser);
+                        _vm.RaisePropertyChanged("Users");
                     }
                 }
             }
@@ -723,6 +731,7 @@ namespace Nordetra.Views.TaskDialogs
 
                 BarButtonItem item = new BarButtonItem();
                 item.Content = "Delete Participant";
+                item.Tag = obj;
                 e.Customizations.Add(item);
                 item.Glyph = new DXImageExtension() { Image = new DXImageConverter().ConvertFrom("Trash_16x16.png") as DXImageInfo }.ProvideValue(null) as ImageSource;
                 item.ItemClick += new ItemClickEventHandler(DeleteTaskParticipantUser_ItemClick);
@@ -744,7 +753,7 @@ namespace Nordetra.Views.TaskDialogs
             {
                 this.IsEnabled = false;
                 _vm.IsWaitIndicatorVisible = true;
-                var objComTaskParticipant = (ComTaskParticipant)ElementUsers.CurrentItem;
+                var objComTaskParticipant = (e.Item.Tag as ComTaskParticipant) ?? (ComTaskParticipant)ElementUsers.CurrentItem;
                 if (objComTaskParticipant == null) return;
 
                 if (objComTaskParticipant.IsOwner)
@@ -753,7 +762,7 @@ namespace Nordetra.Views.TaskDialogs
                     return;
                 }
                 objComTaskParticipant.EntityAspect.Delete();
-                tblUserList.DeleteRow(tblUserList.FocusedRowHandle);
+                _vm.TaskParticipants.Remove(objComTaskParticipant);
                 _vm.Users.Add(objComTaskParticipant.ComUser);
                 _vm.RaisePropertyChanged("Users");
             }
