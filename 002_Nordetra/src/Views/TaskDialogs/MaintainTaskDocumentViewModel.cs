@@ -530,7 +530,7 @@ namespace Nordetra.Views.TaskDialogs
                 dt = comDocument.ComDocumentAttributes.First(q => q.ComAttribute.Name == "TASK DUE DATE");
                 if (dt is object)
                 {
-                    this.OriginalToDate = dt.DateTimeValue.Value.Date;
+                    this.OriginalToDate = dt.DateTimeValue.Value.ToLocalTime().Date;
                 }
 
                 var allUsers = RepositoryLocal.GetActiveComUser_All(companyId);
