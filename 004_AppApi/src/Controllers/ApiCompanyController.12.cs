@@ -167,6 +167,12 @@ namespace AppApi.Controllers
 
             try
             {
+                //Test sys user rights: pasting into the folder needs the paste right that CutPaste asks for
+                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, (long)comFolderId, sysUser);
+                if (!setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                {
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+                }
                 var jto = inputValues.SelectToken("pasteFileOperation");
                 foreach (var p in jto.Children().ToList())
                 {

@@ -180,6 +180,9 @@ namespace AppApi.Controllers
                 var dataString = inputValues["dataString"].Value<string>();
                 var dataArray = dataString.Split(new[] { "\t\t\t" }, StringSplitOptions.None).ToList();
                 var pathsToOperate = dataArray[2].Split(new[] { "\t\t" }, StringSplitOptions.None).ToList();
+                // Pasting into the folder needs the paste right that CutPaste asks for.
+                if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, Convert.ToInt64(dataArray[0]), currentUserId).Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                 using (var connection = new SqlConnection(connectionString))
                 {
                     connection.Open();
