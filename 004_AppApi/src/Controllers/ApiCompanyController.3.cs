@@ -19,9 +19,20 @@ namespace AppApi.Controllers
                 var currentUserSid = User.Identity.GetUserId();
                 var setAudit = _repository.ComAuditEntries.AsNoTracking().Select(x => x);
                 if (comDocumentId != null)
+                {
+                    // The document's entries are shown to a user who may see its folder; a hidden folder
+                    // gets the same 404 as a missing one, as in the other actions.
+                    var documentFolderId = _repository.ComDocuments.AsNoTracking().Where(p => p.Id == (long)comDocumentId).Select(p => (long?)p.ComFolderId).FirstOrDefault();
+                    if (documentFolderId == null || !IsCurrentFolderAccessible((long)documentFolderId))
+                        return NotFound();
                     setAudit = setAudit.Where(p => p.AuditObjectDocumentId != null && p.AuditObjectDocumentId == (long)comDocumentId).Select(x => x);
+                }
                 else if (comFolderId != null)
+                {
+                    if (!IsCurrentFolderAccessible((long)comFolderId))
+                        return NotFound();
                     setAudit = setAudit.Where(p => (p.AuditObjectFolderId != null && p.AuditObjectFolderId == (long)comFolderId) || (p.AuditObjectFolderId2 != null && p.AuditObjectFolderId2 == (long)comFolderId) || (p.AuditObjectFolderId3 != null && p.AuditObjectFolderId3 == (long)comFolderId)).Select(x => x);
+                }
                 else if (comActorSid != null)
                     setAudit = setAudit.Where(p => p.ActorSid == comActorSid).Select(x => x);
 
