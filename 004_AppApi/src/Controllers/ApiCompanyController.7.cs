@@ -49,6 +49,12 @@ namespace AppApi.Controllers
                     // Retrieve the task
                     var task = _repository.Context.ComTasks.First(p => p.Id == taskId);
 
+                    // Make sure the current user has the necessary rights on the task
+                    var taskDocument = _repository.Context.ComDocuments.First(p => p.Id == taskId);
+                    var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, taskDocument.ComFolderId, User.Identity.GetUserId());
+                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+
                     // Handle creation of the task note, when specified
                     long taskNoteIdResult;
                     long.TryParse(taskNoteId, out taskNoteIdResult);
@@ -58,6 +64,10 @@ namespace AppApi.Controllers
                         _repository.Context.ComTaskNotes.Add(taskNote);
                         _repository.Context.SaveChanges();
                         taskNoteIdResult = taskNote.Id;
+                    }
+                    else if (!_repository.Context.ComTaskNotes.Any(p => p.Id == taskNoteIdResult && p.ComDocumentId == taskId))
+                    {
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                     }
 
                     // Handle creation of the task note memo, when specified
@@ -320,7 +330,7 @@ namespace AppApi.Controllers
 
                     _repository.Context.SaveChanges();
                     transaction.Commit();
-                    var result = new PackageOfItems<tuple<ComDocument, string>>(new tuple<ComDocument, string>(document, parentFolder.NamePath));
+                    var result = new PackageOfItems<Tuple<ComDocument, string>>(new Tuple<ComDocument, string>(document, parentFolder.NamePath));
                     return Ok(result);
                 }
                 catch (Exception ex)
