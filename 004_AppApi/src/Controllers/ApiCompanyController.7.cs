@@ -93,7 +93,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(reason),
                         ReasonPhrase = ex.GetType().ToString()
                     };
-                    return Content(HttpStatusCode.BadRequest, msg);
+                    return ResponseMessage(msg);
                 }
             }
         }
@@ -344,7 +344,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(reason),
                         ReasonPhrase = ex.GetType().ToString()
                     };
-                    return Content(HttpStatusCode.BadRequest, msg);
+                    return ResponseMessage(msg);
                 }
             }
         }

@@ -74,7 +74,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(s),
                         ReasonPhrase = e.GetType().ToString()
                     };
-                    return Content(HttpStatusCode.BadRequest, resp);
+                    return ResponseMessage(resp);
                 }
             }
         }
@@ -117,7 +117,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(s),
                         ReasonPhrase = e.GetType().ToString()
                     };
-                    return Content(HttpStatusCode.BadRequest, resp);
+                    return ResponseMessage(resp);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(s),
                         ReasonPhrase = e.GetType().ToString()
                     };
-                    return Content(HttpStatusCode.BadRequest, resp);
+                    return ResponseMessage(resp);
                 }
             }
         }
