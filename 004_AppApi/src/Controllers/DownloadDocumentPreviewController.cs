@@ -150,7 +150,7 @@ namespace AppApi.Controllers
                             var tempGuid = Guid.NewGuid().ToString();
                             var workingFolder = Path.Combine(tempFolder, tempGuid);
                             Directory.CreateDirectory(workingFolder);
-                            var tempFile = Path.Combine(workingFolder, comDocument.Name);
+                            var tempFile = Path.Combine(workingFolder, CompanyRepository.GetCleanFileName(comDocument.Name));
 
                             if (tempFile.Length > 259)
                             {

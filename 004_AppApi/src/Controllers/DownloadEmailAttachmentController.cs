@@ -71,7 +71,7 @@ namespace AppApi.Controllers
             var workingFolder = Path.Combine(tempDirectory, tempGuid);
             Directory.CreateDirectory(workingFolder);
 
-            var tempFile = Path.Combine(workingFolder, documentVersion.ComDocument.Name);
+            var tempFile = Path.Combine(workingFolder, CompanyRepository.GetCleanFileName(documentVersion.ComDocument.Name));
             var tmpFs = File.Open(tempFile, FileMode.CreateNew);
 
             fileDownloadModel.Content.CopyTo(tmpFs);
