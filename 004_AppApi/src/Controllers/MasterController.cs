@@ -202,11 +202,11 @@ namespace AppApi.Controllers
                     userKind == UserKindsEnum.CompanyAdministrator
                     )
                 {
-                    var mstSession = _repository.Context.MstSessions.FirstOrDefault(p => p.MstUserSid == userSid);
+                    var mstSessions = _repository.Context.MstSessions.Where(p => p.MstUserSid == userSid).ToList();
 
-                    if (mstSession != null)
+                    if (mstSessions.Count > 0)
                     {
-                        _repository.Context.MstSessions.Remove(mstSession);
+                        _repository.Context.MstSessions.RemoveRange(mstSessions);
                     }
 
                     _repository.Context.SaveChanges();
@@ -547,19 +547,27 @@ namespace AppApi.Controllers
                 foreach (var company in companies)
                 {
                     var companyRepository = new CompanyRepository();
-                    ConnectionTools.ChangeDatabase(
-                        companyRepository.Context,
-                        company.Database,
-                        "",
-                        "",
-                        "",
-                        false,
-                        "CompanyConnectionString",
-                        true
-                    );
-                    companyRepository.Context.Database.Connection.Open();
+                    try
+                    {
+                        ConnectionTools.ChangeDatabase(
+                            companyRepository.Context,
+                            company.Database,
+                            "",
+                            "",
+                            "",
+                            false,
+                            "CompanyConnectionString",
+                            true
+                        );
+                        companyRepository.Context.Database.Connection.Open();
 
-                    companyRepository.StartArchiving();
+                        companyRepository.StartArchiving();
+                    }
+                    finally
+                    {
+                        companyRepository.Context.Database.Connection.Close();
+                        companyRepository.Context.Dispose();
+                    }
                 }
             }
             catch (Exception ex)
