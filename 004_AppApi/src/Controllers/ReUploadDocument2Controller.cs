@@ -57,6 +57,13 @@ namespace AppApi.Controllers
             _repository.SetDatabase(database);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _repository.Context?.Dispose();
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Open document in browser
         /// </summary>

@@ -44,6 +44,13 @@ namespace AppApi.Controllers
             }
             _repository.SetDatabase(databseName);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _repository.Context?.Dispose();
+            base.Dispose(disposing);
+        }
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
