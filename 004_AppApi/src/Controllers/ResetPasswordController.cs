@@ -82,6 +82,17 @@ namespace AppApi.Controllers
 					var store = new UserStore<ApplicationUser>(db);
 					var userManager = new UserManager<ApplicationUser>(store);
 
+					// A user resets their own password; the built-in user and a system administrator, who set
+					// any password in the user admin, may reset another's.
+					var callerSid = User.Identity.GetUserId();
+					var systemAdministrator = UserKindsEnum.SystemAdministrator.ToString();
+					var callerIsAdministrator = db.MstUsers.Any(p => p.Sid == callerSid && p.IsBuiltIn)
+						|| db.MstUserRoles.Any(p => p.MstUser.Sid == callerSid && p.MstUser.RecordState == 1 && p.MstRole.Name == systemAdministrator);
+					if (!callerIsAdministrator && !string.Equals(User.Identity.GetUserName(), resetPasswordViewModel.UserName, StringComparison.OrdinalIgnoreCase))
+					{
+						return "Error: unauthorized";
+					}
+
 					var user = userManager.FindByName(resetPasswordViewModel.UserName);
 
 					var passwordHash = userManager.PasswordHasher.HashPassword(resetPasswordViewModel.Password);
