@@ -53,6 +53,13 @@ namespace AppApi.Controllers
             _repository.SetDatabase(database);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _repository.Context.Dispose();
+            base.Dispose(disposing);
+        }
+
         [System.Web.Http.HttpGet]
         public HttpResponseMessage Get(long other)
         {
@@ -607,6 +614,7 @@ namespace AppApi.Controllers
                         {
                             if (transaction != null)
                                 transaction.Dispose();
+                            _repository.Context.Database.Connection.Close();
                         }
                     }
 
