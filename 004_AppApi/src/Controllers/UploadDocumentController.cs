@@ -62,6 +62,13 @@ using System.Web.Http.Controllers;
             this._repository.SetDatabase(companyDatabase);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _repository.Context?.Dispose();
+            base.Dispose(disposing);
+        }
+
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
@@ -629,6 +636,11 @@ using System.Web.Http.Controllers;
                                     if (comFolderTmp == null)
                                     {
                                         throw new Exception(ExceptionEnums.VeltevikExceptionFolderCreationFailedParentFolderDoesNotExist.ToString());
+                                    }
+                                    var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(this._repository.Context, comFolderTmp.Id, currentUserSid);
+                                    if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                                    {
+                                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                                     }
 
                                     ComFolder comFolder = null;
