@@ -93,9 +93,9 @@ namespace AppApi.Controllers
                     ["taskParticipantList"] = participants
                 };
                 var result = ApiCompanyController.SaveTask(_repository.Context.Database.Connection.Database, comFolder.Id, taskValues);
-                // SaveTask answers its failure as content (the message), which the import needs as the reason.
-                if (result is NegotiatedContentResult<HttpResponseMessage> failure)
-                    throw new Exception(failure.Content.Content.ReadAsStringAsync().Result);
+                // SaveTask answers its failure as a 400 response whose content is the message, which the import needs as the reason.
+                if (result is ResponseMessageResult failure)
+                    throw new Exception(failure.Response.Content.ReadAsStringAsync().Result);
 
                 return new HttpResponseMessage(HttpStatusCode.NoContent);
             }

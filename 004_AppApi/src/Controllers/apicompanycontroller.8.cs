@@ -945,7 +945,7 @@ namespace AppApi.Controllers
                         Content = new StringContent(exError),
                         ReasonPhrase = ex.GetType().ToString()
                     };
-                    return Content(System.Net.HttpStatusCode.BadRequest, resp);
+                    return ResponseMessage(resp);
                 }
             }
         }
