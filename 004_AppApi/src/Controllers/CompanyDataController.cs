@@ -294,7 +294,7 @@ namespace AppApi.Controllers
             if (document.ComDocumentClass.ActionOnModification == (byte)AppModel.ActionOnModificationEnum.Task)
             {
                 var content = _repository.GetTaskContent(document, true, timespanoffset);
-                var arr = Encoding.ASCII.GetBytes(content);
+                var arr = Encoding.UTF8.GetBytes(content);
                 var workingFolder = RegistryHelper.GetSettingValue("ServerWorkingFolder");
                 var folderName = Path.Combine(workingFolder, System.Guid.NewGuid().ToString());
                 Directory.CreateDirectory(folderName);

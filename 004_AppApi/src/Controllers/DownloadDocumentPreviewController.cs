@@ -76,7 +76,7 @@ namespace AppApi.Controllers
             if (document.ComDocumentClass.ActionOnModification == 3)
             {
                 var taskContent = _repository.GetTaskContent(document, true, timespanoffset);
-                byte[] bytes = Encoding.ASCII.GetBytes(taskContent);
+                byte[] bytes = Encoding.UTF8.GetBytes(taskContent);
                 var tempFolder = RegistryHelper.GetSettingValue("ServerWorkingFolder");
                 var tempGuid = Guid.NewGuid().ToString();
                 var workingFolder = Path.Combine(tempFolder, tempGuid);

@@ -149,9 +149,9 @@ namespace AppApi.Helpers
                 if (comDocument.ComDocumentClass.ActionOnModification == (int)ActionOnModificationEnum.Task)
                 {
                     var fileContent = repository.GetTaskContent(comDocument, true, timespanoffset);
-                    // ASCII turns every non-ASCII character of the rendered task into '?', and
-                    // ContentLength is the byte count, not the string length.
-                    var bytes = Encoding.ASCII.GetBytes(fileContent);
+                    // The rendered task is encoded as UTF-8, and ContentLength is the byte count,
+                    // not the string length.
+                    var bytes = Encoding.UTF8.GetBytes(fileContent);
                     var serverWorkingFolder = RegistryHelper.GetSettingValue("ServerWorkingFolder");
 
                     //Create a directory and file in the server working folder to store one unique file
@@ -351,10 +351,8 @@ namespace AppApi.Helpers
 
             if (requiredAccessType == RequiredAccessTypesEnum.Readonly.ToString())
             {
-                // As in the checkout path below, the bool result is ignored, so a missing blob row
-                // still returns true with file null.
-                GetDocumentContent(repository, connectionString, comDocumentVersion.Id, timespanoffset, code, out file, out tempDirectory);
-                return true;
+                // As in the checkout path below, a missing blob row returns false.
+                return GetDocumentContent(repository, connectionString, comDocumentVersion.Id, timespanoffset, code, out file, out tempDirectory);
             }
 
             //SINCE IT IS TO CHECKOUT THE FILE, BEGIN A TRANSACTION FOR ISOLATION
@@ -390,7 +388,8 @@ namespace AppApi.Helpers
 
                 // The content stream is opened before SaveChanges, so a failure to open it leaves
                 // no lock saved.
-                GetDocumentContent(repository, connectionString, comDocumentVersion.Id, timespanoffset, code, out file, out tempDirectory);
+                if (!GetDocumentContent(repository, connectionString, comDocumentVersion.Id, timespanoffset, code, out file, out tempDirectory))
+                    return false;
                 repository.Context.SaveChanges();
                 transaction.Commit();
                 return true;
