@@ -23,7 +23,7 @@ namespace AppApi.Helpers
                 internalException = internalException.InnerException;
             }
 
-            var message = internalException.Message.Replace(Environment.NewLine, string.Empty);
+            var message = internalException.Message.Replace(Environment.NewLine, string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
 
             var resp = new HttpResponseMessage(HttpStatusCode.BadRequest)
             {
