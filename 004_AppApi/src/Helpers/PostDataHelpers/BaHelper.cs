@@ -280,10 +280,10 @@ namespace AppApi.Helpers.PostDataHelpers
 
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
-                    // ToDictionary throws if a folder holds two rows for the same attribute, which
-                    // AddAttributeValue can produce.
+                    // Rows are grouped per attribute first, because AddAttributeValue can leave a
+                    // folder with two rows for the same attribute.
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
                     if (combined)
                     {
@@ -377,7 +377,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
                     if (combined)
                     {
@@ -468,7 +468,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
 
                     if (combined)
@@ -561,7 +561,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
 
                     if (combined)
@@ -661,7 +661,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
 
                     if (combined)
@@ -752,7 +752,7 @@ namespace AppApi.Helpers.PostDataHelpers
                     List<long> comAttributeIds = tmpAttributes.Values.ToList();
 
                     var attributesFromDb = companyDbContext.ComFolderAttributes.AsNoTracking().Where(p => p.ComFolderId == comFolder.Id && comAttributeIds.Contains(p.ComAttributeId))
-                        .ToDictionary(p => p.ComAttributeId, p => p.StringValue);
+                        .ToList().GroupBy(p => p.ComAttributeId).ToDictionary(g => g.Key, g => g.First().StringValue);
 
 
                     if (combined)
@@ -851,13 +851,12 @@ namespace AppApi.Helpers.PostDataHelpers
 
                 if (externalApplicationRootFolder == null )
                 {
-                    // attributeName has already had its '$' removed, so these comparisons only
-                    // match if the expression started with "$$".
-                    if (attributeName.ToLower() == "$BA-ClientUniqueHandle".ToLower())
+                    // attributeName has already had its '$' removed, so it is compared without it.
+                    if (attributeName.ToLower() == "BA-ClientUniqueHandle".ToLower())
                     {
                         throw new Exception("Specified Client Folder does not exist.");
                     }
-                    else if (attributeName.ToLower() == "$BA-SubAgentUniqueHandle".ToLower())
+                    else if (attributeName.ToLower() == "BA-SubAgentUniqueHandle".ToLower())
                     {
                         throw new Exception("Specified SubAgent Folder does not exist.");
                     }
