@@ -355,10 +355,9 @@ namespace AppApi.Helpers.PostDataHelpers
                 var instanceFolder = XmlHelper.GetEntityFolder(companyDbContext, null, entityType, uniqueIdentifier);
                 if (instanceFolder == null)
                 {
-                    // The comparison text carries its own "$", while entityType has already had
-                    // the "$" stripped, so this condition only holds if the attribute name itself
-                    // begins with "$".
-                    if (entityType.ToLower() == "$EN-InsureUniqueHandle".ToLower())
+                    // entityType has already had the "$" stripped, so it is compared with the
+                    // bare attribute name.
+                    if (entityType.ToLower() == "EN-InsuredUniqueHandle".ToLower())
                     {
                         throw new Exception("Specified Insured Folder does not exist.");
                     }
