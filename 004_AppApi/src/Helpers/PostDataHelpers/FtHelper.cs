@@ -161,7 +161,9 @@ namespace AppApi.Helpers.PostDataHelpers
             ComAttribute comAttribute = companyDbContext.ComAttributes.First(p => p.Name == attributeName);
             
             ComFolderAttribute comFolderAttribute
-                = companyDbContext.ComFolderAttributes
+                = companyDbContext.ComFolderAttributes.Local
+                    .FirstOrDefault(p => p.ComFolderId == comFolder.Id && p.ComAttributeId == comAttribute.Id)
+                ?? companyDbContext.ComFolderAttributes
                     .FirstOrDefault(p => p.ComFolderId == comFolder.Id && p.ComAttributeId == comAttribute.Id);
 
             string stringValue = "";
