@@ -65,11 +65,10 @@ namespace AppApi.Helpers.PostDataHelpers
 
             if (attributeName == "FT-ClaimNumber")
             {
-                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "FT-ClaimNo");  
+                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isEssential ? "?" : "") + "FT-ClaimNo");  
 
-                // The optional flag is passed through by checking it here rather than forwarding
-                // "?" to the inner call. The inner lookup of FT-ClaimNo therefore throws on its
-                // own when the value is empty, before this check is reached.
+                // The optional flag is forwarded to the inner lookup of FT-ClaimNo, so an optional
+                // empty value comes back empty.
                 if (!isEssential && String.IsNullOrEmpty(stringValue))
                     throw new Exception("Missing value for FT-ClaimNumber.");
 
@@ -78,7 +77,7 @@ namespace AppApi.Helpers.PostDataHelpers
 
             if (attributeName == "FT-CompanyName")
             {
-                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "FT-Company");
+                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isEssential ? "?" : "") + "FT-Company");
 
                 if (!isEssential && String.IsNullOrEmpty(stringValue))
                     throw new Exception("Missing value for FT-Company.");

@@ -70,7 +70,7 @@ namespace AppApi.Helpers.PostDataHelpers
             // RC Claim Number
             if (attributeName == "RC-ClaimNumber")
             {
-                var rcClaimNumber = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "RC-CLAIM_NUMBER");
+                var rcClaimNumber = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (optionalColumn ? "?" : "") + "RC-CLAIM_NUMBER");
                 if (!optionalColumn && string.IsNullOrEmpty(rcClaimNumber))
                 {
                     throw new Exception("Missing value for RC-ClaimNumber.");
@@ -81,7 +81,7 @@ namespace AppApi.Helpers.PostDataHelpers
             // RC Insured Name
             if (attributeName == "RC-InsuredName")
             {
-                var rcInsuredName = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "RC-INSURED_NAME");
+                var rcInsuredName = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (optionalColumn ? "?" : "") + "RC-INSURED_NAME");
                 if (!optionalColumn && string.IsNullOrEmpty(rcInsuredName))
                 {
                     throw new Exception("Missing value for RC-InsuredName.");
@@ -92,7 +92,7 @@ namespace AppApi.Helpers.PostDataHelpers
             // RC Company Name = value of RC-Company
             if (attributeName == "RC-CompanyName")
             {
-                var rcVendorIdName = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "RC-Company");
+                var rcVendorIdName = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (optionalColumn ? "?" : "") + "RC-Company");
                 if (!optionalColumn && string.IsNullOrEmpty(rcVendorIdName))
                 {
                     throw new Exception("Missing value for RC-Company.");
