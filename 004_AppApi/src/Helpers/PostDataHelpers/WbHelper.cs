@@ -766,6 +766,8 @@ namespace AppApi.Helpers.PostDataHelpers
                             // begins.
                             ConnectionTools.ChangeDatabase(compRepo.Context, companyDbContext.Database.Connection.Database, "", "", "", false, "CompanyConnectionString", true);
                             compRepo.Context.Database.Connection.Open();
+                            try
+                            {
                             using (TransactionScope transactionScope = new TransactionScope())
                             {
                                 // Only folders whose link status is "Linked" are delinked before
@@ -776,6 +778,12 @@ namespace AppApi.Helpers.PostDataHelpers
                                 }
                                 compRepo.ArchiveFolder(comFolder.Id);
                                 transactionScope.Complete();
+                            }
+                            }
+                            finally
+                            {
+                                compRepo.Context.Database.Connection.Close();
+                                compRepo.Context.Dispose();
                             }
                         }
                         else
