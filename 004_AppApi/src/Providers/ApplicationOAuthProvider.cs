@@ -195,6 +195,7 @@ namespace AppApi.Providers
                         if (client != null && client.ApplicationType == (byte)ClientApplicationType.WebClient && currentUser.IsFirstLogin)
                         {
                                 context.SetError("first_login", "Please reset  your password using Desktop Client Application!");
+                            _context.MstSessions.Where(p => p.MstUserSid == user.Id && p.MstClientApplicationId == client_id).Delete();
                             return;
                         }
                     }
@@ -216,6 +217,7 @@ namespace AppApi.Providers
                             if (client != null && client.ApplicationType == (byte)ClientApplicationType.WebClient )
                             {
                                 context.SetError("password_policy", "Your Password does not match password Policy. Kindly reset  your password using Desktop Client Application!");
+                                _context.MstSessions.Where(p => p.MstUserSid == user.Id && p.MstClientApplicationId == client_id).Delete();
                                 return;
                             }
                         }
@@ -236,6 +238,7 @@ namespace AppApi.Providers
                                     if (client != null && client.ApplicationType == (byte)ClientApplicationType.WebClient)
                                     {
                                         context.SetError("password_expired", "Your Password has expired. Kindly set new password using Desktop Client Application!");
+                                        _context.MstSessions.Where(p => p.MstUserSid == user.Id && p.MstClientApplicationId == client_id).Delete();
                                         return;
                                     }
                                 }
@@ -363,7 +366,7 @@ namespace AppApi.Providers
                 context.OwinContext.Set<string>("as:forcelogin", forcelogin != null ? forcelogin[0].ToString() : null);
                 context.OwinContext.Set<string>("as:client_version", client_version != null ? client_version[0].ToString() : null);
                 context.OwinContext.Set<string>("as:client_application", client_application != null ? client_application[0].ToString() : null);
-                context.OwinContext.Set<string>("as:client_id", client_id != null ? client_id[0].ToString() : null);
+                context.OwinContext.Set<string>("as:client_id", client_id != null ? client_id[0].ToString() : context.ClientId);
 
                 context.Validated();
                 return Task.FromResult<object>(null);
