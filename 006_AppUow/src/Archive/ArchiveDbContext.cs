@@ -18,6 +18,8 @@ namespace AppUow.Archive
 		public ArchiveDbContext()
 			: base("ArchiveConnectionString")
 		{
+			this.Configuration.ProxyCreationEnabled = false;
+			this.Configuration.LazyLoadingEnabled = false;
 		}
 
 		//This construct is just for retain compatibility with legacy code Where DbContext instance are construct with string parameter
@@ -25,6 +27,8 @@ namespace AppUow.Archive
 		public ArchiveDbContext(string constring)
 			: base(constring)
 		{
+			this.Configuration.ProxyCreationEnabled = false;
+			this.Configuration.LazyLoadingEnabled = false;
 		}
 
 		/// <summary>
