@@ -12,7 +12,7 @@ namespace AppUow.Company
         /// Takes its connection from the "CompanyConnectionString" entry in the config file. Later
         /// calls to ChangeDatabase or CreateDatabase can point an instance at another catalog.
         /// </summary>
-        public CompanyDbContext() : base("CompanyConnectionString")
+        public CompanyDbContext() : this("CompanyConnectionString")
         {
         }
 
@@ -22,6 +22,8 @@ namespace AppUow.Company
         /// </summary>
         public CompanyDbContext(string constring) : base(constring)
         {
+            Configuration.ProxyCreationEnabled = false;
+            Configuration.LazyLoadingEnabled = false;
         }
 
         /// <summary>
