@@ -21,8 +21,10 @@ namespace AppUow.Company
         {
             // Stays false unless every delete in the try block finishes.
             bool Result = false;
-            // Each BulkDelete runs on its own as it is reached. If one throws, the rows already
-            // removed stay removed and the method returns false.
+            // Each BulkDelete runs inside one transaction. If one throws, the rows already
+            // removed are restored when the transaction rolls back and the method returns false.
+            using (var transaction = Context.Database.BeginTransaction())
+            {
             try
             {
                 #region Delete document data
@@ -81,12 +83,15 @@ namespace AppUow.Company
                 Context.BulkDelete(Context.ComDocuments.Where(x => x.Id == comDocument.Id));
                 #endregion
                 // Reached only after the last delete, the document row itself, has completed.
+                transaction.Commit();
                 Result = true;
             }
             catch(Exception ex)
             {
                 // Any exception is swallowed here, so callers see only false and no error details.
                 Result = false;
+                transaction.Rollback();
+            }
             }
                 // True means every step ran, including steps that matched no rows. Deleting an Id
                 // with no linked data still returns true.
