@@ -11,7 +11,7 @@ namespace AppUow.Company {
 
     public partial class CompanyRepository: EFContextProvider<CompanyDbContext> {
 
-        private async void FolderDeleted(ComFolder comFolder, string userSid, string userName) {
+        private void FolderDeleted(ComFolder comFolder, string userSid, string userName) {
             // Runs the stored procedure once per folder, so every subfolder in the tree gets its
             // own deletion point. Single throws if the procedure returns no row or more than one
             // row.
@@ -29,15 +29,14 @@ namespace AppUow.Company {
 
             // Move the folder details to the delete definition tables
             foreach (ComFolder childComFolder in Context.ComFolders.Where(cf => cf.ComFolderParentId == comFolder.ComFolderId).ToList()) {
-                // This call is not awaited, because FolderDeleted returns void. Each child folder
-                // starts before its parent finishes, and an exception in a child cannot be caught
-                // here.
+                // This call runs synchronously, so each child folder finishes before its parent
+                // continues, and an exception in a child reaches the caller.
                 FolderDeleted(childComFolder, userSid, userName);
             }
             // Loaded into a list first, because each DocumentDeleted call runs further queries
             // against the same context.
             foreach (ComDocument comDocument in Context.ComDocuments.Where(cd => cd.ComFolderId == comFolder.ComFolderId).ToList()) {
-                await DocumentDeleted(comDocument);
+                DocumentDeleted(comDocument).GetAwaiter().GetResult();
             }
 
             // The folder is removed after its subfolders and documents, so the removals are queued
