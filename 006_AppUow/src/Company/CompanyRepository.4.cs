@@ -224,6 +224,19 @@ namespace AppUow.Company
                     note.CreatedDateTime = DateTimeOffset.UtcNow;
                 }
 
+                if (entityInfo.EntityState == EntityState.Modified || entityInfo.EntityState == EntityState.Deleted)
+                {
+                    var changedNote = (entityType as ComNote);
+                    var noteFolderId = changedNote.ComDocumentId != null
+                        ? Context.ComDocuments.AsNoTracking().Where(p => p.Id == changedNote.ComDocumentId.Value).Select(p => p.ComFolderId).FirstOrDefault()
+                        : changedNote.ComFolderId.Value;
+                    var noteAllowedOperations = ComFolderQueryHelper.GetAllowedOperations(Context, noteFolderId, userSid);
+                    if (!noteAllowedOperations.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
+                    {
+                        throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+                    }
+                }
+
                 if (entityInfo.EntityState == EntityState.Modified)
                 {
                     var note = (entityType as ComNote);
@@ -451,8 +464,11 @@ namespace AppUow.Company
             {
                 var varReminders = Context.ComReminders.FirstOrDefault(p => p.ComNotificationId == comNotificationparticipant.ComNotificationId && (p.ComUserSid == comNotificationparticipant.ComUserSid));
 
-                varReminders.IsDismissed = true;
-                varReminders.ToBeDeleted = 1;
+                if (varReminders != null)
+                {
+                    varReminders.IsDismissed = true;
+                    varReminders.ToBeDeleted = 1;
+                }
               
                 Context.SaveChanges();
             }
