@@ -79,9 +79,8 @@ namespace AppUow.Company
                    comReminder.IsDismissed = false;
                    Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskOwner.Sid).IsOwner = true;
                    // The memo uses the document name up to its last dot. For "Budget review.task"
-                   // that gives "Budget review". The name must contain a dot, because LastIndexOf
-                   // returns -1 without one and Substring then throws.
-                   var newMemoText = "You are owner of the Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\". Ensure its closure.";
+                   // that gives "Budget review"; a name without a dot is used whole.
+                   var newMemoText = "You are owner of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.";
                    comReminder.MemoText = newMemoText;
                    // This saves before the history entry is written through Context.Database, so
                    // the reactivated reminder is stored before its history row.
@@ -104,7 +103,7 @@ namespace AppUow.Company
                     comReminder = new ComReminder
                         {
                         ComUserSid = comNewTaskOwner.Sid,
-                        MemoText = "You are owner of the Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\". Ensure its closure.",
+                        MemoText = "You are owner of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.",
                         EventStartDate = taskStartDate.DateTimeValue,
                         EventEndDate = taskDueDate.DateTimeValue,
                         ComDocumentId = updatedComDocument.Id,
@@ -217,9 +216,8 @@ namespace AppUow.Company
                     {
                     comReminder.IsDismissed = false;
                     Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskSuperVisor.Sid).IsSupervisor = true;
-                    // The document name must contain a dot, as in ChangeTaskOwner, or Substring
-                    // throws.
-                    var newMemoText = "You are supervisor of the Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\". Ensure its closure.";
+                    // The name is cut at its last dot, as in ChangeTaskOwner.
+                    var newMemoText = "You are supervisor of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.";
                     comReminder.MemoText = newMemoText;
                     Context.SaveChanges();
 
@@ -238,7 +236,7 @@ namespace AppUow.Company
                     comReminder = new ComReminder
                         {
                         ComUserSid = comNewTaskSuperVisor.Sid,
-                        MemoText = "You are supervisor of the Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\". Ensure its closure.",
+                        MemoText = "You are supervisor of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.",
                         EventStartDate = taskStartDate.DateTimeValue,
                         EventEndDate = taskDueDate.DateTimeValue,
                         ComDocumentId = updatedComDocument.Id,
@@ -350,7 +348,7 @@ namespace AppUow.Company
                 reminder = new ComReminder
                     {
                     ComUserSid = comNewparticipant.Sid,
-                    MemoText = "Task \"" + updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) + "\" awaits your closure.",
+                    MemoText = "Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\" awaits your closure.",
                     EventStartDate = taskStartDate.DateTimeValue,
                     EventEndDate = taskDueDate.DateTimeValue,
                     ComDocumentId = updatedComDocument.Id,
