@@ -36,7 +36,7 @@ namespace AppUow.Company.Migrations
   
                 KEY INDEX [PK_dbo.ComFolder] ON FolderName;   
                 GO  
-                ");
+                ", suppressTransaction: true);
 
             // Same setup for ComDocument.Name, in a catalog of its own. The key index again relies
             // on the EF primary key name, and k.[key] in the document function is a ComDocument
@@ -52,7 +52,7 @@ namespace AppUow.Company.Migrations
   
                 KEY INDEX [PK_dbo.ComDocument] ON DocumentName;   
                 GO  
-            ");
+            ", suppressTransaction: true);
 
 
             //  USER DEFINED FUNCTIONS
@@ -1051,7 +1051,7 @@ namespace AppUow.Company.Migrations
 
                 DROP FULLTEXT CATALOG [FolderName]
                 GO
-            ");
+            ", suppressTransaction: true);
 
             // Same order as for ComFolder, with index first and catalog second, and likewise no
             // existence check.
@@ -1061,7 +1061,7 @@ namespace AppUow.Company.Migrations
 
                 DROP FULLTEXT CATALOG [DocumentName]
                 GO
-            ");
+            ", suppressTransaction: true);
 
             // object_id resolves the unqualified name in the default schema of the user running
             // Down, while the function was created in dbo. xtype FN, IF and TF cover scalar,
