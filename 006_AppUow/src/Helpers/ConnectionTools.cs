@@ -384,7 +384,7 @@ namespace AppUow.Helpers
             string userSid = "",
             string password = "",
             bool integratedSecuity = false,
-            string configConnectionStringName = "CompanyConnectionString")
+            string configConnectionStringName = "ArchiveConnectionString")
         {
             try
             {
