@@ -199,9 +199,8 @@ namespace Nordetra.Views.Admin
             LoggedInUser = loggedInUser;
             if (comFolderCategoryId == null)
             {
-                // The field is set directly, so no change event is raised here. The Title
-                // notification at the end of Init covers it.
-                _comFolderCategory = RepositoryCreator.NewComFolderCategory(companyId);
+                // Assigned through the property so bindings see the new entity.
+                ComFolderCategory = RepositoryCreator.NewComFolderCategory(companyId);
                 PrimaryModeOfOperation = "New";
                 ComFolderCategoryFileSystemItem itm = new ComFolderCategoryFileSystemItem(_comFolderCategory);
                 ComFolderCategoryFileSystemItems.Add(itm);
