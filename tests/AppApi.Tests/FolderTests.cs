@@ -284,6 +284,12 @@ namespace AppApi.Tests
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", refused.ReasonPhrase);
             Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE ParentFolderId = @a AND Name = 'New'", ("@a", a)));
+
+            // Nor may it paste a copy into a folder (a paste needs the right that creates content).
+            var target = NewFolder(admin, company, Site, Api.Unique("Target"));
+            var pasted = Api.Post(_service, AC(company, "ProcessPasteOperation?comFolderId=" + target), viewer, new { pasteFileOperation = new { strFilePath = target + "\t\t\tCopy\t\t\tFolder\t" + b } });
+            Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", pasted.ReasonPhrase);
+            Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE ParentFolderId = @t", ("@t", target)));
         }
     }
 }

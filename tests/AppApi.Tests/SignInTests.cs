@@ -83,7 +83,9 @@ namespace AppApi.Tests
         [Fact]
         public void AnAdministratorListsTheActiveSessionsAndKillsOne()
         {
+            // The System user is signed in from both client applications: the kill ends both sessions.
             var system = Api.AccessToken(_service, Api.Form("System", _service.AppSetting("SystemUserInitialPassword")));
+            var systemOnWeb = Api.AccessToken(_service, Api.Form("System", _service.AppSetting("SystemUserInitialPassword"), Api.Web));
             var admin = Api.Admin(_service, Api.Web);
             var systemSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'System'");
             var adminSid = (string)Api.MasterScalar(_service, "SELECT Sid FROM MstUser WHERE UserName = 'admin'");
@@ -98,6 +100,7 @@ namespace AppApi.Tests
             Assert.True((bool)Api.Json(Api.Get(_service, "breeze/master/0/KillUserSession?userSid=" + systemSid, admin)));
             Assert.Equal(0, Convert.ToInt32(Api.MasterScalar(_service, "SELECT COUNT(*) FROM MstSession WHERE MstUserSid = @s", ("@s", systemSid))));
             Assert.Equal("INVALID_SESSION", Api.Get(_service, url, system).ReasonPhrase);
+            Assert.Equal("INVALID_SESSION", Api.Get(_service, url, systemOnWeb).ReasonPhrase);
         }
 
         [Fact]

@@ -103,6 +103,10 @@ namespace AppApi.Tests
             Assert.Contains("ParticipantAdded", history);
             Assert.Equal(1, Audits("TaskCreation", documentId: task));
 
+            // A task named without an extension gets its owner's reminder with the whole name.
+            var plain = Api.NewTask(_service, _admin, folder, "Supplier call back", _adminSid, null, (_adminSid, true, false));
+            Assert.Equal("You are owner of the Task \"Supplier call back\". Ensure its closure.", Scalar("SELECT MemoText FROM ComReminder WHERE ComDocumentId = @t", ("@t", plain)));
+
             // The admin adds a participant, who makes himself supervisor and revokes it again.
             NoContent("AddAsParticipant", new { comDocumentId = task.ToString(), ComuserSid = workerSid });
             Assert.Equal(2, Get(AC("GetTaskParticipantList?comDocumentId=" + task))["value"].Count());
