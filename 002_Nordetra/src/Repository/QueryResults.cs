@@ -3,9 +3,9 @@ using Newtonsoft.Json;
 namespace Nordetra.Repository
 {
     /// <summary>The shape of the GetHasFolders reply: { hasFolders }.</summary>
-    public class b<T>
+    public class HasFoldersResult<T>
     {
-        public b(T hasFolders)
+        public HasFoldersResult(T hasFolders)
         {
             this.hasFolders = hasFolders;
         }
@@ -14,9 +14,9 @@ namespace Nordetra.Repository
     }
 
     /// <summary>The shape of the GetAllowedOperations reply: { allowedOperations } (comma-separated ids).</summary>
-    public class f<T>
+    public class AllowedOperationsResult<T>
     {
-        public f(T allowedOperationCsv)
+        public AllowedOperationsResult(T allowedOperationCsv)
         {
             this.allowedOperationCsv = allowedOperationCsv;
         }

@@ -30,7 +30,7 @@ namespace Nordetra.Repository
             try
             {
                 var em = App.EntityManagerProvider.GetCompany(companyId);
-                var query = Breeze.Sharp.EntityQuery.From<b<bool>>("GetHasFolders", new b<bool>(false))
+                var query = Breeze.Sharp.EntityQuery.From<HasFoldersResult<bool>>("GetHasFolders", new HasFoldersResult<bool>(false))
                     .WithParameter("comFolderId", comFolderId);
                 var lookupData = await query.Execute(em);
                 var data = lookupData.First();
@@ -393,7 +393,7 @@ namespace Nordetra.Repository
         public static async Task<string> GetAllowedOperations_ByFolderId(long companyId,long comFolderId)
         {
             var em = App.EntityManagerProvider.GetCompany(companyId);
-            var q = EntityQuery.From<f<string>>("GetAllowedOperations", new f<string>(""))
+            var q = EntityQuery.From<AllowedOperationsResult<string>>("GetAllowedOperations", new AllowedOperationsResult<string>(""))
                 .WithParameter("comFolderId", comFolderId);
             var data = await q.Execute(em);
             return data.First().allowedOperationCsv;

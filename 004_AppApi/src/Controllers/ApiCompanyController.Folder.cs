@@ -163,7 +163,7 @@ namespace AppApi.Controllers
                         AllowedOperations = string.Join(",", comFolder.AllowedOperations.Select(z => z))
                     }).FirstOrDefault();
 
-                prop<ComFolder> re = new prop<ComFolder>(comFolders);
+                ComputedItem<ComFolder> re = new ComputedItem<ComFolder>(comFolders);
                 return Ok(re);
             }
             catch (Exception ex)

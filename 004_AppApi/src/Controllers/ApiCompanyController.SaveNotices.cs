@@ -53,7 +53,7 @@ namespace AppApi.Controllers
                     // only once it is durable.
                     transaction.Commit();
 
-                    l<ComNotification> rt = new l<ComNotification>(notification);
+                    SavedItem<ComNotification> rt = new SavedItem<ComNotification>(notification);
                     return Ok(rt);
                 }
                 catch (Exception e)
@@ -99,7 +99,7 @@ namespace AppApi.Controllers
 
                     transaction.Commit();
 
-                    l<ComReminder> rt = new l<ComReminder>(reminder);
+                    SavedItem<ComReminder> rt = new SavedItem<ComReminder>(reminder);
                     return Ok(rt);
                 }
                 catch (Exception e)
@@ -142,7 +142,7 @@ namespace AppApi.Controllers
 
                     transaction.Commit();
 
-                    l<ComNote> rt = new l<ComNote>(note);
+                    SavedItem<ComNote> rt = new SavedItem<ComNote>(note);
                     return Ok(rt);
                 }
                 catch (Exception e)

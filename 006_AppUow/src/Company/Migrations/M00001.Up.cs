@@ -397,59 +397,59 @@ namespace AppUow.Company.Migrations
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComDocument", t => t.ComDocumentId).Index(t => t.ComDocumentId);
             this.CreateTable("dbo.ComTaskNoteMemo", c =>
                 {
-                    var s = new mh().bhv(c);
+                    var s = new ColumnSets().ComTaskNoteMemo(c);
                     return new { Id = s.Item1, ComTaskNoteId = s.Item2, MemoText = s.Item3, CreatedDateTime = s.Item4, CreatedByComUserSid = s.Item5, AutoTimeStamp = s.Item6 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComTaskNote", t => t.ComTaskNoteId).ForeignKey("dbo.ComUser", t => t.CreatedByComUserSid)
                 .Index(t => t.ComTaskNoteId).Index(t => t.CreatedByComUserSid);
             this.CreateTable("dbo.ComTaskParticipant", c =>
                 {
-                    var s = new mh().bhw(c);
+                    var s = new ColumnSets().ComTaskParticipant(c);
                     return new { Id = s.Item1, ComDocumentId = s.Item2, ComUserSid = s.Item3, IsOwner = s.Item4, Status = s.Item5, AutoTimeStamp = s.Item6 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComDocument", t => t.ComDocumentId).ForeignKey("dbo.ComUser", t => t.ComUserSid)
                 .Index(t => new { t.ComDocumentId, t.ComUserSid }, unique: true, name: "IMU_ComTaskParticipant_00001");
             this.CreateTable("dbo.ComDocumentVersionBlob", c =>
                 {
-                    var s = new mh().bhx(c);
+                    var s = new ColumnSets().ComDocumentVersionBlob(c);
                     return new { Id = s.Item1, DocumentContent = s.Item2, DocumentPreview = s.Item3, AutoTimeStamp = s.Item4 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComDocumentVersion", t => t.Id).Index(t => t.Id);
             this.CreateTable("dbo.ComUserRole", c =>
                 {
-                    var s = new mh().bhy(c);
+                    var s = new ColumnSets().ComUserRole(c);
                     return new { Id = s.Item1, ComUserSid = s.Item2, ComRoleSid = s.Item3, AutoTimeStamp = s.Item4 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComRole", t => t.ComRoleSid).ForeignKey("dbo.ComUser", t => t.ComUserSid)
                 .Index(t => new { t.ComUserSid, t.ComRoleSid }, unique: true, name: "ISU_ComUserRole_00001");
             this.CreateTable("dbo.ComRole", c =>
                 {
-                    var s = new mh().bhz(c);
+                    var s = new ColumnSets().ComRole(c);
                     return new { Sid = s.Item1, Name = s.Item2, AutoTimeStamp = s.Item3 };
                 })
                 .PrimaryKey(t => t.Sid).Index(t => t.Name, unique: true);
             this.CreateTable("dbo.ComArchiveDatabase", c =>
                 {
-                    var s = new mh().bia(c);
+                    var s = new ColumnSets().ComArchiveDatabase(c);
                     return new { Id = s.Item1, Database = s.Item2, CreationDateTime = s.Item3, ClosingDateTime = s.Item4, RecordState = s.Item5, AutoTimeStamp = s.Item6 };
                 })
                 .PrimaryKey(t => t.Id).Index(t => t.Database, unique: true, name: "ISU_ComArchiveDatabase_00001");
             this.CreateTable("dbo.ComExecutable", c =>
                 {
-                    var s = new mh().bib(c);
+                    var s = new ColumnSets().ComExecutable(c);
                     return new { Id = s.Item1, Name = s.Item2, AutoTimeStamp = s.Item3 };
                 })
                 .PrimaryKey(t => t.Id);
             this.CreateTable("dbo.ComExecutableVersion", c =>
                 {
-                    var s = new mh().bic(c);
+                    var s = new ColumnSets().ComExecutableVersion(c);
                     return new { Id = s.Item1, ExecutableVersion = s.Item2, ComExecutableId = s.Item3, AutoTimeStamp = s.Item4 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComExecutable", t => t.ComExecutableId)
                 .Index(t => t.ExecutableVersion, unique: true, name: "IDX_ComExecutableVersion_1").Index(t => t.ComExecutableId);
             this.CreateTable("dbo.ComSolutionVersionComponent", c =>
                 {
-                    var s = new mh().bid(c);
+                    var s = new ColumnSets().ComSolutionVersionComponent(c);
                     return new { Id = s.Item1, ComSolutionVersionId = s.Item2, ComExecutableVersionId = s.Item3, AutoTimeStamp = s.Item4 };
                 })
                 .PrimaryKey(t => t.Id).ForeignKey("dbo.ComExecutableVersion", t => t.ComExecutableVersionId)
@@ -457,13 +457,13 @@ namespace AppUow.Company.Migrations
                 .Index(t => t.ComExecutableVersionId);
             this.CreateTable("dbo.ComSolutionVersion", c =>
                 {
-                    var s = new mh().bie(c);
+                    var s = new ColumnSets().ComSolutionVersion(c);
                     return new { Id = s.Item1, SolutionVersion = s.Item2, AutoTimeStamp = s.Item3 };
                 })
                 .PrimaryKey(t => t.Id).Index(t => t.SolutionVersion, unique: true, name: "IDX_ComSolutionVersion_1");
             this.CreateTable("dbo.ComSystemSetting", c =>
                 {
-                    var s = new mh().bif(c);
+                    var s = new ColumnSets().ComSystemSetting(c);
                     return new { Id = s.Item1, Name = s.Item2, VariableValue = s.Item3, AutoTimeStamp = s.Item4 };
                 })
                 .PrimaryKey(t => t.Id).Index(t => t.Name, unique: true, name: "ISU_ComSystemSetting_00001");
