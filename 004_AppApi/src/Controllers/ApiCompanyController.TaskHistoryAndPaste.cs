@@ -28,15 +28,15 @@ namespace AppApi.Controllers
         {
             try
             {
-                var sysUser = User.Identity.GetUserId();
+                var userSid = User.Identity.GetUserId();
                 var comDocument = _repository.ComDocuments.AsNoTracking().FirstOrDefault(p => p.Id == comDocumentId);
                 if (comDocument == null)
                 {
                     return NotFound();
                 }
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comDocument.ComFolderId);
-                //Test sys user rights
-                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
+                //Test the user's rights
+                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
                 var flag = setAllowedOperationIds.Contains((long) FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
@@ -65,7 +65,7 @@ namespace AppApi.Controllers
         {
             try
             {
-                var sysUser = User.Identity.GetUserId();
+                var userSid = User.Identity.GetUserId();
                 var comReminder = _repository.ComReminders.AsNoTracking().FirstOrDefault(p => p.Id == comReminderId);
                 if (comReminder == null)
                 {
@@ -88,8 +88,8 @@ namespace AppApi.Controllers
                 }
 
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
-                //Test sys user rights
-                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
+                //Test the user's rights
+                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
                 var flag = setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
@@ -112,7 +112,7 @@ namespace AppApi.Controllers
         {
             try
             {
-                var sysUser = User.Identity.GetUserId();
+                var userSid = User.Identity.GetUserId();
                 var comNote = _repository.ComNotes.AsNoTracking().FirstOrDefault(p => p.Id == comNoteId);
                 if (comNote == null)
                 {
@@ -135,8 +135,8 @@ namespace AppApi.Controllers
                 }
 
                 var comFolder = _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == comFolderId);
-                //Test sys user rights
-                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, sysUser);
+                //Test the user's rights
+                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolder.Id, userSid);
                 var flag = setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentView);
                 if (flag == false)
                 {
@@ -162,13 +162,13 @@ namespace AppApi.Controllers
         [HttpPost]
         public IHttpActionResult ProcessPasteOperation(long? comFolderId, JObject inputValues)
         {
-            var sysUser = User.Identity.GetUserId();
+            var userSid = User.Identity.GetUserId();
             var userName = User.Identity.GetUserName();
 
             try
             {
-                //Test sys user rights: pasting into the folder needs the paste right that CutPaste asks for
-                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, (long)comFolderId, sysUser);
+                //Test the user's rights: pasting into the folder needs the paste right that CutPaste asks for
+                var setAllowedOperationIds = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, (long)comFolderId, userSid);
                 if (!setAllowedOperationIds.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                 {
                     throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
@@ -201,14 +201,14 @@ namespace AppApi.Controllers
                                 foreach (var p2 in parameterDetails)
                                 {
                                     var p3 = p2.Split(new[] { "\t" }, StringSplitOptions.None).ToList();
-                                    var arg2 = Convert.ToInt32(p3[1]);
+                                    var itemId = Convert.ToInt32(p3[1]);
                                     if (details[1] == FileSystemOperationsEnum.Copy.ToString())
                                     {
-                                        _repository.CopyPaste((long)comFolderId, p3[0], arg2,sqlConnection);
+                                        _repository.CopyPaste((long)comFolderId, p3[0], itemId,sqlConnection);
                                     }
                                     if (details[1] == FileSystemOperationsEnum.Cut.ToString())
                                     {
-                                        _repository.CutPaste((long)comFolderId, p3[0], arg2,sqlConnection);
+                                        _repository.CutPaste((long)comFolderId, p3[0], itemId,sqlConnection);
                                     }
                                 }
                                 scope.Complete();

@@ -37,7 +37,7 @@ namespace AppApi.Controllers
 
                 // Access requires operation 1 in the user's allowed set for the folder. A caller
                 // without it gets the same NotFound as for a missing document.
-                if (!allowedOperations.Contains(1L)) return NotFound();
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView)) return NotFound();
 
                 // This inner join drops any version whose CreatedByComUserSid has no matching
                 // ComUsers row. The query stays deferred and runs when the response is serialized,
@@ -86,7 +86,7 @@ namespace AppApi.Controllers
 
                 //kişi comfoldera erişebiliyor mu
                 var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(((EFContextProvider<CompanyDbContext>)_repository).Context, folder.Id, userId);
-                if (!allowedOperations.Contains(1L)) return NotFound();
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView)) return NotFound();
 
                 // This inner join omits notes whose creator has no ComUsers row, so a page can
                 // hold fewer than ten notes even when more exist.
@@ -127,7 +127,7 @@ namespace AppApi.Controllers
                 var allowedOperations = ComFolderQueryHelper.GetAllowedOperations(((EFContextProvider<CompanyDbContext>)_repository).Context, folder.Id, userId);
                 // The access check is made on the document's folder, so notes follow the folder's
                 // permissions.
-                if (!allowedOperations.Contains(1L)) return NotFound();
+                if (!allowedOperations.Contains((long)AppModel.FolderOperationsEnum.ContentView)) return NotFound();
 
                 var notes = _repository.ComNotes.AsNoTracking().Where(p => p.ComDocumentId == comDocumentId).Join(_repository.ComUsers,
                     x => x.CreatedByComUserSid,

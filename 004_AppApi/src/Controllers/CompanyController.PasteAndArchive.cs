@@ -195,20 +195,20 @@ namespace AppApi.Controllers
                         foreach (var pathTuple in pathsToOperate)
                         {
                             var parsedPathTuple = pathTuple.Split(new[] { "\t" }, StringSplitOptions.None).ToList();
-                            var comDocumentId = Convert.ToInt32(dataArray[0]);
-                            var newComFolderId = Convert.ToInt32(parsedPathTuple[1]);
+                            var targetFolderId = Convert.ToInt32(dataArray[0]);
+                            var itemId = Convert.ToInt32(parsedPathTuple[1]);
                             //copy
                             if (dataArray[1] == FileSystemOperationsEnum.Copy.ToString())
                             {
-                                _repository.CopyPaste(comDocumentId, parsedPathTuple[0],
-                                    newComFolderId, connection);
+                                _repository.CopyPaste(targetFolderId, parsedPathTuple[0],
+                                    itemId, connection);
                             }
 
                             //cut
                             if (dataArray[1] == FileSystemOperationsEnum.Cut.ToString())
                             {
-                                _repository.CutPaste(comDocumentId, parsedPathTuple[0],
-                                    newComFolderId, connection);
+                                _repository.CutPaste(targetFolderId, parsedPathTuple[0],
+                                    itemId, connection);
                             }
                         }
 

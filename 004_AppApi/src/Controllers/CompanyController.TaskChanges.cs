@@ -371,7 +371,7 @@ namespace AppApi.Controllers
                                 namePath = folder.NamePath;
 
                                 docClass = _repository.Context.ComDocumentClasses.AsNoTracking().Where(q => q.Id == currentDocument.ComDocumentClassId).FirstOrDefault();
-                                if (docClass.ActionOnModification == 3)
+                                if (docClass.ActionOnModification == (int)ActionOnModificationEnum.Task)
                                 {
                                     _repository.purgeTaskInformation(currentDocument);
                                     _repository.purgeDocumentInformation(currentDocument);

@@ -164,7 +164,7 @@ namespace AppApi.Controllers
                 List<long> allowedOperations =
                         ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, userId);
 
-                if (!allowedOperations.Contains(1L))
+                if (!allowedOperations.Contains((long)FolderOperationsEnum.ContentView))
                     return (new List<AppModel.Company.PseudoComDocument2>()).AsQueryable();
 
                 IQueryable<AppModel.Company.ComDocument> comDocuments;

@@ -73,7 +73,7 @@ namespace AppApi.Controllers
 
             var lastVersionDocument = document.ComDocumentVersions.OrderByDescending(p => p.DocumentVersion).First();
 
-            if (document.ComDocumentClass.ActionOnModification == 3)
+            if (document.ComDocumentClass.ActionOnModification == (int)AppModel.ActionOnModificationEnum.Task)
             {
                 var taskContent = _repository.GetTaskContent(document, true, timespanoffset);
                 byte[] bytes = Encoding.UTF8.GetBytes(taskContent);

@@ -212,7 +212,7 @@ namespace AppApi.Controllers
                         //verify user rights on the folder containing the selected document
                         var allowedOperationList = ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comDocument.ComFolderId, userSid);
 
-                        if (!allowedOperationList.Contains(2))
+                        if (!allowedOperationList.Contains((long)FolderOperationsEnum.ContentCreationAndModification))
                         {
                             throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
                         }

@@ -46,7 +46,7 @@ namespace AppUow.Company
 
 
 
-                if (!(rightsListInFolderFrom.Contains(3))) {
+                if (!(rightsListInFolderFrom.Contains((long)FolderOperationsEnum.ContentCut))) {
                     throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //CUT PERMISSION NEEDED
                 }
 
@@ -54,7 +54,7 @@ namespace AppUow.Company
                 //the folder to which the document is moved into is the target folder 
                 List<Int64> rightsListInFolderTo = ComFolderQueryHelper.GetAllowedOperations(Context, comNewLocationId, userId);
 
-                if (!(rightsListInFolderTo.Contains(2))) {
+                if (!(rightsListInFolderTo.Contains((long)FolderOperationsEnum.ContentCreationAndModification))) {
                     throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //PASTE PERMISSION NEEDED
                 }
 
@@ -194,7 +194,7 @@ namespace AppUow.Company
                 // checked on the folder that holds it.
                 List<Int64> rights = ComFolderQueryHelper.GetAllowedOperations(Context, comItemId, userId);
 
-                if (!(rights.Contains(3)))
+                if (!(rights.Contains((long)FolderOperationsEnum.ContentCut)))
                 {
                     throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //CUT PERMISSION NEEDED
                 }
@@ -203,7 +203,7 @@ namespace AppUow.Company
 
                 List<Int64> rightsListInFolderTo = ComFolderQueryHelper.GetAllowedOperations(Context, comNewLocationId, userId);
 
-                if (!(rightsListInFolderTo.Contains(2))) {
+                if (!(rightsListInFolderTo.Contains((long)FolderOperationsEnum.ContentCreationAndModification))) {
                     throw new System.Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString()); //PASTE PERMISSION NEEDED
                 }
 
@@ -471,7 +471,7 @@ namespace AppUow.Company
 
             // Without delete rights, the method returns quietly without throwing, so the caller
             // cannot tell a refusal from a success.
-            if (!(rights.Contains(4)))
+            if (!(rights.Contains((long)FolderOperationsEnum.ContentDeletion)))
             {
                 return; //UNSUPPORTED OPERATION - NO PERMISSION TO DELETE
             }

@@ -355,7 +355,7 @@ namespace AppUow.Company
             var folderIds = folders.Select(p => p.Id).ToList();
 
             var documents = Context.ComDocuments.AsNoTracking().Where(p => folderIds.Contains(p.ComFolderId)).ToList();
-            var taskClassIds = Context.ComDocumentClasses.AsNoTracking().Where(p => p.ActionOnModification == 3).Select(p => p.Id).ToList();
+            var taskClassIds = Context.ComDocumentClasses.AsNoTracking().Where(p => p.ActionOnModification == (int)ActionOnModificationEnum.Task).Select(p => p.Id).ToList();
             foreach (var comDocument in documents)
             {
                 // A task's own rows go first, as PurgeDocument does for a task class.

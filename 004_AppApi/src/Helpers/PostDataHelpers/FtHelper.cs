@@ -56,8 +56,8 @@ namespace AppApi.Helpers.PostDataHelpers
         {
             // A leading "?" makes the attribute optional: an empty value is returned as "" instead
             // of throwing. "?FT-Surname" looks up FT-Surname and tolerates its absence.
-            var isEssential = attributeName.StartsWith("?");
-            if (isEssential)
+            var isOptional = attributeName.StartsWith("?");
+            if (isOptional)
                 attributeName = attributeName.Substring(1);
 
             if (attributeName == "ExternalDatabase")
@@ -65,11 +65,11 @@ namespace AppApi.Helpers.PostDataHelpers
 
             if (attributeName == "FT-ClaimNumber")
             {
-                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isEssential ? "?" : "") + "FT-ClaimNo");  
+                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isOptional ? "?" : "") + "FT-ClaimNo");  
 
                 // The optional flag is forwarded to the inner lookup of FT-ClaimNo, so an optional
                 // empty value comes back empty.
-                if (!isEssential && String.IsNullOrEmpty(stringValue))
+                if (!isOptional && String.IsNullOrEmpty(stringValue))
                     throw new Exception("Missing value for FT-ClaimNumber.");
 
                 return stringValue;
@@ -77,9 +77,9 @@ namespace AppApi.Helpers.PostDataHelpers
 
             if (attributeName == "FT-CompanyName")
             {
-                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isEssential ? "?" : "") + "FT-Company");
+                var stringValue = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, (isOptional ? "?" : "") + "FT-Company");
 
-                if (!isEssential && String.IsNullOrEmpty(stringValue))
+                if (!isOptional && String.IsNullOrEmpty(stringValue))
                     throw new Exception("Missing value for FT-Company.");
 
                 return stringValue;
@@ -121,7 +121,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else
                 attributeValue = ""; 
 
-            if (!isEssential && String.IsNullOrEmpty(attributeValue))
+            if (!isOptional && String.IsNullOrEmpty(attributeValue))
                 throw new Exception(String.Format("Missing value for {0}", attributeName));
 
             // Slashes in the incident date become spaces, so 12/05/2020 becomes "12 05 2020". This

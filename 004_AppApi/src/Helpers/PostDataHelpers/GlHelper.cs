@@ -48,8 +48,8 @@ namespace AppApi.Helpers.PostDataHelpers
         {
             // Callers prefix "?" to mark the attribute as optional. The prefix is removed before
             // the name is compared with any of the synthetic names below.
-            bool optionFlag = attributeName.StartsWith("?");
-            if (optionFlag)
+            bool isOptional = attributeName.StartsWith("?");
+            if (isOptional)
             {
                 attributeName = attributeName.Substring(1);
             }
@@ -134,7 +134,7 @@ namespace AppApi.Helpers.PostDataHelpers
                 // variant throws only when it was itself requested without "?". The raw date text
                 // is returned unparsed.
                 string glCaseCreateDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-CaseCreateDate");
-                if (!optionFlag && String.IsNullOrEmpty(glCaseCreateDate))
+                if (!isOptional && String.IsNullOrEmpty(glCaseCreateDate))
                 {
                     throw new Exception("Missing value for GL-CaseCreateDateString.");
                 }
@@ -146,7 +146,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-CaseFinaliseDateString")
             {
                 string glCaseFinaliseDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-CaseFinaliseDate");
-                if (!optionFlag && String.IsNullOrEmpty(glCaseFinaliseDate))
+                if (!isOptional && String.IsNullOrEmpty(glCaseFinaliseDate))
                 {
                     throw new Exception("Missing value for GL-CaseFinaliseDateString.");
                 }
@@ -158,7 +158,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-EventStartDateString")
             {
                 string glEventStartDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-EventStartDate");
-                if (!optionFlag && String.IsNullOrEmpty(glEventStartDate))
+                if (!isOptional && String.IsNullOrEmpty(glEventStartDate))
                 {
                     throw new Exception("Missing value for GL-EventStartDateString.");
                 }
@@ -170,7 +170,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-EventEndDateString")
             {
                 string glEventEndDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-EventEndDate");
-                if (!optionFlag && String.IsNullOrEmpty(glEventEndDate))
+                if (!isOptional && String.IsNullOrEmpty(glEventEndDate))
                 {
                     throw new Exception("Missing value for GL-EventEndDateString.");
                 }
@@ -182,7 +182,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-LicenceStartDateString")
             {
                 string glLicenceStartDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-LicenceStartDate");
-                if (!optionFlag && String.IsNullOrEmpty(glLicenceStartDate))
+                if (!isOptional && String.IsNullOrEmpty(glLicenceStartDate))
                 {
                     throw new Exception("Missing value for GL-LicenceStartDateString.");
                 }
@@ -194,7 +194,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-LicenceEndDateString")
             {
                 string glLicenceEndDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-LicenceEndDate");
-                if (!optionFlag && String.IsNullOrEmpty(glLicenceEndDate))
+                if (!isOptional && String.IsNullOrEmpty(glLicenceEndDate))
                 {
                     throw new Exception("Missing value for GL-LicenceEndDateString.");
                 }
@@ -206,7 +206,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-PermissionStartDateString")
             {
                 string glPermissionStartDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-PermissionStartDate");
-                if (!optionFlag && String.IsNullOrEmpty(glPermissionStartDate))
+                if (!isOptional && String.IsNullOrEmpty(glPermissionStartDate))
                 {
                     throw new Exception("Missing value for GL-PermissionStartDateString.");
                 }
@@ -218,7 +218,7 @@ namespace AppApi.Helpers.PostDataHelpers
             else if (attributeName == "GL-PermissionEndDateString")
             {
                 string glPermissionEndDate = GetAttributeValue_ByName(xmlChunkModel, companyDbContext, attributeTable, databaseQualifier, "?GL-PermissionEndDate");
-                if (!optionFlag && String.IsNullOrEmpty(glPermissionEndDate))
+                if (!isOptional && String.IsNullOrEmpty(glPermissionEndDate))
                 {
                     throw new Exception("Missing value for GL-PermissionEndDateString.");
                 }
@@ -267,7 +267,7 @@ namespace AppApi.Helpers.PostDataHelpers
 
                 // A name prefixed with "?" is optional and returns "" instead of throwing. Without
                 // the prefix, an empty value is an error.
-                if (!optionFlag && String.IsNullOrEmpty(attributeValue))
+                if (!isOptional && String.IsNullOrEmpty(attributeValue))
                 {
                     throw new Exception(String.Format("Missing value for {0}", attributeName));
                 }
