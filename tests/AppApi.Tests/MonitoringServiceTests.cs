@@ -59,7 +59,7 @@ namespace AppApi.Tests
             }
 
             var bin = Path.Combine(_root, "bin");
-            var built = Path.Combine(WebService.RepoRoot, "007_MonitoringService/bin/Debug/net48");
+            var built = Path.Combine(WebService.RepoRoot, "MonitoringService/bin/Debug/net48");
             foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(bin, file.Substring(built.Length + 1));

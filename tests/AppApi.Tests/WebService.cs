@@ -19,7 +19,7 @@ namespace AppApi.Tests
 {
     /// <summary>
     /// The web service as the README starts it: the SQL Server stand-in on a free port (its databases on the local
-    /// PostgreSQL) and AspNetHost serving a copy of the built site (004_AppApi: Global.asax, Web.config, bin/) whose
+    /// PostgreSQL) and AspNetHost serving a copy of the built site (AppApi: Global.asax, Web.config, bin/) whose
     /// connection strings point at that port and at databases named for this run (Prefix + Master, Company, Archive),
     /// dropped at the end with every company database the master lists. The master database is made by the code's own
     /// migrations and seed on the first request. The site's WinbeatPublic setting holds the public half of WinbeatKey.
@@ -37,7 +37,7 @@ namespace AppApi.Tests
         public WebService()
         {
             int sqlPort = _sqlPort = FreePort(), webPort = FreePort();
-            CopySite(Path.Combine(RepoRoot, "004_AppApi"), sqlPort);
+            CopySite(Path.Combine(RepoRoot, "AppApi"), sqlPort);
             _sql = Start(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/net48/SqlServer.exe"), "--port " + sqlPort);
             WaitForPort(sqlPort);
             _host = Start(Path.Combine(Site, "bin/AspNetHost.exe"), "\"" + Site + "\" " + webPort, MachineRegistry());
