@@ -25,8 +25,8 @@ namespace AppApi.Controllers
                 string requestingUserId = User.Identity.GetUserId();
 
                 var dbState = ObjectStatesEnum.Live;
-                if (objectState == 2) dbState = ObjectStatesEnum.Live | ObjectStatesEnum.Archived;
-                else if (objectState == 4) dbState = ObjectStatesEnum.Live | ObjectStatesEnum.Archived | ObjectStatesEnum.Deleted;
+                if (objectState == (int)ObjectStatesEnum.Archived) dbState = ObjectStatesEnum.Live | ObjectStatesEnum.Archived;
+                else if (objectState == (int)ObjectStatesEnum.Deleted) dbState = ObjectStatesEnum.Live | ObjectStatesEnum.Archived | ObjectStatesEnum.Deleted;
 
                 var startFolder =
                     _repository.ComFolders.AsNoTracking().FirstOrDefault(p => p.Id == startLocation);
@@ -141,12 +141,12 @@ namespace AppApi.Controllers
                             .Select(p => p.Id);
 
                         IQueryable<ComDocument> baseList;
-                        if (objectState == 1)
+                        if (objectState == (int)ObjectStatesEnum.Live)
                         {
                             baseList = _repository.ComDocuments.Join(_repository.ComDocumentsLive, y => y.Id, z => z.Id,
                             (y, z) => y);
                         }
-                        else if (objectState == 2)
+                        else if (objectState == (int)ObjectStatesEnum.Archived)
                         {
                             baseList = _repository.ComDocuments.Join(_repository.ComDocumentsArchived, y => y.Id, z => z.Id,
                                 (y, z) => y);
@@ -201,12 +201,12 @@ namespace AppApi.Controllers
                             .Select(p => p.Id);
 
                         IQueryable<ComDocument> baseList;
-                        if (objectState == 1)
+                        if (objectState == (int)ObjectStatesEnum.Live)
                         {
                             baseList = _repository.ComDocuments.Join(_repository.ComDocumentsLive, y => y.Id, z => z.Id,
                             (y, z) => y);
                         }
-                        else if (objectState == 2)
+                        else if (objectState == (int)ObjectStatesEnum.Archived)
                         {
                             baseList = _repository.ComDocuments.Join(_repository.ComDocumentsArchived, y => y.Id, z => z.Id,
                                 (y, z) => y);

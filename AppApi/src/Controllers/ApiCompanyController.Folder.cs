@@ -45,7 +45,7 @@ namespace AppApi.Controllers
                 // the group-role filter.
                 var setGroups = (from f2 in _repository.ComUserGroups.AsNoTracking()
                                  where f2.ComUserSid == usid &&
-                                       f2.ComGroup.RecordState == 1
+                                       f2.ComGroup.RecordState == (int)AppModel.GroupRecordStatesEnum.Active
                                  select f2.ComGroup.Id);
 
                 // Lists the folders whose roles can grant access here: the direct children of this
@@ -92,7 +92,7 @@ namespace AppApi.Controllers
                 // prefix below.
                 var setUOA2 =
                     _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                        .Where(p => p.ComFolderPermissionId == 1)
+                        .Where(p => p.ComFolderPermissionId == (long)AppModel.FolderPermissionsEnum.Allowed)
                         .Join(folderRights1, x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { x, y })
                         .Join(_repository.Context.ComFolders, z => z.y.ComFolderId, z => z.Id,
                             (z, folder) => new
@@ -100,7 +100,7 @@ namespace AppApi.Controllers
 
                 var setGOA2 =
                     _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                        .Where(p => p.ComFolderPermissionId == 1)
+                        .Where(p => p.ComFolderPermissionId == (long)AppModel.FolderPermissionsEnum.Allowed)
                         .Join(folderRights, x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { x, y })
                         .Join(_repository.Context.ComFolders, z => z.y.ComFolderId, z => z.Id,
                             (z, folder) => new

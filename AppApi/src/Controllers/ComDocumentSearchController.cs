@@ -153,11 +153,11 @@ namespace AppApi.Controllers
             // objectState 3 searches deleted documents but only within folders listed as live
             // checked-in or checked-out, while 4 lists folders of all states.
             ObjectStatesEnum searchLocationObjectState = ObjectStatesEnum.Live;
-            if (objectState == 2)
+            if (objectState == (int)ObjectStatesEnum.Archived)
             {
                 searchLocationObjectState = ObjectStatesEnum.Archived;
             }
-            else if (objectState == 4)
+            else if (objectState == (int)ObjectStatesEnum.Deleted)
             {
                 searchLocationObjectState = (ObjectStatesEnum.Live | ObjectStatesEnum.Archived | ObjectStatesEnum.Deleted);
             }
@@ -167,11 +167,11 @@ namespace AppApi.Controllers
             IQueryable<ComDocument> comDocument1;
 
             //search in live, archive or delete
-            if (objectState == 1)
+            if (objectState == (int)ObjectStatesEnum.Live)
             {
                 comDocument1 = _repository.ComDocuments.AsNoTracking().Join(_repository.ComDocumentsLive.AsNoTracking(), y => y.Id, z => z.Id, (y, z) => y);
             }
-            else if (objectState == 2)
+            else if (objectState == (int)ObjectStatesEnum.Archived)
             {
                 comDocument1 = _repository.ComDocuments.AsNoTracking().Join(_repository.ComDocumentsArchived.AsNoTracking(), y => y.Id, z => z.Id, (y, z) => y);
             }

@@ -83,10 +83,10 @@ namespace AppApi.Controllers
             // Only 2 and 4 map to other states. Any other objectState, including 0, checks
             // permissions as Live. The joins below, however, treat every value except 1 and 2 as
             // Deleted.
-            if (objectState == 2)
+            if (objectState == (int)ObjectStatesEnum.Archived)
             {
                 objectStateEnum = ObjectStatesEnum.Archived;
-            }else if (objectState == 4)
+            }else if (objectState == (int)ObjectStatesEnum.Deleted)
             {
                 objectStateEnum = ObjectStatesEnum.Deleted;
             }
@@ -99,14 +99,14 @@ namespace AppApi.Controllers
             IQueryable<ComFolder> comFolderIQueryable;
             // Each state-table join is an inner join, so a folder comes back only if its id is
             // also in the matching Live, Archived or Deleted table.
-            if (objectState == 1) //live
+            if (objectState == (int)ObjectStatesEnum.Live) //live
             {
                 comFolderIQueryable = allFolderIdsResultIQueryable
                     .Join(_repository.ComFolders.AsNoTracking(), x => x, z => z.Id, (x, z) => z)
                     .Join(_repository.ComFoldersLive.AsNoTracking(), cf => cf.Id, y => y.Id, (cf, y) => cf);
 
             }
-            else if (objectState == 2) //Archived
+            else if (objectState == (int)ObjectStatesEnum.Archived) //Archived
             {
                 comFolderIQueryable = allFolderIdsResultIQueryable
                       .Join(_repository.ComFolders.AsNoTracking(), x => x, z => z.Id, (x, z) => z)

@@ -35,7 +35,7 @@ namespace AppApi.Controllers
                 List<long> idPathUnion = idPath.Substring(0, idPath.Length - 1).Split('\\').Select(long.Parse).ToList();
 
                 var currentSid = User.Identity.GetUserId();
-                var setGroups = _repository.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == currentSid && f2.ComGroup.RecordState == 1).Select(f2 => f2.ComGroup.Id);
+                var setGroups = _repository.ComUserGroups.AsNoTracking().Where(f2 => f2.ComUserSid == currentSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active).Select(f2 => f2.ComGroup.Id);
 
                 // Keeps the ancestors of the folder, the folder itself and all its descendants,
                 // which are the only folders whose grants matter here.
@@ -52,14 +52,14 @@ namespace AppApi.Controllers
 
                 // Only role operations with operation 1 and permission 1 count as a read grant.
                 var setUOA = _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                    .Where(p => p.ComFolderOperationId == 1L && p.ComFolderPermissionId == 1L)
+                    .Where(p => p.ComFolderOperationId == (long)FolderOperationsEnum.ContentView && p.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed)
                     .Join(setUFR,
                         x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { x, y })
                         .Join(folders,
                        x => x.y.ComFolderId, z => z.Id, (x, z) => new { x.y.ComFolderId, z.IdPath, x.x.ComFolderOperationId, x.x.ComFolderPermissionId });
 
                 var setGOA = _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                    .Where(p => p.ComFolderOperationId == 1L && p.ComFolderPermissionId == 1L)
+                    .Where(p => p.ComFolderOperationId == (long)FolderOperationsEnum.ContentView && p.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed)
                     .Join(setGFR,
                         x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { x, y })
                         .Join(folders,

@@ -30,8 +30,8 @@ namespace AppApi.Controllers
             {
                 var userId = User.Identity.GetUserId();
                 var localObjectState = ObjectStatesEnum.Live;
-                if (objectState == 2) localObjectState = ObjectStatesEnum.Archived;
-                else if (objectState == 4) localObjectState = ObjectStatesEnum.Deleted;
+                if (objectState == (int)ObjectStatesEnum.Archived) localObjectState = ObjectStatesEnum.Archived;
+                else if (objectState == (int)ObjectStatesEnum.Deleted) localObjectState = ObjectStatesEnum.Deleted;
                 // Only folder ids are projected, so this stays a query composed into the join
                 // below and nothing runs on the server until Count.
                 var listOfFolders = ComFolderQueryHelper.ListOfAccessibleFolders(searchLocation, _repository, userId, localObjectState, false).Select(p => p.Id);
@@ -41,7 +41,7 @@ namespace AppApi.Controllers
                 // The objectState values are 1 live, 2 archived and 4 deletion-marked; any value
                 // other than 1 or 2 takes the deleted branch below, while the folder list above
                 // falls back to live.
-                if (objectState == 1)
+                if (objectState == (int)ObjectStatesEnum.Live)
                 {
                     // Inner joins keep a folder only when it is both accessible and present in the
                     // live folder table, so folders in another state drop out.
@@ -53,7 +53,7 @@ namespace AppApi.Controllers
                     query = _repository.ComDocuments.AsNoTracking().Join(_repository.ComDocumentsLive.AsNoTracking(), x => x.Id, z => z.Id, (x, z) => new { x, z })
                                 .Join(qr1, h => h.x.ComFolderId, y => y.Id, (h, y) => h.x.Id);
                 }
-                else if (objectState == 2)
+                else if (objectState == (int)ObjectStatesEnum.Archived)
                 {
                     var qr1 = listOfFolders.Join(_repository.ComFolders.AsNoTracking(), x => x, z => z.Id, (x, z) => new { x, z })
                           .Join(_repository.ComFoldersArchived.AsNoTracking(), h => h.x, y => y.Id, (h, y) => h.z);

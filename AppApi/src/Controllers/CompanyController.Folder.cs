@@ -53,7 +53,7 @@ namespace AppApi.Controllers
                 // Only groups with RecordState 1 give rights. This stays a query and is composed
                 // into the group role filter rather than loaded.
                 var setGroups = _repository.ComUserGroups.AsNoTracking()
-                .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == 1).Select(f2 => f2.ComGroup.Id);
+                .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active).Select(f2 => f2.ComGroup.Id);
 
                 // These are the folders linked below this one plus those linked above it. The
                 // second query skips the parent side equal to this folder so the same line is not
@@ -109,7 +109,7 @@ namespace AppApi.Controllers
                     // ancestor's IdPath is a prefix of this one: "1\5\9\" starts with "1\5\".
                     // Roles found only on descendants grant access but add no operations here.
                     var setUOA2 = _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                        .Where(p => p.ComFolderPermissionId == 1L)
+                        .Where(p => p.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed)
                         .Join(setIndividual, x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { y, x })
                         .Join(_repository.Context.ComFolders, h => h.y.ComFolderId, z => z.Id,
                             (h, z) => new
@@ -122,7 +122,7 @@ namespace AppApi.Controllers
                         ).Where(a => IdPath.StartsWith(a.IdPath)).Select(a => a.ComFolderOperationId);
 
                     var setGOA2 = _repository.Context.ComFolderRoleOperations.AsNoTracking()
-                        .Where(p => p.ComFolderPermissionId == 1L)
+                        .Where(p => p.ComFolderPermissionId == (long)FolderPermissionsEnum.Allowed)
                         .Join(setGroups2, x => x.ComFolderRoleId, y => y.ComFolderRoleId, (x, y) => new { y, x })
                         .Join(_repository.Context.ComFolders, h => h.y.ComFolderId, z => z.Id,
                             (h, z) =>

@@ -30,7 +30,7 @@ namespace AppApi.Controllers
                 // ignored.
                 var setGroups = _repository.ComUserGroups
                 .AsNoTracking()
-                .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == 1)
+                .Where(f2 => f2.ComUserSid == userSid && f2.ComGroup.RecordState == (int)AppModel.GroupRecordStatesEnum.Active)
                 .Select(f2 => f2.ComGroup.Id);
                 var comUserFolderRoles = _repository.ComUserFolderRoles.AsNoTracking()
                     .Where(p => p.ComUserSid == userSid);
@@ -42,8 +42,8 @@ namespace AppApi.Controllers
                 // Read grants (permission 1) the user holds directly, limited to folders under the
                 // root path "1\". These stay queries, so they are composed into each later SQL
                 // statement and not run here.
-                var setUOA = comUserFolderRoles.SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == 1 && p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
-                var setGOA = comGroupFolderRoles.SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == 1 && p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
+                var setUOA = comUserFolderRoles.SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (long)AppModel.FolderPermissionsEnum.Allowed && p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
+                var setGOA = comGroupFolderRoles.SelectMany(o => o.ComFolderRole.ComFolderRoleOperations, (folderRole, roleOperation) => new { folderRole, roleOperation }).Where(p => p.roleOperation.ComFolderPermissionId == (long)AppModel.FolderPermissionsEnum.Allowed && p.folderRole.ComFolder.IdPath.StartsWith("1\\"));
 
                 // The folder is found only if a read grant lies on a folder below it (so the user
                 // may browse down to it) or on the folder itself or an ancestor (the grant is

@@ -25,18 +25,18 @@ namespace AppApi.Controllers
                 // The state codes are 1 for live, 2 for archived and 4 for deleted; any other code
                 // leaves the folder lookup on Live.
                 ObjectStatesEnum objState = ObjectStatesEnum.Live;
-                if (objectState == 2)
+                if (objectState == (int)ObjectStatesEnum.Archived)
                 {
                     objState = ObjectStatesEnum.Archived;
                 }
-                if (objectState == 4)
+                if (objectState == (int)ObjectStatesEnum.Deleted)
                 {
                     objState = ObjectStatesEnum.Deleted;
                 }
                 var CompFoldersId = ComFolderQueryHelper.ListOfAccessibleFolders(searchLocation, _repository, userName, objState, false)
                                     .Select(p => p.Id);
 
-                if (objectState == 1)
+                if (objectState == (int)ObjectStatesEnum.Live)
                 {
                     var q = from x in CompFoldersId
                             join z in _repository.ComFolders on x equals z.Id
@@ -54,7 +54,7 @@ namespace AppApi.Controllers
                     // query.
                     return d.Any() ? d.Sum() : 0;
                 }
-                if (objectState == 2)
+                if (objectState == (int)ObjectStatesEnum.Archived)
                 {
                     var q = from x in CompFoldersId
                             join z in _repository.ComFolders on x equals z.Id

@@ -276,7 +276,7 @@ namespace AppApi.Controllers
                 //include users whose User Role is not SystemAdministrator and not CompanyAdministrator
                 IQueryable<ComUserFolderRole> query;
                 query = _repository.ComUserFolderRoles.AsNoTracking().Include("ComFolder").Include("ComUser")
-                    .Where(q => q.ComUser.RecordState == 1 && !(q.ComUser.ComUserRoles.Any(p => p.ComRole.Name == "SystemAdministrator" || p.ComRole.Name == "CompanyAdministrator")))
+                    .Where(q => q.ComUser.RecordState == (int)UserRecordStatesEnum.Active && !(q.ComUser.ComUserRoles.Any(p => p.ComRole.Name == "SystemAdministrator" || p.ComRole.Name == "CompanyAdministrator")))
                     .OrderBy(q => q.ComUser.UserName);
                 return query;
             }
@@ -293,7 +293,7 @@ namespace AppApi.Controllers
             {
                 IQueryable<ComGroupFolderRole> query;
                 query = _repository.ComGroupFolderRoles.AsNoTracking().Include("ComFolder").Include("ComGroup")
-                    .Where(q => q.ComGroup.RecordState == 1)
+                    .Where(q => q.ComGroup.RecordState == (int)GroupRecordStatesEnum.Active)
                     .OrderBy(q => q.ComGroup.Name);
                 return query;
             }
@@ -311,11 +311,11 @@ namespace AppApi.Controllers
                 var _userSid = User.Identity.GetUserId();
 
                 byte _objectState = (byte)ObjectStatesEnum.Live;
-                if (objectState == 2)
+                if (objectState == (int)ObjectStatesEnum.Archived)
                 {
                     _objectState = (byte)ObjectStatesEnum.Archived;
                 }
-                else if (objectState == 4)
+                else if (objectState == (int)ObjectStatesEnum.Deleted)
                 {
                     _objectState = (byte)ObjectStatesEnum.Deleted;
                 }
@@ -325,12 +325,12 @@ namespace AppApi.Controllers
                 var query1 = list.Select(p => p.Id);
 
                 IQueryable<ComFolder> query2;
-                if (objectState == 1)
+                if (objectState == (int)ObjectStatesEnum.Live)
                 {
                     query2 = query1.Join(_repository.ComFolders, x => x, z => z.Id, (x, z) => new { z })
                             .Join(_repository.ComFoldersLive, h => h.z.Id, y => y.Id, (h, y) => h.z);
                 }
-                else if (objectState == 2)
+                else if (objectState == (int)ObjectStatesEnum.Archived)
                 {
                     query2 = query1.Join(_repository.ComFolders, x => x, z => z.Id, (x, z) => new { z })
                            .Join(_repository.ComFoldersArchived, h => h.z.Id, y => y.Id, (h, y) => h.z);

@@ -87,7 +87,7 @@ namespace AppApi.Controllers
 					var callerSid = User.Identity.GetUserId();
 					var systemAdministrator = UserKindsEnum.SystemAdministrator.ToString();
 					var callerIsAdministrator = db.MstUsers.Any(p => p.Sid == callerSid && p.IsBuiltIn)
-						|| db.MstUserRoles.Any(p => p.MstUser.Sid == callerSid && p.MstUser.RecordState == 1 && p.MstRole.Name == systemAdministrator);
+						|| db.MstUserRoles.Any(p => p.MstUser.Sid == callerSid && p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstRole.Name == systemAdministrator);
 					if (!callerIsAdministrator && !string.Equals(User.Identity.GetUserName(), resetPasswordViewModel.UserName, StringComparison.OrdinalIgnoreCase))
 					{
 						return "Error: unauthorized";
