@@ -401,7 +401,7 @@ namespace AppApi.Controllers
                             AppModel.Company.ComReminder comReminder = new ComReminder()
                             {
                                 ComUserSid = comUserSidTmp,
-                                MemoText = isOwner == true ? "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure." : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.",
+                                MemoText = isOwner == true ? "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure." : "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.",
                                 EventStartDate = startDate,
                                 EventEndDate = dueDate,
                                 ComDocumentId = comDocument.Id,
@@ -503,25 +503,25 @@ namespace AppApi.Controllers
                                 {
                                     if (comUserTmp.Sid != taskSupervisorSid)
                                     {
-                                        comReminderTemp.MemoText = "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                                        comReminderTemp.MemoText = "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
                                     }
                                     else
                                     {
-                                        comReminderTemp.MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                        comReminderTemp.MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                                     }
                                 }
                             }
                             AppModel.Company.ComReminder comReminder = _repository.Context.ComReminders.FirstOrDefault(p => p.ComDocumentId == documentId && p.ComUserSid == taskOwnerSid && p.ComNotificationId == comNotification.Id);
                             if (comReminder != null)
                             {
-                                comReminder.MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                comReminder.MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                             }
                             else
                             {
                                 comReminder = new ComReminder()
                                 {
                                     ComUserSid = taskOwnerSid,
-                                    MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.",
+                                    MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.",
                                     EventStartDate = startDate,
                                     EventEndDate = dueDate,
                                     ComDocumentId = comDocument.Id,
@@ -537,14 +537,14 @@ namespace AppApi.Controllers
                             AppModel.Company.ComReminder comReminderTemp = _repository.Context.ComReminders.FirstOrDefault(p => p.ComDocumentId == documentId && p.ComUserSid == taskOwnerSid && p.ComNotificationId == comNotification.Id);
                             if (comReminderTemp != null)
                             {
-                                comReminderTemp.MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                comReminderTemp.MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                             }
                             else
                             {
                                 comReminderTemp = new ComReminder()
                                 {
                                     ComUserSid = taskOwnerSid,
-                                    MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.",
+                                    MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.",
                                     EventStartDate = startDate,
                                     EventEndDate = dueDate,
                                     ComDocumentId = comDocument.Id,
@@ -563,11 +563,11 @@ namespace AppApi.Controllers
                             {
                                 if (comUserTmp.Sid != taskSupervisorSid)
                                 {
-                                    comReminderTemp.MemoText = "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                                    comReminderTemp.MemoText = "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
                                 }
                                 else
                                 {
-                                    comReminderTemp.MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                    comReminderTemp.MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                                 }
                             }
                         }
@@ -582,25 +582,25 @@ namespace AppApi.Controllers
                                 {
                                     if (comUserTmp.Sid != taskOwnerSid)
                                     {
-                                        comReminderTemp.MemoText = "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                                        comReminderTemp.MemoText = "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
                                     }
                                     else
                                     {
-                                        comReminderTemp.MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                        comReminderTemp.MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                                     }
                                 }
                             }
                             AppModel.Company.ComReminder comReminder = _repository.Context.ComReminders.FirstOrDefault(p => p.ComDocumentId == documentId && p.ComUserSid == taskSupervisorSid && p.ComNotificationId == comNotification.Id);
                             if (comReminder != null)
                             {
-                                comReminder.MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                comReminder.MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                             }
                             else
                             {
                                 comReminder = new ComReminder()
                                 {
                                     ComUserSid = taskSupervisorSid,
-                                    MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.",
+                                    MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.",
                                     EventStartDate = startDate,
                                     EventEndDate = dueDate,
                                     ComDocumentId = comDocument.Id,
@@ -616,14 +616,14 @@ namespace AppApi.Controllers
                             AppModel.Company.ComReminder comReminderTemp = _repository.Context.ComReminders.FirstOrDefault(p => p.ComDocumentId == documentId && p.ComUserSid == taskSupervisorSid && p.ComNotificationId == comNotification.Id);
                             if (comReminderTemp != null)
                             {
-                                comReminderTemp.MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                comReminderTemp.MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                             }
                             else
                             {
                                 comReminderTemp = new ComReminder()
                                 {
                                     ComUserSid = taskSupervisorSid,
-                                    MemoText = "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.",
+                                    MemoText = "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.",
                                     EventStartDate = startDate,
                                     EventEndDate = dueDate,
                                     ComDocumentId = comDocument.Id,
@@ -642,11 +642,11 @@ namespace AppApi.Controllers
                             {
                                 if (comUserTmp.Sid != taskOwnerSid)
                                 {
-                                    comReminderTemp.MemoText = "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                                    comReminderTemp.MemoText = "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
                                 }
                                 else
                                 {
-                                    comReminderTemp.MemoText = "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure.";
+                                    comReminderTemp.MemoText = "You are owner of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure.";
                                 }
                             }
                         }
@@ -787,7 +787,7 @@ namespace AppApi.Controllers
                                     AppModel.Company.ComReminder comReminder = new ComReminder()
                                     {
                                         ComUserSid = comUserSidTmp,
-                                        MemoText = "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.",
+                                        MemoText = "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.",
                                         EventStartDate = startDate,
                                         EventEndDate = dueDate,
                                         ComDocumentId = comDocument.Id,

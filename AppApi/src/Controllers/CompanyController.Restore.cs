@@ -78,7 +78,7 @@ namespace AppApi.Controllers
 
                     if (comReminder != null)
                     {
-                        var messageText = comTaskParticipant.IsSupervisor ? @"You are supervisor of the Task """ + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + @""". Ensure its closure." : @"Task """ + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + @""" awaits your closure.";
+                        var messageText = comTaskParticipant.IsSupervisor ? @"You are supervisor of the Task """ + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + @""". Ensure its closure." : @"Task """ + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + @""" awaits your closure.";
                         comReminder.IsDismissed = false; comReminder.MemoText = messageText;
                     }
 

@@ -281,8 +281,8 @@ namespace AppApi.Controllers
                     if (comReminder != null)
                     {
                         memoText = comTaskParticipant.IsSupervisor
-                            ? "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                            : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                            ? "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                            : "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
                         comReminder.IsDismissed = false;
                         comReminder.MemoText = memoText;
                     }
@@ -296,8 +296,8 @@ namespace AppApi.Controllers
                         {
                             ComUserSid = senderUserSid,
                             MemoText = comTaskParticipant.IsSupervisor
-                                        ? "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                                        : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.",
+                                        ? "You are supervisor of the Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                                        : "Task \"" + CompanyRepository.GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.",
                             EventStartDate = attrStartDateVal.DateTimeValue,
                             EventEndDate = attrDueDateVal.DateTimeValue,
                             ComDocumentId = comDocument.Id,

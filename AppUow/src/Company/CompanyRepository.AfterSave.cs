@@ -237,7 +237,7 @@ namespace AppUow.Company
                         var comReminder = new ComReminder()
                         {
                             ComUserSid = comNotificationParticipant.ComUserSid,
-                            MemoText = comTaskParticipant.IsOwner ? "You are owner of the Task \"" + (comTask.Name.Contains(".") ? comTask.Name.Substring(0, comTask.Name.LastIndexOf(".")) : comTask.Name) + "\". Ensure its closure." : "Task \"" + (comTask.Name.Contains(".") ? comTask.Name.Substring(0, comTask.Name.LastIndexOf(".")) : comTask.Name) + "\" awaits your closure.",
+                            MemoText = comTaskParticipant.IsOwner ? "You are owner of the Task \"" + GetNameWithoutExtension(comTask.Name) + "\". Ensure its closure." : "Task \"" + GetNameWithoutExtension(comTask.Name) + "\" awaits your closure.",
                             EventStartDate = comDocumentAttributeStartDate.DateTimeValue,
                             EventEndDate = comDocumentAttributeDueDate.DateTimeValue,
                             ComDocumentId = comNotification.ComDocumentId,
@@ -520,7 +520,7 @@ namespace AppUow.Company
                             var comReminder = new ComReminder()
                             {
                                 ComUserSid = comNotificationParticipant.ComUserSid,
-                                MemoText = ownerOrSupervisor != null ? "You are " + ownerOrSupervisor + " of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure." : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.",
+                                MemoText = ownerOrSupervisor != null ? "You are " + ownerOrSupervisor + " of the Task \"" + GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure." : "Task \"" + GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.",
                                 EventStartDate = comDocumentAttributeStartDate.DateTimeValue,
                                 EventEndDate = comDocumentAttributeDueDate.DateTimeValue,
                                 ComDocumentId = comDocument.Id,
@@ -876,7 +876,7 @@ namespace AppUow.Company
                                 var comDocument1 = this.Context.ComDocuments.AsNoTracking().FirstOrDefault(q => q.Id == comDocumentAttribute.ComDocumentId);
                                 // Only owners get the owner text, and supervisors get the generic
                                 // text. The name is cut at its last dot, as in the other memo texts.
-                                var memoText = comTaskParticipant.IsOwner ? "You are owner of the Task \"" + (comDocument1.Name.Contains(".") ? comDocument1.Name.Substring(0, comDocument1.Name.LastIndexOf(".")) : comDocument1.Name) + "\". Ensure its closure." : "Task \"" + (comDocument1.Name.Contains(".") ? comDocument1.Name.Substring(0, comDocument1.Name.LastIndexOf(".")) : comDocument1.Name) + "\" awaits your closure.";
+                                var memoText = comTaskParticipant.IsOwner ? "You are owner of the Task \"" + GetNameWithoutExtension(comDocument1.Name) + "\". Ensure its closure." : "Task \"" + GetNameWithoutExtension(comDocument1.Name) + "\" awaits your closure.";
                                 // The start date is passed both as the event start and as the
                                 // fifth argument. The reminder's current IsDismissed value is
                                 // kept.

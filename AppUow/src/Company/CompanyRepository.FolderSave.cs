@@ -451,6 +451,11 @@ namespace AppUow.Company
             return newName.Trim();
         }
 
+        /// <summary>The name up to its last dot, as the task memo texts show a task: "Report.task" gives "Report";
+        /// a name without a dot is used whole.</summary>
+        public static string GetNameWithoutExtension(string name) =>
+            name.Contains(".") ? name.Substring(0, name.LastIndexOf(".")) : name;
+
         public static string GetCleanValue (string value)
         {
             if (value != null)

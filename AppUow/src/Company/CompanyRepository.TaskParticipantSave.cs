@@ -85,8 +85,8 @@ namespace AppUow.Company
                             // dot is used whole. For example, "Report.docx" becomes
                             // "Report".
                             string newMemoText = comTaskParticipant.IsOwner
-                            ? "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                            : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                            ? "You are owner of the Task \"" + GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                            : "Task \"" + GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
 
                             // The reminder is shown again to the user with the new text.
                             comReminder.IsDismissed = false;
@@ -123,8 +123,8 @@ namespace AppUow.Company
                         if (comReminder != null)
                         {
                             string newMemoText = comTaskParticipant.IsOwner
-                            ? "You are owner of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                            : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                            ? "You are owner of the Task \"" + GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                            : "Task \"" + GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
 
                             comReminder.IsDismissed = false;
                             comReminder.MemoText = newMemoText;
@@ -181,8 +181,8 @@ namespace AppUow.Company
                         if (comReminder != null)
                         {
                             string newMemoText = comTaskParticipant.IsSupervisor
-                            ? "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                            : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                            ? "You are supervisor of the Task \"" + GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                            : "Task \"" + GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
 
                             comReminder.IsDismissed = false;
                             comReminder.MemoText = newMemoText;
@@ -224,8 +224,8 @@ namespace AppUow.Company
                         if (comReminder != null)
                         {
                             string newMemoText = comTaskParticipant.IsSupervisor
-                            ? "You are supervisor of the Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\". Ensure its closure."
-                            : "Task \"" + (comDocument.Name.Contains(".") ? comDocument.Name.Substring(0, comDocument.Name.LastIndexOf(".")) : comDocument.Name) + "\" awaits your closure.";
+                            ? "You are supervisor of the Task \"" + GetNameWithoutExtension(comDocument.Name) + "\". Ensure its closure."
+                            : "Task \"" + GetNameWithoutExtension(comDocument.Name) + "\" awaits your closure.";
 
                             comReminder.IsDismissed = false;
                             comReminder.MemoText = newMemoText;

@@ -80,7 +80,7 @@ namespace AppUow.Company
                    Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskOwner.Sid).IsOwner = true;
                    // The memo uses the document name up to its last dot. For "Budget review.task"
                    // that gives "Budget review"; a name without a dot is used whole.
-                   var newMemoText = "You are owner of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.";
+                   var newMemoText = "You are owner of the Task \"" + GetNameWithoutExtension(updatedComDocument.Name) + "\". Ensure its closure.";
                    comReminder.MemoText = newMemoText;
                    // This saves before the history entry is written through Context.Database, so
                    // the reactivated reminder is stored before its history row.
@@ -103,7 +103,7 @@ namespace AppUow.Company
                     comReminder = new ComReminder
                         {
                         ComUserSid = comNewTaskOwner.Sid,
-                        MemoText = "You are owner of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.",
+                        MemoText = "You are owner of the Task \"" + GetNameWithoutExtension(updatedComDocument.Name) + "\". Ensure its closure.",
                         EventStartDate = taskStartDate.DateTimeValue,
                         EventEndDate = taskDueDate.DateTimeValue,
                         ComDocumentId = updatedComDocument.Id,
@@ -217,7 +217,7 @@ namespace AppUow.Company
                     comReminder.IsDismissed = false;
                     Context.ComTaskParticipants.First(p => p.ComDocumentId == updateComDocument.Id && p.ComUserSid == comNewTaskSuperVisor.Sid).IsSupervisor = true;
                     // The name is cut at its last dot, as in ChangeTaskOwner.
-                    var newMemoText = "You are supervisor of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.";
+                    var newMemoText = "You are supervisor of the Task \"" + GetNameWithoutExtension(updatedComDocument.Name) + "\". Ensure its closure.";
                     comReminder.MemoText = newMemoText;
                     Context.SaveChanges();
 
@@ -236,7 +236,7 @@ namespace AppUow.Company
                     comReminder = new ComReminder
                         {
                         ComUserSid = comNewTaskSuperVisor.Sid,
-                        MemoText = "You are supervisor of the Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\". Ensure its closure.",
+                        MemoText = "You are supervisor of the Task \"" + GetNameWithoutExtension(updatedComDocument.Name) + "\". Ensure its closure.",
                         EventStartDate = taskStartDate.DateTimeValue,
                         EventEndDate = taskDueDate.DateTimeValue,
                         ComDocumentId = updatedComDocument.Id,
@@ -348,7 +348,7 @@ namespace AppUow.Company
                 reminder = new ComReminder
                     {
                     ComUserSid = comNewparticipant.Sid,
-                    MemoText = "Task \"" + (updatedComDocument.Name.Contains(".") ? updatedComDocument.Name.Substring(0, updatedComDocument.Name.LastIndexOf(".")) : updatedComDocument.Name) + "\" awaits your closure.",
+                    MemoText = "Task \"" + GetNameWithoutExtension(updatedComDocument.Name) + "\" awaits your closure.",
                     EventStartDate = taskStartDate.DateTimeValue,
                     EventEndDate = taskDueDate.DateTimeValue,
                     ComDocumentId = updatedComDocument.Id,
