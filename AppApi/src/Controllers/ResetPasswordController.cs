@@ -84,11 +84,8 @@ namespace AppApi.Controllers
 
 					// A user resets their own password; the built-in user and a system administrator, who set
 					// any password in the user admin, may reset another's.
-					var callerSid = User.Identity.GetUserId();
-					var systemAdministrator = UserKindsEnum.SystemAdministrator.ToString();
-					var callerIsAdministrator = db.MstUsers.Any(p => p.Sid == callerSid && p.IsBuiltIn)
-						|| db.MstUserRoles.Any(p => p.MstUser.Sid == callerSid && p.MstUser.RecordState == (int)UserRecordStatesEnum.Active && p.MstRole.Name == systemAdministrator);
-					if (!callerIsAdministrator && !string.Equals(User.Identity.GetUserName(), resetPasswordViewModel.UserName, StringComparison.OrdinalIgnoreCase))
+					var callerKind = new MasterRepository().GetLoggedInUser_UserKind();
+					if (callerKind != UserKindsEnum.BuiltIn && callerKind != UserKindsEnum.SystemAdministrator && !string.Equals(User.Identity.GetUserName(), resetPasswordViewModel.UserName, StringComparison.OrdinalIgnoreCase))
 					{
 						return "Error: unauthorized";
 					}
