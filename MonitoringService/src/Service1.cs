@@ -369,8 +369,16 @@ namespace MonitoringService
 					// once a day, and the first pass finds the fresh token from OnStart.
 					if (LastTokenTime.AddDays(1.0) < DateTime.UtcNow)
 					{
-						var getApiToken = GetApiToken();
-						getApiToken.Wait();
+						try
+						{
+							var getApiToken = GetApiToken();
+							getApiToken.Wait();
+						}
+						catch (Exception ex)
+						{
+							// A refused login or a lost network is tried again the next day.
+							Log.Error(ex.Message);
+						}
 					}
 				}
 				RefreshTokenInProgress = false;

@@ -144,13 +144,13 @@ namespace AppApi.Tests
         }
 
         /// <summary>
-        /// A file of the shared company uploaded as the desktop client sends it (FolderHierarchyView: api/uploaddocument/{companyId}, one part
+        /// A file of the shared company (or of <paramref name="company"/>) uploaded as the desktop client sends it (FolderHierarchyView: api/uploaddocument/{companyId}, one part
         /// "file" whose Content-Disposition carries the form values, escaped); SelectedNodePath "folder\name" files it
         /// in a folder of that name below <paramref name="folderId"/>, made when missing.
         /// </summary>
-        public static (long id, long folderId) Upload(WebService service, string token, string path, byte[] content, long folderId = 1, string description = "A file")
+        public static (long id, long folderId) Upload(WebService service, string token, string path, byte[] content, long folderId = 1, string description = "A file", (long id, string database)? company = null)
         {
-            var (company, database) = Company(service);
+            var (companyId, database) = company ?? Company(service);
             long classId;
             using (var db = Open(service, database))
                 classId = Convert.ToInt64(Scalar(db, "SELECT Id FROM ComDocumentClass WHERE Name = 'Unclassified'"));
@@ -174,7 +174,7 @@ namespace AppApi.Tests
             part.Headers.ContentDisposition = disposition;
             var multipart = new MultipartFormDataContent { part };
 
-            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument/" + company) { Content = multipart };
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/uploaddocument/" + companyId) { Content = multipart };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var answer = Json(service.Client.SendAsync(request).Result);
             Assert.Equal("File", (string)answer["objectKind"]);

@@ -67,13 +67,13 @@ namespace AppApi.Tests
             }
         }
 
-        /// <summary>The document's content through the client's download (api/downloaddocumentcontent of its version).</summary>
-        internal static byte[] Download(WebService service, long company, long document)
+        /// <summary>The document's content through the client's download (api/downloaddocumentcontent of its version) for the signed-in user.</summary>
+        internal static byte[] Download(WebService service, long company, long document, string token)
         {
             long version;
             using (var db = Api.Open(service, Api.Company(service).database))
                 version = Convert.ToInt64(Api.Scalar(db, "SELECT Id FROM ComDocumentVersion WHERE ComDocumentId = @id", ("@id", document)));
-            var response = Api.Get(service, "api/downloaddocumentcontent/" + company + "/" + version + "?timespanoffset=0", null);
+            var response = Api.Get(service, "api/downloaddocumentcontent/" + company + "/" + version + "?timespanoffset=0", token);
             Assert.True(response.IsSuccessStatusCode, response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
             return response.Content.ReadAsByteArrayAsync().Result;
         }
@@ -89,7 +89,7 @@ namespace AppApi.Tests
 
             Assert.True(Archived(_service, due));
             Assert.False(Archived(_service, young));
-            Assert.Equal(content, Download(_service, company, due));
+            Assert.Equal(content, Download(_service, company, due, admin));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace AppApi.Tests
 
         // Activity types (ComActivityTypesEnum) of the audit entries checked here.
         private const int CreatedDocument = 29, UpdatedDocumentAttribute = 30, DeletedDocument = 32, ModifiedDocumentContent = 33, ViewedDocument = 34, Checkout = 67,
-            ArchivedDocument = 31, PurgedDocument = 79;
+            ArchivedDocument = 31, PurgedDocument = 79, RestoredDocumentToDefault = 35, RestoredDocumentToDifferentLocation = 45;
 
         private int Audits(long documentId, int activity) =>
             Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ComAuditEntry WHERE ComActivityTypeId = @t AND AuditObjectDocumentId = @d", ("@t", activity), ("@d", documentId)));
@@ -122,7 +122,7 @@ namespace AppApi.Tests
             Assert.Equal(1, Audits(id, CreatedDocument));
 
             var version = LatestVersion(id);
-            Assert.Equal(content, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + version + "?timespanoffset=0", null)));
+            Assert.Equal(content, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + version + "?timespanoffset=0", _admin)));
             Assert.Equal(content, Bytes(Latest(id, "Readonly", "ViewedDocument")));
             Assert.Equal(1, Audits(id, ViewedDocument));
             Assert.Null(Attribute(id, "DOCUMENT LOCK TYPE"));
@@ -200,7 +200,7 @@ namespace AppApi.Tests
             Assert.NotEqual(v1, v2);
             Assert.Equal(new[] { 1L, 2L }, Get(C("GetComDocumentVersions_ByComDocumentId?comDocumentId=" + id)).Select(v => (long)v["DocumentVersion"]).OrderBy(v => v));
             Assert.Equal(second, Bytes(Latest(id, "Readonly", "ViewedDocument")));
-            Assert.Equal(first, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + v1 + "?timespanoffset=0", null)));
+            Assert.Equal(first, Bytes(Api.Get(_service, "api/downloaddocumentcontent/" + _company + "/" + v1 + "?timespanoffset=0", _admin)));
             Assert.Equal(second, Bytes(Api.Get(_service, "api/reuploaddocument/" + _company + "/" + id, _admin)));
             Assert.Null(Attribute(id, "DOCUMENT LOCK TYPE"));
             Assert.Equal(1, Audits(id, ModifiedDocumentContent));
@@ -244,7 +244,7 @@ namespace AppApi.Tests
             Assert.Equal(id, (long)Api.Json(CheckIn2(fields[8], next))["id"]);
             Assert.Equal(next, Bytes(Latest(id, "Readonly", "ViewedDocument")));
             Assert.Null(Attribute(id, "DOCUMENT LOCK TYPE"));
-            Assert.Equal(next, Bytes(Api.Get(_service, "api/reuploaddocument2/" + _company + "/" + id, null)));
+            Assert.Equal(next, Bytes(Api.Get(_service, "api/reuploaddocument2/" + _company + "/" + id, _admin)));
         }
 
         [Fact]
@@ -298,10 +298,10 @@ namespace AppApi.Tests
             Assert.Equal(mail, Bytes(Latest(id, "Readonly", "ViewedDocument")));
 
             // The stored preview (the body with the mail's header), by version, as the latest, and through CompanyDataController.
-            var preview = Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentpreview/" + _company + "/" + version + "?timespanoffset=0", null)));
+            var preview = Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentpreview/" + _company + "/" + version + "?timespanoffset=0", _admin)));
             Assert.Contains("Please find the figures attached.", preview);
             Assert.Contains("Quarterly figures", preview);
-            Assert.Equal(preview, Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentlatestpreview/" + _company + "/" + id, null))));
+            Assert.Equal(preview, Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentlatestpreview/" + _company + "/" + id, _admin))));
             var request = new HttpRequestMessage(HttpMethod.Post, "api/downloaddocumentpreview2/" + _company + "/" + version + "?timespanoffset=0");
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _admin);
             Assert.Equal(preview, Encoding.UTF8.GetString(Bytes(_service.Client.SendAsync(request).Result)));
@@ -350,7 +350,7 @@ namespace AppApi.Tests
             Assert.Equal("email", Attribute(id, "DOCUMENT TYPE"));
             Assert.Equal("figures.csv", Attribute(id, "EmailAttachment"));
             Assert.Equal(mail, Bytes(Latest(id, "Readonly", "ViewedDocument")));
-            var preview = Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentlatestpreview/" + _company + "/" + id, null)));
+            var preview = Encoding.UTF8.GetString(Bytes(Api.Get(_service, "api/downloaddocumentlatestpreview/" + _company + "/" + id, _admin)));
             Assert.Contains("Please find the figures attached.", preview);
             Assert.Contains("Quarterly figures", preview);
             Assert.Equal(attachment, Bytes(Api.Get(_service, "api/downloademailattachment/" + _company + "/" + version + "/figures.csv", _admin)));
@@ -374,12 +374,14 @@ namespace AppApi.Tests
             Assert.Equal(1, ObjectState(id));
             Assert.Equal(1, InState("ComDocumentLive", id));
             Assert.Equal(0, InState("ComDocumentDeleted", id));
+            Assert.Equal(1, Audits(id, RestoredDocumentToDefault));
 
             NoContent(PostC("DeleteComDocuments", new { comDocumentIds = id.ToString() }));
             NoContent(PostC("RestoreComDocumentTo", new { comDocumentId = id, newComFolderParentId = otherFolderId }));
             Assert.Equal(1, ObjectState(id));
             Assert.Equal(otherFolderId, Convert.ToInt64(Scalar("SELECT ComFolderId FROM ComDocument WHERE Id = @d", ("@d", id))));
             Assert.Single(Get(C("GetComDocuments_By_FolderId?comFolderId=" + otherFolderId + "&comTaskId=-1&consolidatedObjectState=1")), d => (long)d["Id"] == id);
+            Assert.Equal(1, Audits(id, RestoredDocumentToDifferentLocation));
         }
 
         [Fact]
@@ -437,7 +439,10 @@ namespace AppApi.Tests
             Assert.True(ArchivingTests.Archived(_service, id));
             Assert.Equal("ARCHIVED", Attribute(id, "DOCUMENT STATUS"));
             Assert.Equal(1, Audits(id, ArchivedDocument));
-            Assert.Equal(content, ArchivingTests.Download(_service, _company, id));
+            Assert.Equal(content, ArchivingTests.Download(_service, _company, id, _admin));
+
+            // A document that is not there is not reported archived.
+            Assert.Equal(HttpStatusCode.BadRequest, PostC("ArchiveComDocuments", new { comDocumentIds = "999999999" }).StatusCode);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -159,6 +160,14 @@ namespace AppApi.Tests
             Assert.Equal("second", Scalar(company, "SELECT StringValue FROM ComFolderAttribute WHERE Id = @i", ("@i", attributeId)));
             Assert.Equal(1, Audits(company, "RenamedFolder", b));
 
+            // A rename that sends no icon keeps the folder's icon.
+            Api.Json(Api.Post(_service, AC(company, "SaveFolder?comFolderId=" + a), admin, new
+            {
+                folderInformation = new { parentFolderId = Site, folderId = a.ToString(), folderName = renamed + "2", folderCategoryId = Category(company, "Unclassified"), folderAttributeList = new object[0] },
+                noteInformation = new { }, notificationInformation = new { }, reminderInformation = new { }
+            }));
+            Assert.Equal(5L, Convert.ToInt64(Scalar(company, "SELECT ComIconId FROM ComFolder WHERE Id = @a", ("@a", a))));
+
             // The colour.
             Post(admin, company, "UpdateFolderColor", new { comFolderId = b.ToString(), comIconId = "2" });
             Assert.Equal(2L, Convert.ToInt64(Scalar(company, "SELECT ComIconId FROM ComFolder WHERE Id = @b", ("@b", b))));
@@ -179,6 +188,9 @@ namespace AppApi.Tests
             Assert.Equal(1, InState("ComFolderDeleted", b));
             Assert.Equal(0, InState("ComFolderLive", b));
             Assert.Equal(1, Audits(company, "DeletedFolder", a));
+            // The explorer with deleted items (Live | Deleted) lists it, the plain one does not.
+            Assert.Contains(Get(C(company, "GetAllChildren?id=" + Site + "&consolidatedObjectState=5"), admin), f => (long)f["Id"] == a);
+            Assert.DoesNotContain(Get(C(company, "GetAllChildren?id=" + Site + "&consolidatedObjectState=1"), admin), f => (long)f["Id"] == a);
 
             Post(admin, company, "RestoreComFolder", new { comFolderId = a });
             Assert.Equal(1, InState("ComFolderLive", b));
@@ -290,6 +302,23 @@ namespace AppApi.Tests
             var pasted = Api.Post(_service, AC(company, "ProcessPasteOperation?comFolderId=" + target), viewer, new { pasteFileOperation = new { strFilePath = target + "\t\t\tCopy\t\t\tFolder\t" + b } });
             Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", pasted.ReasonPhrase);
             Assert.Equal(0, Count(company, "SELECT COUNT(*) FROM ComFolder WHERE ParentFolderId = @t", ("@t", target)));
+
+            // It reads a document of the folder it views, but no download serves it one of a folder it may not view, nor serves
+            // anyone who has not signed in.
+            var seen = Api.Upload(_service, admin, Api.Unique("Seen") + @"\seen.txt", Encoding.UTF8.GetBytes("seen"), a, company: (company, Database(company))).id;
+            var hidden = Api.Upload(_service, admin, Api.Unique("Hidden") + @"\hidden.txt", Encoding.UTF8.GetBytes("hidden"), Site, company: (company, Database(company))).id;
+            long Version(long document) => Convert.ToInt64(Scalar(company, "SELECT MAX(Id) FROM ComDocumentVersion WHERE ComDocumentId = @d", ("@d", document)));
+            Assert.Equal("seen", Api.Get(_service, "api/downloaddocumentcontent/" + company + "/" + Version(seen) + "?timespanoffset=0", viewer).Content.ReadAsStringAsync().Result);
+            var reads = new[] { "downloaddocumentcontent/" + company + "/" + Version(hidden) + "?timespanoffset=0", "downloaddocumentpreview/" + company + "/" + Version(hidden) + "?timespanoffset=0",
+                "downloademailattachment/" + company + "/" + Version(hidden) + "/a.csv", "downloaddocumentlatestpreview/" + company + "/" + hidden, "reuploaddocument/" + company + "/" + hidden,
+                "reuploaddocument2/" + company + "/" + hidden, "uploaddocument2/" + company + "/" + hidden };
+            foreach (var read in reads)
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, Api.Get(_service, "api/" + read, null).StatusCode);
+                Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", Api.Get(_service, "api/" + read, viewer).ReasonPhrase);
+            }
+            foreach (var read in new[] { "downloaddocumentlatestcontent/" + company + "/" + hidden + "/Readonly?timespanoffset=0&purpose=ViewedDocument", "downloaddocumentpreview2/" + company + "/" + Version(hidden) + "?timespanoffset=0" })
+                Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", Api.Post(_service, "api/" + read, viewer, null).ReasonPhrase);
         }
     }
 }

@@ -125,7 +125,7 @@ namespace AppApi.Tests
             using (var db = Api.Open(_service, _database))
                 Assert.Equal("77-VELTEVIK-" + winbeatId + "-WBDB", Api.Scalar(db, "SELECT a.StringValue FROM ComFolderAttribute a JOIN ComAttribute n ON n.Id = a.ComAttributeId " +
                     "JOIN ComFolder f ON f.Id = a.ComFolderId WHERE n.Name = 'WB-ClientUniqueHandle' AND f.Name = @n", ("@n", acmeName + "W")));
-            Assert.Equal(content, ArchivingTests.Download(_service, company, due));
+            Assert.Equal(content, ArchivingTests.Download(_service, company, due, admin));
         }
 
         private string Log()

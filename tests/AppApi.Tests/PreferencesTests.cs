@@ -43,6 +43,10 @@ namespace AppApi.Tests
             Api.Json(Api.Save(_service, admin, "company/" + company, DateFormat("yyyyMMdd"), Reminder("Modified", setting["Id"], "1", setting["AutoTimeStamp"])));
             Assert.Equal("yyyyMMdd", (string)Get("GetDateFormat").Single());
             Assert.Equal("1", (string)Get("GetComUserSetting_ById?comUserSid=" + sid).Single()["VariableValue"]);
+
+            // Another user is not handed them.
+            var system = Api.AccessToken(_service, Api.Form("System", _service.AppSetting("SystemUserInitialPassword")));
+            Assert.Empty(Api.Json(Api.Get(_service, "breeze/company/" + company + "/GetComUserSetting_ById?comUserSid=" + sid, system)));
         }
     }
 }

@@ -58,6 +58,8 @@ namespace Database.Tests
                 Assert.True(context.Database.CompatibleWithModel(true));
                 Assert.Contains(context.ComSystemSettings.ToList(), p => p.Id == (int)ComSystemSettingsEnum.DateFormat);
                 Assert.Contains(context.ComSystemSettings.ToList(), p => p.Id == (int)ComSystemSettingsEnum.OptimizeFolderDocument);
+                // The RC claim location is stored under its own name, not the FT one.
+                Assert.Equal("RcClaimLocation", context.ComExternalApplicationFeatures.Single(p => p.Id == (long)ComExternalApplicationFeaturesEnum.RcClaimLocation).Name);
             }
 
             var archive = "DmsArchive_" + fx.Run;

@@ -70,7 +70,7 @@ namespace AppApi.Controllers
                         if (prop.Name == "folderIconId")
                         {
                             var iconId = (String)prop.Value;
-                            // If no icon is sent, folderIconId stays -1.
+                            // If no icon is sent, folderIconId stays -1 and an update keeps the folder's icon.
                             if (!String.IsNullOrEmpty(iconId))
                             {
                                 folderIconId = (Int64)prop.Value;
@@ -343,7 +343,7 @@ namespace AppApi.Controllers
                             folder.Name = folderName;
                             ComFolderHelper.ApplyFolderName(_repository.Context, folder);
                         }
-                        if (folderIconId != folder.ComIconId)
+                        if (folderIconId != -1 && folderIconId != folder.ComIconId)
                         {
                             folder.ComIconId = folderIconId;
                             ComFolderHelper.ApplyFolderIcon(_repository.Context, folder);

@@ -122,7 +122,7 @@ namespace AppApi.Controllers
             {
                 string userSid = User.Identity.GetUserId();
 
-                var qry = _repository.comUserSettings.AsNoTracking().Where(a => a.ComUserSid == comUserSid);
+                var qry = _repository.comUserSettings.AsNoTracking().Where(a => a.ComUserSid == comUserSid && a.ComUserSid == userSid);
 
                 return qry;
             }

@@ -336,6 +336,7 @@ namespace AppApi.Controllers
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
                 return new HttpResponseMessage(HttpStatusCode.NoContent);

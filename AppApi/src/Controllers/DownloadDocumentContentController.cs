@@ -15,10 +15,11 @@ using Z.EntityFramework.Plus;
 using AppUow.Helpers;
 using System.Data.SqlClient;
 using AppUow.Archive;
+using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
-    [System.Web.Http.AllowAnonymous]
+    [Authorize]
     public class DownloadDocumentContentController : ApiController
     {
         private readonly CompanyRepository _repository = new CompanyRepository();
@@ -54,6 +55,8 @@ namespace AppApi.Controllers
                 .Include("ComDocument.ComDocumentAttributes.ComAttribute")
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
+            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
             if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

@@ -13,6 +13,7 @@ using Microsoft.Owin.Security.DataProtection;
 using AppModel;
 using AppModel.Company;
 using AppUow.Company;
+using AppUow.Helpers;
 using AppModel.Master;
 using AppUow.Master;
 using AppApi.Helpers;
@@ -68,6 +69,9 @@ namespace AppApi.Controllers
             {
                 var userId = HttpContext.Current.User.Identity.GetUserId();
                 var userName = HttpContext.Current.User.Identity.GetUserName();
+                var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == documentId).Select(p => p.ComFolderId).First();
+                if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, userId).Contains((long)FolderOperationsEnum.ContentView))
+                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
                 // Read OPENXML base64 content from request content
 

@@ -1,6 +1,7 @@
 using AppApi.Helpers;
 using AppModel.Master;
 using AppUow.Company;
+using AppUow.Helpers;
 using AppUow.Master;
 using System.Data.Entity;
 using System.Linq;
@@ -8,10 +9,11 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
+using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
-    [AllowAnonymous]
+    [Authorize]
     public class DownloadDocumentLatestPreviewController : System.Web.Http.ApiController
     {
         private readonly CompanyRepository _repository = new CompanyRepository();
@@ -46,6 +48,9 @@ namespace AppApi.Controllers
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
+            var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == other).Select(p => (long?)p.ComFolderId).FirstOrDefault();
+            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId.Value, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
             var document =
                 DocumentUploadDownloadHelper.GetDocumentLatestPreview(_repository, other, out var fileDownloadModel);
 

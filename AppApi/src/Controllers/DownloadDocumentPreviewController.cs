@@ -17,10 +17,11 @@ using AppUow.Helpers;
 using AppUow.Archive;
 using System.Data.SqlClient;
 using Breeze.ContextProvider;
+using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
-    [System.Web.Http.AllowAnonymous]
+    [Authorize]
     public class DownloadDocumentPreviewController : ApiController
     {
         private readonly CompanyRepository _repository = new CompanyRepository();
@@ -57,6 +58,8 @@ namespace AppApi.Controllers
                 .FirstOrDefault(p => p.Id == other);
 
             var comDocument = documentVersion.ComDocument;
+            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comDocument.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
             if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

@@ -16,9 +16,11 @@ using AppModel.Company;
 using Z.EntityFramework.Plus;
 using AppUow.Helpers;
 using System.Data.SqlClient;
+using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
+    [Authorize]
     public class DownloadEmailAttachmentController : ApiController
     {
         private readonly CompanyRepository _repository = new CompanyRepository();
@@ -55,6 +57,8 @@ namespace AppApi.Controllers
                 .Include("ComDocument.ComDocumentAttributes.ComAttribute")
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
+            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
             if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

@@ -33,7 +33,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace AppApi.Controllers
 {
-    [AllowAnonymous]
+    [Authorize]
     public class ReUploadDocument2Controller : ApiController
     {
         readonly CompanyRepository _repository = new CompanyRepository();
@@ -70,6 +70,9 @@ namespace AppApi.Controllers
         [System.Web.Http.HttpGet]
         public HttpResponseMessage Get(long other)
         {
+            var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == other).Select(p => (long?)p.ComFolderId).FirstOrDefault();
+            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId.Value, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
             FileDownloadModel file;
 
             if (!GetFileByName(other, out file))
@@ -139,6 +142,7 @@ namespace AppApi.Controllers
         /// <summary>
         /// Verify user rights, release the document lock and store the uploaded file as a new or overwritten document version
         /// </summary>
+        [AllowAnonymous]
         public async Task<FileDescription> Post(long comDocumentVersionId, string code, string userSid)
         {
             try

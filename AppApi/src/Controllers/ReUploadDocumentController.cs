@@ -22,7 +22,7 @@ using ExceptionHelper = AppApi.Helpers.ExceptionHelper;
 
 namespace AppApi.Controllers
 {
-    [AllowAnonymous]
+    [Authorize]
     public class ReUploadDocumentController : ApiController
     {
         private readonly CompanyRepository _repository = new CompanyRepository();
@@ -54,6 +54,9 @@ namespace AppApi.Controllers
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
+            var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == other).Select(p => (long?)p.ComFolderId).FirstOrDefault();
+            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId.Value, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
             FileDownloadModel file;
 
             if (!GetFileByName(other, out file))

@@ -100,7 +100,7 @@ namespace AppUow.Company
                  {
                      ActorSid = userSid,
                      AuditDateTime = DateTimeOffset.UtcNow,
-                     ComActivityTypeId = (long)ComActivityTypesEnum.RestoredFolderFromDeletedToDefault,
+                     ComActivityTypeId = (long)(x.ComFolder.Id == comFolderParent.Id ? ComActivityTypesEnum.RestoredDocumentToDefault : ComActivityTypesEnum.RestoredDocumentToDifferentLocation),
                      AuditObjectFolderId = x.ComFolder.Id,
                      AuditObjectFolderId2 = comFolderParent.Id,
                      AuditObjectDocumentId = x.ComDocument.Id
@@ -108,7 +108,7 @@ namespace AppUow.Company
 
                  entry.Description = GetDescription(
                      Context.Database,
-                     ComActivityTypesEnum.RestoredFolderFromDeletedToDefault,
+                     x.ComFolder.Id == comFolderParent.Id ? ComActivityTypesEnum.RestoredDocumentToDefault : ComActivityTypesEnum.RestoredDocumentToDifferentLocation,
                      userSid,
                      userName,
                      auditObjectFolderId: x.ComFolder.Id,

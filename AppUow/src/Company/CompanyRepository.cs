@@ -151,7 +151,7 @@ namespace AppUow.Company
 
                 comDbContext.SaveChanges();
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER CATEGORY", templateFolderCategory.Name);
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, newFolder.Id, newFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER CATEGORY", templateFolderCategory.Name);
 
                 comAttribute = comDbContext.ComAttributes.AsNoTracking().First(p => p.Name == "FOLDER COLOUR");
 
@@ -170,7 +170,7 @@ namespace AppUow.Company
 
                 comDbContext.SaveChanges();
 
-                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, comFolder.Id, comFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER COLOUR", icon.ToString());
+                AddAuditEntry(comDbContext.Database, ComActivityTypesEnum.UpdatedFolderAttribute, sysUser.Sid, sysUser.UserName, null, null, null, null, null, null, newFolder.Id, newFolder.Name, null, null, ObjectTypesEnum.Folder, "FOLDER COLOUR", icon.ToString());
 
                 comAttribute = comDbContext.ComAttributes.AsNoTracking().First(p => p.Name == "FOLDER CREATION DATE");
 

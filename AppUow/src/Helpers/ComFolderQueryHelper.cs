@@ -129,7 +129,7 @@ namespace AppUow.Helpers
             if (consolidateObjectState.HasFlag(ObjectStatesEnum.Deleted))
             {
                 var deletedComFolders = repository.Context.ComFoldersLive.AsNoTracking().Select(x => new ComFolderId() { Id = x.Id });
-                var deletedArchivedComFolders = repository.Context.ComFoldersArchived.AsNoTracking().Select(x => new ComFolderId() { Id = x.Id });
+                var deletedArchivedComFolders = repository.Context.ComFoldersDeleted.AsNoTracking().Select(x => new ComFolderId() { Id = x.Id });
                 // Concat keeps duplicates, so an id present in both sets is returned twice.
                 comFolderIdsUnion = deletedComFolders.Concat(deletedArchivedComFolders);
             }

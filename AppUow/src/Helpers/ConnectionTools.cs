@@ -261,7 +261,7 @@ namespace AppUow.Helpers
 
                 string dbConn = connStr.ConnectionString;
 
-                Company.Migrations.CompanyConfiguration config = new Company.Migrations.CompanyConfiguration();
+                Master.Migrations.MasterConfiguration config = new Master.Migrations.MasterConfiguration();
 #pragma warning disable CS0618 // Type or member is obsolete
                 config.TargetDatabase = new System.Data.Entity.Infrastructure.DbConnectionInfo(dbConn, "System.Data.SqlClient");
 #pragma warning restore CS0618 // Type or member is obsolete

@@ -571,9 +571,8 @@ namespace Nordetra.Repository
         {
             var em = App.EntityManagerProvider.GetCompany(companyId);
 
-            // comDocumentId is not used in the filter, so every cached participant is returned,
-            // ordered by user SID.
-            var query = new EntityQuery<ComTaskParticipant>().OrderBy(p=>p.ComUserSid);
+            // The document's cached participants, ordered by user SID.
+            var query = new EntityQuery<ComTaskParticipant>().Where(p => p.ComDocumentId == comDocumentId).OrderBy(p=>p.ComUserSid);
             IEnumerable<ComTaskParticipant> searchResults = em.ExecuteQueryLocally<ComTaskParticipant>(query);
             List<ComTaskParticipant> results = searchResults.ToList();
             return results;

@@ -216,13 +216,11 @@ namespace AppUow.Company.Migrations
             {
                 context.ComExternalApplicationFeatures.Add(externalApplicationFeature);
             }
-            // The Name is taken from an enum member's ToString(), so it follows that member's name
-            // as written.
             externalApplicationFeature = new ComExternalApplicationFeature()
             {
                 Id = (long)ComExternalApplicationFeaturesEnum.RcClaimLocation,
                 ComExternalApplicationCd = "RC",
-                Name = ComExternalApplicationFeaturesEnum.FtClaimLocation.ToString(),
+                Name = ComExternalApplicationFeaturesEnum.RcClaimLocation.ToString(),
                 StringValue = @"$RC-CompanyUniqueHandle\![RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER], [?RC-LOSS_DATE]#Client#RC-Claimant#RC-ClaimNumber#^[RC-CLAIMANT_LAST_NAME],[?RC-INSURED_NAME], [RC-CLAIM_NUMBER]#~RC-Claimant\[RC-ClaimNumber]#Claim#RC-Claim#RC-ClaimNumber#[RC-ClaimNumber]#~RC-Claim"
             };
             if (context.ComExternalApplicationFeatures.FirstOrDefault(p => p.Id == externalApplicationFeature.Id) == null)

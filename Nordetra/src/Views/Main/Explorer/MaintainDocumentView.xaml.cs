@@ -513,11 +513,11 @@ namespace Nordetra.Views.Main.Explorer
 
         private void PART_DateEditDocumentDate_OnEditValueChanged(object sender, EditValueChangedEventArgs e)
         {
-            // The cast assumes the editor never produces null; clearing the date would throw here.
-            _vm.DocumentDate = (DateTime)e.NewValue;
+            // A cleared editor gives null.
+            _vm.DocumentDate = (DateTime?)e.NewValue;
             // Passing true, unlike the other callers, tells SetDocumentName that the date has
-            // changed.
-            _vm.SetDocumentName(true);
+            // changed; a cleared date takes the stored one, as on opening.
+            _vm.SetDocumentName(_vm.DocumentDate != null);
             pGrid.InvalidateData();
         }
 
