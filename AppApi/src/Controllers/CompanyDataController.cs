@@ -270,8 +270,7 @@ namespace AppApi.Controllers
                 .FirstOrDefault(p => p.Id == other);
 
             var comDocument = version.ComDocument;
-            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comDocument.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckContentView(_repository, comDocument.ComFolderId);
             //in case of an old document, we need to use the archive database
             if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

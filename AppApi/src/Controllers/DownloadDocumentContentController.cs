@@ -15,7 +15,6 @@ using Z.EntityFramework.Plus;
 using AppUow.Helpers;
 using System.Data.SqlClient;
 using AppUow.Archive;
-using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
@@ -55,8 +54,7 @@ namespace AppApi.Controllers
                 .Include("ComDocument.ComDocumentAttributes.ComAttribute")
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
-            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckContentView(_repository, document.ComFolderId);
 
             if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

@@ -13,7 +13,6 @@ using Microsoft.Owin.Security.DataProtection;
 using AppModel;
 using AppModel.Company;
 using AppUow.Company;
-using AppUow.Helpers;
 using AppModel.Master;
 using AppUow.Master;
 using AppApi.Helpers;
@@ -65,13 +64,11 @@ namespace AppApi.Controllers
         [HttpPost]
         public HttpResponseMessage Post(long documentId, string outputMode, double timespanoffset, string purpose)
         {
+            DocumentUploadDownloadHelper.CheckDocumentContentView(_repository, documentId);
             try
             {
                 var userId = HttpContext.Current.User.Identity.GetUserId();
                 var userName = HttpContext.Current.User.Identity.GetUserName();
-                var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == documentId).Select(p => p.ComFolderId).First();
-                if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId, userId).Contains((long)FolderOperationsEnum.ContentView))
-                    throw new Exception(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
 
                 // Read OPENXML base64 content from request content
 

@@ -1,7 +1,6 @@
 using AppApi.Helpers;
 using AppModel.Master;
 using AppUow.Company;
-using AppUow.Helpers;
 using AppUow.Master;
 using System.Data.Entity;
 using System.Linq;
@@ -9,7 +8,6 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
-using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
@@ -48,9 +46,7 @@ namespace AppApi.Controllers
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
-            var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == other).Select(p => (long?)p.ComFolderId).FirstOrDefault();
-            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId.Value, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckDocumentContentView(_repository, other);
             var document =
                 DocumentUploadDownloadHelper.GetDocumentLatestPreview(_repository, other, out var fileDownloadModel);
 

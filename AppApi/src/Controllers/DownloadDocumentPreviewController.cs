@@ -17,7 +17,6 @@ using AppUow.Helpers;
 using AppUow.Archive;
 using System.Data.SqlClient;
 using Breeze.ContextProvider;
-using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
@@ -58,8 +57,7 @@ namespace AppApi.Controllers
                 .FirstOrDefault(p => p.Id == other);
 
             var comDocument = documentVersion.ComDocument;
-            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comDocument.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckContentView(_repository, comDocument.ComFolderId);
 
             if (comDocument.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

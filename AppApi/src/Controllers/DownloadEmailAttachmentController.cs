@@ -16,7 +16,6 @@ using AppModel.Company;
 using Z.EntityFramework.Plus;
 using AppUow.Helpers;
 using System.Data.SqlClient;
-using Microsoft.AspNet.Identity;
 
 namespace AppApi.Controllers
 {
@@ -57,8 +56,7 @@ namespace AppApi.Controllers
                 .Include("ComDocument.ComDocumentAttributes.ComAttribute")
                 .First(p => p.Id == other);
             var document = documentVersion.ComDocument;
-            if (!ComFolderQueryHelper.GetAllowedOperations(_repository.Context, document.ComFolderId, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckContentView(_repository, document.ComFolderId);
 
             if (document.ObjectState == (int)AppModel.ObjectStatesEnum.Archived)
             {

@@ -54,9 +54,7 @@ namespace AppApi.Controllers
         [HttpGet]
         public HttpResponseMessage Get(long other)
         {
-            var comFolderId = _repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == other).Select(p => (long?)p.ComFolderId).FirstOrDefault();
-            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(_repository.Context, comFolderId.Value, User.Identity.GetUserId()).Contains((long)AppModel.FolderOperationsEnum.ContentView))
-                throw ExceptionHelper.ThrowHttpResponseException(AppModel.ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+            DocumentUploadDownloadHelper.CheckDocumentContentView(_repository, other);
             FileDownloadModel file;
 
             if (!GetFileByName(other, out file))

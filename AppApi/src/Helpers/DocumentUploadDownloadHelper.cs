@@ -16,6 +16,8 @@ namespace AppApi.Helpers
     using System.IO;
     using System.Linq;
     using System.Text;
+    using System.Web;
+    using Microsoft.AspNet.Identity;
 
     /// <summary>
     /// Static helpers that stream document previews and contents straight from blob columns,
@@ -24,6 +26,20 @@ namespace AppApi.Helpers
     public static class DocumentUploadDownloadHelper
     {
         #region "02.02-SQL-FUNCTIONS: UPLOAD/DOWNLOAD"
+
+        /// <summary>
+        /// Refuses the signed-in user a document of a folder they may not view (ContentView). A null folder (no such
+        /// document) is left to the caller's own not-found answer.
+        /// </summary>
+        public static void CheckContentView(CompanyRepository repository, long? comFolderId)
+        {
+            if (comFolderId != null && !ComFolderQueryHelper.GetAllowedOperations(repository.Context, comFolderId.Value, HttpContext.Current.User.Identity.GetUserId()).Contains((long)FolderOperationsEnum.ContentView))
+                throw ExceptionHelper.ThrowHttpResponseException(ExceptionEnums.VeltevikExceptionOperationFailedYouDoNotHavePermission.ToString());
+        }
+
+        /// <summary>CheckContentView on the folder of the document with this id.</summary>
+        public static void CheckDocumentContentView(CompanyRepository repository, long comDocumentId) =>
+            CheckContentView(repository, repository.Context.ComDocuments.AsNoTracking().Where(p => p.Id == comDocumentId).Select(p => (long?)p.ComFolderId).FirstOrDefault());
 
         /// <summary>
         /// Returns false when no blob row has this id; on success the caller owns file.Content, and

@@ -96,11 +96,12 @@ namespace AppUow.Company
 
             var auditTrailEntryList = docList.Select(x =>
              {
+                 var activityType = x.ComFolder.Id == comFolderParent.Id ? ComActivityTypesEnum.RestoredDocumentToDefault : ComActivityTypesEnum.RestoredDocumentToDifferentLocation;
                  ComAuditEntry entry = new ComAuditEntry()
                  {
                      ActorSid = userSid,
                      AuditDateTime = DateTimeOffset.UtcNow,
-                     ComActivityTypeId = (long)(x.ComFolder.Id == comFolderParent.Id ? ComActivityTypesEnum.RestoredDocumentToDefault : ComActivityTypesEnum.RestoredDocumentToDifferentLocation),
+                     ComActivityTypeId = (long)activityType,
                      AuditObjectFolderId = x.ComFolder.Id,
                      AuditObjectFolderId2 = comFolderParent.Id,
                      AuditObjectDocumentId = x.ComDocument.Id
@@ -108,7 +109,7 @@ namespace AppUow.Company
 
                  entry.Description = GetDescription(
                      Context.Database,
-                     x.ComFolder.Id == comFolderParent.Id ? ComActivityTypesEnum.RestoredDocumentToDefault : ComActivityTypesEnum.RestoredDocumentToDifferentLocation,
+                     activityType,
                      userSid,
                      userName,
                      auditObjectFolderId: x.ComFolder.Id,
