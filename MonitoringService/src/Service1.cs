@@ -431,6 +431,9 @@ namespace MonitoringService
 				}
 				try
 				{
+					// OnStart below starts the archive and token threads again.
+					ArchiveThread.Abort();
+					RefreshThread.Abort();
 					ProcessThread.Abort();
 				}
 				catch

@@ -1315,12 +1315,14 @@ namespace ZallaRix
                         try { Selection _objSel = explorer.Selection; }
                         catch (Exception exc) { MessageBox.Show(exc.Message + "\n\nThere is a possibility that you have not selected any items,\nif that is the case, kindly select the items and retry."); return; }
 
-                        // Outlook collections are 1-based, hence ii + 1.
-                        for (int ii = 0; ii < explorer.Selection.Count; ii++)
+                        // Outlook collections are 1-based, hence ii + 1. The Selection is read once: a moved
+                        // mail leaves the explorer's live selection, while this one keeps every selected item.
+                        Selection selection = explorer.Selection;
+                        for (int ii = 0; ii < selection.Count; ii++)
                         {
-                            if (explorer.Selection[ii + 1] is Microsoft.Office.Interop.Outlook.MailItem)
+                            if (selection[ii + 1] is Microsoft.Office.Interop.Outlook.MailItem)
                             {
-                                var item = (MailItem)explorer.Selection[ii + 1];
+                                var item = (MailItem)selection[ii + 1];
                                 var categories = ((Microsoft.Office.Interop.Outlook.Application)MyApplicationObject).GetNamespace("MAPI").Categories;
                                 var category = categories["nordetra"];
                                 if (category == null)
@@ -1355,13 +1357,13 @@ namespace ZallaRix
                             // A new numbered folder is created per item, so several selected items
                             // with the same subject don't collide.
                             string workingFolder = GetSettingValue("MyDataIn");
-                            ProcessOutlookItem(explorer.Selection[ii + 1], workingFolder);
+                            ProcessOutlookItem(selection[ii + 1], workingFolder);
 
                             if (MoveUploadedEmails.ToLower() == "True".ToLower() && procceed)
                             {
-                                if (explorer.Selection[ii + 1] is Microsoft.Office.Interop.Outlook.MailItem)
+                                if (selection[ii + 1] is Microsoft.Office.Interop.Outlook.MailItem)
                                 {
-                                    var item = (MailItem)explorer.Selection[ii + 1];
+                                    var item = (MailItem)selection[ii + 1];
                                     Folder itemsFolder = item.Parent as Folder;
 
                                     // Mail that is already in one of the destination folders is

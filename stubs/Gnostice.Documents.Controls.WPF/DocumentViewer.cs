@@ -10,7 +10,7 @@ namespace Gnostice.Documents.Controls.WPF
 {
     public enum Visibility { Visible, Hidden, Collapsed, Disabled }
 
-    public enum ZoomMode { ActualSize, FitWidth, FitHeight, FitPage, FitToWidth, FitToHeight, FitToPage, Custom }
+    public enum ZoomMode { ActualSize, FitWidth, FitHeight, FitPage, Custom }
 
     public class ZoomSettings
     {

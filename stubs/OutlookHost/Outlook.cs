@@ -184,7 +184,9 @@ namespace OutlookHost
     {
         public readonly List<object> Selected = new List<object>();
         public readonly List<OutlookAttachment> SelectedAttachments = new List<OutlookAttachment>();
-        public Selection Selection => new OutlookSelection { Items = Selected };
+        // As in Outlook, each read gives the selection of that moment: a mail moved out of the Inbox, the folder shown,
+        // is no longer in it.
+        public Selection Selection => new OutlookSelection { Items = Selected.Where(m => ((OutlookMail)m).Folder.Path == "Inbox").ToList() };
         public bool IsPaneVisible(OlPane Pane) => true;
         public AttachmentSelection AttachmentSelection => new OutlookAttachments { Items = SelectedAttachments };
     }

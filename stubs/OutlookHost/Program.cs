@@ -1,9 +1,9 @@
 // An example that plays Outlook's part for the add-in. Like Outlook it finds the add-ins registered under
 // HKLM Software\[Wow6432Node\]Microsoft\Office\Outlook\AddIns (LoadBehavior 3), creates each by its ProgId from what
-// regasm recorded in HKEY_CLASSES_ROOT, connects it, shows its ribbon, and then with the first Inbox mail and that
-// mail's first attachment selected presses the ribbon's buttons, adds the sent mails to Sent Items and shuts down.
+// regasm recorded in HKEY_CLASSES_ROOT, connects it, shows its ribbon, and then with the first Inbox mail (or, with
+// --select-all, every Inbox mail) and the first mail's first attachment selected presses the ribbon's buttons, adds the sent mails to Sent Items and shuts down.
 // It prints what happens and where every mail ends up.
-//   mono OutlookHost.exe [--click <checkBox id>]... [--sent <mail file>]... <inbox mail file>...
+//   mono OutlookHost.exe [--click <checkBox id>]... [--select-all] [--sent <mail file>]... <inbox mail file>...
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,16 +30,18 @@ namespace OutlookHost
             var clicks = new List<string>();
             var sent = new List<OutlookMail>();
             var outlook = new OutlookApplication();
+            bool selectAll = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--click") clicks.Add(args[++i]);
+                else if (args[i] == "--select-all") selectAll = true;
                 else if (args[i] == "--sent") sent.Add(OutlookMail.Read(args[++i]));
                 else outlook.Session.Inbox.Add(OutlookMail.Read(args[i]));
             }
             var first = outlook.Session.Inbox.Contents.List.FirstOrDefault();
             if (first != null)
             {
-                outlook.Explorer.Selected.Add(first);
+                outlook.Explorer.Selected.AddRange(outlook.Session.Inbox.Contents.List.Take(selectAll ? int.MaxValue : 1));
                 outlook.Explorer.SelectedAttachments.AddRange(first.AttachmentList.Take(1));
             }
 

@@ -26,7 +26,7 @@ namespace MonitoringService.Tests
         public readonly ConcurrentQueue<Request> Requests = new ConcurrentQueue<Request>();
         /// <summary>The folder list returned by GetWindowsFolderList.</summary>
         public object Folders = new object[0];
-        int _tokens;
+        int _tokens, _same;
 
         public FakeWebService()
         {
@@ -62,10 +62,12 @@ namespace MonitoringService.Tests
                     reply = JsonConvert.SerializeObject(Folders);
                 else if (request.Path.EndsWith("/ProcessXmlChunk"))
                 {
-                    // As PostDataController does: a JSON string, "Success: <guid>" or "Error: <message>".
+                    // As PostDataController does: a JSON string, "Success: <guid>" or "Error: <message>". The first two
+                    // "Same" records get one GUID, which the service takes for a stalled watcher.
                     var chunk = (string)Newtonsoft.Json.Linq.JObject.Parse(request.Body)["XmlChunk"];
                     reply = JsonConvert.SerializeObject(chunk.Contains("Rejected") ? "Error: Unknown Application Id: XX" : chunk.Contains("Missing") ? "Error: Specified File in XML does not exist."
-                        : chunk.Contains("Lsa") ? "Error: The Local Security Authority cannot be contacted" : "Success: " + Guid.NewGuid());
+                        : chunk.Contains("Lsa") ? "Error: The Local Security Authority cannot be contacted"
+                        : "Success: " + (chunk.Contains("Same") && Interlocked.Increment(ref _same) <= 2 ? Guid.Empty : Guid.NewGuid()));
                 }
                 if (reply == null)
                     context.Response.StatusCode = 204;

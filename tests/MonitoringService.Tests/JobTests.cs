@@ -116,15 +116,21 @@ namespace MonitoringService.Tests
         {
             using (var web = new FakeWebService())
             {
-                var archiveOn = DateTime.Now.AddSeconds(4);
+                var archiveOn = DateTime.Now.AddSeconds(6);
                 using (var run = new ServiceRun(web.Url, new Dictionary<string, string> { ["ArchiveOn"] = archiveOn.ToString("HH:mm:ss"), ["AutoArchive"] = "1" }))
                 {
+                    // The same GUID twice in a row restarts the service's work before the archive time.
+                    var bais = run.Folder("bais");
+                    web.Folders = new[] { Folder(5, "BA", "BAIS", bais) };
+                    File.WriteAllText(Path.Combine(bais, "same.xml"), string.Format(Records, "Same", string.Format(Records, "Same", "").Replace("<VELTEVIK>", "").Replace("</VELTEVIK>", "")));
                     run.Start();
+                    Assert.True(ServiceRun.WaitFor(() => web.Requests.Count(r => r.Path == "/breeze/master/0/GetWindowsFolderList") == 2), run.Log);
                     Assert.True(ServiceRun.WaitFor(() => web.Requests.Any(r => r.Path == "/breeze/master/0/StartArchiving2")), run.Log);
                     var archive = web.Requests.Single(r => r.Path == "/breeze/master/0/StartArchiving2");
                     Assert.Equal("POST", archive.Method);
-                    Assert.Equal("Bearer token-1", archive.Authorization);
+                    Assert.Equal("Bearer token-2", archive.Authorization);
                     Assert.True(archive.At >= archiveOn.AddSeconds(-1), archive.At + " < " + archiveOn);
+                    Assert.False(ServiceRun.WaitFor(() => web.Requests.Count(r => r.Path == "/breeze/master/0/StartArchiving2") > 1, 3), run.Log);
                 }
             }
         }

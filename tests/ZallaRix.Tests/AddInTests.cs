@@ -71,15 +71,17 @@ namespace ZallaRix.Tests
                 outlook.SetValue(false, User, "PushOutgoingEmailToNordetra", "False");
                 outlook.SetValue(false, User, "MoveUploadedEmailsToDifferentFolder", "True");
 
-                // Auto-filing is turned on by its checkbox, which stores the choice.
-                var output = outlook.Host("--click CheckboxPushOutgoingEmailToNordetra " + outlook.Mail("Invoice") + " --sent " + outlook.Mail("Offer"));
+                // Auto-filing is turned on by its checkbox, which stores the choice. Each of the selected mails is filed and moved.
+                var output = outlook.Host("--click CheckboxPushOutgoingEmailToNordetra --select-all " + outlook.Mail("Invoice") + " " + outlook.Mail("Receipt") +
+                    " --sent " + outlook.Mail("Offer"));
 
                 Assert.Contains("checkBox CheckboxPushOutgoingEmailToNordetra clicked, pressed: True", output);
                 Assert.Equal("True", outlook.Value(false, User, "PushOutgoingEmailToNordetra"));
-                var sent = Path.Combine(outlook.DataIn, "2", "Offer.msg");
-                Assert.Contains("[/a][" + sent + "][/SDWd][/FMWd]", outlook.CommandsGot(2));
+                var sent = Path.Combine(outlook.DataIn, "3", "Offer.msg");
+                Assert.Contains("[/a][" + sent + "][/SDWd][/FMWd]", outlook.CommandsGot(3));
                 Assert.Contains("Subject: Offer", File.ReadAllText(sent));
                 Assert.Contains("folder Inbox/_Sent to nordetra: Invoice [nordetra]", output);
+                Assert.Contains("folder Inbox/_Sent to nordetra: Receipt [nordetra]", output);
                 Assert.Contains("folder Sent Items/_Sent to nordetra: Offer [nordetra]", output);
                 Assert.Contains("folder Sent Items/_Sent to nordetra view Nordetra View: Sent, To", output);
             }

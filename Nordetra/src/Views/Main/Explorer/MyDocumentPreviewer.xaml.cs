@@ -43,7 +43,7 @@ namespace Nordetra.Views.Main.Explorer
             // the zoom is swallowed so it does not break the preview.
             try
             {
-                DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitToWidth;
+                DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitWidth;
             }
             catch (Exception)
             {
@@ -81,17 +81,17 @@ namespace Nordetra.Views.Main.Explorer
 
         private void BarButtonItemZoomToFitWidth_OnItemClick(object sender, ItemClickEventArgs e)
         {
-            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitToWidth;
+            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitWidth;
         }
 
         private void BarButtonItemZoomToFitHeight_OnItemClick(object sender, ItemClickEventArgs e)
         {
-            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitToHeight;
+            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitHeight;
         }
 
         private void BarButtonItemZoomToFitPage_OnItemClick(object sender, ItemClickEventArgs e)
         {
-            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitToPage;
+            DocumentViewer1.Zoom.ZoomMode = ZoomMode.FitPage;
         }
 
         private void BarButtonItemZoomToActualSize_OnItemClick(object sender, ItemClickEventArgs e)
