@@ -1312,12 +1312,13 @@ namespace ZallaRix
                         Explorer explorer = ((Microsoft.Office.Interop.Outlook.Application)MyApplicationObject).ActiveExplorer();
                         // Reading Selection can throw when nothing usable is selected. The user is
                         // told and nothing is filed.
-                        try { Selection _objSel = explorer.Selection; }
+                        // The Selection is read once: a moved mail leaves the explorer's live selection,
+                        // while this one keeps every selected item.
+                        Selection selection;
+                        try { selection = explorer.Selection; }
                         catch (Exception exc) { MessageBox.Show(exc.Message + "\n\nThere is a possibility that you have not selected any items,\nif that is the case, kindly select the items and retry."); return; }
 
-                        // Outlook collections are 1-based, hence ii + 1. The Selection is read once: a moved
-                        // mail leaves the explorer's live selection, while this one keeps every selected item.
-                        Selection selection = explorer.Selection;
+                        // Outlook collections are 1-based, hence ii + 1.
                         for (int ii = 0; ii < selection.Count; ii++)
                         {
                             if (selection[ii + 1] is Microsoft.Office.Interop.Outlook.MailItem)

@@ -1,8 +1,8 @@
 // An example that plays Outlook's part for the add-in. Like Outlook it finds the add-ins registered under
 // HKLM Software\[Wow6432Node\]Microsoft\Office\Outlook\AddIns (LoadBehavior 3), creates each by its ProgId from what
 // regasm recorded in HKEY_CLASSES_ROOT, connects it, shows its ribbon, and then with the first Inbox mail (or, with
-// --select-all, every Inbox mail) and the first mail's first attachment selected presses the ribbon's buttons, adds the sent mails to Sent Items and shuts down.
-// It prints what happens and where every mail ends up.
+// --select-all, every Inbox mail) and the first mail's first attachment selected presses the ribbon's buttons, adds
+// the sent mails to Sent Items and shuts down. It prints what happens and where every mail ends up.
 //   mono OutlookHost.exe [--click <checkBox id>]... [--select-all] [--sent <mail file>]... <inbox mail file>...
 using System;
 using System.Collections.Generic;

@@ -309,15 +309,16 @@ namespace AppApi.Tests
             var hidden = Api.Upload(_service, admin, Api.Unique("Hidden") + @"\hidden.txt", Encoding.UTF8.GetBytes("hidden"), Site, company: (company, Database(company))).id;
             long Version(long document) => Convert.ToInt64(Scalar(company, "SELECT MAX(Id) FROM ComDocumentVersion WHERE ComDocumentId = @d", ("@d", document)));
             Assert.Equal("seen", Api.Get(_service, "api/downloaddocumentcontent/" + company + "/" + Version(seen) + "?timespanoffset=0", viewer).Content.ReadAsStringAsync().Result);
-            var reads = new[] { "downloaddocumentcontent/" + company + "/" + Version(hidden) + "?timespanoffset=0", "downloaddocumentpreview/" + company + "/" + Version(hidden) + "?timespanoffset=0",
-                "downloademailattachment/" + company + "/" + Version(hidden) + "/a.csv", "downloaddocumentlatestpreview/" + company + "/" + hidden, "reuploaddocument/" + company + "/" + hidden,
+            var hiddenVersion = Version(hidden);
+            var reads = new[] { "downloaddocumentcontent/" + company + "/" + hiddenVersion + "?timespanoffset=0", "downloaddocumentpreview/" + company + "/" + hiddenVersion + "?timespanoffset=0",
+                "downloademailattachment/" + company + "/" + hiddenVersion + "/a.csv", "downloaddocumentlatestpreview/" + company + "/" + hidden, "reuploaddocument/" + company + "/" + hidden,
                 "reuploaddocument2/" + company + "/" + hidden, "uploaddocument2/" + company + "/" + hidden };
             foreach (var read in reads)
             {
                 Assert.Equal(HttpStatusCode.Unauthorized, Api.Get(_service, "api/" + read, null).StatusCode);
                 Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", Api.Get(_service, "api/" + read, viewer).ReasonPhrase);
             }
-            foreach (var read in new[] { "downloaddocumentlatestcontent/" + company + "/" + hidden + "/Readonly?timespanoffset=0&purpose=ViewedDocument", "downloaddocumentpreview2/" + company + "/" + Version(hidden) + "?timespanoffset=0" })
+            foreach (var read in new[] { "downloaddocumentlatestcontent/" + company + "/" + hidden + "/Readonly?timespanoffset=0&purpose=ViewedDocument", "downloaddocumentpreview2/" + company + "/" + hiddenVersion + "?timespanoffset=0" })
                 Assert.Equal("VeltevikExceptionOperationFailedYouDoNotHavePermission", Api.Post(_service, "api/" + read, viewer, null).ReasonPhrase);
         }
     }
