@@ -46,39 +46,45 @@ namespace MonitoringService.Tests
             {
                 HttpListenerContext context;
                 try { context = _listener.GetContext(); } catch (Exception) { return; }
-                var request = new Request
-                {
-                    Method = context.Request.HttpMethod,
-                    Path = context.Request.Url.AbsolutePath,
-                    Authorization = context.Request.Headers["Authorization"],
-                    Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
-                    At = DateTime.Now
-                };
-                Requests.Enqueue(request);
-                string reply = null;
-                if (request.Path == "/Token")
-                    reply = JsonConvert.SerializeObject(new { access_token = "token-" + Interlocked.Increment(ref _tokens), token_type = "bearer", expires_in = 86399 });
-                else if (request.Path == "/breeze/master/0/GetWindowsFolderList")
-                    reply = JsonConvert.SerializeObject(Folders);
-                else if (request.Path.EndsWith("/ProcessXmlChunk"))
-                {
-                    // As PostDataController does: a JSON string, "Success: <guid>" or "Error: <message>". The first two
-                    // "Same" records get one GUID, which the service takes for a stalled watcher.
-                    var chunk = (string)Newtonsoft.Json.Linq.JObject.Parse(request.Body)["XmlChunk"];
-                    reply = JsonConvert.SerializeObject(chunk.Contains("Rejected") ? "Error: Unknown Application Id: XX" : chunk.Contains("Missing") ? "Error: Specified File in XML does not exist."
-                        : chunk.Contains("Lsa") ? "Error: The Local Security Authority cannot be contacted"
-                        : "Success: " + (chunk.Contains("Same") && Interlocked.Increment(ref _same) <= 2 ? Guid.Empty : Guid.NewGuid()));
-                }
-                if (reply == null)
-                    context.Response.StatusCode = 204;
-                else
-                {
-                    var bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.ContentType = "application/json; charset=utf-8";
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                }
-                context.Response.Close();
+                // A service process that stops mid-request resets its connection; that request is dropped.
+                try { Answer(context); } catch (Exception e) when (e is IOException || e is HttpListenerException) { }
             }
+        }
+
+        void Answer(HttpListenerContext context)
+        {
+            var request = new Request
+            {
+                Method = context.Request.HttpMethod,
+                Path = context.Request.Url.AbsolutePath,
+                Authorization = context.Request.Headers["Authorization"],
+                Body = new StreamReader(context.Request.InputStream).ReadToEnd(),
+                At = DateTime.Now
+            };
+            Requests.Enqueue(request);
+            string reply = null;
+            if (request.Path == "/Token")
+                reply = JsonConvert.SerializeObject(new { access_token = "token-" + Interlocked.Increment(ref _tokens), token_type = "bearer", expires_in = 86399 });
+            else if (request.Path == "/breeze/master/0/GetWindowsFolderList")
+                reply = JsonConvert.SerializeObject(Folders);
+            else if (request.Path.EndsWith("/ProcessXmlChunk"))
+            {
+                // As PostDataController does: a JSON string, "Success: <guid>" or "Error: <message>". The first two
+                // "Same" records get one GUID, which the service takes for a stalled watcher.
+                var chunk = (string)Newtonsoft.Json.Linq.JObject.Parse(request.Body)["XmlChunk"];
+                reply = JsonConvert.SerializeObject(chunk.Contains("Rejected") ? "Error: Unknown Application Id: XX" : chunk.Contains("Missing") ? "Error: Specified File in XML does not exist."
+                    : chunk.Contains("Lsa") ? "Error: The Local Security Authority cannot be contacted"
+                    : "Success: " + (chunk.Contains("Same") && Interlocked.Increment(ref _same) <= 2 ? Guid.Empty : Guid.NewGuid()));
+            }
+            if (reply == null)
+                context.Response.StatusCode = 204;
+            else
+            {
+                var bytes = Encoding.UTF8.GetBytes(reply);
+                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
+            context.Response.Close();
         }
 
         public void Dispose() { _listener.Close(); }
